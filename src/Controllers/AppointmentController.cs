@@ -1,0 +1,659 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.UI;
+using Dorrabex.EvneNo.Web.Models;
+
+namespace Dorrabex.EvneNo.Web.Controllers
+{
+    public class AppointmentController : Controller
+    {
+        [IsLogged]
+        public ActionResult Index()
+        {
+            var appointmentlist = new List<qmAppointment>();
+            var ticketlist = new List<qmTicket>();
+           
+            var branchlist = new List<qmBranch>();
+            var customerList = new List<qmCustomer>();
+            DateTime Selected;
+            qmBranch SelectedBranch = new qmBranch();
+            
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                appointmentlist = context.qmAppointment.Where(x => x.IsActive == true).ToList();
+                branchlist = context.qmBranch.ToList();
+                customerList = context.qmCustomer.ToList();
+                int BranchID = branchlist[0].BranchID;
+             
+                SelectedBranch = branchlist.Where(x => x.BranchID == BranchID).FirstOrDefault();
+
+                ticketlist = context.qmTicket.Where(x => x.AppointmentID != null && x.PrintTime.Day == DateTime.Now.Day && x.PrintTime.Month == DateTime.Now.Month && x.PrintTime.Year == DateTime.Now.Year && x.BranchID == BranchID && x.NoShow != true && x.TicketNote != "CANCELLED BY APPOINTMENT SERVICE").ToList();
+                Selected = DateTime.Now;
+            }
+            ViewBag.Schedule = appointmentlist;
+            ViewBag.Tickets = ticketlist;
+            ViewBag.SelectedDay = Selected;
+            ViewBag.Branches = branchlist;
+            ViewBag.Customers = customerList;
+            ViewBag.SelectedBranch = SelectedBranch;
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        public ActionResult Index(FormCollection form)
+        {
+            DateTime Selected;
+            var appointmentlist = new List<qmAppointment>();
+            var ticketlist = new List<qmTicket>();
+            var branchlist = new List<qmBranch>();
+            var customerList = new List<qmCustomer>();
+            int BranchID = 0;
+            int AppointmentID = 0;
+            qmBranch SelectedBranch = new qmBranch();
+            qmAppointment SelectedAppointment = new qmAppointment();
+            if (form.Get("Selected") != "")
+            {
+                Selected = DateTime.Parse(form.Get("Selected"));
+                BranchID = Convert.ToInt32(form.Get("Branch"));
+                AppointmentID = Convert.ToInt32(form.Get("Appointment"));
+            }
+            else
+            {
+                Selected = DateTime.Now;
+            }
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                appointmentlist = context.qmAppointment.Where(x => x.IsActive == true).ToList();
+                branchlist = context.qmBranch.ToList();
+                customerList = context.qmCustomer.ToList();
+                SelectedBranch = branchlist.Where(x => x.BranchID == BranchID).FirstOrDefault();
+                SelectedAppointment = appointmentlist.Where(x => x.AppointmentID == AppointmentID).FirstOrDefault();
+
+                if(BranchID == 0)
+                {
+                    BranchID = branchlist[0].BranchID;
+                }
+
+                ticketlist = context.qmTicket.Where(x => x.AppointmentID != null && x.PrintTime.Day == Selected.Day && x.PrintTime.Month == Selected.Month && x.PrintTime.Year == Selected.Year && x.BranchID == BranchID && x.NoShow != true && x.TicketNote != "CANCELLED BY APPOINTMENT SERVICE").ToList();
+
+                customerList = context.qmCustomer.ToList();
+            }
+            ViewBag.Schedule = appointmentlist;
+            ViewBag.Tickets = ticketlist;
+            ViewBag.SelectedDay = Selected;
+            ViewBag.Branches = branchlist;
+            ViewBag.Customers = customerList;
+            ViewBag.SelectedBranch = SelectedBranch;
+            ViewBag.SelectedAppointment = SelectedAppointment;
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult CreateAppointment(string Date, string Time, int BranchID, int AppointmentID)
+        {
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                DateTime appDate = DateTime.Parse(Date + " " + Time);
+
+                qmBranch Branch = context.qmBranch.Find(BranchID);
+                qmAppointment Appointment = context.qmAppointment.Find(AppointmentID);
+
+                List<qmAppointment> ListAppointment = context.qmAppointment.ToList();
+                List<qmCustomer> ListCustomer = context.qmCustomer.ToList();
+                List<qmBranch> Branches = context.qmBranch.ToList();
+                List<qmAutoTransferRule> ATRs = context.qmAutoTransferRule.ToList();
+
+                ViewBag.appDate = appDate;
+                ViewBag.Branch = Branch;
+                ViewBag.Appointment = Appointment;
+                ViewBag.ListAppointment = ListAppointment;
+                ViewBag.ListCustomer = ListCustomer;
+                ViewBag.Branches = Branches;
+                ViewBag.ATRs = ATRs;
+            }
+
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        public ActionResult CreateAppointment(FormCollection form)
+        {
+            // get data
+            int BranchID = Convert.ToInt32(form.Get("BranchCreate"));
+            int AppointmentID = Convert.ToInt32(form.Get("AppointmentCreate"));
+            DateTime DateAndTime = Convert.ToDateTime(form.Get("DateTimeCreate"));
+            int CustomerID = Convert.ToInt32(form.Get("CustomerCreate"));
+            int ATRID = Convert.ToInt32(form.Get("ATRCreate"));
+            string TicketNote = form.Get("NoteCreate");
+
+            qmTicket ticket = new qmTicket();
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmAppointment Appointment = context.qmAppointment.Find(AppointmentID);
+                qmService Service = context.qmService.Find(Appointment.ServiceID);
+                qmSegment Segment = context.qmSegment.Find(Appointment.SegmentID);
+
+                TimeSpan StartTime = Appointment.StartDate.TimeOfDay;    //start time of current shfit
+                TimeSpan EndTime = Appointment.EndDate.TimeOfDay;    //end time of current shift
+                TimeSpan ProccesTime = DateAndTime.TimeOfDay;  //time on tkt printing
+                int BreakInterval = Convert.ToInt32(60 / Appointment.AppointmentPerHour); //interval per appointment
+
+                TimeSpan DateWithTime = StartTime;
+
+                for (int i = 0; i < 1440; i++)
+                {
+                    if (DateWithTime == ProccesTime)
+                    {
+                        //Create Ticket
+                        ticket = new qmTicket()
+                        {
+                            AppointmentID = AppointmentID,
+                            AutoTransferRuleID = ATRID,
+                            BranchID = BranchID,
+                            CustomerID = CustomerID,
+                            PrintTime = DateAndTime,
+                            SegmentID = Segment.SegmentID,
+                            ServiceID = Service.ServiceID,
+                            TicketNumber = (int)(Segment.TicketStartNumber) + (int)i,
+                            TicketPrefix = Segment.SegmentPrefix,
+                            TicketNote = TicketNote,
+                            IsPrinted = false
+                        };
+
+
+                        var ticket3 = context.qmTicket.FirstOrDefault(ticket1 =>
+                            ticket1.AppointmentID == AppointmentID &&
+                            ticket1.PrintTime.Year == DateAndTime.Year &&
+                            ticket1.PrintTime.Month == DateAndTime.Month &&
+                            ticket1.PrintTime.Day == DateAndTime.Day &&
+                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
+                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
+                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" ||
+                            ticket1.PrintTime.Year == DateAndTime.Year &&
+                            ticket1.PrintTime.Month == DateAndTime.Month &&
+                            ticket1.PrintTime.Day == DateAndTime.Day &&
+                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
+                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
+                            ticket1.AppointmentID == AppointmentID &&
+                            ticket1.CalledTerminalID == null &&
+                            ticket1.CalledUserID == null &&
+                            ticket1.CallingTime == null &&
+                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE"
+                            );
+
+                        if (ticket3 == null)
+                        {
+                            context.qmTicket.Add(ticket);
+                            context.Entry(ticket).State = System.Data.Entity.EntityState.Added;
+                            context.SaveChanges();
+
+                            ViewBag.Retturn = true;
+                        }
+
+                        else
+                        {
+                            ViewBag.Retturn = false;
+                        }
+
+                        break;
+                    }
+                    else
+                    {
+                        if (BreakInterval < 10)
+                        {
+                            DateWithTime = DateWithTime + TimeSpan.Parse("00:0" + BreakInterval.ToString() + ":00");
+                        }
+                        else
+                        {
+                            if (BreakInterval == 60)
+                            {
+                                DateWithTime = DateWithTime + TimeSpan.Parse("01:00:00");
+                            }
+                            else
+                            {
+                                DateWithTime = DateWithTime + TimeSpan.Parse("00:" + BreakInterval.ToString() + ":00");
+                            }
+                        }
+                    }
+                }
+
+            }
+
+            using (EvneNoEntities context1 = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "INSERT",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmAppointment",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context1.qmLog.Add(LogRecord);
+                context1.SaveChanges();
+
+            }
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult CancelAppointment(int TicketID)
+        {
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmTicket ticket = context.qmTicket.Find(TicketID);
+                ticket.EndTime = DateTime.Now;
+                ticket.NoShow = true;
+                ticket.TicketNote = "CANCELLED BY APPOINTMENT SERVICE";
+                context.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
+                int save = context.SaveChanges();
+            }
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "CANCEL",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmAppointment",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
+            }
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult ListSchedule()
+        {
+
+            var listAppointment = new List<qmAppointment>();
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                var listService = context.qmService.ToList();
+                var listSegment = context.qmSegment.ToList();
+                listAppointment = context.qmAppointment.ToList();
+                var listBranch = context.qmBranch.ToList();
+                ViewBag.Services = listService;
+                ViewBag.Segments = listSegment;
+                ViewBag.Branches = listBranch;
+            }
+            ViewBag.Schedule = listAppointment;
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult CreateSchedule()
+        {
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                var listService = context.qmService.ToList();
+                var listSegment = context.qmSegment.ToList();
+                var listBranch = context.qmBranch.ToList();
+                ViewBag.Services = listService;
+                ViewBag.Segments = listSegment;
+                ViewBag.Branches = listBranch;
+            }
+
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        public ActionResult CreateSchedule(qmAppointment bosapp, FormCollection collection)
+        {
+            string DataID = collection.Get("data_BranchID");
+            string segmentid = collection.Get("data_SegmentID");
+            int SegmentID = Convert.ToInt32(segmentid);
+            string List_Date = collection["lstDate"];
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmSegment Segments = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+
+                qmAppointment newbosapp = new qmAppointment()
+                {
+                    ApointmentName = bosapp.ApointmentName,
+                    AppointmentPerHour = bosapp.AppointmentPerHour,
+                    AppointmentID = bosapp.AppointmentID,
+                    BreakEnd = bosapp.BreakEnd,
+                    BreakStart = bosapp.BreakStart,
+                    EndDate = bosapp.EndDate,
+                    CheckInTime = bosapp.CheckInTime,
+                    IsActive = bosapp.IsActive,
+                    SegmentID = SegmentID,
+                    ServiceID = Convert.ToInt32(Segments.ServiceID),
+                    BranchID = Convert.ToInt32(DataID),
+                    StartDate = bosapp.StartDate,
+
+                };
+
+                if (newbosapp != null)
+                {
+                    context.qmAppointment.Add(newbosapp);
+                    context.SaveChanges();
+
+                    if (List_Date != null)
+                    {
+                        string[] Cbox_ID = List_Date.Split(',');
+
+                        for (int i = 0; i < Cbox_ID.Count(); i++)
+                        {
+                            qmAppointmentDisable Movedate = new qmAppointmentDisable()
+                            {
+                                ScheduleID = newbosapp.AppointmentID,
+                                DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                            };
+                            context.qmAppointmentDisable.Add(Movedate);
+                            context.Entry(Movedate).State = System.Data.Entity.EntityState.Added;
+                            context.SaveChanges();
+                        }
+
+                    }
+                }
+            }
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "CREATE",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmAppointmentSchedule",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
+            }
+            return RedirectToAction("ListSchedule", "Appointment");
+        }
+
+        [IsLogged]
+        public ActionResult DeleteSchedule(int AppointmentID)
+        {
+            try
+            {
+                using (EvneNoEntities context = new EvneNoEntities())
+                {
+                    // جهت برگشت بلیط های ایجاد شده دز نوبت دهی به حالت قبلی ایجاد شده خود
+
+                    var listTicket = context.qmTicket.Where(x => x.AppointmentID == AppointmentID).ToList();
+
+                    var listScheduleBranch = context.qmScheduleBranch.Where(x => x.AppointmentScheduleID == AppointmentID).ToList();
+
+
+
+
+
+                    foreach (qmTicket ticket in listTicket)
+                    {
+
+                        ticket.AppointmentID = null;
+                        context.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
+                        context.SaveChanges();
+                    }
+
+                    foreach (qmScheduleBranch branchPair in listScheduleBranch)
+                    {
+                        context.qmScheduleBranch.Remove(branchPair);
+                        context.Entry(branchPair).State = System.Data.Entity.EntityState.Deleted;
+                        context.SaveChanges();
+                    }
+
+                    var del = new qmAppointment();
+
+                    del = context.qmAppointment.Find(AppointmentID);
+                    context.qmAppointment.Remove(del);
+                    context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
+                    context.SaveChanges();
+                }
+
+                using (EvneNoEntities context = new EvneNoEntities())
+                {
+                    qmLog LogRecord = new qmLog()
+                    {
+                        Action = "DELETE",
+                        ActionDate = System.DateTime.Now,
+                        TableName = "qmAppointment",
+                        UserID = Convert.ToInt32(Session["MagicUser"])
+                    };
+                    context.qmLog.Add(LogRecord);
+                    context.SaveChanges();
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return RedirectToAction("ListSchedule", "Appointment");
+        }
+
+        [IsLogged]
+        public ActionResult EditSchedule(int AppointmentID)
+        {
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                var data = context.qmAppointment.Find(AppointmentID);
+                ViewBag.data = data;
+                var services = context.qmService.ToList();
+                ViewBag.services = services;
+                var segments = context.qmSegment.ToList();
+                ViewBag.segments = segments;
+                var disables = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
+                ViewBag.disables = disables;
+                var Branches = context.qmBranch.ToList();
+                ViewBag.Branches = Branches;
+
+
+            }
+
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        public ActionResult EditSchedule(qmAppointment appointment, int AppointmentID, FormCollection collection)
+        {
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                string DataID = collection.Get("data_BranchID");
+                string segmentid = collection.Get("data_SegmentID");
+                int SegmentID = Convert.ToInt32(segmentid);
+                string List_Date = collection["lstDate"];
+
+                var Selected_seg = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+
+
+                var schedule = new qmAppointment();
+                schedule = context.qmAppointment.Find(AppointmentID);
+                schedule.ApointmentName = appointment.ApointmentName;
+                schedule.AppointmentID = AppointmentID;
+                schedule.AppointmentPerHour = appointment.AppointmentPerHour;
+                schedule.BreakEnd = appointment.BreakEnd;
+                schedule.BreakStart = appointment.BreakStart;
+                schedule.EndDate = appointment.EndDate;
+                schedule.CheckInTime = appointment.CheckInTime;
+                schedule.IsActive = appointment.IsActive;
+                schedule.SegmentID = SegmentID;
+                schedule.ServiceID = Convert.ToInt32(Selected_seg.ServiceID);
+                schedule.BranchID = Convert.ToInt32(DataID);
+                schedule.StartDate = appointment.StartDate;
+                context.Entry(schedule).State = System.Data.Entity.EntityState.Modified;
+                context.SaveChanges();
+
+
+
+                //پاک کردن کل تاریخ هایی که قبلا مساورد اشغالی بوده
+                var date = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
+
+                foreach (qmAppointmentDisable da in date)
+                {
+                    context.Entry(da).State = System.Data.Entity.EntityState.Deleted;
+                    context.qmAppointmentDisable.Remove(da);
+                    context.SaveChanges();
+                }
+
+
+
+
+                if (List_Date != null)
+                {
+
+                    string[] Cbox_ID = List_Date.Split(',');
+
+                    for (int i = 0; i < Cbox_ID.Count(); i++)
+                    {
+                        var scheduledate = new qmAppointmentDisable()
+                        {
+                            ScheduleID = AppointmentID,
+                            DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                        };
+
+                        context.qmAppointmentDisable.Add(scheduledate);
+                        context.Entry(scheduledate).State = System.Data.Entity.EntityState.Added;
+                        context.SaveChanges();
+                    }
+
+                }
+
+            }
+
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "UPDATE",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmAppointmentSchedule",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
+            }
+            return RedirectToAction("ListSchedule", "Appointment");
+        }
+
+        [IsLogged]
+        public ActionResult ListBranchPairs()
+        {
+
+            List<qmAppointment> Schedules = new List<qmAppointment>();
+            List<qmScheduleBranch> Pairs = new List<qmScheduleBranch>();
+            List<qmBranch> Branches = new List<qmBranch>();
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                Schedules = context.qmAppointment.ToList();
+                Pairs = context.qmScheduleBranch.ToList();
+                Branches = context.qmBranch.ToList();
+            }
+
+            ViewBag.Schedules = Schedules;
+            ViewBag.Pairs = Pairs;
+            ViewBag.Branches = Branches;
+
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult EditPair(int PairID)
+        {
+            qmAppointment Schedule = new qmAppointment();
+            List<qmScheduleBranch> Pairs = new List<qmScheduleBranch>();
+            List<qmBranch> Branches = new List<qmBranch>();
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                Schedule = context.qmAppointment.Where(x => x.AppointmentID == PairID).FirstOrDefault();
+                Pairs = context.qmScheduleBranch.Where(x => x.AppointmentScheduleID == PairID).ToList();
+                Branches = context.qmBranch.ToList();
+            }
+
+            ViewBag.Schedules = Schedule;
+            ViewBag.Pairs = Pairs;
+            ViewBag.Branches = Branches;
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult AddPair(int BranchID, int ScheduleID)
+        {
+            qmScheduleBranch Added = new qmScheduleBranch
+            {
+                BranchID = BranchID,
+                AppointmentScheduleID = ScheduleID
+            };
+            List<qmBranch> Branches = new List<qmBranch>();
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                context.qmScheduleBranch.Add(Added);
+                Branches = context.qmBranch.ToList();
+                context.SaveChanges();
+            }
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "INSERT",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmScheduleBranch",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
+            }
+            ViewBag.Added = Added;
+            ViewBag.Branches = Branches;
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult RemovePair(int PairID)
+        {
+            int next = 0;
+
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                var del = context.qmScheduleBranch.Where(x => x.ScheduleBranchID == PairID).FirstOrDefault();
+                context.qmScheduleBranch.Remove(del);
+                context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
+                next = context.SaveChanges();
+            }
+            using (EvneNoEntities context = new EvneNoEntities())
+            {
+                qmLog LogRecord = new qmLog()
+                {
+                    Action = "DELETE",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmScheduleBranch",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                };
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
+            }
+            if (next > 0)
+            {
+                return View();
+            }
+            else
+            {
+
+                return RedirectToAction("ListSchedule", "Appointment");
+            }
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using Dorrabex.EvneNo.Web.Models;
+using System.Web.Mvc;
+using System.Web;
+using System.IO;
+
+namespace Dorrabex.EvneNo.Web.Controllers
+{
+    public class DigitalSignageDesignerController : BaseController
+    {
+        //All design list page
+        public ActionResult Index()
+        {
+            using (var db = new EvneNoEntities())
+            {
+                var _designList = new System.Collections.Generic.List<qmScreenDesign>();
+                _designList = db.qmScreenDesign.Where(x => x.DesignType == 2).ToList();
+                ViewBag.data = _designList;
+            }
+            return View();
+        }
+        //All design list page
+        //Advenced edit design page
+        public ActionResult EditDigitalSignageDesign(int DesignID)
+        {
+            using (var db = new EvneNoEntities())
+            {
+                var _design = db.qmScreenDesign.Find(DesignID);
+                ViewBag.Design = _design;
+
+                ViewBag.TerminalList = db.qmTerminal.ToList();
+                ViewBag.MacroList = db.qmMacro.ToList();
+                ViewBag.BranchList = db.qmBranch.ToList();
+            }
+            ViewBag.DesignID = DesignID;
+
+            return View();
+        }
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult EditDigitalSignageDesign(int DesignID, FormCollection collection)
+        {
+            string txtPageName = collection.Get("txtPageName");
+            string txtSourceCode = collection.Get("txtSourceCode");
+
+            using (var db = new EvneNoEntities())
+            {
+                var _design = db.qmScreenDesign.Find(DesignID);
+                _design.DesignName = txtPageName;
+                _design.DesignSource = txtSourceCode;
+                _design.LastEditDate = DateTime.Now;
+                db.Entry(_design).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+
+                //Log Save
+                qmLog log = new qmLog();
+                log.Action = "UPDATE";
+                log.ActionDate = DateTime.Now;
+                log.TableName = "qmScreenDesign (DigitalSignage)";
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                db.qmLog.Add(log);
+                db.SaveChanges();
+                //Log Save
+            }
+            return RedirectToAction("/");
+        }
+        public ActionResult DeleteDesign(int DesignID)
+        {
+            using (var db = new EvneNoEntities())
+            {
+                var _scheduleds_start = db.qmScheduleDS.Where(x => x.StartScreenDesignID == DesignID || x.EndScreenDesignID == DesignID).ToList();
+                var _digital_signage = db.qmDigitalSignage.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (var item in _scheduleds_start)
+                {
+                    db.qmScheduleDS.Remove(item);
+                    db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                }
+                foreach (var item in _digital_signage)
+                {
+                    item.ScreenDesignID = _digital_signage.FirstOrDefault().ScreenDesignID;
+                    db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                }
+
+                var _design = db.qmScreenDesign.Find(DesignID);
+                db.qmScreenDesign.Remove(_design);
+                db.SaveChanges();
+                //Log Save
+                qmLog log = new qmLog();
+                log.Action = "DELETE";
+                log.ActionDate = DateTime.Now;
+                log.TableName = "qmScreenDesign (DigitalSignage)";
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                db.qmLog.Add(log);
+                db.SaveChanges();
+                //Log Save
+            }
+            return RedirectToAction("MainDesigner");
+        }
+
+        //Advenced design page
+
+        //Designer Main page
+        public ActionResult MainDesigner()
+        {
+            using (var db = new EvneNoEntities())
+            {
+                ViewBag.TerminalList = db.qmTerminal.ToList();
+                ViewBag.MacroList = db.qmMacro.ToList();
+                ViewBag.BranchList = db.qmBranch.ToList();
+            }
+            return View();
+        }
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult MainDesigner(FormCollection collection)
+        {
+            string txtPageName = collection.Get("txtPageName");
+            string txtSourceCode = collection.Get("txtSourceCode");
+            using (var db = new EvneNoEntities())
+            {
+                db.qmScreenDesign.Add(new qmScreenDesign
+                {
+                    DesignName = txtPageName,
+                    DesignSource = txtSourceCode,
+                    DesignType = 2, // Signage Designer
+                    CreationDate = DateTime.Now,
+                    LastEditDate = DateTime.Now
+                });
+                db.SaveChanges();
+                qmLog log = new qmLog();
+                log.Action = "INSERT";
+                log.ActionDate = DateTime.Now;
+                log.TableName = "qmScreenDesign (DigitalSignage)";
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                db.qmLog.Add(log);
+                db.SaveChanges();
+            }
+            return RedirectToAction("/");
+        }
+        //Designer Main page
+
+        //Video Browser
+        public ActionResult VideoBrowser()
+        {
+            var dir = new DirectoryInfo(Server.MapPath("~/Upload/Video"));
+            var list = dir.GetFiles().ToList();
+            ViewBag.filelist = list;
+
+
+            return View();
+        }
+
+        [HttpPost]
+        public ActionResult VideoBrowser(HttpPostedFileBase file, string reff)
+        {
+            Console.Write(reff);
+            if (file != null && file.ContentLength > 0)
+            {
+                string fileName = Path.GetFileName(file.FileName);
+                string path = Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
+                file.SaveAs(path);
+            }
+
+            return RedirectToAction("VideoBrowser", "DigitalSignageDesigner", new
+            {
+                reff = reff
+            });
+        }
+        //Video Browser
+    }
+}

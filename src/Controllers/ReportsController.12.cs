@@ -1,0 +1,133 @@
+using Dorrabex.EvneNo.Services;
+using Dorrabex.EvneNo.Web.Models;
+using Dorrabex.EvneNo.Web.Domain.Core;
+using Dorrabex.EvneNo.Web.Domain.Enumerations;
+using Dorrabex.EvneNo.Web.Domain.Viewmodels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using Microsoft.Reporting.WebForms;
+using System.Web.Mvc;
+using System.Web.UI.WebControls;
+using OfficeOpenXml;
+using OfficeOpenXml.Table;
+using OfficeOpenXml.Style;
+using System.Data.Entity;
+using Dorrabex.EvneNo.Infrastructure.Helpers;
+using System.Dynamic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Security.Cryptography;
+
+namespace Dorrabex.EvneNo.Web.Controllers
+{
+    public partial class ReportsController : BaseController
+    {
+        //Branch operation time
+        public ActionResult BranchOperationTime()
+        {
+            using (EvneNoEntities db = new EvneNoEntities())
+            {
+                // TempData holds the model for one request only. A refresh or a direct visit finds
+                // null and goes back to Index.
+                var viewModel = (ReportViewModel)TempData["Model"];
+                if (viewModel == null)
+                {
+                    return RedirectToAction("Index");
+                }
+
+                foreach (var branch in viewModel.UserBranches)
+                {
+                    // Only tickets of this branch printed within the date range and having both a
+                    // calling and an end time are loaded.
+                    if (branch.Checked == true)
+                        viewModel.Tickets.AddRange(db.qmTicket.Where(ticket => ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null || ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null).OrderBy(ticket => ticket.TicketID));
+                }
+                // Every user branch gets a row, not only the checked ones, because tickets were
+                // loaded only for checked branches.
+                for (int i = 0; i < viewModel.UserBranches.Count; i++)
+                {
+                    ReportViewModel rModel = new ReportViewModel();
+                    var branch = viewModel.UserBranches[i];
+                    rModel.BranchName = branch.Name;
+                    // This count is the divisor for the average. It comes from the same branch
+                    // filter as the loop below, so it always equals lst.Count.
+                    var totalCount = viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id);
+                    rModel.TotalTicket = totalCount.ToString();
+                    List<TimeSpan> lst = new List<TimeSpan>();
+                    TimeSpan totalOperationTime = new TimeSpan();
+                    foreach (var tck in viewModel.Tickets.Where((ticket => ticket.BranchID == branch.Id)))
+                    {
+                        // Only the time of day is kept, so the date is dropped. For example,
+                        // called at 09:15:30 and ended at 09:27:10 gives 00:11:40. If a ticket
+                        // ends on a later day than it was called, the result can be negative.
+                        TimeSpan ts1 = new TimeSpan(tck.CallingTime.Value.Hour, tck.CallingTime.Value.Minute, tck.CallingTime.Value.Second);
+                        TimeSpan ts2 = new TimeSpan(tck.EndTime.Value.Hour, tck.EndTime.Value.Minute, tck.EndTime.Value.Second);
+                        // This is the per-ticket service time. It feeds both the min/max list and
+                        // the running total used for the average.
+                        TimeSpan ts3 = new TimeSpan(ts2.Ticks - ts1.Ticks);
+                        lst.Add(ts3);
+                        totalOperationTime = totalOperationTime + ts3;
+                    }
+                    //Avarage Time
+                    if (totalCount > 0)
+                        totalOperationTime = new TimeSpan(totalOperationTime.Ticks / totalCount);
+                    else
+                        totalOperationTime = new TimeSpan(0);
+                    //Min Time
+                    if (lst.Count > 0)
+                    {
+                        // Spans under one day print as HH:mm:ss. Spans of a day or more get a
+                        // leading day field, DD:HH:mm:ss.
+                        if (lst.Min() < TimeSpan.FromDays(1))
+                        {
+                            rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", lst.Min().Hours, lst.Min().Minutes, lst.Min().Seconds);
+                        }
+                        else
+                        {
+                            rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", lst.Min().Days, lst.Min().Hours, lst.Min().Minutes, lst.Min().Seconds);
+                        }
+                        //Max Time
+                        if (lst.Max() < TimeSpan.FromDays(1))
+                        {
+                            rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", lst.Max().Hours, lst.Max().Minutes, lst.Max().Seconds);
+                        }
+                        else
+                        {
+                            rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", lst.Max().Days, lst.Max().Hours, lst.Max().Minutes, lst.Max().Seconds);
+                        }
+
+                        if(lst.Min() < TimeSpan.FromDays(1))
+                            rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                        else
+                            rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalOperationTime.Days, totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                    }
+                    else
+                    {
+                        // A branch with no tickets, including any unchecked branch, still gets a
+                        // row showing 00:00:00 for every time.
+                        rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                    }
+                    // Rows keep the order of UserBranches.
+                    viewModel.ReportProperties.Add(rModel);
+                }
+
+                // A missing session value converts to 0 rather than throwing.
+                viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                // ReportName must match exactly one qmReport row. More than one makes
+                // SingleOrDefault throw, and none yields null before ReportID is read.
+                viewModel.Log.ReportID = db.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
+                viewModel.Log.RequestTime = DateTime.Now;
+                db.qmReportLog.Add(viewModel.Log);
+                db.Entry(viewModel.Log).State = EntityState.Added;
+                // The log row is saved before the view renders, so every successful request is
+                // logged.
+                db.SaveChanges();
+                return View(viewModel);
+            }
+        }
+    }
+}

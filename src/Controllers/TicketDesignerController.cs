@@ -1,0 +1,242 @@
+using Dorrabex.EvneNo.Web.Models;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace Dorrabex.EvneNo.Web.Controllers
+{
+    public class TicketDesignerController : Controller
+    {
+        [IsLogged]
+        public ActionResult Index()
+        {
+            List<qmScreenDesign> design = new List<qmScreenDesign>();
+            List<qmSegment> service = new List<qmSegment>();
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                // DesignType 3 marks ticket layouts. Create always saves with this type, so only
+                // designs made here are listed.
+                design = dc.qmScreenDesign.Where(x => x.DesignType == 3).ToList();
+                service = dc.qmSegment.ToList();
+            }
+
+            // SegmentPrefix is overwritten on these detached objects with the service name for
+            // display only. Nothing is saved back.
+            foreach (qmSegment ser in service)
+            {
+                // Each segment opens its own context through GetServiceName, so there is one query
+                // per segment.
+                qmService getSer = GetServiceName(Convert.ToInt32(ser.ServiceID));
+                ser.SegmentPrefix = getSer.ServiceName;
+            }
+
+            ViewBag.service = service;
+            ViewBag.design = design;
+
+            return View();
+        }
+
+        [IsLogged]
+        public ActionResult DeleteDesign(int DesignID)
+        {
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                // Find returns null for an unknown id, and Remove is then called with that null.
+                qmScreenDesign s = dc.qmScreenDesign.Find(DesignID);
+
+                dc.qmScreenDesign.Remove(s);
+                dc.SaveChanges();
+            }
+            return RedirectToAction("/");
+        }
+
+        /// <summary>
+        /// Returns null when no service has the id. The fresh qmService is replaced by the result
+        /// of Find.
+        /// </summary>
+        private qmService GetServiceName(int ServiceID)
+        {
+            qmService ser = new qmService();
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                ser = dc.qmService.Find(ServiceID);
+            }
+            return ser;
+        }
+
+
+        [IsLogged]
+        public ActionResult MainDesigner()
+        {
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                var terminal = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminal;
+            }
+
+
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult MainDesigner(FormCollection collection)
+        {
+            string txtPageName = collection.Get("txtPageName");
+            string pagedesign = collection.Get("txtSourceCode");
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                dc.qmScreenDesign.Add(new qmScreenDesign()
+                {
+                    DesignName = txtPageName,
+                    DesignSource = pagedesign,
+                    DesignType = 3,
+                    CreationDate = System.DateTime.Now,
+                    LastEditDate = System.DateTime.Now
+
+                });
+
+                // The design is saved before the log entry is added. If the log save fails, the
+                // design row still exists without a matching log.
+                dc.SaveChanges();
+                dc.qmLog.Add(new qmLog()
+                {
+                    Action = "INSERT",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmScreenDesign (Ticket)",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                });
+                dc.SaveChanges();
+
+            }
+            return RedirectToAction("/");
+        }
+
+        [IsLogged]
+        public ActionResult EditDesign(int DesignID)
+        {
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                var design = dc.qmScreenDesign.Find(DesignID);
+                ViewBag.Design = design;
+                var terminal = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminal;
+            }
+            ViewBag.DesignID = DesignID;
+
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult EditDesign(int DesignID, FormCollection collection)
+        {
+            string txtPageName = collection.Get("txtPageName");
+            string pagedesign = collection.Get("txtSourceCode");
+
+            using (EvneNoEntities dc = new EvneNoEntities())
+            {
+                var design = dc.qmScreenDesign.Find(DesignID);
+                design.DesignName = txtPageName;
+                design.DesignSource = pagedesign;
+                design.LastEditDate = System.DateTime.Now;
+                // Marks every column as modified, so the whole row is written, not only the three
+                // changed fields.
+                dc.Entry(design).State = System.Data.Entity.EntityState.Modified;
+                dc.SaveChanges();
+                dc.qmLog.Add(new qmLog()
+                {
+                    Action = "UPDATE",
+                    ActionDate = System.DateTime.Now,
+                    TableName = "qmScreenDesign (Ticket)",
+                    UserID = Convert.ToInt32(Session["MagicUser"])
+                });
+                dc.SaveChanges();
+
+            }
+            return RedirectToAction("/");
+        }
+
+        [IsLogged]
+        public ActionResult ImageBrowser()
+        {
+            var dir = new DirectoryInfo(Server.MapPath("~/Upload/Image"));
+            var filelist = dir.GetFiles().ToList();
+            ViewBag.filelist = filelist;
+            return View();
+        }
+        [IsLogged]
+        [HttpPost]
+        public ActionResult ImageBrowser(HttpPostedFileBase file)
+        {
+            // A missing or zero-length upload is ignored and the browser page simply reloads.
+            if (file != null && file.ContentLength > 0)
+            {
+                // GetFileName drops any directory part the client sent, so the saved file lands
+                // directly in the upload folder. A file of the same name there is overwritten.
+                string fileName = Path.GetFileName(file.FileName);
+                if (IsMediaFile(fileName, "image/"))
+                {
+                    string path = Path.Combine(Server.MapPath("~/Upload/Image"), fileName);
+
+                    file.SaveAs(path);
+                }
+            }
+
+            return RedirectToAction("ImageBrowser", "TicketDesigner");
+        }
+
+        [IsLogged]
+        public ActionResult VideoBrowser()
+        {
+            var dir = new DirectoryInfo(Server.MapPath("~/Upload/Video"));
+            var filelist = dir.GetFiles().ToList();
+            ViewBag.filelist = filelist;
+            return View();
+        }
+
+        [IsLogged]
+        [HttpPost]
+        public ActionResult VideoBrowser(HttpPostedFileBase file,string reff)
+        {
+            Console.Write(reff);
+
+            if (file != null && file.ContentLength > 0)
+            {
+                string filename = Path.GetFileName(file.FileName);
+                if (IsMediaFile(filename, "video/"))
+                {
+                    string filename2 = Path.Combine(Server.MapPath("~/Upload/Video"), filename);
+
+                    file.SaveAs(filename2);
+                }
+            }
+
+            // reff is carried back as a query value so the reloaded browser keeps the caller's
+            // reference.
+            return RedirectToAction("VideoBrowser", "TicketDesigner", new { reff });
+        }
+
+        /// <summary>
+        /// Accepts a name only when its extension maps to a MIME type starting with the given
+        /// prefix, matched case-insensitively. Only the name is checked, never the uploaded bytes.
+        /// An empty or null name is rejected.
+        /// </summary>
+        private static bool IsMediaFile(string fileName, string mediaPrefix)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return false;
+            }
+            string mimeType = MimeMapping.GetMimeMapping(fileName);
+            return mimeType != null && mimeType.StartsWith(mediaPrefix, StringComparison.OrdinalIgnoreCase);
+        }
+
+    }
+}

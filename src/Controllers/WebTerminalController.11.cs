@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace Dorrabex.EvneNo.Web.Controllers
+{
+    public partial class WebTerminalController : Controller
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using Dorrabex.EvneNo.Web.Domain.Viewmodels;
+using FluentValidation;
+
+namespace Dorrabex.EvneNo.Web.Domain.Validators
+{
+    /// <summary>
+    /// Every rule is NotNull only, so empty strings pass, and ConfirmPassword is never compared
+    /// with Password here.
+    /// </summary>
+    public class ChangePasswordValidator : BaseValidator<ProfileViewModel>
+    {
+        public ChangePasswordValidator()
+        {
+            RuleFor(password => password.User.FullName).NotNull().WithMessage("Full Name cannot be empty. Please ensure you have entered your full name");
+            RuleFor(password => password.User.Gender).NotNull().WithMessage("Please select gender");
+            RuleFor(password => password.OldPassword).NotNull().WithMessage("Your old password cannot be empty. Please ensure you have entered your old password");
+            RuleFor(password => password.Password).NotNull().WithMessage("New Password cannot be empty. Please ensure you have entered your new password");
+            RuleFor(password => password.ConfirmPassword).NotNull().WithMessage("Confirm Password cannot be empty. Please ensure you have entered your confirm password");
+        }
+    }
+}

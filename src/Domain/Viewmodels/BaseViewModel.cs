@@ -1,0 +1,9 @@
+namespace Dorrabex.EvneNo.Web.Domain.Viewmodels
+{
+    public class BaseViewModel
+    {
+        public BaseViewModel()
+        {
+        }
+    }
+}
