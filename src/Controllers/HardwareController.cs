@@ -1,5 +1,3 @@
-using Dorrabex.EvneNo.Web.Classes.Filters;
-using Dorrabex.EvneNo.Web.Domain.Filters;
 using Dorrabex.EvneNo.Web.Domain.Helpers;
 using Dorrabex.EvneNo.Web.Models;
 using Microsoft.Reporting.WebForms;
@@ -53,7 +51,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmDigitalSignage.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("DigitalSignage", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("DigitalSignage", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -76,7 +74,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("DigitalSignage", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("DigitalSignage", "Hardware", new { r = 99 });
                     }
                     return View();
                 }
@@ -276,7 +274,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmMainDisplay.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("MainDisplay", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("MainDisplay", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -306,7 +304,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("MainDisplay", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("MainDisplay", "Hardware", new { r = 99 });
                     }
                 }
             }
@@ -507,7 +505,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmCounterDisplay.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("CounterDisplay", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("CounterDisplay", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -563,7 +561,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("CounterDisplay", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("CounterDisplay", "Hardware", new { r = 99 });
                     }
                 }
             }
@@ -727,7 +725,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmKiosk.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("Kiosk", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("Kiosk", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -750,7 +748,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("Kiosk", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("Kiosk", "Hardware", new { r = 99 });
                     }
                     return View();
                 }
@@ -869,7 +867,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmInterface.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("Interface", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("Interface", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -890,7 +888,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("Interface", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("Interface", "Hardware", new { r = 99 });
                     }
                     return View();
                 }
@@ -991,7 +989,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int hardcount = db.qmVotebook.Count();
                 if (licensecontrol == null)
                 {
-                    return RedirectToAction("Votebook", "Hardware", new { returncode = 99 });
+                    return RedirectToAction("Votebook", "Hardware", new { r = 99 });
                 }
                 else
                 {
@@ -1016,7 +1014,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        return RedirectToAction("Votebook", "Hardware", new { returncode = 99 });
+                        return RedirectToAction("Votebook", "Hardware", new { r = 99 });
                     }
                     return View();
                 }

@@ -1,9 +1,7 @@
 #pragma warning disable CA1806
 using Dorrabex.EvneNo.Web;
-using Dorrabex.EvneNo.Web.CustomClasses;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ReportSet;
-using Dorrabex.EvneNo.Web.Models.ReportSetTableAdapters;
+using static Dorrabex.EvneNo.Web.Models.ReportSet;
 using Microsoft.AspNet.SignalR;
 using Microsoft.Reporting.WebForms;
 using System;

@@ -1,6 +1,5 @@
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ReportSet;
-using Dorrabex.EvneNo.Web.Models.ReportSet.ReportSetTableAdapters;
+using static Dorrabex.EvneNo.Web.Models.ReportSet;
 using FluentValidation;
 using Microsoft.Reporting.WebForms;
 using System;

@@ -1,7 +1,5 @@
-using Dorrabex.EvneNo.Web.Helpers;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ReportSet;
-using Dorrabex.EvneNo.Web.Reporting;
+using static Dorrabex.EvneNo.Web.Models.ReportSet;
 using Microsoft.AspNet.SignalR;
 using System;
 using System.Collections.Generic;
@@ -13,7 +11,6 @@ using Microsoft.Reporting.WebForms;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using System.Data;
-using DayOfWeek = Dorrabex.EvneNo.Web.Models.DayOfWeek;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {
@@ -107,7 +104,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     NewRow[13] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Hours + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Minutes + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     // FirstOrDefault is followed straight by a member access, so a missing user,
                     // config row or service throws instead of leaving a blank cell.
-                    NewRow[14] = ListUser.Where(x => x.UserName == User.Identity.Name).FirstOrDefault().FullName;
+                    NewRow[14] = ListUser.Where(x => x.Username == User.Identity.Name).FirstOrDefault().FullName;
                     NewRow[15] = SignUser;
                     NewRow[16] = SignDescription;
                     NewRow[17] = EvneNoDB.qmConfig.FirstOrDefault().PlaceName.ToString();

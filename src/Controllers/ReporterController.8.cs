@@ -1,5 +1,5 @@
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ReportSet;
+using static Dorrabex.EvneNo.Web.Models.ReportSet;
 using System;
 using System.Data;
 using System.Linq;
@@ -57,7 +57,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[16] = ticket.PrintTime.ToShortTimeString();
                     row[17] = ticket.CallingTime.Value.ToShortTimeString();
                     row[18] = ticket.EndTime.Value.ToShortTimeString();
-                    row[19] = ticket.NoShow == (int)TicketNoShow.Yes ? "Yes" : "No";
+                    row[19] = ticket.NoShow == true ? "Yes" : "No";
                     row[20] = ticket.TicketNote;
                     // Only presence is reported, not which rule or appointment applied.
                     row[21] = ticket.AutoTransferRuleID.HasValue ? "Yes" : "No";

@@ -1,5 +1,5 @@
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ReportSet;
+using static Dorrabex.EvneNo.Web.Models.ReportSet;
 using OfficeOpenXml;
 using System;
 using System.Collections.Generic;

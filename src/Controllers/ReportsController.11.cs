@@ -12,7 +12,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
     /// Builds per-branch ticket reports from a model passed in by an earlier request, then logs who
     /// asked for the report.
     /// </summary>
-    public class ReportsController : BaseController
+    public partial class ReportsController : BaseController
     {
         public ActionResult BranchBased()
         {

@@ -1,7 +1,4 @@
-using Dorrabex.EvneNo.Services;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Domain.Core;
-using Dorrabex.EvneNo.Web.Domain.Enumerations;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using System;
 using System.Collections.Generic;
@@ -14,7 +11,6 @@ using OfficeOpenXml;
 using OfficeOpenXml.Table;
 using OfficeOpenXml.Style;
 using System.Data.Entity;
-using Dorrabex.EvneNo.Infrastructure.Helpers;
 using System.Dynamic;
 using System.Data;
 using System.Data.SqlClient;

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Helpers;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 
 namespace Dorrabex.EvneNo.Web.Controllers

@@ -1,4 +1,3 @@
-using Dorrabex.EvneNo.Web.Helpers;
 using Dorrabex.EvneNo.Web.Models;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using System.Web.Mvc;
@@ -9,16 +8,12 @@ using System.Security.Principal;
 using System.Web.Security;
 using System.DirectoryServices.AccountManagement;
 using System.Data.Entity.Validation;
-using Dorrabex.EvneNo.DAL;
-using Dorrabex.EvneNo.Web.Domain.Repository;
 using Microsoft.Reporting.WebForms;
 using Microsoft.AspNet.SignalR;
-using Dorrabex.EvneNo.Web.Domain.Entities.Enums;
-using Dorrabex.EvneNo.Web.Domain.Viewmodels.JqueryDataTable;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {
-    public class ReportsController : BaseController
+    public partial class ReportsController : BaseController
     {
         public ActionResult DetailedBranch()
         {

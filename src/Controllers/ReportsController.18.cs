@@ -1,10 +1,5 @@
-using Dorrabex.EvneNo.ExceptionHandling.Filters;
-using Dorrabex.EvneNo.Log;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
-using Dorrabex.EvneNo.Web.Domain.Viewmodels.SubModels;
-using Dorrabex.EvneNo.Web.Filters;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Validators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +8,7 @@ using System.Web.Mvc;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {
-    public class ReportsController : BaseController
+    public partial class ReportsController : BaseController
     {
 
         public ActionResult TerminalWaitingTime()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
-using Dorrabex.EvneNo.Web.Domain.Infos;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using Dorrabex.EvneNo.Web.Models;
 using System.Data.Entity;

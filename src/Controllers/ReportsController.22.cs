@@ -1,10 +1,7 @@
-using Dorrabex.EvneNo.Web.Common;
 using Dorrabex.EvneNo.Web.Constants;
-using Dorrabex.EvneNo.Web.Domain.ServiceModels;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using Dorrabex.EvneNo.Web.Domain.Validators;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Services;
 using Microsoft.Reporting.WebForms;
 using System;
 using System.Collections.Generic;

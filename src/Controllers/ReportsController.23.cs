@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using Microsoft.Reporting.WebForms;
 using Dorrabex.EvneNo.Web.Domain.Dtos;
-using Dorrabex.EvneNo.Web.Domain.Utility;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using Dorrabex.EvneNo.Web.Domain.Enums;
 using Dorrabex.EvneNo.Web.Models;

@@ -1,5 +1,4 @@
 using Dorrabex.EvneNo.Web.Domain.Dtos;
-using Dorrabex.EvneNo.Web.Domain.Security;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using Dorrabex.EvneNo.Web.Models;
 using Microsoft.Reporting.WebForms;
@@ -12,7 +11,7 @@ using System.Web;
 using System.Web.Mvc;
 namespace Dorrabex.EvneNo.Web.Controllers
 {
-    public class ReportsController : BaseController
+    public partial class ReportsController : BaseController
     {
         public ActionResult EditGeneric(int ID)
         {

@@ -1,6 +1,3 @@
-using Dorrabex.EvneNo.Web.Base;
-using Dorrabex.EvneNo.Web.Base.Report;
-using Dorrabex.EvneNo.Web.Base.Report.ReportModel;
 using Dorrabex.EvneNo.Web.Domain.Dtos;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using Dorrabex.EvneNo.Web.Models;

@@ -4,9 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web.Mvc;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
-using Dorrabex.EvneNo.Web.Infrastructure;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Utility;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {

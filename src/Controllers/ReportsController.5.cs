@@ -1,4 +1,3 @@
-using Dorrabex.EvneNo.DAL;
 using FluentValidation;
 using System;
 using System.Collections.Generic;
@@ -8,17 +7,13 @@ using System.Linq;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web;
-using Dorrabex.EvneNo.Web.Domain.Base;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Repositories;
 using System.Security.Claims;
 using System.Security;
 using System.Security.Cryptography;
 
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
-using Dorrabex.EvneNo.Web.Domain.Entities;
 using System.Data.SqlClient;
-using Dorrabex.EvneNo.Web.ReportsXSD;
 using System.Net.NetworkInformation;
 using Microsoft.Reporting.WebForms;
 using System.Security.Policy;

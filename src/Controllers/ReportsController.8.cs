@@ -8,7 +8,7 @@ using System.Web.Mvc;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {
-    public class ReportsController : BaseController
+    public partial class ReportsController : BaseController
     {
         public ActionResult ServiceOperationTime()
         {

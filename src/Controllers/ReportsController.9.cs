@@ -7,10 +7,8 @@ using System.Linq;
 using System.Web;
 using System.Data.SqlClient;
 using System.Web.Mvc;
-using Dorrabex.EvneNo.Web.AttributeBases;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using OfficeOpenXml;
-using WebGrease.Css.Extensions;
 using OfficeOpenXml.Style;
 
 namespace Dorrabex.EvneNo.Web.Controllers

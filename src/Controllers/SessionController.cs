@@ -1,4 +1,3 @@
-using Dorrabex.EvneNo.DAL.UserRepository;
 using Dorrabex.EvneNo.Web.Domain.Helpers;
 using Dorrabex.EvneNo.Web.Models;
 using System;
@@ -21,9 +20,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
             else
             {
-                if (Response.Cookies["MagicUserCookie"].Values["UserID"] != null)
+                if (Request.Cookies["MagicUserCookie"]?.Values["UserID"] != null)
                 {
-                    usrId = Convert.ToInt32(Response.Cookies["MagicUserCookie"].Values["UserID"]);
+                    usrId = Convert.ToInt32(Request.Cookies["MagicUserCookie"].Values["UserID"]);
                 }
             }
             if (usrId != 0)
@@ -233,8 +232,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
             Response.Cookies.Add(cook);
             cook.Values.Remove("UserID");
             cook.Values.Clear();
-            Response.Cookies.Remove("MagicUserCookie");
-            Response.Cookies.Clear();
             Session["MagicUser"] = null;
             return RedirectToAction("", "Session");
         }

@@ -1,5 +1,3 @@
-using Dorrabex.EvneNo.DAL;
-using Dorrabex.EvneNo.Web.Auths;
 using Dorrabex.EvneNo.Web.Models;
 using System;
 using System.Collections.Generic;

@@ -270,7 +270,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 return View();
             }
-            return RedirectToAction("Index", "Terminal", new { id = 99 });
+            return RedirectToAction("Index", "Terminal", new { r = 99 });
         }
 
         [HttpPost]
@@ -279,7 +279,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             if (!LicencePermitsNewTerminal())
             {
-                return RedirectToAction("Index", "Terminal", new { id = 99 });
+                return RedirectToAction("Index", "Terminal", new { r = 99 });
             }
 
             string data_BranchID  = collection.Get("data_BranchID");

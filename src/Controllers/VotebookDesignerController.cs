@@ -1,5 +1,4 @@
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.ViewModels;
 using FluentValidation;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,4 @@
-using Dorrabex.EvneNo.CORE.Helpers;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.ViewModels;
-using Dorrabex.EvneNo.Web.Utils;
-using Dorrabex.EvneNo.Web.Utils.AppointmentService;
-using Dorrabex.EvneNo.Web.Utils.DataTables;
-using Dorrabex.EvneNo.Web.Utils.DirectoryServices;
-using Dorrabex.EvneNo.Web.Utils.EmailServices;
-using Dorrabex.EvneNo.Web.Utils.LogServices;
-using Dorrabex.EvneNo.Web.Utils.MessageServices;
-using Dorrabex.EvneNo.Web.Utils.QueueManager;
-using Dorrabex.EvneNo.Web.Utils.UpdateServices;
 using Dorrabex.EvneNo.Web.XTO;
 using Dorrabex.EvneNo.Web.Hubs;
 using System;
@@ -21,8 +10,6 @@ using System.Web.Mvc;
 using System.Xml.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using Microsoft.Ajax.Utilities;
-using WebGrease.Css.Extensions;
 using Microsoft.AspNet.SignalR;
 
 namespace Dorrabex.EvneNo.Web.Controllers

@@ -6,10 +6,8 @@ using System.Web.Mvc;
 using Dorrabex.EvneNo.Web.Models;
 using System.Collections.Concurrent;
 using Dorrabex.EvneNo.Web.Hubs;
-using Dorrabex.EvneNo.Web.Domain.Interfaces;
 using Dorrabex.EvneNo.Web.Domain.Helpers;
 using static Dorrabex.EvneNo.Web.Controllers.HomeController;
-using static Dorrabex.EvneNo.Web.Controllers.TicketController;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {

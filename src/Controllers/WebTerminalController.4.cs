@@ -1,4 +1,3 @@
-using Dorrabex.EvneNo.DAL;
 using Dorrabex.EvneNo.Web.Models;
 using Dorrabex.EvneNo.Web.XTO;
 using System;

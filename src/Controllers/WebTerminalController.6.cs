@@ -10,10 +10,6 @@ using System.Web.Script.Serialization;
 using Dorrabex.EvneNo.Web.XTO;
 using System.Net.Mail;
 using System.Data.SqlClient;
-using Dorrabex.EvneNo.Web.Providers;
-using Dorrabex.EvneNo.Web.New_Filter;
-using Dorrabex.EvneNo.Web.Enum;
-using Dorrabex.EvneNo.Web.Code.EvneNoUtility;
 
 
 namespace Dorrabex.EvneNo.Web.Controllers

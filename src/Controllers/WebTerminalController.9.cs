@@ -8,7 +8,7 @@ using System.Web.Mvc;
 
 namespace Dorrabex.EvneNo.Web.Controllers
 {
-    public class WebTerminalController : Controller
+    public partial class WebTerminalController : Controller
     {
         #region SelfService
 

@@ -1,8 +1,6 @@
 using Dorrabex.EvneNo.Web.Controllers;
 using Dorrabex.EvneNo.Web.Domain.Helpers;
-using Dorrabex.EvneNo.Web.Extensions;
 using Dorrabex.EvneNo.Web.Models;
-using Dorrabex.EvneNo.Web.Models.Dashboard;
 using FluentValidation.Results;
 using Microsoft.AspNet.SignalR;
 using System;

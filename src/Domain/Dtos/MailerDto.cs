@@ -1,4 +1,4 @@
-using Dorrabex.EvneNo.DAL;
+using Dorrabex.EvneNo.Web.Models;
 using Dorrabex.EvneNo.Web.Domain.Viewmodels;
 using System;
 using System.Linq;

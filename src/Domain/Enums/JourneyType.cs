@@ -1,4 +1,3 @@
-using Dorrabex.EvneNo.Web.Helpers;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

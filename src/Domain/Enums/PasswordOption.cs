@@ -13,6 +13,10 @@ namespace Dorrabex.EvneNo.Web.Domain.Enums
         [Display(Name = "E-mail")]
         Email,
         [Display(Name = "Generate/Reset Password")]
-        ShowPassword
+        ShowPassword,
+        // Added last so the existing byte values stay the same. With Temporary the password
+        // typed or generated in the form is kept instead of a new key being made on create.
+        [Display(Name = "Temporary Password")]
+        Temporary
     }
 }

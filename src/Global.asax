@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Dorrabex.EvneNo.Web.MvcApplication" Language="C#" %>

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Dorrabex.EvneNo.Web.Models
+{
+    public class qmTransferService
+    {
+        [Key]
+        public int TransferServiceID { get; set; }
+        public Nullable<int> CalledTerminalID { get; set; }
+        public Nullable<TimeSpan> FirstCallTime { get; set; }
+        public int TerminalID { get; set; }
+        public Nullable<int> TicketID { get; set; }
+        public Nullable<bool> TransferCalled { get; set; }
+        public Nullable<TimeSpan> TransferCallTime { get; set; }
+        public Nullable<int> TransferSegmentID { get; set; }
+        public TimeSpan TransferTime { get; set; }
+    }
+}

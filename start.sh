@@ -1,0 +1,50 @@
+#!/bin/bash
+# Builds the program, creates its database when missing, and serves it with
+# fastcgi-mono-server4 behind nginx on http://127.0.0.1:8080/.
+set -e
+cd "$(dirname "$0")"
+source ./install.sh
+root="$(pwd)/src"
+run="$(pwd)/.run"
+mkdir -p "$run"
+dotnet build src/Dorrabex.EvneNo.Web.csproj -nologo -v q
+if [ ! -f src/App_Data/EvneNo.db ]; then
+    cat > "$run/createdb.cs" <<CS
+System.Data.SQLite.SQLiteFunction.RegisterFunction(typeof(SqlServerStandIn.DateSlashCollation));
+var connection = new System.Data.SQLite.SQLiteConnection("Data Source=$root/App_Data/EvneNo.db");
+connection.Open();
+var command = connection.CreateCommand();
+command.CommandText = System.IO.File.ReadAllText("$root/App_Data/schema.sql");
+command.ExecuteNonQuery();
+connection.Close();
+CS
+    (cd src/bin && csharp -r:System.Data.SQLite.dll -r:SqlServerStandIn.dll "$run/createdb.cs")
+fi
+cat > "$run/nginx.conf" <<NGINX
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events { }
+http {
+    access_log $run/nginx-access.log;
+    client_body_temp_path $run;
+    fastcgi_temp_path $run;
+    proxy_temp_path $run;
+    uwsgi_temp_path $run;
+    scgi_temp_path $run;
+    server {
+        listen 127.0.0.1:8080;
+        root $root;
+        location / {
+            fastcgi_pass 127.0.0.1:9000;
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param PATH_INFO "";
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+        }
+    }
+}
+NGINX
+./stop.sh >/dev/null 2>&1 || true
+nohup fastcgi-mono-server4 /applications=/:"$root" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 &
+echo $! > "$run/fastcgi.pid"
+nginx -c "$run/nginx.conf"
+echo "EvneNo is served on http://127.0.0.1:8080/ (stop it with ./stop.sh)"

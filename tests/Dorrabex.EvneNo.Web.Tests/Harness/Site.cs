@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.SessionState;
+
+namespace Dorrabex.EvneNo.Web.Tests.Harness
+{
+    /// <summary>What an action gave: the rendered text, the redirect, the result object.</summary>
+    public class Page
+    {
+        public string Body;
+        public string Redirect;
+        public int Status;
+        public ActionResult Result;
+        public HttpContext Context;
+    }
+
+    /// <summary>
+    /// Builds an HttpContext with a session, creates the controller with its ControllerContext,
+    /// calls the action directly and executes its result, so the real Razor view renders.
+    /// </summary>
+    public static class Site
+    {
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            private readonly string verb;
+            private readonly byte[] body;
+
+            public WorkerRequest(string page, string query, TextWriter output, string verb, byte[] body)
+                : base(page.TrimStart('/'), query, output)
+            {
+                this.verb = verb;
+                this.body = body;
+            }
+
+            public override string GetHttpVerbName() { return verb; }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
+                if (body != null && index == HeaderContentLength) return body.Length.ToString();
+                return base.GetKnownRequestHeader(index);
+            }
+
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return body != null; }
+        }
+
+        /// <summary>The signed-in user of the next calls (Session["MagicUser"]); null for none.</summary>
+        public static int? User = 1;
+
+        /// <summary>A full request through the ASP.NET pipeline (routing, filters and all).</summary>
+        public static string Request(string path, string query = "")
+        {
+            var output = new StringWriter();
+            HttpRuntime.ProcessRequest(new WorkerRequest(path, query, output, "GET", null));
+            return output.ToString();
+        }
+
+        public static Page Get<TController>(Func<TController, ActionResult> action, string path, string query = "")
+            where TController : Controller, new()
+        {
+            return Call(action, path, query, null);
+        }
+
+        public static Page Post<TController>(Func<TController, ActionResult> action, string path, NameValueCollection form, string query = "")
+            where TController : Controller, new()
+        {
+            return Call(action, path, query, form ?? new NameValueCollection());
+        }
+
+        public static NameValueCollection Form(params string[] pairs)
+        {
+            var form = new NameValueCollection();
+            for (int i = 0; i + 1 < pairs.Length; i += 2)
+                form.Add(pairs[i], pairs[i + 1]);
+            return form;
+        }
+
+        private static Page Call<TController>(Func<TController, ActionResult> action, string path, string query, NameValueCollection form)
+            where TController : Controller, new()
+        {
+            var output = new StringWriter();
+            byte[] body = null;
+            if (form != null)
+            {
+                var text = new StringBuilder();
+                foreach (string key in form)
+                    foreach (string value in form.GetValues(key))
+                        text.Append(text.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(key)).Append('=').Append(HttpUtility.UrlEncode(value));
+                body = Encoding.UTF8.GetBytes(text.ToString());
+            }
+            var http = new HttpContext(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", body));
+            SessionStateUtility.AddHttpSessionStateToContext(http, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            if (User != null)
+                http.Session["MagicUser"] = User.Value;
+            HttpContext.Current = http;
+            try
+            {
+                var routeData = new RouteData();
+                string[] segments = path.Trim('/').Split('/');
+                routeData.Values["controller"] = segments[0];
+                routeData.Values["action"] = segments.Length > 1 ? segments[1] : "Index";
+                var controller = new TController();
+                var requestContext = new RequestContext(new HttpContextWrapper(http), routeData);
+                controller.ControllerContext = new ControllerContext(requestContext, controller);
+                controller.Url = new UrlHelper(requestContext, RouteTable.Routes);
+                var page = new Page { Context = http };
+                page.Result = action(controller);
+                if (page.Result != null)
+                    page.Result.ExecuteResult(controller.ControllerContext);
+                http.Response.Flush();
+                page.Body = output.ToString();
+                page.Redirect = http.Response.RedirectLocation;
+                page.Status = http.Response.StatusCode;
+                return page;
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+    }
+}
