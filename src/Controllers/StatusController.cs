@@ -122,12 +122,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var viewModel = new StatusTerminalViewModel();
                 var terminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName);
                 viewModel.QmTerminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName).ToList();
-                viewModel.Terminals = terminals.Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
+                viewModel.Terminals = terminals.AsEnumerable().Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
                 viewModel.Terminals.Insert(0, new SelectListItem() { Text = "Select.", Value = "0", Selected = true });
 
                 var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
                 viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
-                viewModel.Statuses = statuses.Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
+                viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                 viewModel.Statuses.Insert(0, new SelectListItem() { Text = "Select", Value = "0", Selected = true });
 
                 if (entities.qmStatusTerminal.Any())
@@ -147,12 +147,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     var terminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName);
                     viewModel.QmTerminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName).ToList();
-                    viewModel.Terminals = terminals.Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
+                    viewModel.Terminals = terminals.AsEnumerable().Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
                     viewModel.Terminals.Insert(0, new SelectListItem() { Text = "Select.", Value = "0", Selected = true });
 
                     var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
                     viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
-                    viewModel.Statuses = statuses.Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
+                    viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                     viewModel.Statuses.Insert(0, new SelectListItem() { Text = "Select", Value = "0", Selected = true });
 
                     if (entities.qmStatusTerminal.Any())
@@ -168,7 +168,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     var terminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName);
                     viewModel.QmTerminals = entities.qmTerminal.OrderBy(terminal => terminal.TerminalName).ToList();
-                    viewModel.Terminals = terminals.Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
+                    viewModel.Terminals = terminals.AsEnumerable().Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
                     foreach (var terminal in viewModel.Terminals)
                     {
                         if (terminal.Value == viewModel.StatusTerminal.TerminalID.ToString())
@@ -179,7 +179,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
                     viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
-                    viewModel.Statuses = statuses.Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
+                    viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                     foreach (var status in viewModel.Statuses)
                     {
                         if (status.Value == viewModel.StatusTerminal.StatusID.ToString())

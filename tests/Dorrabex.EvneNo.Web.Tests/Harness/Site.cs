@@ -31,11 +31,14 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             private readonly string verb;
             private readonly byte[] body;
 
-            public WorkerRequest(string page, string query, TextWriter output, string verb, byte[] body)
+            private readonly string cookie;
+
+            public WorkerRequest(string page, string query, TextWriter output, string verb, byte[] body, string cookie = null)
                 : base(page.TrimStart('/'), query, output)
             {
                 this.verb = verb;
                 this.body = body;
+                this.cookie = cookie;
             }
 
             public override string GetHttpVerbName() { return verb; }
@@ -44,6 +47,7 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             {
                 if (body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
                 if (body != null && index == HeaderContentLength) return body.Length.ToString();
+                if (cookie != null && index == HeaderCookie) return cookie;
                 return base.GetKnownRequestHeader(index);
             }
 
@@ -62,10 +66,10 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             return output.ToString();
         }
 
-        public static Page Get<TController>(Func<TController, ActionResult> action, string path, string query = "")
+        public static Page Get<TController>(Func<TController, ActionResult> action, string path, string query = "", string cookie = null)
             where TController : Controller, new()
         {
-            return Call(action, path, query, null);
+            return Call(action, path, query, null, cookie);
         }
 
         public static Page Post<TController>(Func<TController, ActionResult> action, string path, NameValueCollection form, string query = "")
@@ -82,7 +86,7 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             return form;
         }
 
-        private static Page Call<TController>(Func<TController, ActionResult> action, string path, string query, NameValueCollection form)
+        private static Page Call<TController>(Func<TController, ActionResult> action, string path, string query, NameValueCollection form, string cookie = null)
             where TController : Controller, new()
         {
             var output = new StringWriter();
@@ -95,7 +99,7 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
                         text.Append(text.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(key)).Append('=').Append(HttpUtility.UrlEncode(value));
                 body = Encoding.UTF8.GetBytes(text.ToString());
             }
-            var http = new HttpContext(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", body));
+            var http = new HttpContext(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", body, cookie));
             SessionStateUtility.AddHttpSessionStateToContext(http, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             if (User != null)
