@@ -10,3 +10,8 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 export MONO_IOMAP=all
+if [ ! -f src/Scripts/jquery.signalR.min.js ]; then
+    npm install --no-audit --no-fund
+    mkdir -p src/Scripts
+    cp node_modules/jquery/dist/jquery.min.js node_modules/signalr/jquery.signalR.min.js src/Scripts/
+fi

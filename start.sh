@@ -36,6 +36,7 @@ http {
         root $root;
         location / {
             fastcgi_pass 127.0.0.1:9000;
+            fastcgi_buffering off;
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -47,4 +48,8 @@ NGINX
 nohup fastcgi-mono-server4 /applications=/:"$root" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nginx -c "$run/nginx.conf"
+for i in $(seq 1 60); do
+    curl -s -o /dev/null http://127.0.0.1:8080/Session/CheckSession && break
+    sleep 1
+done
 echo "EvneNo is served on http://127.0.0.1:8080/ (stop it with ./stop.sh)"

@@ -97,7 +97,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTerminal LoginTerminal = db.qmTerminal.Find(TerminalID);
                 if (LoginTerminal == null || LoginTerminal.TerminalID == 0)
                 {
-                    return RedirectToAction("ThrowError", new { id = "1" });
+                    return RedirectToAction("ThrowError", new { ErrorCode = 1 });
                 }
                 TerminalID = LoginTerminal.TerminalID;
                 tickets = ServiceMacroNextTicket(LoginTerminal.TerminalID, LoginTerminal.MacroID);

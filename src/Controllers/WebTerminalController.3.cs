@@ -71,7 +71,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 // An unknown terminal sends the user to the error action before any tickets are
                 // loaded.
                 if (terminalT == null || terminalT.TerminalID == 0)
-                    return RedirectToAction("ThrowError", new { message = "1" });
+                    return RedirectToAction("ThrowError", new { ErrorCode = 1 });
 
                 terminal = terminalT;
                 ticketForMacro = ServiceMacroNextTicket(terminalT.TerminalID, terminalT.MacroID);

@@ -133,7 +133,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     catch (Exception)
                     {
                         transaction.Rollback();
-                        return RedirectToAction("SelfNextCall");
+                        return RedirectToAction("ThrowError", new { ErrorCode = 2 });
                     }
                 }
             }

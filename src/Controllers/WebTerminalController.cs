@@ -31,7 +31,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 if (ip.Contains("ERR:"))
                 {
                     ViewBag.IP = ip;
-                    return RedirectToAction("ThrowError", new { errorType = 1, message = ip });
+                    return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip });
                 }
                 List<qmTicket> WaitingList = new List<qmTicket>();
                 List<qmTerminalConnection> tco = new List<qmTerminalConnection>();
@@ -53,7 +53,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         if(logginterminal.TerminalID == 0)
                         {
                             ViewBag.IP = ip;
-                            return RedirectToAction("ThrowError", new { errorType = 1, message = ip });
+                            return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip });
                         }
                         else
                         {
@@ -66,7 +66,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     else
                     {
                         ViewBag.IP = ip;
-                        return RedirectToAction("ThrowError", new { errorType = 1, message = ip });
+                        return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip });
                     }
                     var ServiceList = db.qmService.ToList();
                     var SegmentList = db.qmSegment.ToList();
@@ -241,7 +241,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 string IPAddress = Request.GetIpAddress();
                 ip = DetermineCompName(IPAddress);
                 ViewBag.IP = ip;
-                return RedirectToAction("ThrowError", new { errorType = 1, message = ip, exceptionMessage = ex.ToString(), matchingLine = line });
+                return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip, exceptionMessage = ex.ToString(), matchingLine = line });
             }
         }
     }

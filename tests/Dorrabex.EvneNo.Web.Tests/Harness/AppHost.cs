@@ -59,7 +59,15 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
 
         public void Run(Action body)
         {
-            body();
+            try
+            {
+                body();
+            }
+            catch (Exception error)
+            {
+                // xunit's assertion exceptions can't cross the domain boundary: carry their text.
+                throw new Exception(error.GetType().Name + ": " + error.Message + Environment.NewLine + error.StackTrace);
+            }
         }
     }
 }
