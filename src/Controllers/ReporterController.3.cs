@@ -78,7 +78,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     //Table
                     row[0] = terminal.TerminalName;
-                    row[1] = terminal.TerminalNumber;
+                    row[1] = (object)terminal.TerminalNumber ?? DBNull.Value;
                     row[2] = db.qmBranch.Where(x => x.BranchID == terminal.BranchID).FirstOrDefault().BranchName.ToString();
                     row[3] = ticketCount;
 

@@ -54,7 +54,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     DTTicketRow[2] = Service.Where(x => x.ServiceID == ticket.ServiceID).FirstOrDefault().ServiceName;
                     DTTicketRow[3] = Segment.Where(x => x.SegmentID == ticket.SegmentID).FirstOrDefault().SegmentName;
                     // A ticket that was never called shows terminal 0 and clerk "n/a".
-                    DTTicketRow[4] = ticket.CalledTerminalID == null ? 0 : Terminal.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalNumber;
+                    DTTicketRow[4] = ticket.CalledTerminalID == null ? 0 : (object)Terminal.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalNumber ?? DBNull.Value;
                     DTTicketRow[5] = ticket.CalledUserID == null ? "n/a" : User.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName;
                     DTTicketRow[6] = ticket.PrintTime.ToShortDateString();
                     DTTicketRow[7] = ticket.PrintTime.ToShortTimeString();

@@ -24,8 +24,8 @@ namespace Microsoft.Reporting.WebForms
 
         /// <summary>
         /// Writes every data source, in order, as CSV: a header line of column names, then one line
-        /// per row. Several sources follow one another, separated by an empty line. format and
-        /// deviceInfo are ignored.
+        /// per row. Several sources follow one another, separated by an empty line; no source at all
+        /// gives one empty line. format and deviceInfo are ignored.
         /// </summary>
         public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding,
             out string fileNameExtension, out string[] streams, out Warning[] warnings)
@@ -63,6 +63,11 @@ namespace Microsoft.Reporting.WebForms
                     csv.Append("\r\n");
                 }
             }
+
+            // A report with no data source gives one empty line rather than no bytes at all: Mono's
+            // HttpResponseStream.Write rejects an empty buffer, and a real renderer never gives one.
+            if (csv.Length == 0)
+                csv.Append("\r\n");
 
             mimeType = "text/csv";
             encoding = "utf-8";
