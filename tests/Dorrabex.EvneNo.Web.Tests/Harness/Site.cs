@@ -104,6 +104,10 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             if (User != null)
                 http.Session["MagicUser"] = User.Value;
+            // As MvcHandler does before any action: request validation turns lazy (per value read), so a
+            // [ValidateInput(false)] post with markup still renders a page whose layout reads Request.Form.
+            Type.GetType("Microsoft.Web.Infrastructure.DynamicValidationHelper.ValidationUtility, Microsoft.Web.Infrastructure, Version=1.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true)
+                .GetMethod("EnableDynamicValidation").Invoke(null, new object[] { http });
             HttpContext.Current = http;
             try
             {
