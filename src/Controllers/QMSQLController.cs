@@ -5,7 +5,9 @@ using System.Web;
 using System.Web.Mvc;
 using Dorrabex.EvneNo.Web.Models;
 using System.Dynamic;
-using System.Data.SqlClient;
+using SqlConnection = System.Data.SQLite.SQLiteConnection;
+using SqlCommand = System.Data.SQLite.SQLiteCommand;
+using SqlDataReader = System.Data.SQLite.SQLiteDataReader;
 using System.Configuration;
 using System.Text;
 

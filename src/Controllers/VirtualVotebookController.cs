@@ -41,6 +41,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var votebook = db.qmVotebook.Where(x => x.VotebookIP == myip).FirstOrDefault();
                 var survey = db.qmSurvey.Find(votebook.SurveyID);
                 var questions = db.qmSurveyQuestion.Where(x => x.SurveyID == survey.SurveyID).ToList();
+                ViewBag.answers = db.qmSurveyAnswer.Where(a => db.qmSurveyQuestion.Any(q => q.SurveyID == survey.SurveyID && q.SurveyQuestionID == a.SurveyQuestionID)).ToList();
                 var design = db.qmScreenDesign.Find(votebook.ScreenDesignID);
                 qmTicket ticket = null;
                 if (txtTicket != null && txtTicket != "")
