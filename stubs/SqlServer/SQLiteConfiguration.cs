@@ -27,6 +27,7 @@ namespace SqlServerStandIn
             AddInterceptor(new SQLiteConnectionSetup());
             AddInterceptor(new TimeCommandTreeInterceptor());
             AddInterceptor(new TimeReaderInterceptor());
+            AddInterceptor(new RowIdCommandInterceptor());
         }
 
         // The netstandard SQLiteConnection reports no factory under Mono; any other connection keeps its own.
