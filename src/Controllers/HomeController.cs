@@ -401,21 +401,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         qmTerminal TransferTerminal = db.qmTerminal.Find(Transfer.TransferTerminalID);
 
-                        history.Add(new TicketTrack() { Action = "Transfer Terminal (" + TransferTerminal.TerminalName + ")", ActionIcon = "fa fa-terminal", ActionTime = new TimeSpan(Transfer.TransferTime.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Transfer Terminal (" + TransferTerminal.TerminalName + ")", ActionIcon = "fa fa-terminal", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + Transfer.TransferTime.Ticks), TicketID = Ticket.TicketID });
 
-                        history.Add(new TicketTrack() { Action = "Call (" + TransferTerminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(Transfer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Call (" + TransferTerminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + Transfer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
 
                     }
 
 
                     foreach (qmTransferService TransferSer in TransferServices)
                     {
-                        qmService TransferService = db.qmService.Find(TransferSer.TransferServiceID);
+                        qmService TransferService = db.qmService.Find(db.qmSegment.Find(TransferSer.TransferSegmentID).ServiceID);
                         qmTerminal CalledTerminal1 = db.qmTerminal.Find(TransferSer.CalledTerminalID);
 
-                        history.Add(new TicketTrack() { Action = "Transfer Service (" + TransferService.ServiceName + ")", ActionIcon = "fa fa-list", ActionTime = new TimeSpan(TransferSer.TransferTime.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Transfer Service (" + TransferService.ServiceName + ")", ActionIcon = "fa fa-list", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + TransferSer.TransferTime.Ticks), TicketID = Ticket.TicketID });
 
-                        history.Add(new TicketTrack() { Action = "Call (" + CalledTerminal1.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(TransferSer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Call (" + CalledTerminal1.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + TransferSer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
 
 
                     }

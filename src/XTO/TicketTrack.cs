@@ -3,8 +3,8 @@ using System;
 namespace Dorrabex.EvneNo.Web.XTO
 {
     /// <summary>
-    /// One step of a ticket's history. ActionTime is built from DateTime ticks or a time of day,
-    /// and the list is sorted by its Ticks.
+    /// One step of a ticket's history. ActionTime holds DateTime ticks (a transfer's time of day is
+    /// added to the ticket's print date), and the list is sorted by its Ticks.
     /// </summary>
     public class TicketTrack
     {
