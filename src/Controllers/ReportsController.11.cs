@@ -38,7 +38,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // are loaded, ordered by TicketID. Tickets from every checked branch are
                         // collected into a single list, which the per-branch loop below filters by
                         // BranchID.
-                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id) || (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id)).OrderBy(ticket => ticket.TicketID);
+                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id)).OrderBy(ticket => ticket.TicketID);
                         viewModel.Tickets.AddRange(tt);
                     }
                 }
@@ -131,7 +131,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         // This query matches the BranchBased filter but also requires CallingTime,
                         // so only tickets that were called count toward process times.
-                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) || (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
+                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
                         viewModel.Tickets.AddRange(tt);
                     }
                 }

@@ -31,12 +31,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     if (branch.Checked)
                     {
                         // A ticket counts only if it was printed inside the inclusive StartDate to
-                        // FinishDate range and has both a CallingTime and an EndTime. The two OR
-                        // branches differ only in the note they exclude. A ticket is dropped only
-                        // when neither branch matches, and since a note cannot equal both strings,
-                        // one branch always matches. Because of that, neither note actually
-                        // removes a ticket.
-                        var tickets = ctx.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) || (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
+                        // FinishDate range and has both a CallingTime and an EndTime. Both clauses
+                        // must hold, so tickets with either cancellation note are left out.
+                        var tickets = ctx.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
                         viewModel.Tickets.AddRange(tickets);
                     }
                 }

@@ -37,7 +37,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                          && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id
                          && ticket.CalledTerminalID != null
 
-                       || ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
+                       && ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
                          && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id
                          && ticket.CalledTerminalID != null
                      )

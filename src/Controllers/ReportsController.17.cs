@@ -24,7 +24,7 @@ namespace Dorrabex.EvneNo.Web.Controllers {
                                                         (((ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate) &&
                                                         (ticket.PrintTime != null && ticket.CallingTime != null && ticket.EndTime != null
                                                         && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id))
-                                                        || (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate &&
+                                                        && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate &&
                                                         ticket.PrintTime != null && ticket.CallingTime != null && ticket.EndTime != null
                                                         && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id))
                                                         && ticket.CalledTerminalID != null).OrderBy(ticket => ticket.TicketID));

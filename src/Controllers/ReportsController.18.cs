@@ -39,7 +39,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 && ticket.TicketNote != "CANCELLED BY SYSTEM"
                                 && ticket.BranchID == branch.Id
                                 && ticket.CalledTerminalID != null)
-                                ||
+                                &&
                                 (ticket.PrintTime >= model.StartDate
                                 && ticket.PrintTime <= model.FinishDate
                                 && ticket.PrintTime != null

@@ -38,7 +38,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                         && ticket.EndTime != null
                                         && ticket.TicketNote != "CANCELLED BY SYSTEM"
                                         && ticket.BranchID == branch.Id)
-                                        && (ticket.CalledTerminalID != null)) ||
+                                        && (ticket.CalledTerminalID != null)) &&
                                         ((ticket.PrintTime >= viewModel.StartDate
                                         && ticket.PrintTime <= viewModel.FinishDate)
                                         && ticket.PrintTime != null

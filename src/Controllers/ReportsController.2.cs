@@ -35,7 +35,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // a print, calling and end time and a calling user, with its print time inside
                     // the selected range.
                     if (branch.Checked)
-                        model.viewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null || ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
+                        model.viewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null && ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
                 }
 
                 //Calculate

@@ -85,7 +85,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         // Each matching ticket adds one waiting, one service and one total span to
                         // the lists and to the running sums.
-                        foreach (var app in viewModel.Tickets.Where(ticket => ticket.CalledUserID == customerId))
+                        foreach (var app in viewModel.Tickets.Where(ticket => ticket.CustomerID == customerId))
                         {
                             // Only the clock time of each stamp is kept and the date is dropped.
                             // For example, printed 09:58:30 and called 10:05:10 gives a waiting

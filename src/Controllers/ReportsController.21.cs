@@ -123,7 +123,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // The label reads "number / name" from the transfer's own
                                 // terminal, for example "12 / Desk A".
                                 selectedTransfer.Name = string.Format("{0} / {1}", transfer.qmTerminal.TerminalNumber, transfer.qmTerminal.TerminalName);
-                                viewModel.JourneyDTO.Add(selectedTransfer);
+                                ReportViewModel.JourneyDTO.Add(selectedTransfer);
                             }
                         }
 

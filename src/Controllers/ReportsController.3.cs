@@ -26,7 +26,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 foreach (var branch in viewModel.UserBranches)
                 {
                     if (branch.Checked)
-                        viewModel.Tickets.AddRange(db.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate) && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null || (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate) && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
+                        viewModel.Tickets.AddRange(db.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate) && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate) && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
                 }
 
                 // Every user is loaded, but only those with at least one matching ticket get a

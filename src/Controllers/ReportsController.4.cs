@@ -28,7 +28,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate &&
                             ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null &&
                             ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id &&
-                            ticket.CalledUserID != null ||
+                            ticket.CalledUserID != null &&
                             ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate &&
                             ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null &&
                             ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" &&

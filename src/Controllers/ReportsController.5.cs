@@ -45,13 +45,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     if (branch.Checked)
                     {
                         // Tickets from every checked branch are gathered into one list. A ticket
-                        // passes if either clause holds; the two clauses are the same except for
+                        // passes only if both clauses hold; the two clauses are the same except for
                         // the note value they exclude. Each one needs call, print and end times
                         // and a calling user.
                         model.Tickets.AddRange(DBContext.qmTicket.Where(ticket =>
                         ticket.PrintTime >= model.StartDate && ticket.PrintTime <= model.FinishDate &&
                         ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" &&
-                        ticket.BranchID == branch.Id && ticket.CalledUserID != default(int?) ||
+                        ticket.BranchID == branch.Id && ticket.CalledUserID != default(int?) &&
                         ticket.PrintTime >= model.StartDate && ticket.PrintTime <= model.FinishDate &&
                         ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" &&
                         ticket.BranchID == branch.Id && ticket.CalledUserID != default(int?)));

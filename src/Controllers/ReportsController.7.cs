@@ -37,7 +37,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 						var tickets = evneNoEntities.qmTicket
 							.Where(ticket => ((ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate 
 							&& ticket.PrintTime != null && ticket.CallingTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id)
-							|| (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
+							&& (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
 							&& ticket.PrintTime != null && ticket.CallingTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id)))
 							.OrderBy(ticket => ticket.TicketID);
 						viewModel.Tickets.AddRange(tickets);

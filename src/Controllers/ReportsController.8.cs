@@ -34,7 +34,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                                            ticket.EndTime != null && 
                                                                            ticket.TicketNote != "CANCELLED BY SYSTEM" && 
                                                                            ticket.BranchID == branch.Id
-                                                                           || ticket.PrintTime >= viewModel.StartDate &&
+                                                                           && ticket.PrintTime >= viewModel.StartDate &&
                                                                            ticket.PrintTime <= viewModel.FinishDate &&
                                                                            ticket.PrintTime != null &&
                                                                            ticket.CallingTime != null &&

@@ -49,7 +49,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                           ticket.EndTime != null &&
                                           ticket.TicketNote != "CANCELLED BY SYSTEM" &&
                                           ticket.BranchID == branch.Id
-                                          ||
+                                          &&
                                           ticket.PrintTime >= viewModel.StartDate &&
                                           ticket.PrintTime <= viewModel.FinishDate &&
                                           ticket.PrintTime != null &&

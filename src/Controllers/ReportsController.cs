@@ -298,7 +298,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         && ticket.TicketNote != "CANCELLED BY SYSTEM"
                         && ticket.BranchID == branch.Id
                         && ticket.CalledUserID != null
-                        ||
+                        &&
                            ticket.PrintTime >= viewModel.StartDate
                         && ticket.PrintTime <= viewModel.FinishDate
                         && ticket.CallingTime != null

@@ -10,13 +10,20 @@ using System.Data.SQLite;
 
 namespace SqlServerStandIn
 {
-    // Compares texts with '/' read as '-': '2026-12-14 08:30:00' sorts after '2026/12/14'.
+    // Compares texts with '/' read as '-' and a bare date read as its midnight, as SQL Server's datetime
+    // does: '2026-12-14 08:30:00' sorts after '2026/12/14', and '2026-12-14 00:00:00' equals it.
     [SQLiteFunction(Name = "DATESLASH", FuncType = FunctionType.Collation)]
     public class DateSlashCollation : SQLiteFunction
     {
         public override int Compare(string param1, string param2)
         {
-            return string.CompareOrdinal(param1?.Replace('/', '-'), param2?.Replace('/', '-'));
+            return string.CompareOrdinal(AsDateTime(param1), AsDateTime(param2));
+        }
+
+        private static string AsDateTime(string text)
+        {
+            text = text?.Replace('/', '-');
+            return text != null && text.Length == 10 ? text + " 00:00:00" : text;
         }
     }
 
