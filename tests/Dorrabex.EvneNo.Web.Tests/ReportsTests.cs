@@ -84,12 +84,14 @@ namespace Dorrabex.EvneNo.Web.Tests
         /// <summary>Binds TModel from the request's form the way MVC does for an action argument.</summary>
         public static TModel Bind<TModel>(Controller controller)
         {
+            controller.Request.InputStream.Position = 0;
+            var form = System.Web.HttpUtility.ParseQueryString(new System.IO.StreamReader(controller.Request.InputStream).ReadToEnd());
             var context = new ModelBindingContext
             {
                 ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(TModel)),
                 ModelName = "",
                 // Both actions bound this way are [ValidateInput(false)]: MVC then reads the form unvalidated.
-                ValueProvider = new NameValueCollectionValueProvider(controller.Request.Unvalidated.Form, System.Globalization.CultureInfo.CurrentCulture),
+                ValueProvider = new NameValueCollectionValueProvider(form, System.Globalization.CultureInfo.CurrentCulture),
                 ModelState = controller.ModelState
             };
             return (TModel)new DefaultModelBinder().BindModel(controller.ControllerContext, context);
