@@ -208,7 +208,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    var trs = db.qmTransferService.Where(x => x.TransferServiceID == item.ServiceID && x.TransferCalled == null && x.TransferCallTime==null).ToList();
+                    var trs = db.qmTransferService.Where(x => db.qmSegment.Any(s => s.SegmentID == x.TransferSegmentID && s.ServiceID == item.ServiceID) && x.TransferCalled == null && x.TransferCallTime==null).ToList();
                     foreach (var trt in trs)
                     {
                         trt.TransferCallTime = TimeSpan.Parse(DateTime.Now.ToShortTimeString()); ;

@@ -37,7 +37,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             //on le signe comme appelé, à lui ou au transfert
                             if (CallTicket.TicketID != 0)
                             {
-                                var B1 = db.qmTransfer.Where(x => x.TicketID == CallTicket.TicketID).FirstOrDefault();
+                                var B1 = db.qmTransfer.Where(x => x.TicketID == CallTicket.TicketID && (x.TransferCalled == null || x.TransferCalled == false)).FirstOrDefault();
                                 var B2 = db.qmTransferService.Where(x => x.TicketID == CallTicket.TicketID).FirstOrDefault();
                                 if (B1 != null || B2 != null)
                                 {
