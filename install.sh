@@ -1,6 +1,6 @@
 #!/bin/bash
 # Installs from Debian's packages what the build, the tests and the server need, when missing.
-packages="mono-complete libmono-microsoft-web-infrastructure1.0-cil mono-fastcgi-server4 nginx-light sqlite3 libgdiplus"
+packages="mono-complete libmono-microsoft-web-infrastructure1.0-cil mono-fastcgi-server4 nginx-light sqlite3 libgdiplus python3-aiosmtpd openssl"
 missing=""
 for p in $packages; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"

@@ -335,7 +335,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (var item in DigitalSignages)
                     {
-                        item.BranchID = CentralBranches.FirstOrDefault().BranchID;
+                        item.BranchID = CentralBranches.Any() ? CentralBranches.First().BranchID : data.CentralBranchID;
                         context.Entry(item).State = EntityState.Modified;
                         context.SaveChanges();
                     }
@@ -366,7 +366,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (var item in Tickets)
                     {
-                        item.BranchID = CentralBranches.FirstOrDefault().BranchID;
+                        item.BranchID = CentralBranches.Any() ? CentralBranches.First().BranchID : data.CentralBranchID;
                         context.Entry(item).State = EntityState.Modified;
                         context.SaveChanges();
                     }

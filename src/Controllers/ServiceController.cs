@@ -126,8 +126,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.Appointments = Appointments;
                 ViewBag.LimitRules = LimitRules;
                 ViewBag.Segments = Segments;
-                ViewBag.ATRs = ATRs;
-                ViewBag.Tickets = Tickets;
+                ViewBag.ATRs = ATRs.Distinct().ToList();
+                ViewBag.Tickets = Tickets.Distinct().ToList();
 
                 qmService Service = new qmService();
                 Service = db.qmService.Find(ServiceID); ;
@@ -196,21 +196,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         db.SaveChanges();
                     }
 
-                    foreach (var item in Segments)  //Remove related Segments
-                    {
-                        db.qmSegment.Remove(item);
-                        db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
-                        db.SaveChanges();
-                    }
-
-                    foreach (var item in ATRs)  //Remove related ATRs
+                    foreach (var item in ATRs.Distinct())  //Remove related ATRs
                     {
                         db.qmATR.Remove(item);
                         db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                         db.SaveChanges();
                     }
 
-                    foreach (var item in Tickets)
+                    foreach (var item in Tickets.Distinct())
                     {
 
                         List<qmMainDisplayFlash> mainDisplayFlashes = db.qmMainDisplayFlash.Where(x => x.TicketID == item.TicketID).ToList();
@@ -230,6 +223,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         db.SaveChanges();
                     }
 
+                    foreach (var item in Segments)  //Remove related Segments
+                    {
+                        db.qmSegment.Remove(item);
+                        db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
+                        db.SaveChanges();
+                    }
 
                     //Finally: Delete Service
                     qmService Service = new qmService();
