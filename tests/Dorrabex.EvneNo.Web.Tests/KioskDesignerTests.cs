@@ -11,22 +11,6 @@ using Xunit;
 namespace Dorrabex.EvneNo.Web.Tests
 {
     /// <summary>An uploaded file as MVC hands it to an action.</summary>
-    internal class PostedFile : HttpPostedFileBase
-    {
-        private readonly string name;
-        private readonly byte[] bytes;
-
-        public PostedFile(string name, string text)
-        {
-            this.name = name;
-            bytes = System.Text.Encoding.UTF8.GetBytes(text);
-        }
-
-        public override string FileName { get { return name; } }
-        public override int ContentLength { get { return bytes.Length; } }
-        public override void SaveAs(string filename) { File.WriteAllBytes(filename, bytes); }
-    }
-
     public class KioskDesignerTests : WebTest
     {
         [Fact]
