@@ -9,16 +9,8 @@ run="$(pwd)/.run"
 mkdir -p "$run"
 dotnet build src/Dorrabex.EvneNo.Web.csproj -nologo -v q
 if [ ! -f src/App_Data/EvneNo.db ]; then
-    cat > "$run/createdb.cs" <<CS
-System.Data.SQLite.SQLiteFunction.RegisterFunction(typeof(SqlServerStandIn.DateSlashCollation));
-var connection = new System.Data.SQLite.SQLiteConnection("Data Source=$root/App_Data/EvneNo.db");
-connection.Open();
-var command = connection.CreateCommand();
-command.CommandText = System.IO.File.ReadAllText("$root/App_Data/schema.sql");
-command.ExecuteNonQuery();
-connection.Close();
-CS
-    (cd src/bin && csharp -r:System.Data.SQLite.dll -r:SqlServerStandIn.dll "$run/createdb.cs")
+    (cd src/bin && csharp -r:System.Data.SQLite.dll -r:SqlServerStandIn.dll \
+        -e "SqlServerStandIn.SQLiteConfiguration.CreateDatabase(\"$root/App_Data/EvneNo.db\", \"$root/App_Data/schema.sql\");")
 fi
 cat > "$run/nginx.conf" <<NGINX
 pid $run/nginx.pid;

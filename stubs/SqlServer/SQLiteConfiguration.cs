@@ -16,6 +16,23 @@ namespace SqlServerStandIn
             SQLiteFunction.RegisterFunction(typeof(DateSlashCollation));
         }
 
+        /// <summary>
+        /// Creates a database file from a schema file whose datetime columns name the DATESLASH
+        /// collation (the start script and the tests both make theirs this way).
+        /// </summary>
+        public static void CreateDatabase(string databasePath, string schemaPath)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + databasePath))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = System.IO.File.ReadAllText(schemaPath);
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
         public SQLiteConfiguration()
         {
             var services = new TimeProviderServices();

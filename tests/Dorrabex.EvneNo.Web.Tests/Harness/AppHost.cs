@@ -53,7 +53,7 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
         {
             string dir = Path.Combine(Path.GetTempPath(), "evneno-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            Database.Create(Path.Combine(dir, "EvneNo.db"), Path.Combine(WebRoot, "App_Data", "schema.sql"));
+            SqlServerStandIn.SQLiteConfiguration.CreateDatabase(Path.Combine(dir, "EvneNo.db"), Path.Combine(WebRoot, "App_Data", "schema.sql"));
             AppDomain.CurrentDomain.SetData("DataDirectory", dir);
         }
 
