@@ -41,7 +41,7 @@ nohup fastcgi-mono-server4 /applications=/:"$root" /socket=tcp:127.0.0.1:9000 > 
 echo $! > "$run/fastcgi.pid"
 nginx -c "$run/nginx.conf"
 for i in $(seq 1 60); do
-    curl -s -o /dev/null http://127.0.0.1:8080/Session/CheckSession && break
+    curl -sf -o /dev/null http://127.0.0.1:8080/Session/CheckSession && break
     sleep 1
 done
 echo "EvneNo is served on http://127.0.0.1:8080/ (stop it with ./stop.sh)"

@@ -268,7 +268,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                     //Alt Bank
-                    var CentralBranches = context.qmBranch.Where(x => x.CentralBranchID == id).ToList();
+                    var CentralBranches = context.qmBranch.Where(x => x.CentralBranchID == id && x.BranchID != id).ToList();
 
                     //Gruplar
                     var BranchGroups = context.qmBranchGroupMatch.Where(x => x.BranchID == id).ToList();

@@ -306,11 +306,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     if (LastTicket != null)
                     {
+                        ticket.BranchID = LastTicket.BranchID;
+                        ticket.ServiceID = service.ServiceID;
                         if (service.Is24Hours == false)
                         {
-                            ticket.BranchID = LastTicket.BranchID;
-                            ticket.ServiceID = service.ServiceID;
-
                             TimeSpan.TryParse(LastTicket.PrintTime.Hour.ToString() + ":" + LastTicket.PrintTime.Minute.ToString() + ":" + LastTicket.PrintTime.Second.ToString(), out tempdate);
 
                             if ((timesorgu > service.ResetTime && tempdate < service.ResetTime)

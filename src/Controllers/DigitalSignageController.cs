@@ -192,7 +192,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                var data = context.qmConnection.Where(x => x.Token == ConnectionID || x.DeviceID == DigitalSignageID).FirstOrDefault();
+                var data = context.qmConnection.Where(x => x.DeviceType == "Digital Signage" && (x.Token == ConnectionID || x.DeviceID == DigitalSignageID)).FirstOrDefault();
 
                 if(data == null)
                 {

@@ -104,7 +104,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     NewRow[13] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Hours + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Minutes + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     // FirstOrDefault is followed straight by a member access, so a missing user,
                     // config row or service throws instead of leaving a blank cell.
-                    NewRow[14] = ListUser.Where(x => x.Username == User.Identity.Name).FirstOrDefault().FullName;
+                    NewRow[14] = ListUser.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
                     NewRow[15] = SignUser;
                     NewRow[16] = SignDescription;
                     NewRow[17] = EvneNoDB.qmConfig.FirstOrDefault().PlaceName.ToString();

@@ -87,10 +87,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (var transfer in transfers)
                     {
-                        lstJI.Add(new JourneyItem { StepName = "TerminalTransfer(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = transfer.TransferTime.Ticks });
+                        lstJI.Add(new JourneyItem { StepName = "TerminalTransfer(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks });
                         if (transfer.TransferCalled == true)
                         {
-                            lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = transfer.TransferCallTime.Value.Ticks });
+                            lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
                         }
                     }
                     if (transferservices.Count > 0)
@@ -104,19 +104,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 var segm = magic.qmSegment.Where(x => x.SegmentID == transfer.TransferSegmentID).FirstOrDefault();
                                 var service = magic.qmService.Where(x => x.ServiceID == segm.ServiceID).FirstOrDefault();
                                 ot.StepName = "ServiceTransfer(" + service.ServiceName + " / " + segm.SegmentName + ")";
-                                ot.StepTime = transfer.TransferTime.Ticks;
+                                ot.StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks;
                                 lstJI.Add(ot);
 
                                 if (transfer.TransferCalled == true)
                                 {
                                     if (allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault() != null)
-                                        lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = transfer.TransferCallTime.Value.Ticks });
+                                        lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
                                 }
                                 else
                                 {
                                     // A service transfer that was never called still gets a step,
                                     // timed by its TransferCallTime.
-                                    lstJI.Add(new JourneyItem { StepName = "Not Called", StepTime = transfer.TransferCallTime.Value.Ticks });
+                                    lstJI.Add(new JourneyItem { StepName = "Not Called", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
                                 }
                             }
                         }

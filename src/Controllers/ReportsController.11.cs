@@ -61,7 +61,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     reportProperties.TotalTicket = viewModel.Tickets.Count(count => count.BranchID == branch.Id).ToString();
 
                     decimal x = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id));
-                    decimal y = Convert.ToDecimal(reportProperties.TotalTicket);
+                    decimal y = Convert.ToDecimal(viewModel.Tickets.Count);
                     decimal perc = 0;
 
                     if (x != 0 && y != 0)

@@ -150,7 +150,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                     }
                                 }
                                 if(fromterminal != null) {
-                                    if (fromterminal.TransferTerminalID == logginterminal.TerminalID && fromservice.TransferCalled == true)
+                                    if (fromterminal.TransferTerminalID == logginterminal.TerminalID && fromterminal.TransferCalled == true)
                                     {
                                         ViewBag.AutoFillTicket = notended;
                                     }

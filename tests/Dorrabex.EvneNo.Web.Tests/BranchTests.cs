@@ -71,7 +71,7 @@ namespace Dorrabex.EvneNo.Web.Tests
         {
             Run(() =>
             {
-                int centralId, branchId, groupId, surveyId;
+                int centralId, branchId, groupId, surveyId, secondId;
                 using (var db = new EvneNoEntities())
                 {
                     var central = new qmBranch { BranchName = "Delete central", CreationDate = DateTime.Now };
@@ -79,6 +79,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                     central.CentralBranchID = central.BranchID;
                     var branch = new qmBranch { BranchName = "Delete leaf", CentralBranchID = central.BranchID, CreationDate = DateTime.Now };
+                    var second = new qmBranch { BranchName = "Delete second leaf", CentralBranchID = central.BranchID, CreationDate = DateTime.Now };
+                    db.qmBranch.Add(second);
                     var group = new qmBranchGroup { GroupName = "Delete group" };
                     var survey = new qmSurvey { SurveyName = "Delete survey", CreationDate = DateTime.Now };
                     db.qmBranch.Add(branch);
@@ -89,6 +91,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     branchId = branch.BranchID;
                     groupId = group.BranchGroupID;
                     surveyId = survey.SurveyID;
+                    secondId = second.BranchID;
                     db.qmBranchGroupMatch.Add(new qmBranchGroupMatch { BranchGroupID = groupId, BranchID = branchId });
                     db.qmDigitalSignage.Add(new qmDigitalSignage { DigitalSignageName = "Delete signage", BranchID = branchId });
                     db.qmKiosk.Add(new qmKiosk { KioskName = "Delete kiosk", BranchID = branchId });
@@ -130,6 +133,17 @@ namespace Dorrabex.EvneNo.Web.Tests
                     Assert.NotNull(db.qmBranchGroup.Find(groupId));
                     Assert.NotNull(db.qmSurvey.Find(surveyId));
                     Assert.Contains(db.qmLog.ToList(), log => log.TableName == "qmBranch" && log.Action == "DELETE");
+                }
+
+                // Deleting the central branch hands its tickets, signage and the central role to its other sub-branch.
+                right = Site.Form("txtBranchID", centralId.ToString(), "txtSecuru", "4321", "txtNumber", "4321");
+                Site.Post<BranchController>(c => c.DeleteBranch(new FormCollection(right)), "/Branch/DeleteBranch", right);
+                using (var db = new EvneNoEntities())
+                {
+                    Assert.Null(db.qmBranch.Find(centralId));
+                    Assert.Equal(secondId, db.qmBranch.Find(secondId).CentralBranchID);
+                    Assert.Equal(secondId, db.qmTicket.Single(x => x.TicketNumber == 501).BranchID);
+                    Assert.Equal(secondId, db.qmDigitalSignage.Single(x => x.DigitalSignageName == "Delete signage").BranchID);
                 }
             });
         }

@@ -41,6 +41,12 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("Ticket PR100", page.Body);
                 Assert.Contains("<td>Print segment</td>", page.Body);
                 Site.Get<DiagnoseController>(c => c.RequestGenerateTicket(desk.ServiceID, desk.SegmentID, desk.BranchID, null, null), "/Diagnose/RequestGenerateTicket");
+                // The third ticket is printed while the service runs 24 hours.
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmService.Find(desk.ServiceID).Is24Hours = true;
+                    db.SaveChanges();
+                }
                 page = Site.Get<DiagnoseController>(c => c.RequestGenerateTicket(desk.ServiceID, desk.SegmentID, desk.BranchID, null, null), "/Diagnose/RequestGenerateTicket");
                 Assert.Contains("Ticket PR100", page.Body);
                 using (var db = new EvneNoEntities())

@@ -41,16 +41,23 @@ namespace Dorrabex.EvneNo.Web.Tests
         {
             Run(() =>
             {
+                using (var db = new EvneNoEntities())
+                {
+                    // A kiosk of the same id keeps its own row.
+                    db.qmConnection.Add(new qmConnection { DeviceID = 4711, DeviceType = "Kiosk", Token = "kiosk-token" });
+                    db.SaveChanges();
+                }
                 Site.Get<DigitalSignageController>(c => c.OpenConnection("conn-first", 4711), "/DigitalSignage/OpenConnection");
                 using (var db = new EvneNoEntities())
                 {
-                    var row = db.qmConnection.Single(x => x.DeviceID == 4711);
+                    Assert.Equal("kiosk-token", db.qmConnection.Single(x => x.DeviceID == 4711 && x.DeviceType == "Kiosk").Token);
+                    var row = db.qmConnection.Single(x => x.DeviceID == 4711 && x.DeviceType != "Kiosk");
                     Assert.Equal("Digital Signage", row.DeviceType);
                     Assert.Equal("conn-first", row.Token);
                 }
                 Site.Get<DigitalSignageController>(c => c.OpenConnection("conn-second", 4711), "/DigitalSignage/OpenConnection");
                 using (var db = new EvneNoEntities())
-                    Assert.Equal("conn-second", db.qmConnection.Single(x => x.DeviceID == 4711).Token);
+                    Assert.Equal("conn-second", db.qmConnection.Single(x => x.DeviceID == 4711 && x.DeviceType != "Kiosk").Token);
             });
         }
 

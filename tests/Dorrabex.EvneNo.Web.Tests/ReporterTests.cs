@@ -4,7 +4,6 @@ using Dorrabex.EvneNo.Web.Tests.Harness;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Principal;
 using System.Text;
 using System.Web.Mvc;
 using Xunit;
@@ -60,8 +59,9 @@ namespace Dorrabex.EvneNo.Web.Tests
 
         private static Page Report(string report, string branches, string customer = "0")
         {
-            var form = Site.Form("lstBranch", branches, "lstReport", report, "lstFormat", "PDF", "startDate", "2024-03-01",
-                "endDate", "2024-03-31", "signUser", "Signer", "signDescription", "Checked", "lstCustomer", customer);
+            // One day, as the form's date-and-time fields give it: Day's tickets are printed at 09:00.
+            var form = Site.Form("lstBranch", branches, "lstReport", report, "lstFormat", "PDF", "startDate", "2024-03-05T00:00",
+                "endDate", "2024-03-05T23:59", "signUser", "Signer", "signDescription", "Checked", "lstCustomer", customer);
             return Site.Post<ReporterController>(c => c.GenerateReport(new FormCollection(form)), "/Reporter/GenerateReport", form);
         }
 
@@ -129,6 +129,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("Formcustomer Lee", page.Body);
                 foreach (var name in new[] { "lstBranch", "lstReport", "lstFormat", "startDate", "endDate", "signUser", "signDescription", "lstCustomer" })
                     Assert.Contains("name=\"" + name + "\"", page.Body);
+                Assert.Contains("type=\"datetime-local\" name=\"endDate\"", page.Body);
             });
         }
 
@@ -165,7 +166,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Equal("Signer", row["SignUser"]);
                 Assert.Equal("Checked", row["SignDescription"]);
                 Assert.Equal("EvneNo", row["PlaceName"]);
-                Assert.Equal(new DateTime(2024, 3, 1).ToShortDateString() + " - " + new DateTime(2024, 3, 31).ToShortDateString(), row["Period"]);
+                Assert.Equal(Day.ToShortDateString() + " - " + Day.ToShortDateString(), row["Period"]);
                 row = Row(page, "TicketNumber", "A 2");
                 Assert.Equal("0", row["TerminalNumber"]);
                 Assert.Equal("n/a", row["CalledUser"]);
@@ -336,16 +337,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTicket.Add(Ticket(p, 2, null, null));
                     db.SaveChanges();
                 }
-                var form = Site.Form("lstBranch", p.Branch.ToString(), "lstReport", "SegmentBased", "lstFormat", "PDF", "startDate", "2024-03-01",
-                    "endDate", "2024-03-31", "signUser", "Signer", "signDescription", "Checked");
-                // The report operator is the Windows (Active Directory) user of the request, matched
-                // by qmUser.Username: the identity IIS Windows authentication would give.
-                var page = Site.Post<ReporterController>(c =>
-                {
-                    System.Web.HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("admin"), new string[0]);
-                    return c.GenerateReport(new FormCollection(form));
-                }, "/Reporter/GenerateReport", form);
-                var row = Row(page, "SegmentName", "Seg Segment");
+                var row = Row(Report("SegmentBased", p.Branch.ToString()), "SegmentName", "Seg Segment");
                 Assert.Equal("1", row["ServedCount"]);
                 Assert.Equal("1", row["UnservedCount"]);
                 Assert.Equal("0", row["NoShowCount"]);
@@ -445,10 +437,13 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var t = db.qmTicket.Add(Ticket(p, 1, 150, 600));
                     db.SaveChanges();
                     db.qmTicketHistory.Add(new qmTicketHistory { TicketID = t.TicketID, TerminalID = p.Terminal, ActionTime = Day.AddSeconds(300), IsCalled = true, ActionEndTime = Day.AddSeconds(360), TakedAction = "PARK" });
+                    db.qmTransfer.Add(new qmTransfer { TicketID = t.TicketID, TerminalID = p.Terminal, TransferTerminalID = p.Terminal, TransferTime = new TimeSpan(9, 3, 0), TransferCalled = true, TransferCallTime = new TimeSpan(9, 4, 0) });
+                    db.qmTransferService.Add(new qmTransferService { TicketID = t.TicketID, TerminalID = p.Terminal, TransferSegmentID = p.Segment, CalledTerminalID = p.Terminal, TransferTime = new TimeSpan(9, 7, 0), TransferCalled = true, TransferCallTime = new TimeSpan(9, 8, 0) });
                     db.SaveChanges();
                 }
                 var row = Row(Report("DetailedTicketJourney", p.Branch.ToString()), "TicketNumber", "A 1");
-                Assert.Equal("[Print - 9:0:0] --> [Call(Jrn Desk) - 9:2:30] --> [Parked(Jrn Desk) - 9:5:0] --> [CallFromPark(Jrn Desk) - 9:6:0] --> [End - 9:10:0]", row["JourneyDetail"]);
+                Assert.Equal("[Print - 9:0:0] --> [Call(Jrn Desk) - 9:2:30] --> [TerminalTransfer(Jrn Desk) - 9:3:0] --> [Call(Jrn Desk) - 9:4:0] --> [Parked(Jrn Desk) - 9:5:0] --> [CallFromPark(Jrn Desk) - 9:6:0]"
+                    + " --> [ServiceTransfer(Jrn Service / Jrn Segment) - 9:7:0] --> [Call(Jrn Desk) - 9:8:0] --> [End - 9:10:0]", row["JourneyDetail"]);
                 Assert.Equal("Jrn Branch", row["BranchName"]);
                 Assert.Equal("Jrn Desk", row["TerminalName"]);
                 Assert.Equal("Jrn Clerk", row["CalledUser"]);

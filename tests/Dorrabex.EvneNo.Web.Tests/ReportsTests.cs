@@ -23,7 +23,7 @@ namespace Dorrabex.EvneNo.Web.Tests
     {
         public static readonly DateTime D1 = new DateTime(2024, 3, 4), D2 = new DateTime(2024, 3, 5), D3 = new DateTime(2024, 3, 6);
         public string Tag;
-        public int BranchA, BranchB, ServiceS, SegmentG, CustomerC;
+        public int BranchA, BranchB, ServiceS, SegmentG, CustomerC, TerminalB;
 
         public string Name(string prefix) { return prefix + "-" + Tag; }
 
@@ -48,7 +48,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 db.SaveChanges();
                 var segment = db.qmSegment.Add(new qmSegment { SegmentName = s.Name("G"), ServiceID = service.ServiceID });
                 db.SaveChanges();
-                s.BranchA = a.BranchID; s.BranchB = b.BranchID; s.ServiceS = service.ServiceID; s.SegmentG = segment.SegmentID; s.CustomerC = c.CustomerID;
+                s.BranchA = a.BranchID; s.BranchB = b.BranchID; s.ServiceS = service.ServiceID; s.SegmentG = segment.SegmentID; s.CustomerC = c.CustomerID; s.TerminalB = tb.TerminalID;
 
                 Func<int, int, DateTime, string, string, string, int?, int?, int?, qmTicket> ticket = (number, branch, day, print, call, end, user, terminal, customer) =>
                     db.qmTicket.Add(new qmTicket
@@ -300,6 +300,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var page = ReportSite.Report("Branch Based Report", s);
                 Assert.Contains(ReportSite.Row(s.Name("A"), "4", "1", "1", "5", "100 %"), page.Body);
                 Assert.DoesNotContain(s.Name("B"), page.Body);
+                // With both picked, each branch's share is of all the report's tickets: 5 and 1 of 6.
+                page = ReportSite.Report("Branch Based Report", s, "UserBranches[1].Checked", "true");
+                Assert.Contains(ReportSite.Row(s.Name("A"), "4", "1", "1", "5", "83.33"), page.Body);
+                Assert.Contains(ReportSite.Row(s.Name("B"), "1", "0", "0", "1", "16.66"), page.Body);
             });
         }
 
@@ -438,7 +442,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("<td>P 1</td><td>" + (Seeded.D1 + TimeSpan.Parse("09:00")).ToLongTimeString() + "</td>", page.Body);
                 Assert.Contains("<td>P 3</td>", page.Body);
                 Assert.DoesNotContain("<td>P 2</td>", page.Body);
-                Assert.Contains("[Transfer terminal 11 11 / " + s.Name("TA") + " 09:15:00 - 09:18:00]", page.Body);
+                Assert.Contains("[Transfer terminal 11 to terminal " + s.TerminalB + " 09:15:00 - 09:18:00]", page.Body);
                 Assert.Contains("[Park terminal 11  09:12:00 - 09:14:00]", page.Body);
             });
         }
@@ -466,7 +470,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var s = Seeded.Make("dtj");
                 var page = ReportSite.Report("Detailed Ticket Journey", s);
                 Assert.Contains("<td>P 1</td><td>" + s.Name("A") + "</td>", page.Body);
-                Assert.Contains("[Transfer terminal 11 11 / " + s.Name("TA") + " 09:15:00 - 09:18:00]", page.Body);
+                Assert.Contains("[Transfer terminal 11 to terminal " + s.TerminalB + " 09:15:00 - 09:18:00]", page.Body);
                 Assert.Contains("[Park terminal 11  09:12:00 - 09:14:00]", page.Body);
                 Assert.Equal(7, ((ReportViewModel)((ViewResult)page.Result).Model).ReportProperties.Count);
             });

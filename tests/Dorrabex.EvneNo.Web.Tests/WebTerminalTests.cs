@@ -133,6 +133,19 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("Segments: " + desk.SegmentID + "," + desk.SegmentID, page.Body);
                 // No licence: the licence check inside Index leaves Maintenance off.
                 Assert.DoesNotContain("Maintenance", page.Body);
+
+                // A ticket sent here by a called terminal transfer only (no service transfer) is the open one.
+                int sent = desk.Ticket(101);
+                using (var db = new EvneNoEntities())
+                {
+                    var row = db.qmTicket.Find(sent);
+                    row.CallingTime = DateTime.Now;
+                    row.CalledTerminalID = terminal;
+                    db.qmTransfer.Add(new qmTransfer { TicketID = sent, TerminalID = terminal, TransferTerminalID = terminal, TransferTime = DateTime.Now.TimeOfDay, TransferCalled = true });
+                    db.SaveChanges();
+                }
+                page = Site.Get<WebTerminalController>(c => c.Index(), "/WebTerminal/Index");
+                Assert.Contains("Current ticket: <strong>OP101</strong>", page.Body);
             });
         }
 
