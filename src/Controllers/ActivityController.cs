@@ -27,9 +27,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 WebRequest objRequest = System.Net.WebRequest.Create("https://queue.branchsite.example");
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
-                WebResponse objResponse = objRequest.GetResponse();
-                return true.ToString();
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                using (WebResponse objResponse = objRequest.GetResponse())
+                    return true.ToString();
             }
             catch (WebException ex)
             {

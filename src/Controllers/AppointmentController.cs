@@ -378,11 +378,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteSchedule(int AppointmentID)
         {
             try
             {
                 using (EvneNoEntities context = new EvneNoEntities())
+                using (var transaction = context.Database.BeginTransaction())
                 {
                     // جهت برگشت بلیط های ایجاد شده دز نوبت دهی به حالت قبلی ایجاد شده خود
 
@@ -415,6 +418,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     context.qmAppointment.Remove(del);
                     context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
                     context.SaveChanges();
+                    transaction.Commit();
                 }
 
                 using (EvneNoEntities context = new EvneNoEntities())
@@ -432,6 +436,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
             catch (Exception)
             {
+                return RedirectToAction("ListSchedule", "Appointment", new { err = 1 });
             }
             return RedirectToAction("ListSchedule", "Appointment");
         }

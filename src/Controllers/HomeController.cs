@@ -425,7 +425,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         qmTerminal Terminal = db.qmTerminal.Find(PT.TerminalID);
                         history.Add(new TicketTrack() { Action = "Parked (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-pause", ActionTime = new TimeSpan(PT.ActionTime.Ticks), TicketID = Ticket.TicketID });
 
-                        history.Add(new TicketTrack() { Action = "Call (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(PT.ActionEndTime.Value.Ticks), TicketID = Ticket.TicketID });
+                        if (PT.ActionEndTime != null)
+                            history.Add(new TicketTrack() { Action = "Call (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(PT.ActionEndTime.Value.Ticks), TicketID = Ticket.TicketID });
 
                     }
 
@@ -447,6 +448,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         public ActionResult OfflineDevices()
         {
             using (EvneNoEntities db = new EvneNoEntities())

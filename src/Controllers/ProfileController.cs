@@ -33,6 +33,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
+                var sessionID = Convert.ToInt32(Session["MagicUser"].ToString());
+                var stored = db.qmUser.AsNoTracking().Single(user => user.UserID == sessionID);
+                stored.FullName = viewModel.User.FullName;
+                stored.Gender = viewModel.User.Gender;
+                stored.CorporateNumber = viewModel.User.CorporateNumber;
+                viewModel.User = stored;
+
                 if (!string.IsNullOrEmpty(viewModel.OldPassword))
                 {
                     viewModel.OldPassword = UserHelper.HashPassword(viewModel.OldPassword);

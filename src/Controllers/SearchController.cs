@@ -54,7 +54,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     qmUser user = context.qmUser.Find(UserID);
                     model.Modules = context.qmModule.ToList();
                     List< qmModuleDefinition> ModulesList = context.qmModuleDefinition.Where(modules => modules.UserRoleID == user.UserRoleID).ToList();
-                    model.ModuleDefinitions = ModulesList.Where(modules => modules.qmModule.ModuleName.ToLower().Contains(search.ToLower())).ToList();
+                    model.ModuleDefinitions = ModulesList.Where(modules => modules.qmModule.ModuleName.ToLower().Contains((search ?? "").ToLower())).ToList();
                 }
             });
             TaskList.Add(task2);
@@ -97,7 +97,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     foreach (qmCustomer c in clist)
                     {
                         string customername = c.Name + " " + c.Surname;
-                        if (customername.Contains(search))
+                        if (customername.Contains(search ?? ""))
                         {
                             model.Customers.Add(c);
                         }

@@ -113,9 +113,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             string username = Request.Form["Username"];
                             string userPassword = "";
-                            if(IsHashed == true)
+                            if(IsHashed == true && qmConfig.ActiveDirectoryEnabled && !String.IsNullOrEmpty(username)
+                               && HttpContext.User != null && username == HttpContext.User.Identity.Name)
                             {
-                                userPassword = Request.Form["Password"];
+                                // Windows sign-in: the request's own Windows identity vouches for the user; a posted hash is never taken
+                                userPassword = ctx.qmUser.Where(usr => usr.Username == username).Select(usr => usr.Password).FirstOrDefault();
                             }
                             else
                             {
@@ -143,7 +145,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 ll.Process = "LOGIN";
                                 ll.Result = "OK";
                                 ll.TryUsername = username;
-                                ll.TryPassword = userPassword;
+                                ll.TryPassword = null; // no password or hash is kept in the log
                                 ctx.qmLoginLog.Add(ll);
                                 ctx.SaveChanges();
 
@@ -170,7 +172,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 ll.Process = "LOGIN";
                                 ll.Result = "ERR";
                                 ll.TryUsername = username;
-                                ll.TryPassword = userPassword;
+                                ll.TryPassword = null; // no password or hash is kept in the log
                                 ctx.qmLoginLog.Add(ll);
                                 ctx.SaveChanges();
                                 return RedirectToAction("", new { result = "3" }); // HATALI GİRİŞ, USER SİLİNMİŞ
@@ -183,7 +185,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 ll.Process = "LOGIN";
                                 ll.Result = "ERR";
                                 ll.TryUsername = username;
-                                ll.TryPassword = userPassword;
+                                ll.TryPassword = null; // no password or hash is kept in the log
                                 ctx.qmLoginLog.Add(ll);
                                 ctx.SaveChanges();
                                 return RedirectToAction("", new { result = "1" }); // YANLIŞ USER BILGILERI

@@ -393,6 +393,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             catch (System.Data.Entity.Validation.DbEntityValidationException ex)
             {
                 var errors = ex.EntityValidationErrors.ToList();
+                return RedirectToAction("CreateAnswer", new { QuestionID = QuestionID, err = 1 });
             }
             return RedirectToAction("EditQuestion", new { QuestionID = QuestionID });
         }

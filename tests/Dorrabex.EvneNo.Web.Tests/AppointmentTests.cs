@@ -171,6 +171,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 }
                 var list = Site.Get<AppointmentController>(c => c.ListSchedule(), "/Appointment/ListSchedule");
                 Assert.Contains("<td>Morning desk</td>", list.Body);
+                Assert.Contains("<form method=\"post\" action=\"/Appointment/DeleteSchedule\"", list.Body);
+                Assert.Contains("__RequestVerificationToken", list.Body);
                 var edit = Site.Get<AppointmentController>(c => c.EditSchedule(id), "/Appointment/EditSchedule");
                 Assert.Contains("<option value=\"2026-03-15\" selected=\"selected\">", edit.Body);
 
@@ -197,8 +199,11 @@ namespace Dorrabex.EvneNo.Web.Tests
                     ticketId = ticket.TicketID;
                 }
 
-                page = Site.Get<AppointmentController>(c => c.DeleteSchedule(id), "/Appointment/DeleteSchedule");
+                form = Site.Form("AppointmentID", id.ToString());
+                page = Site.Post<AppointmentController>(c => c.DeleteSchedule(id), "/Appointment/DeleteSchedule", form);
                 Assert.Equal("/Appointment/ListSchedule", page.Redirect);
+                page = Site.Post<AppointmentController>(c => c.DeleteSchedule(id), "/Appointment/DeleteSchedule", form);
+                Assert.Equal("/Appointment/ListSchedule?err=1", page.Redirect);
                 using (var db = new EvneNoEntities())
                 {
                     Assert.Null(db.qmAppointment.Find(id));

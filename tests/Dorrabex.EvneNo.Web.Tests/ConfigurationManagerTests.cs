@@ -41,10 +41,11 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var form = Site.Form("Config.ConfigID", "1", "Config.PlaceName", "Broken", "Config.HQIP", "300.1.2");
-                var model = new ConfigurationManagerViewModel { Config = new qmConfig { ConfigID = 1, PlaceName = "Broken", HQIP = "300.1.2" } };
+                var model = new ConfigurationManagerViewModel { Config = new qmConfig { ConfigID = 1, PlaceName = "Broken", HQIP = "300.1.2", MailAddress = "not-a-mail" } };
                 var page = Site.Post<ConfigurationManagerController>(c => c.Index(model), "/ConfigurationManager/Index", form);
 
                 Assert.Contains("Please ensure to enter a correct Ip Address Format", page.Body);
+                Assert.Contains("correct e-mail address format", page.Body);
                 Assert.DoesNotContain("successfully saved", page.Body);
                 using (var db = new EvneNoEntities())
                     Assert.NotEqual("Broken", db.qmConfig.Single().PlaceName);

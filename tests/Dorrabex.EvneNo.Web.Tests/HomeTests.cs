@@ -138,6 +138,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                         TransferTime = new TimeSpan(9, 10, 0), TransferCallTime = new TimeSpan(9, 20, 0) });
                     db.qmTransfer.Add(new qmTransfer { TicketID = ticketId, TerminalID = terminal2.TerminalID, TransferTerminalID = b[3],
                         TransferTime = new TimeSpan(9, 22, 0), TransferCallTime = new TimeSpan(9, 25, 0) });
+                    db.qmTicketHistory.Add(new qmTicketHistory { TicketID = ticketId, TerminalID = b[3], ActionTime = day.AddHours(9).AddMinutes(26) });
                     db.SaveChanges();
                 }
 
@@ -148,7 +149,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     .Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToList();
                 string d = day.ToString("yyyy-MM-dd ");
                 Assert.Equal(new[] { d + "09:00:00 Print", d + "09:05:00 Call (Track T1)", d + "09:10:00 Transfer Service (Track cashier)",
-                    d + "09:20:00 Call (Track T2)", d + "09:22:00 Transfer Terminal (Track T1)", d + "09:25:00 Call (Track T1)", d + "09:30:00 End" }, steps);
+                    d + "09:20:00 Call (Track T2)", d + "09:22:00 Transfer Terminal (Track T1)", d + "09:25:00 Call (Track T1)", d + "09:26:00 Parked (Track T1)", d + "09:30:00 End" }, steps);
             });
         }
 
@@ -187,6 +188,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("<td>Offline</td>", page.Body);
                 Assert.DoesNotContain("Kiosk online", page.Body);
                 Assert.DoesNotContain("DS online", page.Body);
+                Assert.DoesNotContain("Kiosk offline", Site.Request("/Home/OfflineDevices"));
             });
         }
     }

@@ -47,6 +47,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var page = Site.Get<ProfileController>(c => c.Index(), "/Profile/Index");
                 System.Collections.Specialized.NameValueCollection form;
                 var model = Posted(userId, "Profile One Renamed", null, null, out form);
+                model.User.Admin = true;
                 var saved = Site.Post<ProfileController>(c => c.Index(model), "/Profile/Index", form);
                 Site.User = 1;
 
@@ -57,6 +58,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 {
                     var user = db.qmUser.Find(userId);
                     Assert.Equal("Profile One Renamed", user.FullName);
+                    Assert.False(user.Admin);
                     Assert.Equal(UserHelper.HashPassword("old-pass"), user.Password);
                     Assert.Contains(db.qmLog.ToList(), log => log.TableName == "qmUser (No Password Change) [Owner]" && log.UserID == userId);
                 }
@@ -72,6 +74,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Site.User = userId;
                 System.Collections.Specialized.NameValueCollection form;
                 var model = Posted(userId, "Profile Two", "not-it", "new-pass", out form);
+                model.User.Password = UserHelper.HashPassword("not-it");
                 var page = Site.Post<ProfileController>(c => c.Index(model), "/Profile/Index", form);
                 Site.User = 1;
 

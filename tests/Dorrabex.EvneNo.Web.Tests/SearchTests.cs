@@ -17,6 +17,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var page = Site.Get<SearchController>(c => c.Search("LOG").Result, "/Search/Search", "searchKey=LOG");
                 Assert.Contains("<a href=\"/SystemLog\">SystemLog</a>", page.Body);
                 Assert.DoesNotContain("/Survey", page.Body);
+                Assert.Contains("/SystemLog", Site.Get<SearchController>(c => c.Search(null).Result, "/Search/Search").Body);
 
                 int userId;
                 using (var db = new EvneNoEntities())
@@ -55,6 +56,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.DoesNotContain("Baran", page.Body);
                 page = Site.Get<SearchController>(c => c.CustomerSearch("ayla").Result, "/Search/CustomerSearch", "searchKey=ayla");
                 Assert.Contains("No customer found.", page.Body);
+                Assert.Contains("Baran Kaya", Site.Get<SearchController>(c => c.CustomerSearch(null).Result, "/Search/CustomerSearch").Body);
             });
         }
     }

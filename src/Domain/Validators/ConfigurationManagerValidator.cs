@@ -30,14 +30,14 @@ namespace Dorrabex.EvneNo.Web.Domain.Validators
                 .EmailAddress(EmailValidationMode.AspNetCoreCompatible).WithMessage("Please ensure to enter a correct e-mail address format.")
                 .When(rule => !string.IsNullOrEmpty(rule.Config.MailAddress), ApplyConditionTo.AllValidators)
                 .NotNull()
-                .When(rule => !string.IsNullOrEmpty(rule.Config.MailPassword), ApplyConditionTo.AllValidators)
+                .When(rule => !string.IsNullOrEmpty(rule.Config.MailPassword), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Email Address cannot be empty. Please ensure to enter a correct formatted Email Address.");
             // Mirror of the address rule: password is required only when an address is given.
             RuleFor(rule => rule.Config.MailPassword)
                 .MaximumLength(50).WithMessage("Mail Password cannot be bigger than 50 character. Please ensure to enter Mail Password under 50 charcter.")
                 .When(rule => !string.IsNullOrEmpty(rule.Config.MailPassword), ApplyConditionTo.AllValidators)
                 .NotNull()
-                .When(rule => !string.IsNullOrEmpty(rule.Config.MailAddress), ApplyConditionTo.AllValidators)
+                .When(rule => !string.IsNullOrEmpty(rule.Config.MailAddress), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Password cannot be empty. Please ensure to enter a correct password.");
         }
         private bool IpAddress(string ip) 
