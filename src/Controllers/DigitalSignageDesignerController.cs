@@ -65,6 +65,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
             return RedirectToAction("/");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
             using (var db = new EvneNoEntities())
@@ -161,7 +163,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 string fileName = Path.GetFileName(file.FileName);
                 string path = Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
-                file.SaveAs(path);
+                if (new[] { ".mp4", ".webm", ".ogg", ".ogv", ".mov", ".avi", ".wmv" }.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
+                {
+                    file.SaveAs(path);
+                }
             }
 
             return RedirectToAction("VideoBrowser", "DigitalSignageDesigner", new

@@ -39,6 +39,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 body = Site.Get<DigitalSignageDesignerController>(c => c.Index(), "/DigitalSignageDesigner/Index").Body;
                 Assert.Contains("<td>Queue board</td>", body);
                 Assert.Contains("/DigitalSignageDesigner/EditDigitalSignageDesign?DesignID=" + id, body);
+                Assert.Contains("<form method=\"post\" action=\"/DigitalSignageDesigner/DeleteDesign\"", body);
+                Assert.Contains("__RequestVerificationToken", body);
 
                 body = Site.Get<DigitalSignageDesignerController>(c => c.EditDigitalSignageDesign(id), "/DigitalSignageDesigner/EditDigitalSignageDesign", "DesignID=" + id).Body;
                 Assert.Contains("name=\"DesignID\" value=\"" + id + "\"", body);
@@ -107,6 +109,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var page = Site.Post<DigitalSignageDesignerController>(c => c.VideoBrowser(new PostedFile(name, "video bytes"), "loop"), "/DigitalSignageDesigner/VideoBrowser", Site.Form("reff", "loop"));
                     Assert.Equal("/DigitalSignageDesigner/VideoBrowser?reff=loop", page.Redirect);
                     Assert.True(File.Exists(path));
+                    Site.Post<DigitalSignageDesignerController>(c => c.VideoBrowser(new PostedFile(name + ".txt", "text"), "loop"), "/DigitalSignageDesigner/VideoBrowser", Site.Form());
+                    Assert.False(File.Exists(path + ".txt"));
                     var body = Site.Get<DigitalSignageDesignerController>(c => c.VideoBrowser(), "/DigitalSignageDesigner/VideoBrowser", "reff=loop").Body;
                     Assert.Contains("href=\"/Upload/Video/" + name + "\"", body);
                     Assert.Contains("name=\"reff\" value=\"loop\"", body);
@@ -114,6 +118,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 finally
                 {
                     File.Delete(path);
+                    File.Delete(path + ".txt");
                 }
             });
         }
