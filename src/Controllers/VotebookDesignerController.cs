@@ -52,6 +52,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
 
+        [IsLogged]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult EditVotebookDesign(int DesignID, FormCollection collection)
@@ -83,7 +84,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return RedirectToAction("/");
         }
 
-
+        [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
             using (EvneNoEntities db = new EvneNoEntities())
@@ -141,6 +144,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult MainDesigner(FormCollection collection)

@@ -36,6 +36,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var body = Site.Get<VotebookDesignerController>(c => c.Index(), "/VotebookDesigner/Index").Body;
                 Assert.Contains("<td>Smiley faces</td>", body);
                 Assert.Contains("/VotebookDesigner/EditVotebookDesign?DesignID=" + id, body);
+                Assert.Contains("<form method=\"post\" action=\"/VotebookDesigner/DeleteDesign\"", body);
+                Assert.Contains("__RequestVerificationToken", body);
 
                 body = Site.Get<VotebookDesignerController>(c => c.EditVotebookDesign(id), "/VotebookDesigner/EditVotebookDesign", "DesignID=" + id).Body;
                 Assert.Contains("name=\"DesignID\" value=\"" + id + "\"", body);
@@ -69,6 +71,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmVotebook.Add(new qmVotebook { VotebookName = "Doomed tablet", ScreenDesignID = id });
                     db.SaveChanges();
                 }
+                // A visitor with no session deletes nothing.
+                Site.Request("/VotebookDesigner/DeleteDesign", "DesignID=" + id);
+                using (var db = new EvneNoEntities())
+                    Assert.NotNull(db.qmScreenDesign.Find(id));
                 var page = Site.Get<VotebookDesignerController>(c => c.DeleteDesign(id), "/VotebookDesigner/DeleteDesign", "DesignID=" + id);
                 Assert.Equal("/VotebookDesigner/MainDesigner", page.Redirect);
                 using (var db = new EvneNoEntities())
