@@ -92,6 +92,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteScheduleDigitalSignage(int ScheduleID)
         {
             using (EvneNoEntities db = new EvneNoEntities())

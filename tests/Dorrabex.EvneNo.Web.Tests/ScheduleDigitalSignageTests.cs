@@ -56,6 +56,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 body = Site.Get<ScheduleDigitalSignageController>(c => c.Index(), "/ScheduleDigitalSignage/Index").Body;
                 Assert.Contains("<td>Opening week</td>", body);
                 Assert.Contains("<td>2030-05-01 08:00</td>", body);
+                Assert.Contains("<form method=\"post\" action=\"/ScheduleDigitalSignage/DeleteScheduleDigitalSignage\"", body);
+                Assert.Contains("__RequestVerificationToken", body);
 
                 body = Site.Get<ScheduleDigitalSignageController>(c => c.EditScheduleDigitalSignage(id), "/ScheduleDigitalSignage/EditScheduleDigitalSignage", "ScheduleID=" + id).Body;
                 Assert.Contains("name=\"profile.ScheduleName\" value=\"Opening week\"", body);
