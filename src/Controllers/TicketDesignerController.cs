@@ -31,7 +31,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 // Each segment opens its own context through GetServiceName, so there is one query
                 // per segment.
                 qmService getSer = GetServiceName(Convert.ToInt32(ser.ServiceID));
-                ser.SegmentPrefix = getSer.ServiceName;
+                ser.SegmentPrefix = getSer?.ServiceName;
             }
 
             ViewBag.service = service;
@@ -41,6 +41,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
             using (EvneNoEntities dc = new EvneNoEntities())
@@ -181,7 +183,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 // GetFileName drops any directory part the client sent, so the saved file lands
                 // directly in the upload folder. A file of the same name there is overwritten.
                 string fileName = Path.GetFileName(file.FileName);
-                if (IsMediaFile(fileName, "image/"))
+                if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
                 {
                     string path = Path.Combine(Server.MapPath("~/Upload/Image"), fileName);
 

@@ -23,6 +23,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmService.Add(service);
                     db.SaveChanges();
                     db.qmSegment.Add(new qmSegment { SegmentName = "Card desk", SegmentPrefix = "C", ServiceID = service.ServiceID });
+                    db.qmSegment.Add(new qmSegment { SegmentName = "Old desk", SegmentPrefix = "O", ServiceID = service.ServiceID + 1 });
                     db.SaveChanges();
                 }
                 Assert.Contains("=Ticket desk", Site.Get<TicketDesignerController>(c => c.MainDesigner(), "/TicketDesigner/MainDesigner").Body);
@@ -42,6 +43,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                 var body = Site.Get<TicketDesignerController>(c => c.Index(), "/TicketDesigner/Index").Body;
                 Assert.Contains("<td>Plain ticket</td>", body);
                 Assert.Contains("<td>Card desk</td><td>Cards</td>", body);
+                Assert.Contains("<td>Old desk</td><td></td>", body);
+                Assert.Contains("<form method=\"post\" action=\"/TicketDesigner/DeleteDesign\"", body);
+                Assert.Contains("__RequestVerificationToken", body);
 
                 body = Site.Get<TicketDesignerController>(c => c.EditDesign(id), "/TicketDesigner/EditDesign", "DesignID=" + id).Body;
                 Assert.Contains("name=\"DesignID\" value=\"" + id + "\"", body);
@@ -82,12 +86,15 @@ namespace Dorrabex.EvneNo.Web.Tests
                     Site.Post<TicketDesignerController>(c => c.ImageBrowser(new PostedFile(name + ".html", "<script></script>")), "/TicketDesigner/ImageBrowser", Site.Form());
                     Assert.True(File.Exists(Path.Combine(folder, name + ".png")));
                     Assert.False(File.Exists(Path.Combine(folder, name + ".html")));
+                    Site.Post<TicketDesignerController>(c => c.ImageBrowser(new PostedFile(name + ".svg", "<svg />")), "/TicketDesigner/ImageBrowser", Site.Form());
+                    Assert.False(File.Exists(Path.Combine(folder, name + ".svg")));
                     Assert.Contains("href=\"/Upload/Image/" + name + ".png\"", Site.Get<TicketDesignerController>(c => c.ImageBrowser(), "/TicketDesigner/ImageBrowser").Body);
                 }
                 finally
                 {
                     File.Delete(Path.Combine(folder, name + ".png"));
                     File.Delete(Path.Combine(folder, name + ".html"));
+                    File.Delete(Path.Combine(folder, name + ".svg"));
                 }
             });
         }
