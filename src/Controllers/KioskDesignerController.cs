@@ -26,7 +26,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             foreach (var s in segment)
             {
                 segname = GetServiceName(Convert.ToInt32(s.ServiceID));
-                s.SegmentPrefix = segname.ServiceName;
+                s.SegmentPrefix = segname?.ServiceName;
 
             }
             ViewBag.service = segment;
@@ -35,6 +35,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
         [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
             var kiosk = new List<qmKiosk>();
@@ -125,19 +127,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
 
                     var Design = db.qmScreenDesign.SingleOrDefault(design => design.DesignType == 1);
-                    var index = Design.DesignSource.IndexOf("PauseScreen");
-                    var PageNew = Design.DesignSource.Substring(index, 15).ToString();
-                    Design.DesignSource = Design.DesignSource.Replace(PageNew, $"PauseScreen=\"{Design.ScreenDesignID}\"");
+                    var index = Design.DesignSource.IndexOf("PauseScreen=\"");
+                    if (index >= 0)
+                    {
+                        var PageNew = Design.DesignSource.Substring(index, Design.DesignSource.IndexOf('"', index + 13) - index + 1);
+                        Design.DesignSource = Design.DesignSource.Replace(PageNew, $"PauseScreen=\"{Design.ScreenDesignID}\"");
+                    }
                     db.qmScreenDesign.Attach(Design);
                     db.Entry(Design).State = System.Data.Entity.EntityState.Modified;
                     db.SaveChanges();
-
-
-                    //Log
-                    db.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kisok)", UserID = Convert.ToInt32(Session["MagicUser"]) });
-                    db.SaveChanges();
-
                 }
+
+                //Log
+                db.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kisok)", UserID = Convert.ToInt32(Session["MagicUser"]) });
+                db.SaveChanges();
             }
 
 
@@ -204,6 +207,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult ImageBrowser(bool? CreateDirectory, string DirectoryName, string SubFolder,
             bool? DeleteFolder, bool? DeleteFile, string FileName)
         {
+            // Folders and files change only through the form post below, which checks its anti-forgery token.
+            if (Request.HttpMethod != "POST" && (CreateDirectory == true || DeleteFolder == true || DeleteFile == true))
+            {
+                throw new HttpException(405, "Method not allowed");
+            }
             if (CreateDirectory == true)
             {
                 Directory.CreateDirectory(MapImagePath(DirectoryName));
@@ -241,6 +249,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             if (DeleteFolder == true)
             {
+                System.Web.Helpers.AntiForgery.Validate();
                 var folderPath = MapImagePath(DirectoryName);
                 if (Directory.GetFiles(folderPath).Count() <= 0 && Directory.GetDirectories(folderPath).Count() <= 0)
                 {
@@ -267,6 +276,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
         [IsLogged]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ImageBrowser(HttpPostedFileBase file, FormCollection form, string reff)
         {
             string reffernce = reff;
@@ -275,9 +285,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var DirectoryName = form.Get("dir");
                 var fileName = System.IO.Path.GetFileName(file.FileName);
                 var Path = System.IO.Path.Combine(MapImagePath(DirectoryName), fileName);
-                file.SaveAs(Path);
+                if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
+                {
+                    file.SaveAs(Path);
+                }
             }
-            return RedirectToAction("ImageBrowser", new { reff = reffernce });
+            else
+            {
+                ImageBrowser(form.Get("CreateDirectory") == "true", form.Get("DirectoryName"), null, form.Get("DeleteFolder") == "true", form.Get("DeleteFile") == "true", form.Get("FileName"));
+            }
+            return RedirectToAction("ImageBrowser", new { reff = reffernce, SubFolder = form.Get("SubFolder") });
 
 
         }
@@ -305,7 +322,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 var fileName = System.IO.Path.GetFileName(file.FileName);
                 var Path = System.IO.Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
-                file.SaveAs(Path);
+                if (new[] { ".mp4", ".webm", ".ogg", ".ogv", ".mov", ".avi", ".wmv" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
+                {
+                    file.SaveAs(Path);
+                }
             }
             return RedirectToAction("VideoBrowser", "KioskDesigner", new { reff = reff });
 

@@ -13,13 +13,19 @@ namespace Dorrabex.EvneNo.Web.Tests
     /// <summary>An uploaded file as MVC hands it to an action.</summary>
     public class KioskDesignerTests : WebTest
     {
+        private static Page Post(params string[] pairs)
+        {
+            var form = Site.Form(pairs);
+            return Site.Post<KioskDesignerController>(c => c.ImageBrowser(null, new FormCollection(form), null), "/KioskDesigner/ImageBrowser", form);
+        }
+
         [Fact]
         public void KioskDesignIsCreatedListedEditedAndDeletedWithItsKiosks()
         {
             Run(() =>
             {
                 // The first kiosk design points its PauseScreen at itself; later ones are kept as sent.
-                var form = Site.Form("txtPageName", "Welcome", "txtSourceCode", "<Page PauseScreen=\"0\"><Font>\"Big\"</Font></Page>");
+                var form = Site.Form("txtPageName", "Welcome", "txtSourceCode", "<Page PauseScreen=\"10\"><Font>\"Big\"</Font></Page>");
                 var page = Site.Post<KioskDesignerController>(c => c.MainDesigner(new FormCollection(form)), "/KioskDesigner/MainDesigner", form);
                 Assert.Equal("/KioskDesigner/", page.Redirect);
                 form = Site.Form("txtPageName", "Evening", "txtSourceCode", "<Page PauseScreen=\"0\" />");
@@ -37,13 +43,17 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmService.Add(service);
                     db.SaveChanges();
                     db.qmSegment.Add(new qmSegment { SegmentName = "Loan desk", SegmentPrefix = "L", ServiceID = service.ServiceID });
+                    db.qmSegment.Add(new qmSegment { SegmentName = "Old desk", SegmentPrefix = "O", ServiceID = service.ServiceID + 1 });
                     db.SaveChanges();
-                    Assert.True(db.qmLog.Any(l => l.Action == "INSERT" && l.TableName == "qmScreenDesign (Kisok)"));
+                    Assert.Equal(2, db.qmLog.Count(l => l.Action == "INSERT" && l.TableName == "qmScreenDesign (Kisok)"));
                 }
 
                 var body = Site.Get<KioskDesignerController>(c => c.Index(), "/KioskDesigner/Index").Body;
                 Assert.Contains("<td>Welcome</td>", body);
                 Assert.Contains("<td>Loan desk</td><td>Loans</td>", body);
+                Assert.Contains("<td>Old desk</td><td></td>", body);
+                Assert.Contains("<form method=\"post\" action=\"/KioskDesigner/DeleteDesign\"", body);
+                Assert.Contains("__RequestVerificationToken", body);
                 Assert.Contains("/KioskDesigner/EditDesign?DesignID=" + id, body);
                 Assert.Contains("=Loans", Site.Get<KioskDesignerController>(c => c.MainDesigner(), "/KioskDesigner/MainDesigner").Body);
 
@@ -82,7 +92,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Upload", "Image", folder);
                 try
                 {
-                    Site.Get<KioskDesignerController>(c => c.ImageBrowser(true, folder, null, null, null, null), "/KioskDesigner/ImageBrowser", "CreateDirectory=true&DirectoryName=" + folder);
+                    Post("CreateDirectory", "true", "DirectoryName", folder);
                     Assert.True(Directory.Exists(path));
                     Assert.Contains("SubFolder=" + folder, Site.Get<KioskDesignerController>(c => c.DirectoryBrowser(null, null), "/KioskDesigner/DirectoryBrowser").Body);
 
@@ -90,17 +100,23 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var page = Site.Post<KioskDesignerController>(c => c.ImageBrowser(new PostedFile("logo.png", "png bytes"), new FormCollection(form), "logo"), "/KioskDesigner/ImageBrowser", form);
                     Assert.Equal("/KioskDesigner/ImageBrowser?reff=logo", page.Redirect);
                     Assert.Equal("png bytes", File.ReadAllText(Path.Combine(path, "logo.png")));
+                    Site.Post<KioskDesignerController>(c => c.ImageBrowser(new PostedFile("logo.txt", "text"), new FormCollection(form), "logo"), "/KioskDesigner/ImageBrowser", form);
+                    Assert.False(File.Exists(Path.Combine(path, "logo.txt")));
 
                     var body = Site.Get<KioskDesignerController>(c => c.ImageBrowser(null, null, folder, null, null, null), "/KioskDesigner/ImageBrowser", "SubFolder=" + folder).Body;
                     Assert.Contains("href=\"/Upload/Image/" + folder + "/logo.png\"", body);
                     Assert.Contains("name=\"dir\" value=\"" + folder + "\"", body);
+                    Assert.Contains("<form method=\"post\" action=\"/KioskDesigner/ImageBrowser\">", body);
+                    Assert.Contains("__RequestVerificationToken", body);
 
-                    // A folder that still holds a file is kept; once the file is gone it is removed.
-                    Site.Get<KioskDesignerController>(c => c.DirectoryBrowser(folder, true), "/KioskDesigner/DirectoryBrowser", "DeleteFolder=true&DirectoryName=" + folder);
+                    // Nothing is deleted by a plain link; a folder that still holds a file is kept; once the file is gone it is removed.
+                    Assert.ThrowsAny<Exception>(() => Site.Get<KioskDesignerController>(c => c.ImageBrowser(null, null, folder, null, true, folder + "/logo.png"), "/KioskDesigner/ImageBrowser"));
+                    Assert.ThrowsAny<Exception>(() => Site.Get<KioskDesignerController>(c => c.DirectoryBrowser(folder, true), "/KioskDesigner/DirectoryBrowser"));
+                    Post("DeleteFolder", "true", "DirectoryName", folder);
                     Assert.True(Directory.Exists(path));
-                    Site.Get<KioskDesignerController>(c => c.ImageBrowser(null, null, folder, null, true, folder + "/logo.png"), "/KioskDesigner/ImageBrowser");
+                    Post("DeleteFile", "true", "FileName", folder + "/logo.png");
                     Assert.False(File.Exists(Path.Combine(path, "logo.png")));
-                    Site.Get<KioskDesignerController>(c => c.DirectoryBrowser(folder, true), "/KioskDesigner/DirectoryBrowser", "DeleteFolder=true&DirectoryName=" + folder);
+                    Post("DeleteFolder", "true", "DirectoryName", folder);
                     Assert.False(Directory.Exists(path));
                 }
                 finally
@@ -116,7 +132,7 @@ namespace Dorrabex.EvneNo.Web.Tests
         {
             Run(() =>
             {
-                var error = Assert.Throws<HttpException>(() => Site.Get<KioskDesignerController>(c => c.ImageBrowser(true, "../../Escaped", null, null, null, null), "/KioskDesigner/ImageBrowser"));
+                var error = Assert.Throws<HttpException>(() => Post("CreateDirectory", "true", "DirectoryName", "../../Escaped"));
                 Assert.Equal(400, error.GetHttpCode());
                 Assert.False(Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Escaped")));
             });
@@ -135,6 +151,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var page = Site.Post<KioskDesignerController>(c => c.VideoBrowser(new PostedFile(name, "video bytes"), "intro"), "/KioskDesigner/VideoBrowser", form);
                     Assert.Equal("/KioskDesigner/VideoBrowser?reff=intro", page.Redirect);
                     Assert.True(File.Exists(path));
+                    Site.Post<KioskDesignerController>(c => c.VideoBrowser(new PostedFile(name + ".txt", "text"), "intro"), "/KioskDesigner/VideoBrowser", form);
+                    Assert.False(File.Exists(path + ".txt"));
                     var body = Site.Get<KioskDesignerController>(c => c.VideoBrowser(), "/KioskDesigner/VideoBrowser", "reff=intro").Body;
                     Assert.Contains("href=\"/Upload/Video/" + name + "\"", body);
                     Assert.Contains("name=\"reff\" value=\"intro\"", body);
@@ -142,6 +160,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 finally
                 {
                     File.Delete(path);
+                    File.Delete(path + ".txt");
                 }
             });
         }
