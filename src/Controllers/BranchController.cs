@@ -172,7 +172,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 data = context.qmBranch.Find(BranchID);
 
                 //Alt Bank
-                var CentralBranches = context.qmBranch.Where(x => x.CentralBranchID == BranchID).ToList();
+                var CentralBranches = context.qmBranch.Where(x => x.CentralBranchID == BranchID && x.BranchID != BranchID).ToList();
 
                 //Gruplar
                 var BranchGroups = context.qmBranchGroupMatch.Where(x => x.BranchID == BranchID).ToList();

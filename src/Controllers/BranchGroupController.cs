@@ -169,6 +169,8 @@ public class BranchGroupController : Controller
     }
 
     [IsLogged]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public ActionResult DeleteGroup(int GroupID)
     {
         using (var CTX = new EvneNoEntities())

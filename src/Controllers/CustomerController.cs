@@ -134,6 +134,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult DeleteCustomer(int id)
         {
             using (var db = new EvneNoEntities())

@@ -257,6 +257,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         [IsLogged]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteTransferRule(int RuleID)
         {
             List<qmTransferRule> rules = new List<qmTransferRule>();

@@ -439,6 +439,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     if (securu == computed)
                     {
+                        using var transaction = db.Database.BeginTransaction();
                         var Terminal = new qmTerminal();
                         Terminal = db.qmTerminal.Find(TerminalID);
 
@@ -549,11 +550,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         db.qmLog.Add(qmL);
                         db.SaveChanges();
+                        transaction.Commit();
                     }
                 }
             }
             catch (Exception)
             {
+                return new HttpStatusCodeResult(500, "The terminal could not be deleted");
             }
             return RedirectToAction("","Terminal");
         }

@@ -98,6 +98,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }  
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult DeleteUser(int id)
         {
             using (var db = new Models.EvneNoEntities())

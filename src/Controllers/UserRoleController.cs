@@ -295,6 +295,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteUserRole(int id)
         {
 

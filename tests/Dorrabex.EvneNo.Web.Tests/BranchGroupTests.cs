@@ -25,7 +25,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                     groupId = db.qmBranchGroup.Single(g => g.GroupName == "Group before").BranchGroupID;
                     Assert.Contains(db.qmLog.ToList(), log => log.TableName == "qmBranchGroup" && log.Action == "INSERT");
                 }
-                Assert.Contains("<td>Group before</td>", Site.Get<BranchGroupController>(c => c.Index(), "/BranchGroup/Index").Body);
+                page = Site.Get<BranchGroupController>(c => c.Index(), "/BranchGroup/Index");
+                Assert.Contains("<td>Group before</td>", page.Body);
+                Assert.Matches("method=\"post\" action=\"/BranchGroup/DeleteGroup\"[^>]*>\\s*<input name=\"__RequestVerificationToken\"", page.Body);
                 Assert.Contains("name=\"GroupName\" value=\"Group before\"",
                     Site.Get<BranchGroupController>(c => c.EditGroup(groupId), "/BranchGroup/EditGroup", "GroupID=" + groupId).Body);
 
@@ -38,7 +40,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                 }
 
-                page = Site.Get<BranchGroupController>(c => c.DeleteGroup(groupId), "/BranchGroup/DeleteGroup", "GroupID=" + groupId);
+                page = Site.Post<BranchGroupController>(c => c.DeleteGroup(groupId), "/BranchGroup/DeleteGroup", Site.Form("GroupID", groupId.ToString()));
                 Assert.Equal("/BranchGroup/", page.Redirect);
                 using (var db = new EvneNoEntities())
                 {

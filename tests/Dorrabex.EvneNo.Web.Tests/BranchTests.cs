@@ -136,6 +136,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 }
 
                 // Deleting the central branch hands its tickets, signage and the central role to its other sub-branch.
+                page = Site.Get<BranchController>(c => c.PrepareDelete(centralId), "/Branch/PrepareDelete", "BranchID=" + centralId);
+                Assert.Contains("<tr><td>Branches under it</td><td>1</td><td>Delete second leaf</td></tr>", page.Body);
                 right = Site.Form("txtBranchID", centralId.ToString(), "txtSecuru", "4321", "txtNumber", "4321");
                 Site.Post<BranchController>(c => c.DeleteBranch(new FormCollection(right)), "/Branch/DeleteBranch", right);
                 using (var db = new EvneNoEntities())

@@ -137,6 +137,11 @@ namespace Dorrabex.EvneNo.Web.Tests
                     Assert.Contains("Subject: Evneno User Information", text);
                     Assert.Contains("Username : ayse@customer.test, Password : " + password, text);
                 }
+                // With the mail server down the save fails and keeps no customer whose password never arrived.
+                var unsent = new CustomerViewModel { PasswordOption = PasswordOption.Email, Customer = new qmCustomer { UniqueID = "MAIL-2", Name = "Can", EMail = "can@customer.test" } };
+                Assert.ThrowsAny<System.Net.Mail.SmtpException>(() => Site.Post<CustomerController>(c => c.Save(unsent), "/Customer/Save", Site.Form("PasswordOption", "Email")));
+                using (var db = new EvneNoEntities())
+                    Assert.False(db.qmCustomer.Any(c => c.UniqueID == "MAIL-2"));
             });
         }
 
@@ -230,6 +235,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                     ticketId = ticket.TicketID;
                 }
+                Assert.Matches("method=\"post\" action=\"/Customer/DeleteCustomer\"[^>]*>\\s*<input name=\"__RequestVerificationToken\"",
+                    Site.Get<CustomerController>(c => c.Index(), "/Customer/Index").Body);
                 var page = Site.Post<CustomerController>(c => c.DeleteCustomer(id), "/Customer/DeleteCustomer", Site.Form("id", id.ToString()));
                 Assert.Equal("0", page.Body);
                 using (var db = new EvneNoEntities())

@@ -110,7 +110,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTransferRule.Add(new qmTransferRule { TransferRuleGroupID = groupId, TransferID = 1, IsTerminal = true });
                     db.SaveChanges();
                 }
-                var page = Site.Get<RuleController>(c => c.DeleteTransferRule(groupId), "/Rule/DeleteTransferRule", "RuleID=" + groupId);
+                Assert.Matches("method=\"post\" action=\"/Rule/DeleteTransferRule\"[^>]*>\\s*<input name=\"__RequestVerificationToken\"",
+                    Site.Get<RuleController>(c => c.Transfer(), "/Rule/Transfer").Body);
+                var page = Site.Post<RuleController>(c => c.DeleteTransferRule(groupId), "/Rule/DeleteTransferRule", Site.Form("RuleID", groupId.ToString()));
                 Assert.Equal("/Rule/Transfer", page.Redirect);
                 using (var db = new EvneNoEntities())
                 {

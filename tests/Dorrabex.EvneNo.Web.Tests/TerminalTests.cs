@@ -188,7 +188,14 @@ namespace Dorrabex.EvneNo.Web.Tests
                     Assert.Equal(0, transfer.TerminalID);
                     Assert.Equal(0, transfer.TransferTerminalID);
                     Assert.Contains(db.qmLog.ToList(), l => l.Action == "DELETE" && l.TableName == "qmTerminal");
+                    db.qmStatusTerminal.Add(new qmStatusTerminal { StatusID = 1, TerminalID = id });
+                    db.SaveChanges();
                 }
+                // Sent again, the delete fails on the missing terminal: it says so and undoes what it began.
+                page = Site.Post<TerminalController>(c => c.DeleteTerminal(new FormCollection(form)), "/Terminal/DeleteTerminal", form);
+                Assert.Equal(500, page.Status);
+                using (var db = new EvneNoEntities())
+                    Assert.True(db.qmStatusTerminal.Any(x => x.TerminalID == id));
             });
         }
 

@@ -127,7 +127,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                     userId = user.UserID;
                 }
-                var page = Site.Get<UserRoleController>(c => c.DeleteUserRole(roleId), "/UserRole/DeleteUserRole", "id=" + roleId);
+                Assert.Matches("method=\"post\" action=\"/UserRole/DeleteUserRole\"[^>]*>\\s*<input name=\"__RequestVerificationToken\"",
+                    Site.Get<UserRoleController>(c => c.Index(), "/UserRole/Index").Body);
+                var page = Site.Post<UserRoleController>(c => c.DeleteUserRole(roleId), "/UserRole/DeleteUserRole", Site.Form("id", roleId.ToString()));
                 Assert.Contains("<h2>Role deleted</h2>", page.Body);
                 using (var db = new EvneNoEntities())
                 {

@@ -44,6 +44,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.Message);
+                        throw;
                     }
                 }
                 else
@@ -60,6 +61,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.Message);
+                        throw;
                     }
                 }
             }
