@@ -104,8 +104,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     nRow[11] = mO.Hours.ToString() + ":" + mO.Minutes.ToString() + ":" + mO.Seconds.ToString();
                     nRow[12] = MO.Hours.ToString() + ":" + MO.Minutes.ToString() + ":" + MO.Seconds.ToString();
                     nRow[13] = aO.Hours.ToString() + ":" + aO.Minutes.ToString() + ":" + aO.Seconds.ToString();
-                    // The first user whose BranchID matches supplies the name.
-                    nRow[14] = lstUsers.Where(Usr => Usr.BranchID == branch.BranchID).FirstOrDefault().FullName;
+                    // The first user whose BranchID matches supplies the name; a branch with none shows "n/a".
+                    nRow[14] = lstUsers.Where(Usr => Usr.BranchID == branch.BranchID).FirstOrDefault()?.FullName ?? "n/a";
 
                     nRow[15] = SignUser;
                     nRow[16] = SignDescription;

@@ -61,14 +61,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     foreach (var ticket in ticketTable)
                     {
                         // Waiting time runs from print to call. A ticket with no EndTime adds zero
-                        // to service and total time but still counts in the average divisor.
+                        // to the service and total sums and is left out of their lists and averages.
                         var waitingTicks = ticket.CallingTime.Value.Ticks - ticket.PrintTime.Ticks;
                         var proccessTicks = (ticket.EndTime.HasValue ? ticket.EndTime.Value.Ticks - ticket.CallingTime.Value.Ticks : 0);
                         var operationTicks = (ticket.EndTime.HasValue ? ticket.EndTime.Value.Ticks - ticket.PrintTime.Ticks : 0);
 
                         waitingTimelist.Add(new WaitingTime() { TicketID = ticket.TicketID, TimeTicks = waitingTicks });
-                        prooccessTimeList.Add(new ProcessTime() { TicketID = ticket.TicketID, TimeTicks = proccessTicks });
-                        operationTimeList.Add(new OperationTime() { TicketID = ticket.TicketID, TimeTicks = operationTicks });
+                        if (ticket.EndTime.HasValue)
+                        {
+                            prooccessTimeList.Add(new ProcessTime() { TicketID = ticket.TicketID, TimeTicks = proccessTicks });
+                            operationTimeList.Add(new OperationTime() { TicketID = ticket.TicketID, TimeTicks = operationTicks });
+                        }
 
                         // These running sums feed the averages, and the lists feed min and max.
                         waitingTin.TimeTicks = waitingTin.TimeTicks + waitingTicks;
@@ -100,7 +103,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     //Process
                     var minProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(prooccessTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     var maxProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(prooccessTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var avgProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(proccessTimeIn.TimeTicks / ticketTable.Count()) : TimeSpan.FromTicks(0);
+                    var avgProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(proccessTimeIn.TimeTicks / prooccessTimeList.Count()) : TimeSpan.FromTicks(0);
 
                     row[7] = minProccessList.Hours.ToString() + ":" + minProccessList.Minutes.ToString() + ":" + minProccessList.Seconds.ToString();
                     row[8] = maxProccessList.Hours.ToString() + ":" + maxProccessList.Minutes.ToString() + ":" + maxProccessList.Seconds.ToString();
@@ -109,7 +112,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     //Operation
                     var minoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     var maxoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var avgoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeIn.TimeTicks / ticketTable.Count()) : TimeSpan.FromTicks(0);
+                    var avgoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeIn.TimeTicks / operationTimeList.Count()) : TimeSpan.FromTicks(0);
 
                     row[10] = minoperationList.Hours.ToString() + ":" + minoperationList.Minutes.ToString() + ":" + minoperationList.Seconds.ToString();
                     row[11] = maxoperationList.Hours.ToString() + ":" + maxoperationList.Minutes.ToString() + ":" + maxoperationList.Seconds.ToString();

@@ -101,8 +101,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     newrow[2] = tickets.Where(x => !x.NoShow).Count();
                     newrow[3] = tickets.Where(x => x.NoShow).Count();
                     newrow[4] = tickets.Count();
-                    // This takes the first admin in list order, so every row shows the same name.
-                    newrow[14] = users.Where(x => x.Admin == true).FirstOrDefault().FullName;
+                    // The report operator is the signed-in user, the same name on every row.
+                    newrow[14] = users.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
                     newrow[15] = SignUser;
                     newrow[16] = SignDescription;
                     // The place name is read from the first config row on every pass of the loop.

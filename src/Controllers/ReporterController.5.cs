@@ -116,7 +116,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[12] = maxOperation.Hours.ToString() + ":" + maxOperation.Minutes.ToString() + ":" + maxOperation.Seconds.ToString();
                     row[13] = avgOperation.Hours.ToString() + ":" + avgOperation.Minutes.ToString() + ":" + avgOperation.Seconds.ToString();
 
-                    row[14] = getUsers.Where(x => x.UserID == x.UserID).FirstOrDefault().FullName;
+                    row[14] = getUsers.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
                     row[15] = SignUser;
                     row[16] = SignDescription;
                     // Reads the first qmConfig row. The query is repeated for every service row.

@@ -51,8 +51,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[10] = ticket.TicketPrefix + " " + ticket.TicketNumber.ToString();
                     row[11] = Services.Where(x => x.ServiceID == ticket.ServiceID).FirstOrDefault().ServiceName;
                     row[12] = Segments.Where(x => x.SegmentID == ticket.SegmentID).FirstOrDefault().SegmentName;
-                    row[13] = Terminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalName;
-                    row[14] = Users.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName;
+                    row[13] = ticket.CalledTerminalID.HasValue ? Terminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalName : "n/a";
+                    row[14] = ticket.CalledUserID.HasValue ? Users.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName : "n/a";
                     row[15] = ticket.PrintTime.ToShortDateString();
                     row[16] = ticket.PrintTime.ToShortTimeString();
                     row[17] = ticket.CallingTime.Value.ToShortTimeString();
@@ -62,7 +62,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Only presence is reported, not which rule or appointment applied.
                     row[21] = ticket.AutoTransferRuleID.HasValue ? "Yes" : "No";
                     row[22] = ticket.AppointmentID.HasValue ? "Yes" : "No";
-                    row[23] = Users.Where(x => x.UserID == ticket.ReservedUserID).FirstOrDefault().FullName;
+                    row[23] = Users.Where(x => x.UserID == ticket.ReservedUserID).FirstOrDefault()?.FullName ?? "n/a";
                     row[24] = SignUser;
                     row[25] = SignDescription;
                     row[26] = ctx.qmConfig.FirstOrDefault().PlaceName.ToString();

@@ -115,8 +115,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 else
                                 {
                                     // A service transfer that was never called still gets a step,
-                                    // timed by its TransferCallTime.
-                                    lstJI.Add(new JourneyItem { StepName = "Not Called", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
+                                    // timed by its TransferCallTime, or by its TransferTime when it has none.
+                                    lstJI.Add(new JourneyItem { StepName = "Not Called", StepTime = ticket.PrintTime.Date.Ticks + (transfer.TransferCallTime ?? transfer.TransferTime).Ticks });
                                 }
                             }
                         }

@@ -204,6 +204,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Every lookup here is a separate query per survey fill, so the cost grows
                     // with the number of rows.
                     var ticket = dbc.qmTicket.Where(x=>x.TicketID == impDD.TicketID).FirstOrDefault();
+                    // A fill whose ticket belongs to a branch that was not chosen is left out.
+                    if (ticket != null && !getBranch.Contains(ticket.BranchID.ToString()))
+                        continue;
                     if (ticket != null)
                     {
                         // Prefix and number are joined by a space, for example "A" and 12 give "A

@@ -59,9 +59,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         ReportViewModel reportProperty = new ReportViewModel();
 
                         reportProperty.ServiceName = service.ServiceName;
-                        // This count uses the same ServiceID filter as the loop below, so each
-                        // average is divided by exactly the number of durations summed.
-                        int totalTickets = viewModel.Tickets.Count(ticket => ticket.ServiceID == service.ServiceID);
+                        reportProperty.SegmentName = segments[j].SegmentName;
+                        // This count uses the same ServiceID and SegmentID filter as the loop below,
+                        // so each average is divided by exactly the number of durations summed.
+                        int totalTickets = viewModel.Tickets.Count(ticket => ticket.ServiceID == service.ServiceID && ticket.SegmentID == segments[j].SegmentID);
                         reportProperty.TotalTicket = totalTickets.ToString();
 
                         List<TimeSpan> waitingTimeList = new List<TimeSpan>();
@@ -71,16 +72,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         List<TimeSpan> processTimes = new List<TimeSpan>();
                         TimeSpan sumProcessingTime = new TimeSpan();
 
-                        foreach (qmTicket ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID))
+                        foreach (qmTicket ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID && ticket.SegmentID == segments[j].SegmentID))
                         {
-                            // Only the time of day is kept and the date is dropped, so each
-                            // duration is a difference of clock times. For example, printed
-                            // 09:15:30 and called 09:42:10 gives a wait of 00:26:40.
-                            var printTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                            // Each stamp keeps its date and whole seconds, so a duration may
+                            // cross midnight. For example, printed 09:15:30 and called 09:42:10
+                            // gives a wait of 00:26:40.
+                            var printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
                             // Calling .Value is safe here because the ticket query only admits
                             // rows whose CallingTime and EndTime are not null.
-                            var callingTime = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
-                            var endTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second); var waitingTime = new TimeSpan(callingTime.Ticks - printTime.Ticks);
+                            var callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                            var endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second); var waitingTime = new TimeSpan(callingTime.Ticks - printTime.Ticks);
 
                             waitingTimeList.Add(waitingTime);
                             sumReceptionTime += waitingTime;

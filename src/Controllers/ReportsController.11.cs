@@ -152,11 +152,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (var tickt in tt)
                     {
-                        // Durations use only the clock time of PrintTime and EndTime, so the date
-                        // part is ignored. For example, printed 09:15:00 and ended 09:42:30 gives
+                        // Durations use PrintTime and EndTime with their dates, to the whole
+                        // second. For example, printed 09:15:00 and ended 09:42:30 gives
                         // 00:27:30.
-                        TimeSpan t1 = new TimeSpan(tickt.PrintTime.Hour, tickt.PrintTime.Minute, tickt.PrintTime.Second);
-                        TimeSpan t2 = new TimeSpan(tickt.EndTime.Value.Hour, tickt.EndTime.Value.Minute, tickt.EndTime.Value.Second);
+                        TimeSpan t1 = new TimeSpan(tickt.PrintTime.Date.Ticks) + new TimeSpan(tickt.PrintTime.Hour, tickt.PrintTime.Minute, tickt.PrintTime.Second);
+                        TimeSpan t2 = new TimeSpan(tickt.EndTime.Value.Date.Ticks) + new TimeSpan(tickt.EndTime.Value.Hour, tickt.EndTime.Value.Minute, tickt.EndTime.Value.Second);
                         TimeSpan t3 = new TimeSpan(t2.Ticks - t1.Ticks);
                         timeSpans.Add(t3);
                         tsum += t3;

@@ -55,11 +55,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     TimeSpan totalOperationTime = new TimeSpan();
                     foreach (var tck in viewModel.Tickets.Where((ticket => ticket.BranchID == branch.Id)))
                     {
-                        // Only the time of day is kept, so the date is dropped. For example,
-                        // called at 09:15:30 and ended at 09:27:10 gives 00:11:40. If a ticket
-                        // ends on a later day than it was called, the result can be negative.
-                        TimeSpan ts1 = new TimeSpan(tck.CallingTime.Value.Hour, tck.CallingTime.Value.Minute, tck.CallingTime.Value.Second);
-                        TimeSpan ts2 = new TimeSpan(tck.EndTime.Value.Hour, tck.EndTime.Value.Minute, tck.EndTime.Value.Second);
+                        // The date is kept with the time, to the whole second. For example,
+                        // called at 09:15:30 and ended at 09:27:10 gives 00:11:40, and a ticket
+                        // that ends after midnight still gets its true span.
+                        TimeSpan ts1 = new TimeSpan(tck.CallingTime.Value.Date.Ticks) + new TimeSpan(tck.CallingTime.Value.Hour, tck.CallingTime.Value.Minute, tck.CallingTime.Value.Second);
+                        TimeSpan ts2 = new TimeSpan(tck.EndTime.Value.Date.Ticks) + new TimeSpan(tck.EndTime.Value.Hour, tck.EndTime.Value.Minute, tck.EndTime.Value.Second);
                         // This is the per-ticket service time. It feeds both the min/max list and
                         // the running total used for the average.
                         TimeSpan ts3 = new TimeSpan(ts2.Ticks - ts1.Ticks);

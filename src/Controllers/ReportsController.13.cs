@@ -58,10 +58,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     TimeSpan waitingTimeAverage = new TimeSpan();
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id))
                     {
-                        // Only the clock time of each stamp is used and the date is dropped. For
+                        // Each stamp is used with its date, to the whole second. For
                         // example, printed 09:00:10 and called 09:12:40 gives a wait of 00:12:30.
-                        TimeSpan first = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                        TimeSpan second = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                        TimeSpan first = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                        TimeSpan second = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
                         TimeSpan waitingTime = new TimeSpan(second.Ticks - first.Ticks);
                         waitingTimes.Add(waitingTime);
                         waitingTimeAverage += waitingTime;

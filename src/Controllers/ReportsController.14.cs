@@ -64,18 +64,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id))
                     {
-                        // Only the clock time of each timestamp is kept and the date is dropped,
-                        // so every duration is a difference of times of day. A ticket printed at
-                        // 23:50 and ended at 00:10 gives 00:10 - 23:50 = -23:40, not 20 minutes.
-                        TimeSpan callingTime = new TimeSpan((int)ticket.CallingTime.Value.Hour, (int)ticket.CallingTime.Value.Minute, (int)ticket.CallingTime.Value.Second);
-                        TimeSpan printTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                        TimeSpan endTime = new TimeSpan((int)ticket.EndTime.Value.Hour, (int)ticket.EndTime.Value.Minute, (int)ticket.EndTime.Value.Second);
+                        // Each timestamp keeps its date and whole seconds, so a ticket printed
+                        // at 23:50 and ended at 00:10 the next day gives 20 minutes.
+                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan((int)ticket.CallingTime.Value.Hour, (int)ticket.CallingTime.Value.Minute, (int)ticket.CallingTime.Value.Second);
+                        TimeSpan printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                        TimeSpan endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan((int)ticket.EndTime.Value.Hour, (int)ticket.EndTime.Value.Minute, (int)ticket.EndTime.Value.Second);
 
 
                         // Processing runs from print to end, operation runs from call to end, and
                         // waiting runs from print to call. So processing always equals operation
                         // plus waiting for the same ticket. Any of the three can come out negative
-                        // when the times cross midnight or are out of order.
+                        // when the times are out of order.
                         TimeSpan processingDuration = endTime - printTime;
                         allProccessingDurations.Add(processingDuration);
                         totalProccessingDuration += processingDuration;

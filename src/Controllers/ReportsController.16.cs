@@ -59,11 +59,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             TimeSpan processTime = new TimeSpan();
                             foreach (qmTicket procingTicket in viewModel.Tickets.Where(ticketSearch => ticketSearch.CalledTerminalID == terinalId))
                             {
-                                // Handling time runs from the print time to the end time. Only the
-                                // time of day is used, so the date part is dropped. For example,
+                                // Handling time runs from the print time to the end time, dates
+                                // included, to the whole second. For example,
                                 // printed at 09:58:30 and ended at 10:12:10 gives 00:13:40.
-                                TimeSpan calltime = new TimeSpan(procingTicket.PrintTime.Hour, procingTicket.PrintTime.Minute, procingTicket.PrintTime.Second);
-                                TimeSpan endTime = new TimeSpan(procingTicket.EndTime.Value.Hour, procingTicket.EndTime.Value.Minute, procingTicket.EndTime.Value.Second);
+                                TimeSpan calltime = new TimeSpan(procingTicket.PrintTime.Date.Ticks) + new TimeSpan(procingTicket.PrintTime.Hour, procingTicket.PrintTime.Minute, procingTicket.PrintTime.Second);
+                                TimeSpan endTime = new TimeSpan(procingTicket.EndTime.Value.Date.Ticks) + new TimeSpan(procingTicket.EndTime.Value.Hour, procingTicket.EndTime.Value.Minute, procingTicket.EndTime.Value.Second);
                                 TimeSpan timeTaken = new TimeSpan(endTime.Ticks - calltime.Ticks);
                                 processTimes.Add(timeTaken);
                                 processTime += timeTaken;

@@ -48,10 +48,10 @@ namespace Dorrabex.EvneNo.Web.Controllers {
                         var operationTime = new List<TimeSpan>();
                         TimeSpan totalDuration = new TimeSpan();
                         foreach (var tic in viewModel.Tickets.Where(t => t.CalledTerminalID == terinalId)) {
-                            // Only the time of day is kept and the date is dropped, so 09:15:30 to
-                            // 09:22:10 gives 00:06:40 whatever the ticket's date.
-                            var start = new TimeSpan(((DateTime)tic.CallingTime).Hour, ((DateTime)tic.CallingTime).Minute, ((DateTime)tic.CallingTime).Second);
-                            var end = new TimeSpan(((DateTime)tic.EndTime).Hour, ((DateTime)tic.EndTime).Minute, ((DateTime)tic.EndTime).Second);
+                            // The date is kept with the time, so 09:15:30 to 09:22:10 of one day
+                            // gives 00:06:40 and a span past midnight stays positive.
+                            var start = new TimeSpan(((DateTime)tic.CallingTime).Date.Ticks) + new TimeSpan(((DateTime)tic.CallingTime).Hour, ((DateTime)tic.CallingTime).Minute, ((DateTime)tic.CallingTime).Second);
+                            var end = new TimeSpan(((DateTime)tic.EndTime).Date.Ticks) + new TimeSpan(((DateTime)tic.EndTime).Hour, ((DateTime)tic.EndTime).Minute, ((DateTime)tic.EndTime).Second);
                             var ts = new TimeSpan(end.Ticks - start.Ticks);
                             operationTime.Add(ts);
                             totalDuration += ts;

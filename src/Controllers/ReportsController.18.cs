@@ -75,11 +75,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         TimeSpan totalTime = new TimeSpan();
                         foreach (var report in model.Tickets.Where(item => item.CalledTerminalID == terinalId))
                         {
-                            // Only the time of day is used, so the date is dropped: printed
+                            // The date is kept with the time, to the whole second: printed
                             // 09:15:30 and called 09:42:10 gives a wait of 00:26:40.
-                            TimeSpan printTime = new TimeSpan(report.PrintTime.Hour, report.PrintTime.Minute, report.PrintTime.Second);
+                            TimeSpan printTime = new TimeSpan(report.PrintTime.Date.Ticks) + new TimeSpan(report.PrintTime.Hour, report.PrintTime.Minute, report.PrintTime.Second);
 
-                            TimeSpan callingTime = new TimeSpan(report.CallingTime.Value.Hour, report.CallingTime.Value.Minute, report.CallingTime.Value.Second);
+                            TimeSpan callingTime = new TimeSpan(report.CallingTime.Value.Date.Ticks) + new TimeSpan(report.CallingTime.Value.Hour, report.CallingTime.Value.Minute, report.CallingTime.Value.Second);
                             TimeSpan waitingTime = new TimeSpan(callingTime.Ticks - printTime.Ticks);
                             totalTimeSpan.Add(waitingTime);
                             totalTime += waitingTime;

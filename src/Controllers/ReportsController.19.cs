@@ -87,12 +87,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         foreach (qmTicket ticket1 in viewModel.Tickets.Where(ticket => ticket.CalledTerminalID == terinalId))
                         {
-                            // Only the time of day is kept (hour, minute, second), so the date
-                            // parts and any fractions of a second are dropped before differences
-                            // are taken.
-                            TimeSpan printTime = new TimeSpan(ticket1.PrintTime.Hour, ticket1.PrintTime.Minute, ticket1.PrintTime.Second);
-                            TimeSpan callingTime = new TimeSpan(ticket1.CallingTime.Value.Hour, ticket1.CallingTime.Value.Minute, ticket1.CallingTime.Value.Second);
-                            TimeSpan endTime = new TimeSpan(ticket1.EndTime.Value.Hour, ticket1.EndTime.Value.Minute, ticket1.EndTime.Value.Second);
+                            // The date and the time to the whole second are kept, so fractions
+                            // of a second are dropped before differences are taken.
+                            TimeSpan printTime = new TimeSpan(ticket1.PrintTime.Date.Ticks) + new TimeSpan(ticket1.PrintTime.Hour, ticket1.PrintTime.Minute, ticket1.PrintTime.Second);
+                            TimeSpan callingTime = new TimeSpan(ticket1.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket1.CallingTime.Value.Hour, ticket1.CallingTime.Value.Minute, ticket1.CallingTime.Value.Second);
+                            TimeSpan endTime = new TimeSpan(ticket1.EndTime.Value.Date.Ticks) + new TimeSpan(ticket1.EndTime.Value.Hour, ticket1.EndTime.Value.Minute, ticket1.EndTime.Value.Second);
 
                             // Waiting time is calling time minus print time. For example, printed
                             // at 09:58:10 and called at 10:03:40 gives 00:05:30.

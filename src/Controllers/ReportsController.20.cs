@@ -83,16 +83,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var processList = new List<TimeSpan>();
                         var processCumulative = new TimeSpan();
 
-                        // Each matching ticket adds one waiting, one service and one total span to
-                        // the lists and to the running sums.
-                        foreach (var app in viewModel.Tickets.Where(ticket => ticket.CustomerID == customerId))
+                        // Each ticket counted as a visit adds one waiting, one service and one total
+                        // span to the lists and to the running sums.
+                        foreach (var app in viewModel.Tickets.Where(ticket => ticket.CustomerID == customerId && ticket.AppointmentID == null))
                         {
-                            // Only the clock time of each stamp is kept and the date is dropped.
-                            // For example, printed 09:58:30 and called 10:05:10 gives a waiting
-                            // time of 00:06:40.
-                            TimeSpan printTime = new TimeSpan(app.PrintTime.Hour, app.PrintTime.Minute, app.PrintTime.Second);
-                            TimeSpan callingTime = new TimeSpan(app.CallingTime.Value.Hour, app.CallingTime.Value.Minute, app.CallingTime.Value.Second);
-                            TimeSpan endTime = new TimeSpan(app.EndTime.Value.Hour, app.EndTime.Value.Minute, app.EndTime.Value.Second);
+                            // Each stamp keeps its date and whole seconds. For example, printed
+                            // 09:58:30 and called 10:05:10 gives a waiting time of 00:06:40.
+                            TimeSpan printTime = new TimeSpan(app.PrintTime.Date.Ticks) + new TimeSpan(app.PrintTime.Hour, app.PrintTime.Minute, app.PrintTime.Second);
+                            TimeSpan callingTime = new TimeSpan(app.CallingTime.Value.Date.Ticks) + new TimeSpan(app.CallingTime.Value.Hour, app.CallingTime.Value.Minute, app.CallingTime.Value.Second);
+                            TimeSpan endTime = new TimeSpan(app.EndTime.Value.Date.Ticks) + new TimeSpan(app.EndTime.Value.Hour, app.EndTime.Value.Minute, app.EndTime.Value.Second);
 
                             // Waiting runs from print to call, service from call to end, and total
                             // from print to end. Each total equals its waiting plus its service.
@@ -110,7 +109,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         }
 
                         // This guard avoids dividing by zero when a customer has no counted
-                        // visits. In that case the sums are shown unchanged as the "average".
+                        // visits. In that case the sums are empty and the averages show 00:00:00.
                         if (totalVisit > 0)
                         {
                             // Integer tick division turns each sum into a mean. For example, sums

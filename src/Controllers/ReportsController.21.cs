@@ -61,7 +61,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         ReportViewModel.VisitDate = viewModel.Tickets[i].PrintTime.ToShortDateString();
                         ReportViewModel.TerminalName = viewModel.Tickets[i].CalledTerminalID.ToString();
                         ReportViewModel.TerminalNumber = viewModel.Tickets[i].CalledTerminalID.ToString();
-                        ReportViewModel.Start = viewModel.Tickets[i].PrintTime.ToString("hh:mm");
+                        ReportViewModel.Start = viewModel.Tickets[i].PrintTime.ToString("HH:mm");
 
                         // A ticket that was not printed shows its note in place of each time, so
                         // the note explains the gap.
@@ -71,7 +71,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             ReportViewModel.PrintTime = ticket.PrintTime.ToLongTimeString();
 
                         if (viewModel.Tickets[i].EndTime != null)
-                            ReportViewModel.End = viewModel.Tickets[i].EndTime.Value.ToString("hh:mm");
+                            ReportViewModel.End = viewModel.Tickets[i].EndTime.Value.ToString("HH:mm");
 
                         ReportViewModel.BranchName = viewModel.Tickets[i].qmBranch.BranchName;
                         ReportViewModel.ServiceName = viewModel.Tickets[i].qmService.ServiceName;

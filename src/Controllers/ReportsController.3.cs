@@ -47,10 +47,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var totalTime = new TimeSpan();
                         foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.CalledUserID == userId))
                         {
-                            // Only the time of day is used, so the calendar dates of calling and
-                            // ending play no part in the span.
-                            var callingTime = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
-                            var endTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+                            // The calendar dates of calling and ending are kept with the time,
+                            // so a span past midnight stays right.
+                            var callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                            var endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
                             var operationTime = new TimeSpan(endTime.Ticks - callingTime.Ticks);
                             operationTimes.Add(operationTime);
                             totalTime += operationTime;

@@ -51,11 +51,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var totalTimeDiff = new TimeSpan();
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.CalledUserID == userId))
                     {
-                        // Only the time of day is taken from each timestamp and the date is
-                        // dropped. For example, printed 09:15:30 and called 09:42:10 gives a wait
+                        // Each timestamp is taken with its date, to the whole second. For
+                        // example, printed 09:15:30 and called 09:42:10 gives a wait
                         // of 00:26:40.
-                        var ticketTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                        var calledTime = new TimeSpan(((DateTime)ticket.CallingTime).Hour, ((DateTime)ticket.CallingTime).Minute, ((DateTime)ticket.CallingTime).Second);
+                        var ticketTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                        var calledTime = new TimeSpan(((DateTime)ticket.CallingTime).Date.Ticks) + new TimeSpan(((DateTime)ticket.CallingTime).Hour, ((DateTime)ticket.CallingTime).Minute, ((DateTime)ticket.CallingTime).Second);
                         var diff = new TimeSpan(calledTime.Ticks - ticketTime.Ticks);
                         temp.Add(diff);
                         totalTimeDiff += diff;

@@ -106,11 +106,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         foreach (qmTicket ticket in model.Tickets.Where(ticket => ticket.CalledUserID == userId))
                         {
-                            // Only the time of day is kept from each stamp, so the date parts
-                            // never enter the spans.
-                            var p = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                            var c = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
-                            var e = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+                            // Each stamp keeps its date and whole seconds, so a span past
+                            // midnight stays right.
+                            var p = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                            var c = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                            var e = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
                             //seçilmiş tarih aralığındaki her bilette operasyon ve proses süreleri toplamları hesaplanıyor
                             var opTime = new TimeSpan(e.Ticks - c.Ticks);
                             operationTime.Add(opTime);

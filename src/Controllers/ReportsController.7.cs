@@ -61,10 +61,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 					TimeSpan sum = new TimeSpan();
 					foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID))
 					{
-						// Only the time of day of print and end is used and the date is dropped,
-						// so a ticket printed at 09:15:00 and ended at 09:42:30 gives 00:27:30.
-						TimeSpan startTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-						TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+						// Print and end are used with their dates, to the whole second, so a
+						// ticket printed at 09:15:00 and ended at 09:42:30 gives 00:27:30.
+						TimeSpan startTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+						TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
 						var processTime = new TimeSpan(finishTime.Ticks - startTime.Ticks);
 						processTimes.Add(processTime);
 						sum += processTime;

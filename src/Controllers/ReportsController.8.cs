@@ -73,13 +73,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     foreach (qmTicket ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID))
                     {
-                        // Only the hour, minute and second of CallingTime and EndTime are used, so
-                        // the span is the difference in time of day and the date parts are
-                        // ignored; for example, called at 09:58:30 and ended at 10:03:15 gives
+                        // CallingTime and EndTime are used with their dates, to the whole
+                        // second; for example, called at 09:58:30 and ended at 10:03:15 gives
                         // 00:04:45.
-                        TimeSpan startTime = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                        TimeSpan startTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
 
-                        TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+                        TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
 
                         TimeSpan timeSpan = new TimeSpan(finishTime.Ticks - startTime.Ticks);
 

@@ -80,11 +80,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Waits are also summed here so the average can be taken after the loop.
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID))
                     {
-                        // Only the clock time of print and call is compared and the date is
-                        // dropped, so the wait is call clock minus print clock. For example,
+                        // Print and call are compared with their dates, to the whole second,
+                        // so the wait is call minus print. For example,
                         // printed 09:58:30 and called 10:03:10 gives 00:04:40.
-                        TimeSpan printTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                        TimeSpan printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
                         TimeSpan waitingTime = new TimeSpan(callingTime.Ticks - printTime.Ticks);
                         waitingTimes.Add(waitingTime);
                         waitingTimeTotal = waitingTimeTotal + waitingTime;

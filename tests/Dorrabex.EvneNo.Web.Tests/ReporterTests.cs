@@ -13,8 +13,7 @@ namespace Dorrabex.EvneNo.Web.Tests
     /// <summary>
     /// Reporter: the report form and the ReportViewer exports. The renderer is the stand-in of
     /// stubs/ReportViewer, which writes the report's data table as CSV, so each test reads the
-    /// rows of that file. BranchBased lists every branch and needs a user of each, so every
-    /// branch made here gets one.
+    /// rows of that file. BranchBased lists every branch; one with no user shows "n/a".
     /// </summary>
     public class ReporterTests : WebTest
     {
@@ -211,7 +210,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTicket.Add(Ticket(p, 3, null, null));
                     db.SaveChanges();
                 }
-                var row = Row(Report("ServiceBased", p.Branch.ToString()), "ServiceName", "Svc Service");
+                Site.User = p.User;
+                var page = Report("ServiceBased", p.Branch.ToString());
+                Site.User = 1;
+                var row = Row(page, "ServiceName", "Svc Service");
                 Assert.Equal("1", row["RecalledCount"]);
                 Assert.Equal("1", row["UnservedCount"]);
                 Assert.Equal("1", row["ReterminatedCount"]);
@@ -225,7 +227,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Equal("0:5:0", row["MinOperationTime"]);
                 Assert.Equal("0:10:0", row["MaxOperationTime"]);
                 Assert.Equal("0:7:30", row["AvgOperationTime"]);
-                Assert.Equal("Administrator", row["ReportOperator"]);
+                Assert.Equal("Svc Clerk", row["ReportOperator"]);
                 Assert.Equal("EvneNo", row["PlaceName"]);
             });
         }
@@ -244,7 +246,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTicket.Add(noShow);
                     db.SaveChanges();
                 }
-                var row = Row(Report("UserBased", p.Branch.ToString()), "FullName", "Usr Clerk");
+                Site.User = p.User;
+                var page = Report("UserBased", p.Branch.ToString());
+                Site.User = 1;
+                var row = Row(page, "FullName", "Usr Clerk");
                 Assert.Equal("Usr-7", row["CorporateNumber"]);
                 Assert.Equal("1", row["ServedCount"]);
                 Assert.Equal("1", row["NoShowCount"]);
@@ -253,7 +258,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Equal("0:2:30", row["MaxWaitingTime"]);
                 Assert.Equal("0:1:45", row["AvgWaitingTime"]);
                 Assert.Equal("0:10:0", row["MaxOperationTime"]);
-                Assert.Equal("Administrator", row["ReportOperator"]);
+                Assert.Equal("Usr Clerk", row["ReportOperator"]);
             });
         }
 
@@ -278,8 +283,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Equal("0:0:30", row["MinWaitingTime"]);
                 Assert.Equal("0:2:30", row["MaxWaitingTime"]);
                 Assert.Equal("0:1:30", row["AvgWaitingTime"]);
-                Assert.Equal("0:7:30", row["MaxProcessTime"]);
-                Assert.Equal("0:3:45", row["AvgProcessTime"]);
+                // Ticket 2 is still in service: it is counted but not timed.
+                Assert.Equal("0:7:30", row["MinProcessTime"]);
+                Assert.Equal("0:7:30", row["AvgProcessTime"]);
                 Assert.Equal("Administrator", row["ReportOperator"]);
                 Assert.Equal("EvneNo", row["PlaceName"]);
             });
@@ -310,9 +316,12 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var noShow = Ticket(p, 3, 60, null);
                     noShow.NoShow = true;
                     db.qmTicket.Add(noShow);
+                    db.qmBranch.Add(new qmBranch { BranchName = "Lone Branch", CreationDate = DateTime.Now });
                     db.SaveChanges();
                 }
-                var row = Row(Report("BranchBased", p.Branch.ToString()), "BranchName", "Brn Branch");
+                var page = Report("BranchBased", p.Branch.ToString());
+                Assert.Equal("n/a", Row(page, "BranchName", "Lone Branch")["BranchUser"]);
+                var row = Row(page, "BranchName", "Brn Branch");
                 Assert.Equal("1", row["ServedCount"]);
                 Assert.Equal("1", row["UnservedCount"]);
                 Assert.Equal("1", row["NoShowCount"]);
@@ -369,16 +378,22 @@ namespace Dorrabex.EvneNo.Web.Tests
                     var waiting = Ticket(p, 2, 60, null);
                     waiting.CustomerID = customer;
                     db.qmTicket.Add(waiting);
+                    // cancelled at day's end: call and end times, but no desk, clerk or reserving user
+                    db.qmTicket.Add(new qmTicket { BranchID = p.Branch, ServiceID = p.Service, SegmentID = p.Segment, TicketPrefix = "A", TicketNumber = 3, PrintTime = Day, CallingTime = Day, EndTime = Day, CustomerID = customer });
                     db.SaveChanges();
                 }
                 var page = Report("CustomerBased", p.Branch.ToString(), customer.ToString());
-                Assert.Single(Rows(page.Body));
-                var row = Row(page, "TicketNumber", "A 1");
+                Assert.Equal(2, Rows(page.Body).Count);
+                var row = Row(page, "TicketNumber", "A 3");
+                Assert.Equal("n/a", row["TerminalName"]);
+                Assert.Equal("n/a", row["CalledUser"]);
+                Assert.Equal("n/a", row["ReservedUser"]);
+                row = Row(page, "TicketNumber", "A 1");
                 Assert.Equal("Ada Byron", row["CustomerName"]);
                 Assert.Equal("Phone Verified.", row["PhoneStatus"]);
                 Assert.Equal("No Tablet.", row["TabletStatus"]);
                 Assert.Equal("ada@example.org", row["EMail"]);
-                Assert.Equal("1", row["TicketCount"]);
+                Assert.Equal("2", row["TicketCount"]);
                 Assert.Equal("Cst Service", row["ServiceName"]);
                 Assert.Equal("Cst Segment", row["SegmentName"]);
                 Assert.Equal("Cst Desk", row["TerminalName"]);
@@ -439,11 +454,13 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTicketHistory.Add(new qmTicketHistory { TicketID = t.TicketID, TerminalID = p.Terminal, ActionTime = Day.AddSeconds(300), IsCalled = true, ActionEndTime = Day.AddSeconds(360), TakedAction = "PARK" });
                     db.qmTransfer.Add(new qmTransfer { TicketID = t.TicketID, TerminalID = p.Terminal, TransferTerminalID = p.Terminal, TransferTime = new TimeSpan(9, 3, 0), TransferCalled = true, TransferCallTime = new TimeSpan(9, 4, 0) });
                     db.qmTransferService.Add(new qmTransferService { TicketID = t.TicketID, TerminalID = p.Terminal, TransferSegmentID = p.Segment, CalledTerminalID = p.Terminal, TransferTime = new TimeSpan(9, 7, 0), TransferCalled = true, TransferCallTime = new TimeSpan(9, 8, 0) });
+                    db.qmTransferService.Add(new qmTransferService { TicketID = t.TicketID, TerminalID = p.Terminal, TransferSegmentID = p.Segment, TransferTime = new TimeSpan(9, 9, 0) });
                     db.SaveChanges();
                 }
                 var row = Row(Report("DetailedTicketJourney", p.Branch.ToString()), "TicketNumber", "A 1");
                 Assert.Equal("[Print - 9:0:0] --> [Call(Jrn Desk) - 9:2:30] --> [TerminalTransfer(Jrn Desk) - 9:3:0] --> [Call(Jrn Desk) - 9:4:0] --> [Parked(Jrn Desk) - 9:5:0] --> [CallFromPark(Jrn Desk) - 9:6:0]"
-                    + " --> [ServiceTransfer(Jrn Service / Jrn Segment) - 9:7:0] --> [Call(Jrn Desk) - 9:8:0] --> [End - 9:10:0]", row["JourneyDetail"]);
+                    + " --> [ServiceTransfer(Jrn Service / Jrn Segment) - 9:7:0] --> [Call(Jrn Desk) - 9:8:0]"
+                    + " --> [ServiceTransfer(Jrn Service / Jrn Segment) - 9:9:0] --> [Not Called - 9:9:0] --> [End - 9:10:0]", row["JourneyDetail"]);
                 Assert.Equal("Jrn Branch", row["BranchName"]);
                 Assert.Equal("Jrn Desk", row["TerminalName"]);
                 Assert.Equal("Jrn Clerk", row["CalledUser"]);
@@ -472,9 +489,14 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                     db.qmSurveyFillAnswer.Add(new qmSurveyFillAnswer { SurveyFillID = fill.SurveyFillID, CommentText = "good", FillDateTime = Day });
                     db.qmSurveyFillAnswer.Add(new qmSurveyFillAnswer { SurveyFillID = fill.SurveyFillID, CommentText = "fast", FillDateTime = Day });
+                    var far = db.qmTicket.Add(Ticket(MakePlace("Far", 2), 5, 150, 600));
+                    db.SaveChanges();
+                    db.qmSurveyFill.Add(new qmSurveyFill { TicketID = far.TicketID, StartTime = Day.AddSeconds(700), TotalPoint = 1 });
                     db.SaveChanges();
                 }
-                var row = Row(Report("VotebookReport", p.Branch.ToString()), "TicketNumber", "A 4");
+                var page = Report("VotebookReport", p.Branch.ToString());
+                Assert.DoesNotContain("A 5", page.Body);
+                var row = Row(page, "TicketNumber", "A 4");
                 Assert.Equal("n/a", row["VotebookName"]);
                 Assert.Equal("2024-03-05 00:00:00", row["SurveyDate"]);
                 Assert.Equal("4", row["TotalPoint"]);

@@ -286,8 +286,14 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var s = Seeded.Make("ds");
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmSegment.Add(new qmSegment { SegmentName = "G2ds", ServiceID = s.ServiceS });
+                    db.SaveChanges();
+                }
                 var page = ReportSite.Report("Detailed Service Report", s);
-                Assert.Contains(ReportSite.Row(s.Name("S"), "4", "00:02:00", "00:20:00", "00:09:15", "00:01:00", "00:15:00", "00:08:30", "00:06:00", "00:30:00", "00:17:45"), page.Body);
+                Assert.Contains("<td>G2ds</td><td>0</td>", page.Body);
+                Assert.Contains(ReportSite.Row(s.Name("S"), s.Name("G"), "4", "00:02:00", "00:20:00", "00:09:15", "00:01:00", "00:15:00", "00:08:30", "00:06:00", "00:30:00", "00:17:45"), page.Body);
             });
         }
 
@@ -346,7 +352,14 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var s = Seeded.Make("db");
-                var page = ReportSite.Report("Detailed Branch Report", s);
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmTicket.Add(new qmTicket { BranchID = s.BranchB, ServiceID = s.ServiceS, SegmentID = s.SegmentG, PrintTime = Seeded.D1.AddMinutes(1430), CallingTime = Seeded.D1.AddMinutes(1435), EndTime = Seeded.D2.AddMinutes(10) });
+                    db.SaveChanges();
+                }
+                var page = ReportSite.Report("Detailed Branch Report", s, "UserBranches[1].Checked", "true");
+                // B's second ticket: printed 23:50, called 23:55, ended 00:10 the next day
+                Assert.Contains(ReportSite.Row(s.Name("B"), "2", "00:20:00", "01:00:00", "00:40:00", "00:15:00", "00:30:00", "00:22:30", "00:05:00", "00:30:00", "00:17:30"), page.Body);
                 Assert.Contains(ReportSite.Row(s.Name("A"), "4", "00:06:00", "00:30:00", "00:17:45", "00:01:00", "00:15:00", "00:08:30", "00:02:00", "00:20:00", "00:09:15"), page.Body);
             });
         }
@@ -415,6 +428,8 @@ namespace Dorrabex.EvneNo.Web.Tests
             {
                 var s = Seeded.Make("cb");
                 var page = ReportSite.Report("Customer Based Report", s);
+                // C2's tickets are both booked: no visit, so nothing to time
+                Assert.Contains(ReportSite.Row("Dncb", "Dscb", "0", "", "", "00:00:00", "", "", "00:00:00", "", "", "00:00:00"), page.Body);
                 Assert.Contains(ReportSite.Row("Cncb", "Cscb", "2", "00:05:00", "00:10:00", "00:07:30", "00:01:00", "00:15:00", "00:08:00", "00:06:00", "00:25:00", "00:15:30"), page.Body);
             });
         }
@@ -438,9 +453,16 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var s = Seeded.Make("cj");
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmTicket.Add(new qmTicket { TicketPrefix = "P", TicketNumber = 20, BranchID = s.BranchA, ServiceID = s.ServiceS, SegmentID = s.SegmentG, IsPrinted = true, CustomerID = s.CustomerC,
+                        PrintTime = Seeded.D2.AddHours(13), CallingTime = Seeded.D2.AddHours(14), EndTime = Seeded.D2.AddHours(14.5) });
+                    db.SaveChanges();
+                }
                 var page = ReportSite.Report("Customer Journey Report", s, "SearchKey", "Cncj", "CustomerID", s.CustomerC.ToString());
                 Assert.Contains("<td>P 1</td><td>" + (Seeded.D1 + TimeSpan.Parse("09:00")).ToLongTimeString() + "</td>", page.Body);
                 Assert.Contains("<td>P 3</td>", page.Body);
+                Assert.Contains("<td>13:00</td><td>14:30</td>", page.Body);
                 Assert.DoesNotContain("<td>P 2</td>", page.Body);
                 Assert.Contains("[Transfer terminal 11 to terminal " + s.TerminalB + " 09:15:00 - 09:18:00]", page.Body);
                 Assert.Contains("[Park terminal 11  09:12:00 - 09:14:00]", page.Body);
