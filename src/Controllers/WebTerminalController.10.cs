@@ -45,9 +45,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         .Where(y => y.ServiceID == ServiceID).FirstOrDefault();
                 }
             }
-            // If neither lookup finds a segment, segment is null and this line throws
-            // NullReferenceException.
-            return segment.SegmentID;
+            // If neither lookup finds a segment, the result is 0, which no segment has.
+            return segment == null ? 0 : segment.SegmentID;
         }
 
         public qmMacro GetMacroByTerminal(int TerminalID)
@@ -297,8 +296,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                     segmentList.Add(segmentid);
                                 }
                             }
-                            //remove nulls in ticklist
-                            SegmentTicketList.RemoveAll(item => item == null);
+                            //remove nulls in ticklist, and the tickets of segments that get no slot (count 0)
+                            SegmentTicketList.RemoveAll(item => item == null || !segmentList.Contains(item.SegmentID));
                             // Repeated "ad" entries for one segment load the same rows twice.
                             // Distinct collapses them because the shared context returns one
                             // instance per entity. Only the 200 lowest TicketIDs take part in the
@@ -317,9 +316,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // segment has no ticket left, FirstOrDefault yields null. Null is
                                 // added, Remove does nothing, and the loop moves on to the next
                                 // slot. Those nulls are stripped at line 309. The loop ends only
-                                // when every ticket in SegmentTicketList has been placed. A zero
-                                // totalCallCount throws DivideByZeroException, which the catch
-                                // turns into a null result.
+                                // when every ticket in SegmentTicketList has been placed; each
+                                // one's segment has a slot. With every count 0 the list is empty,
+                                // so the loop does not run.
                                 int ModRest = (ticketCount + i) % totalCallCount;
                                 //Modulo 
                                 if (ModRest == 0)

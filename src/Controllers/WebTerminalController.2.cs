@@ -62,7 +62,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTerminal senderterminal = db.qmTerminal.Find(SenderTerminalID);
                 qmUser receiveruser = db.qmUser.Find(ReceiverUserID);
                 qmTerminal receiverterminal = db.qmTerminal.Find(ReceiverTerminalID);
-                List<qmChat> chathistory = db.qmChat.Where(x => x.SenderUserID == ReceiverUserID || x.ReceiverUserID == ReceiverUserID).OrderBy(x => x.SendDate).Take(50).ToList();
+                List<qmChat> chathistory = db.qmChat.Where(x => (x.SenderUserID == SenderUserID && x.ReceiverUserID == ReceiverUserID) || (x.SenderUserID == ReceiverUserID && x.ReceiverUserID == SenderUserID)).OrderByDescending(x => x.SendDate).Take(50).OrderBy(x => x.SendDate).ToList();
                 ViewBag.senderuser = senderuser;
                 ViewBag.senderterminal = senderterminal;
                 ViewBag.receiveruser = receiveruser;

@@ -14,6 +14,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 {
     public partial class WebTerminalController : Controller
     {
+        [IsLogged]
         public ActionResult TransferDynamicList(int TerminalID)
         {
             List<TransferDTO> TransferList = new List<TransferDTO>();

@@ -107,6 +107,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         public ActionResult SelfManualCall(int TicketID, int TerminalID, int UserID)
         {
             int tmlID = Convert.ToInt32(TerminalID);
@@ -126,6 +127,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [NonAction]
         public bool ManualCallMethod(int TicketID, int TerminalID, int LoginUserID)
         {
             bool result = false;
@@ -198,6 +200,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// <summary>
         /// End Ticket
         /// </summary>
+        [NonAction]
         public bool EndTicketMethod(int TicketID, bool MobileTicketingEnabled, string DeviceToken)
         {
             if (TicketID != 0)

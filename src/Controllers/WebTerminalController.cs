@@ -241,7 +241,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 string IPAddress = Request.GetIpAddress();
                 ip = DetermineCompName(IPAddress);
                 ViewBag.IP = ip;
-                return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip, exceptionMessage = ex.ToString(), matchingLine = line });
+                return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip, matchingLine = line });
             }
         }
     }

@@ -74,6 +74,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 // Transferred to terminal B (listed as A's target, and online) and called there through the TT line.
                 page = Site.Get<WebTerminalController>(c => c.TransferDynamicList(a), "/WebTerminal/TransferDynamicList");
                 Assert.Contains("<td>Flow B</td>", page.Body);
+                Assert.DoesNotContain("Flow B", Site.Request("/WebTerminal/TransferDynamicList", "TerminalID=" + a));
                 page = Site.Get<WebTerminalController>(c => c.OnlineTerminalList(a), "/WebTerminal/OnlineTerminalList");
                 Assert.Contains("<td>Flow B</td>", page.Body);
                 Assert.Contains("<td>Administrator</td>", page.Body);
@@ -146,6 +147,16 @@ namespace Dorrabex.EvneNo.Web.Tests
                 }
                 page = Site.Get<WebTerminalController>(c => c.Index(), "/WebTerminal/Index");
                 Assert.Contains("Current ticket: <strong>OP101</strong>", page.Body);
+
+                // A page that fails to build (its macro is gone) puts no exception text in the address.
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmTerminal.Find(terminal).MacroID = null;
+                    db.SaveChanges();
+                }
+                page = Site.Get<WebTerminalController>(c => c.Index(), "/WebTerminal/Index");
+                Assert.StartsWith("/WebTerminal/ThrowError?ErrorCode=1&message=", page.Redirect);
+                Assert.DoesNotContain("exception", page.Redirect);
             });
         }
 
@@ -170,6 +181,11 @@ namespace Dorrabex.EvneNo.Web.Tests
                 int terminal = desk.Terminal("Manual counter");
                 int first = desk.Ticket(100);
                 int second = desk.Ticket(101);
+                // Without a session nothing is called or ended, not even through the helpers.
+                string ids = "TicketID=" + second + "&TerminalID=" + terminal + "&UserID=1&LoginUserID=1";
+                foreach (string action in new[] { "SelfManualCall", "ManualCallMethod", "EndTicketMethod" })
+                    Site.Request("/WebTerminal/" + action, ids + "&MobileTicketingEnabled=false&DeviceToken=");
+                Assert.True(Desk.Row(second).CallingTime == null && Desk.Row(second).EndTime == null);
                 var page = Site.Get<WebTerminalController>(c => c.SelfManualCall(second, terminal, 1), "/WebTerminal/SelfManualCall");
                 Assert.Contains("TicketCalled(" + second + "," + terminal + ")", page.Body);
                 Assert.Contains("FlashNumber(" + second + "," + terminal + ")", page.Body);
@@ -427,6 +443,15 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("<td>Panel counter macro</td>", page.Body);
                 page = Site.Get<WebTerminalController>(c => c.CheckMacroForReflesh(terminal, waiting), "/WebTerminal/CheckMacroForReflesh");
                 Assert.Contains("Segment Panel segment (" + desk.SegmentID + ") at Panel counter", page.Body);
+
+                // An Advance line whose entry for this segment has count 0: its tickets get no slot and the list still ends.
+                var other = Desk.Make("Panel other", "PO");
+                string ad = "<ad><service>{0}</service><segment>{1}</segment><count>{2}</count></ad>";
+                int advance = desk.Terminal("Panel advance", 0, null, "<macro><line type=\"Advance\">" + string.Format(ad, desk.ServiceID, desk.SegmentID, 0)
+                    + string.Format(ad, other.ServiceID, other.SegmentID, 1) + "</line></macro>");
+                var list = System.Threading.Tasks.Task.Run(() => new WebTerminalController().ServiceMacroNextTicket(advance, null));
+                Assert.True(list.Wait(5000), "the waiting list never ends");
+                Assert.Empty(list.Result);
             });
         }
 
@@ -447,6 +472,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                     other = user.UserID;
                     db.qmTerminalConnection.Add(new qmTerminalConnection { ConnectionID = "c-mine", TerminalID = mine, UserID = 1 });
                     db.qmTerminalConnection.Add(new qmTerminalConnection { ConnectionID = "c-theirs", TerminalID = theirs, UserID = other });
+                    // 50 older messages of this chat, and one of the colleague with someone else.
+                    for (int i = 0; i < 50; i++)
+                        db.qmChat.Add(new qmChat { SenderTerminalID = mine, SenderUserID = 1, ReceiverTerminalID = theirs, ReceiverUserID = other, Message = "old", SendDate = DateTime.Now.AddDays(-1) });
+                    db.qmChat.Add(new qmChat { SenderTerminalID = theirs, SenderUserID = other, ReceiverTerminalID = theirs, ReceiverUserID = 999, Message = "elsewhere", SendDate = DateTime.Now });
                     db.qmChat.Add(new qmChat { SenderTerminalID = theirs, SenderUserID = other, ReceiverTerminalID = mine, ReceiverUserID = 1, Message = "earlier hello", SendDate = DateTime.Now });
                     db.SaveChanges();
                 }
@@ -456,6 +485,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 page = Site.Get<WebTerminalController>(c => c.ChatWindow(mine, 1, theirs, other, "new hello", ""), "/WebTerminal/ChatWindow");
                 Assert.Contains("Chat with Chat Colleague at Chat theirs", page.Body);
                 Assert.Contains("earlier hello", page.Body);
+                Assert.DoesNotContain("elsewhere", page.Body);
                 Assert.Contains("name=\"qReceiverUserID\" value=\"" + other + "\"", page.Body);
                 page = Site.Get<WebTerminalController>(c => c.ChatBaloon(other, "new hello"), "/WebTerminal/ChatBaloon");
                 Assert.Contains("<strong>Chat Colleague</strong>: new hello", page.Body);
