@@ -96,11 +96,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db=new EvneNoEntities())
             {
 
-                var services = db.qmService.Where(x => (x.ResetTime.Hours == ResetTime.Hour || x.Reset2Time.Hours == ResetTime.Hour) 
-                &&
-                (x.ResetTime.Minutes == ResetTime.Minute || x.Reset2Time.Minutes == ResetTime.Minute) 
-                &&
-                (x.ResetTime.Seconds == ResetTime.Second || x.Reset2Time.Seconds == ResetTime.Second)
+                var services = db.qmService.Where(x => ((x.ResetTime.Hours == ResetTime.Hour && x.ResetTime.Minutes == ResetTime.Minute && x.ResetTime.Seconds == ResetTime.Second)
+                ||
+                (x.Reset2Time.Hours == ResetTime.Hour && x.Reset2Time.Minutes == ResetTime.Minute && x.Reset2Time.Seconds == ResetTime.Second))
                 && x.Is24Hours==false).ToList();
 
                 foreach (var item in services)
@@ -150,7 +148,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    var actions = db.qmTicketHistory.Where(x => x.IsCalled == false || x.IsCalled == null).ToList();
+                    var actions = db.qmTicketHistory.Where(x => (x.IsCalled == false || x.IsCalled == null) && db.qmTicket.Any(t => t.TicketID == x.TicketID && t.ServiceID == item.ServiceID)).ToList();
                     foreach (var action in actions)
                     {
                         action.ActionEndTime = DateTime.Now;
@@ -184,11 +182,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
 
-                var services = db.qmService.Where(x => (x.ResetTime.Hours == ResetTime.Hour || x.Reset2Time.Hours == ResetTime.Hour)
-                &&
-                (x.ResetTime.Minutes == ResetTime.Minute || x.Reset2Time.Minutes == ResetTime.Minute)
-                &&
-                (x.ResetTime.Seconds == ResetTime.Second || x.Reset2Time.Seconds == ResetTime.Second)).ToList();
+                var services = db.qmService.Where(x => (x.ResetTime.Hours == ResetTime.Hour && x.ResetTime.Minutes == ResetTime.Minute && x.ResetTime.Seconds == ResetTime.Second)
+                ||
+                (x.Reset2Time.Hours == ResetTime.Hour && x.Reset2Time.Minutes == ResetTime.Minute && x.Reset2Time.Seconds == ResetTime.Second)).ToList();
 
                 foreach (var item in services)
                 {
@@ -233,7 +229,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    var actions = db.qmTicketHistory.Where(x => x.IsCalled == false || x.IsCalled == null).ToList();
+                    var actions = db.qmTicketHistory.Where(x => (x.IsCalled == false || x.IsCalled == null) && db.qmTicket.Any(t => t.TicketID == x.TicketID && t.ServiceID == item.ServiceID)).ToList();
                     foreach (var action in actions)
                     {
                         action.ActionEndTime = DateTime.Now;
@@ -272,7 +268,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 TimeSpan.TryParse(DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString(), out timesorgu);
 
-                if ((timesorgu > service.PauseStart && timesorgu < service.PauseEnd || timesorgu < service.WorkTimeStart && timesorgu > service.WorkTimeFinish) && service.Is24Hours == false)
+                if ((timesorgu > service.PauseStart && timesorgu < service.PauseEnd || timesorgu < service.WorkTimeStart || timesorgu > service.WorkTimeFinish) && service.Is24Hours == false)
                 {
          
                     ticket.BranchID = 1;
@@ -437,7 +433,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     result = db.qmSegment.Where(x => x.TicketStartNumber <= TicketNumber).Where(t => t.TicketFinishNumber >= TicketNumber).Where(y => y.ServiceID == ServiceID).FirstOrDefault();
                 }
             }
-            return result.SegmentID;
+            return result == null ? 0 : result.SegmentID;
         }
 
         public qmTicket GetTicket(int TicketID)
@@ -922,7 +918,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         }
                     }
-                    if (ticket == null)
+                    if (ticket == null || ticket.TicketID == 0)
                     {
                         List<qmTicket> adTickets = new List<qmTicket>();
 

@@ -73,6 +73,16 @@ namespace Dorrabex.EvneNo.Web.Tests
                 }
                 var page = Site.Get<DiagnoseController>(c => c.RequestGenerateTicket(desk.ServiceID, desk.SegmentID, desk.BranchID, null, null), "/Diagnose/RequestGenerateTicket");
                 Assert.Contains("Ticket PAUSE0", page.Body);
+                // Nor before the work start (23:59:59) with the pause over.
+                using (var db = new EvneNoEntities())
+                {
+                    var service = db.qmService.Find(desk.ServiceID);
+                    service.PauseEnd = TimeSpan.Zero;
+                    service.WorkTimeStart = service.WorkTimeFinish;
+                    db.SaveChanges();
+                }
+                page = Site.Get<DiagnoseController>(c => c.RequestGenerateTicket(desk.ServiceID, desk.SegmentID, desk.BranchID, null, null), "/Diagnose/RequestGenerateTicket");
+                Assert.Contains("Ticket PAUSE0", page.Body);
                 using (var db = new EvneNoEntities())
                     Assert.False(db.qmTicket.Any(x => x.ServiceID == desk.ServiceID));
             });
@@ -99,6 +109,22 @@ namespace Dorrabex.EvneNo.Web.Tests
                 page = Site.Get<DiagnoseController>(c => c.RequestCallTicket(terminal, 1), "/Diagnose/RequestCallTicket");
                 Assert.Contains("Called: NO CUSTOMER9999", page.Body);
                 Assert.NotNull(Desk.Row(second).EndTime);
+
+                // By an Advance line of count 1: the last call, a ticket of no segment, is passed over; once
+                // the count is used up the waiting ticket is still called.
+                desk.Ticket(102);
+                desk.Ticket(103);
+                using (var db = new EvneNoEntities())
+                {
+                    var t = db.qmTerminal.Find(terminal);
+                    db.qmMacro.Find(t.MacroID).XMLField = "<macro><line type=\"Advance\"><ad><service>" + desk.ServiceID + "</service><segment>" + desk.SegmentID + "</segment><count>1</count></ad></line></macro>";
+                    db.qmTicket.Add(new qmTicket { ServiceID = desk.ServiceID, TicketPrefix = "X", TicketNumber = 500, PrintTime = DateTime.Now, CallingTime = DateTime.Now, CalledTerminalID = terminal });
+                    db.SaveChanges();
+                }
+                page = Site.Get<DiagnoseController>(c => c.RequestCallTicket(terminal, 1), "/Diagnose/RequestCallTicket");
+                Assert.Contains("Called: CA102", page.Body);
+                page = Site.Get<DiagnoseController>(c => c.RequestCallTicket(terminal, 1), "/Diagnose/RequestCallTicket");
+                Assert.Contains("Called: CA103", page.Body);
             });
         }
 
@@ -112,7 +138,9 @@ namespace Dorrabex.EvneNo.Web.Tests
                 using (var db = new EvneNoEntities())
                 {
                     db.qmService.Find(reset.ServiceID).ResetTime = new TimeSpan(21, 30, 0);
-                    db.qmService.Find(kept.ServiceID).ResetTime = new TimeSpan(8, 0, 0);
+                    // Its hour is one reset time's and its minute the other's: no match.
+                    db.qmService.Find(kept.ServiceID).ResetTime = new TimeSpan(8, 30, 0);
+                    db.qmService.Find(kept.ServiceID).Reset2Time = new TimeSpan(21, 0, 0);
                     db.SaveChanges();
                 }
                 int waiting = reset.Ticket(100);
@@ -120,6 +148,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 int other = kept.Ticket(100);
                 using (var db = new EvneNoEntities())
                 {
+                    // A parked ticket of the other service stays parked.
+                    db.qmTicketHistory.Add(new qmTicketHistory { TicketID = other, TakedAction = "Park", ActionTime = DateTime.Now });
                     db.qmTicket.Find(serving).CallingTime = DateTime.Now;
                     db.SaveChanges();
                 }
@@ -134,6 +164,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                 }
                 var untouched = Desk.Row(other);
                 Assert.True(untouched.EndTime == null && untouched.TicketNote == null);
+                using (var db = new EvneNoEntities())
+                    Assert.Equal("Park", db.qmTicketHistory.Single(x => x.TicketID == other).TakedAction);
             });
         }
 
