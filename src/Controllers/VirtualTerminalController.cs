@@ -74,11 +74,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     if (lastticket != null)
                     {
-                        TimeSpan lastticketdispensertime;
-                        TimeSpan.TryParse(lastticket.PrintTime.ToShortTimeString(), out lastticketdispensertime);
-                        if ((servicetime > service.ResetTime && lastticketdispensertime < service.ResetTime) || (servicetime > service.Reset2Time && lastticketdispensertime < service.Reset2Time))
+                        DateTime lastticketdispensertime = lastticket.PrintTime;
+                        if ((servicetime > service.ResetTime && lastticketdispensertime < DateTime.Today + service.ResetTime) || (servicetime > service.Reset2Time && lastticketdispensertime < DateTime.Today + service.Reset2Time))
                         {
-                            AllTickets.AddRange(context.qmTicket.Where(x => x.ServiceID == service.ServiceID).ToList());
+                            AllTickets.AddRange(context.qmTicket.Where(x => x.ServiceID == service.ServiceID && x.CalledTerminalID == null).ToList());
                             reset = true;
 
                         }
@@ -88,7 +87,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 }
 
-                AllTickets.AddRange( context.qmTicket.Where(x => x.PrintTime.Day < DateTime.Now.Day).Where(x => x.PrintTime.Month <= DateTime.Now.Month).Where(z=> z.CalledTerminalID == null));
+                AllTickets.AddRange( context.qmTicket.Where(x => x.PrintTime < DateTime.Today).Where(z=> z.CalledTerminalID == null));
 
 
 
@@ -169,7 +168,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 
                 }
 
-                return segment.SegmentID;
+                return segment == null ? 0 : segment.SegmentID;
 
             }
 
@@ -654,6 +653,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         public ActionResult TransferToTerminal(int TerminalID, int TicketID, int MyTerminalID)
         {
             using (EvneNoEntities context = new EvneNoEntities())
@@ -709,6 +709,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         public ActionResult TransferToService(int SegmentID, int TicketID, int TerminalID)
         {
             using (EvneNoEntities context = new EvneNoEntities())
@@ -746,6 +747,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return View();
         }
 
+        [IsLogged]
         public ActionResult SendTicketNote(int TerminalID, string TicketNote)
         {
             qmTicket ticket;

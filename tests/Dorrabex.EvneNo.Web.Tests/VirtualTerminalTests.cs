@@ -18,8 +18,14 @@ namespace Dorrabex.EvneNo.Web.Tests
                 int other = desk.Terminal("Virtual other");
                 int terminal = desk.Terminal("Virtual counter", 9301, "127.0.0.1");
                 int stale = desk.Ticket(100, DateTime.Today);
+                // One served by the other counter; one left from last year's 31 December in a service still in use.
+                int served = desk.Ticket(101, DateTime.Today);
+                var past = Desk.Make("Past", "PS");
+                int old = past.Ticket(100, new DateTime(DateTime.Today.Year - 1, 12, 31));
+                past.Ticket(101);
                 using (var db = new EvneNoEntities())
                 {
+                    db.qmTicket.Find(served).CalledTerminalID = other;
                     // The service resets at 00:00:01; its last ticket was printed at 00:00.
                     db.qmService.Find(desk.ServiceID).ResetTime = new TimeSpan(0, 0, 1);
                     db.qmTransferRule.Add(new qmTransferRule { TransferRuleGroupID = 9301, IsTerminal = false, TransferID = desk.SegmentID });
@@ -40,6 +46,20 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("<option value=\"" + desk.SegmentID + "\">Virtual segment</option>", page.Body);
                 var row = Desk.Row(stale);
                 Assert.True(row.NoShow && row.CalledTerminalID == terminal && row.CallingTime != null);
+                Assert.True(Desk.Row(old).NoShow);
+                Assert.False(Desk.Row(served).NoShow);
+
+                // Next day: a service whose last ticket was printed yesterday after its reset time is reset too.
+                desk.Ticket(102);
+                var late = Desk.Make("Late", "LA");
+                late.Ticket(100, DateTime.Today.AddSeconds(-1));
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmService.Find(late.ServiceID).ResetTime = new TimeSpan(0, 0, 1);
+                    db.SaveChanges();
+                }
+                page = Site.Post<VirtualTerminalController>(c => c.Terminal(new System.Web.Mvc.FormCollection(form)), "/VirtualTerminal/Terminal", form);
+                Assert.Contains("closed as no-show", page.Body);
             });
         }
 
@@ -98,6 +118,10 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTerminalConnection.Add(new qmTerminalConnection { ConnectionID = "relay", TerminalID = target, UserID = 1 });
                     db.SaveChanges();
                 }
+                // Without a session nothing is transferred.
+                string ids = "TicketID=" + ticket + "&MyTerminalID=" + mine + "&TerminalID=" + target + "&SegmentID=" + desk.SegmentID;
+                Site.Request("/VirtualTerminal/TransferToTerminal", ids);
+                Site.Request("/VirtualTerminal/TransferToService", ids);
                 var page = Site.Get<VirtualTerminalController>(c => c.TransferList(), "/VirtualTerminal/TransferList");
                 Assert.Contains("<td>" + target + "</td><td>Relay target</td>", page.Body);
                 var form = Site.Form("MyTerminalID", mine.ToString(), "TicketID", ticket.ToString(), "TerminalID", target.ToString());
@@ -138,6 +162,8 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.qmTicket.Find(last).CalledTerminalID = terminal;
                     db.SaveChanges();
                 }
+                Site.Request("/VirtualTerminal/SendTicketNote", "TerminalID=" + terminal + "&TicketNote=x");
+                Assert.Null(Desk.Row(last).TicketNote);
                 var form = Site.Form("TerminalID", terminal.ToString(), "TicketNote", "left a bag");
                 var page = Site.Post<VirtualTerminalController>(c => c.SendTicketNote(terminal, "left a bag"), "/VirtualTerminal/SendTicketNote", form);
                 Assert.Contains("Note saved.", page.Body);
