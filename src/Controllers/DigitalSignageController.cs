@@ -128,7 +128,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities contextc = new EvneNoEntities())
             {
                 var terminalco = contextc.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).OrderByDescending(x => x.TerminalConnectionID).FirstOrDefault();
-                int userID = Convert.ToInt32(terminalco.UserID);
+                int userID = terminalco == null ? 0 : Convert.ToInt32(terminalco.UserID);
                 var teller = contextc.qmUser.Find(userID);
                 ViewBag.teller = teller;
             }
@@ -143,6 +143,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 string myip = Request.GetIpAddress();
 
                 var term = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
+                if (term == null)
+                    return RedirectToAction("SelectSignage");
                 int dsid = term.DigitalSignageID;
 
                 List<string> TerminalList = new List<string>();

@@ -89,6 +89,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Equal("Widget-Desk", Site.Get<DigitalSignageController>(c => c.GetTerminalNameByID(terminalId), "/DigitalSignage/GetTerminalNameByID").Body.Trim());
                 Assert.Equal("3rd floor", Site.Get<DigitalSignageController>(c => c.GetFloorNumber(terminalId), "/DigitalSignage/GetFloorNumber").Body.Trim());
                 Assert.Equal("Widget Teller", Site.Get<DigitalSignageController>(c => c.GetTellerNameByID(terminalId), "/DigitalSignage/GetTellerNameByID").Body.Trim());
+                Assert.Equal("", Site.Get<DigitalSignageController>(c => c.GetTellerNameByID(-1), "/DigitalSignage/GetTellerNameByID").Body.Trim());
                 Assert.Equal("/Upload/Profile/teller.png", Site.Get<DigitalSignageController>(c => c.GetCallerImage(terminalId), "/DigitalSignage/GetCallerImage").Body.Trim());
             });
         }
@@ -157,6 +158,8 @@ namespace Dorrabex.EvneNo.Web.Tests
         {
             Run(() =>
             {
+                // No signage at this address yet: the screen is sent to choose one.
+                Assert.Equal("/DigitalSignage/SelectSignage", Site.Post<DigitalSignageController>(c => c.ShowDisplay(new System.Web.Mvc.FormCollection()), "/DigitalSignage/ShowDisplay", Site.Form()).Redirect);
                 int signageId, shownTerminalId;
                 using (var db = new EvneNoEntities())
                 {
