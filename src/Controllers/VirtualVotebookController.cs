@@ -39,6 +39,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (var db = new EvneNoEntities())
             {
                 var votebook = db.qmVotebook.Where(x => x.VotebookIP == myip).FirstOrDefault();
+                if (votebook == null)
+                    return RedirectToAction("Index");
                 var survey = db.qmSurvey.Find(votebook.SurveyID);
                 var questions = db.qmSurveyQuestion.Where(x => x.SurveyID == survey.SurveyID).ToList();
                 ViewBag.answers = db.qmSurveyAnswer.Where(a => db.qmSurveyQuestion.Any(q => q.SurveyID == survey.SurveyID && q.SurveyQuestionID == a.SurveyQuestionID)).ToList();
@@ -46,7 +48,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTicket ticket = null;
                 if (txtTicket != null && txtTicket != "")
                 {
-                    var tickid = Convert.ToInt32(txtTicket);
+                    int.TryParse(txtTicket, out int tickid);
                     ticket = db.qmTicket.Where(x => x.TicketID == tickid).FirstOrDefault();
                 }
                 ViewBag.votebook = votebook;
@@ -140,7 +142,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -166,7 +168,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -192,7 +194,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -218,7 +220,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -244,7 +246,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -270,7 +272,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {
@@ -296,7 +298,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var iTicketID = Convert.ToInt32(TicketID);
+                int.TryParse(TicketID, out int iTicketID);
                 var ticket = db.qmTicket.Where(x => x.TicketID == iTicketID).FirstOrDefault();
                 if (ticket != null)
                 {

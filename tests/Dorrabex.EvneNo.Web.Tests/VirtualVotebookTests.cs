@@ -52,6 +52,20 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.Contains("data-answer=\"" + answerId + "\" data-point=\"5\" onclick=\"answer(this)\">Very good</button>", page.Body);
                 Assert.Contains("data-start=\"/VirtualVotebook/StartSurvey?SurveyID=" + surveyId + "&amp;CustomerID=" + customerId + "&amp;TicketID=" + ticketId + "\"", page.Body);
                 Assert.Contains("/VirtualVotebook/GetCustomerName?TicketID=" + ticketId, page.Body);
+
+                // A ticket field that holds no number opens the survey without a ticket.
+                form = Site.Form("txtTicket", "A12");
+                page = Site.Post<VirtualVotebookController>(c => c.Votebook(new System.Web.Mvc.FormCollection(form)), "/VirtualVotebook/Votebook", form);
+                Assert.Contains("TicketID=0\"", page.Body);
+                Assert.Equal("Visitor", Site.Get<VirtualVotebookController>(c => c.GetCustomerName("A12"), "/VirtualVotebook/GetCustomerName").Body.Trim());
+                // A tablet of another address is sent back to the start page.
+                using (var db = new EvneNoEntities())
+                {
+                    db.qmVotebook.Single(x => x.VotebookName == "Open-Tablet").VotebookIP = "10.0.0.9";
+                    db.SaveChanges();
+                }
+                page = Site.Post<VirtualVotebookController>(c => c.Votebook(new System.Web.Mvc.FormCollection(form)), "/VirtualVotebook/Votebook", form);
+                Assert.Equal("/VirtualVotebook", page.Redirect);
             });
         }
 
