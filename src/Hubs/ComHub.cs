@@ -22,9 +22,12 @@ namespace Dorrabex.EvneNo.Web.Hubs
         public override Task OnConnected()
         {
             string name = GetClientId();
-            if (Users.IndexOf(name) == -1)
+            lock (Users)
             {
-                Users.Add(name);
+                if (Users.IndexOf(name) == -1)
+                {
+                    Users.Add(name);
+                }
             }
             Send("CONNECTED-" + name);
             return base.OnConnected();
@@ -33,9 +36,12 @@ namespace Dorrabex.EvneNo.Web.Hubs
         public override Task OnReconnected()
         {
             string name = GetClientId();
-            if (Users.IndexOf(name) == -1)
+            lock (Users)
             {
-                Users.Add(name);
+                if (Users.IndexOf(name) == -1)
+                {
+                    Users.Add(name);
+                }
             }
             Send("RECONNECTED-" + name);
             return base.OnReconnected();
@@ -44,9 +50,12 @@ namespace Dorrabex.EvneNo.Web.Hubs
         public override Task OnDisconnected(bool stopCalled)
         {
             string name = GetClientId();
-            if (Users.IndexOf(name) > -1)
+            lock (Users)
             {
-                Users.Remove(name);
+                if (Users.IndexOf(name) > -1)
+                {
+                    Users.Remove(name);
+                }
             }
             Send("DISCONNECTED-" + name);
 
