@@ -79,13 +79,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Column positions must match the order of the columns in
                     // SegmentBasedReportDataTable.
                     NewRow[0] = segment.SegmentName;
-                    // Served, no-show and total counts filter only on date and segment, not on the
-                    // chosen branches, while the unserved count and the times use only those
-                    // branches.
-                    NewRow[1] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CalledTerminalID != null && (x.NoShow == null || x.NoShow == false)).Count();
+                    // Served, no-show and total counts, like the unserved count and the times,
+                    // use only the chosen branches.
+                    NewRow[1] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString()) && x.CalledTerminalID != null && (x.NoShow == null || x.NoShow == false)).Count();
                     NewRow[2] = TotalTicket;
-                    NewRow[3] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CalledTerminalID != null && x.NoShow == true).Count();
-                    NewRow[4] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID).Count();
+                    NewRow[3] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString()) && x.CalledTerminalID != null && x.NoShow == true).Count();
+                    NewRow[4] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString())).Count();
                     // The text is hours, minutes and seconds without padding or days, so a span of
                     // 25 h 5 min shows as 1:5:0. With no finished tickets, each time column shows
                     // 0:0:0.

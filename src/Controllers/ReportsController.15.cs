@@ -29,17 +29,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     if (branch.Checked)
                     {
                         // PrintTime is compared inclusively at both ends, and only finished
-                        // tickets with a calling terminal are taken.
+                        // tickets are taken, called or not.
                         var testTicketss = context.qmTicket
                      .Where
                      (
                          ticket => ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
                          && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id
-                         && ticket.CalledTerminalID != null
 
                        && ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
                          && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id
-                         && ticket.CalledTerminalID != null
                      )
                      .OrderBy(ticket => ticket.TicketID);
                         viewModel.Tickets.AddRange(testTicketss);
@@ -64,9 +62,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var totalTicket1 = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terinalId);
                     reportProperty.TotalTicket = totalTicket1.ToString();
                     decimal totalTicket = totalTicket1;
-                    // The share is this terminal's tickets over every ticket collected from all
-                    // checked branches, e.g. 3 of 12 gives 25.
-                    decimal totalTicketsss = Convert.ToDecimal(viewModel.Tickets.Count);
+                    // The share is this terminal's tickets over every called ticket collected
+                    // from all checked branches, e.g. 3 of 12 gives 25.
+                    decimal totalTicketsss = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.CalledTerminalID != null));
                     decimal performance = new decimal(0);
                     // Skipping the division when either count is zero avoids a divide-by-zero and
                     // leaves the share at 0, shown as "0 %".

@@ -62,12 +62,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // running total used for the average.
                         foreach (var ticket in model.viewModel.Tickets.Where(ticket => ticket.CalledUserID == userId))
                         {
-                            // Only the clock time of PrintTime and EndTime is compared and the
-                            // dates are dropped. For example, 09:15:00 to 09:42:30 gives 00:27:30.
-                            var startTime = new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute,
-                                ticket.PrintTime.Second);
-                            var endTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute,
-                                ticket.EndTime.Value.Second);
+                            // PrintTime and EndTime are compared with their dates, so a ticket
+                            // ended past midnight keeps its full span. For example, 09:15:00 to
+                            // 09:42:30 gives 00:27:30.
+                            var startTime = new TimeSpan(ticket.PrintTime.Ticks);
+                            var endTime = new TimeSpan(ticket.EndTime.Value.Ticks);
                             var processTime = new TimeSpan(endTime.Ticks - startTime.Ticks);
 
                             processTimeList.Add(processTime);

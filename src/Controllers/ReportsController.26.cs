@@ -234,9 +234,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             var appointment = context.qmAppointment.SingleOrDefault(x => x.AppointmentID == itemId);
                                             genericDto.Appointments.Add(appointment);
                                             // An appointment name is appended to Detail.Name,
-                                            // followed by a comma, only when the property name
-                                            // does not already contain it.
-                                            if (!genericDto.Property.PropertyName.Contains(appointment.ApointmentName))
+                                            // followed by a comma, once (on the first branch) and
+                                            // only when the property name does not already
+                                            // contain it.
+                                            if (i == 0 && !genericDto.Property.PropertyName.Contains(appointment.ApointmentName))
                                                 genericDto.Detail.Name = string.Concat(genericDto.Detail.Name, appointment.ApointmentName, ",");
                                             if (genericDto.Property.PropertyName == "TotalTicket")
                                             {
@@ -254,17 +255,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     object value = GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                     genericDto.PropertyNames.TotalTicket += (double)value;
                                                     // On the last branch only, a positive percentage
-                                                    // total is cut to two decimals by trimming its text
-                                                    // rather than by rounding. For 3.14159, index 1 is
-                                                    // '.', so the first 4 characters are kept and the
-                                                    // value becomes 3.14. For 12.3456, 5 characters are
-                                                    // kept and it becomes 12.34. Earlier branches keep
+                                                    // total is cut to two decimals rather than rounded:
+                                                    // 3.14159 becomes 3.14, 12.3456 becomes 12.34, and
+                                                    // 50 or 2.5 stay as they are. Earlier branches keep
                                                     // adding the full value.
                                                     if (i == genericDto.Branches.Count - 1 && genericDto.PropertyNames.TotalTicket > 0)
                                                         genericDto.PropertyNames.TotalTicket =
-                                                            genericDto.PropertyNames.TotalTicket.ToString()[1] == '.' ?
-                                                            Convert.ToDouble(genericDto.PropertyNames.TotalTicket.ToString().Substring(0, 4)) :
-                                                            Convert.ToDouble(genericDto.PropertyNames.TotalTicket.ToString().Substring(0, 5));
+                                                            (double)(Math.Truncate((decimal)genericDto.PropertyNames.TotalTicket * 100) / 100);
                                                 }
                                                 else
                                                 {
@@ -276,11 +273,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     genericDto.PropertyNames.TotalTicket += myViewModel.Tickets.Count(ticket => ticket.AppointmentID == itemId);
                                                 }
                                             }
-                                            else if (genericDto.Property.PropertyName == "Name")
+                                            else if (genericDto.Property.PropertyName == "Name" && i == 0)
                                             {
                                                 if (genericDto.Property.PropertyType == "Normal")
                                                 {
-                                                    // Normal names are separated by spaces,
+                                                    // Names are taken on the first branch only, so each
+                                                    // shows once. Normal names are separated by spaces,
                                                     // CommaDelimited names by commas, and any other type
                                                     // by an HTML line break. The trailing separator is
                                                     // kept.
@@ -311,7 +309,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     // called percentage of 7.891 becomes 7.89, and
                                                     // 45.678 becomes 45.67.
                                                     if (i == genericDto.Branches.Count - 1 && genericDto.PropertyNames.CalledTicket > 0)
-                                                        genericDto.PropertyNames.CalledTicket = genericDto.PropertyNames.CalledTicket.ToString()[1] == '.' ? Convert.ToDouble(genericDto.PropertyNames.CalledTicket.ToString().Substring(0, 4)) : Convert.ToDouble(genericDto.PropertyNames.CalledTicket.ToString().Substring(0, 5));
+                                                        genericDto.PropertyNames.CalledTicket = (double)(Math.Truncate((decimal)genericDto.PropertyNames.CalledTicket * 100) / 100);
                                                 }
                                             }
                                             else if (genericDto.Property.PropertyName == "NoShowTicket")
@@ -329,7 +327,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     // Same last-branch trimming: a performance sum of
                                                     // 88.8888 becomes 88.88.
                                                     if (i == genericDto.Branches.Count - 1 && genericDto.PropertyNames.PerformancePerc > 0)
-                                                        genericDto.PropertyNames.PerformancePerc = genericDto.PropertyNames.PerformancePerc.ToString()[1] == '.' ? Convert.ToDouble(genericDto.PropertyNames.PerformancePerc.ToString().Substring(0, 4)) : Convert.ToDouble(genericDto.PropertyNames.PerformancePerc.ToString().Substring(0, 5));
+                                                        genericDto.PropertyNames.PerformancePerc = (double)(Math.Truncate((decimal)genericDto.PropertyNames.PerformancePerc * 100) / 100);
                                                 }
                                             }
                                             else if (genericDto.Property.PropertyName == "MinimumProcessTime")
@@ -378,9 +376,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     // becomes 1.23.
                                                     if (i == genericDto.Branches.Count - 1 && genericDto.PropertyNames.TotalTicket > 0)
                                                         genericDto.PropertyNames.TotalTicket =
-                                                            genericDto.PropertyNames.TotalTicket.ToString()[1] == '.' ?
-                                                            Convert.ToDouble(genericDto.PropertyNames.TotalTicket.ToString().Substring(0, 4)) :
-                                                            Convert.ToDouble(genericDto.PropertyNames.TotalTicket.ToString().Substring(0, 5));
+                                                            (double)(Math.Truncate((decimal)genericDto.PropertyNames.TotalTicket * 100) / 100);
                                                 }
                                                 else
                                                 {

@@ -45,10 +45,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 : property == "CalledTicket" ? "And CallingTime IS NOT NULL"
                                 : property == "NoShowTicket" ? "And NoShow IS NOT NULL"
                                 : "";
-                    // Dates are formatted as yyyy/MM/dd text, so only the date part of startDate
-                    // and endDate reaches the query.
+                    // startDate is formatted as yyyy/MM/dd text, so only its date part reaches the
+                    // query; endDate keeps its time, so the end day's tickets up to it count.
                     query = $"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                            + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd")}' {constrain}";
+                            + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}";
                     // Every matching row is loaded and mapped to TEntity before it is counted.
                     count = context.Database.SqlQuery<TEntity>(query).Count();
                     result = Convert.ToDouble(count);
@@ -62,10 +62,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // The denominator has no branch or entity filter. It counts every ticket in
                     // the date range that meets the same constraint.
                     var totalCount = Convert.ToDouble(context.Database
-                                                                      .SqlQuery<TEntity>($"select * from dbo.qmTicket Where PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd")}' {constrain}").Count());
+                                                                      .SqlQuery<TEntity>($"select * from dbo.qmTicket Where PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}").Count());
                     var customerCount = Convert.ToDouble(context.Database
                                                                 .SqlQuery<TEntity>($"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                                                                + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd")}' {constrain}").Count());
+                                                                + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}").Count());
                     // Share of all tickets, for example 50 of 200 gives 25.0. A zero total or a
                     // branchId of zero or less gives 0.0, which avoids dividing by zero.
                     result = (totalCount > 0 && branchId > 0) ? customerCount / totalCount * 100.0 : 0.0;
@@ -81,7 +81,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     constrain = "And PrintTime IS NOT NULL And CallingTime IS NOT NULL And EndTime IS NOT NULL";
                     var tickets = context.Database
                                             .SqlQuery<qmTicket>($"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                                                         + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd")}' {constrain}")
+                                                         + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}")
                                             .ToList();
                     var listProcessTimes = new List<TimeSpan>();
                     var total = new TimeSpan();
@@ -165,7 +165,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                         listProcessTimes.Add(wp);
                                     bp += wp;
                                 }
-                                else if (j == customerJourneys.Count - 1)
+                                if (j == customerJourneys.Count - 1)
                                 {
                                     var rp = new TimeSpan(finishTime.Ticks - customerJourneys[j].TransferCallTime.Value.Ticks);
                                     if (rp > TimeSpan.Zero)
@@ -174,7 +174,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 }
                                 else
                                 {
-                                    // A middle step runs from this step's transfer call to the
+                                    // Every step but the last runs from its transfer call to the
                                     // next step's transfer.
                                     var op = new TimeSpan(customerJourneys[nextJourneyId].TransferTime.Value.Ticks - customerJourneys[j].TransferCallTime.Value.Ticks);
                                     if (op > TimeSpan.Zero)
@@ -256,7 +256,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             // Clearing the response first keeps earlier output out of the file.
             Response.Clear();
             Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-            Response.AddHeader("content-disposition", "attachment; filename=" + "Report-" + DateTime.Now.ToLongDateString() + ".xlsx");
+            Response.AddHeader("content-disposition", "attachment; filename=\"" + "Report-" + DateTime.Now.ToLongDateString() + ".xlsx\"");
             Response.BinaryWrite(excel.GetAsByteArray());
             // Ends the response after the workbook bytes, so nothing more is written to the
             // download.

@@ -331,10 +331,13 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var p = MakePlace("Seg", 1);
+                int other = MakePlace("Seg2", 2).Branch;
                 using (var db = new EvneNoEntities())
                 {
                     db.qmTicket.Add(Ticket(p, 1, 150, 600));
                     db.qmTicket.Add(Ticket(p, 2, null, null));
+                    // the same segment's ticket at a branch not asked for counts nowhere
+                    db.qmTicket.Add(Ticket(p, 3, 60, 120)).BranchID = other;
                     db.SaveChanges();
                 }
                 var row = Row(Report("SegmentBased", p.Branch.ToString()), "SegmentName", "Seg Segment");

@@ -197,9 +197,17 @@ namespace Dorrabex.EvneNo.Web.Tests
             Run(() =>
             {
                 var s = Seeded.Make("upt");
+                using (var db = new EvneNoEntities())
+                {
+                    // U2 serves one more ticket past midnight: printed D2 22:30, ended D3 00:15
+                    var t = db.qmTicket.Single(x => x.BranchID == s.BranchA && x.TicketNumber == 4);
+                    db.qmTicket.Add(new qmTicket { TicketPrefix = "P", TicketNumber = 11, BranchID = s.BranchA, ServiceID = s.ServiceS, SegmentID = s.SegmentG, IsPrinted = true,
+                        PrintTime = Seeded.D2.AddHours(22.5), CallingTime = Seeded.D2.AddHours(23), EndTime = Seeded.D3.AddMinutes(15), CalledUserID = t.CalledUserID });
+                    db.SaveChanges();
+                }
                 var page = ReportSite.Report("User Process Time Report", s);
                 Assert.Contains(ReportSite.Row(s.Name("U"), "3", "00:06:00", "00:30:00", "00:20:20"), page.Body);
-                Assert.Contains(ReportSite.Row(s.Name("U2"), "1", "00:10:00", "00:10:00", "00:10:00"), page.Body);
+                Assert.Contains(ReportSite.Row(s.Name("U2"), "2", "00:10:00", "01:45:00", "00:57:30"), page.Body);
             });
         }
 
@@ -358,8 +366,9 @@ namespace Dorrabex.EvneNo.Web.Tests
             {
                 var s = Seeded.Make("tb");
                 var page = ReportSite.Report("Terminal Based Report", s);
-                Assert.Contains(ReportSite.Row("11", s.Name("TA"), "3", "0", "1", "3", "75.00 %"), page.Body);
-                Assert.Contains(ReportSite.Row("12", s.Name("TB"), "1", "0", "0", "1", "25.00 %"), page.Body);
+                // ticket 7, never called, is the branch's one not-called ticket
+                Assert.Contains(ReportSite.Row("11", s.Name("TA"), "3", "1", "1", "3", "75.00 %"), page.Body);
+                Assert.Contains(ReportSite.Row("12", s.Name("TB"), "1", "1", "0", "1", "25.00 %"), page.Body);
                 Assert.Contains(ReportSite.Row("13", s.Name("TC"), "0", "0", "0", "0", "0 %"), page.Body);
             });
         }
@@ -559,7 +568,7 @@ namespace Dorrabex.EvneNo.Web.Tests
         }
 
         [Fact]
-        public void AdvancedCustomReportCountsThroughTheGivenSqlFromTheFirstDayUpToTheLastDaysMidnight()
+        public void AdvancedCustomReportCountsThroughTheGivenSqlOverTheWholeRange()
         {
             Run(() =>
             {
@@ -575,14 +584,36 @@ namespace Dorrabex.EvneNo.Web.Tests
                     db.SaveChanges();
                 }
                 var page = ReportSite.Follow(Site.Form("ReportName", "Advanced-adv", "ReportType", "Generic", "StartDate", "2024-03-04", "FinishDate", "2024-03-05"));
-                // SQL Server's answer to PrintTime >= '2024/03/04' And PrintTime <= '2024/03/05': tickets 1, 5, 6 and 7 of D1
-                // and 10, printed at D2's midnight; those of D2 after midnight are left out.
-                Assert.Contains("<td class=\"value\">5</td>", page.Body);
+                // PrintTime >= '2024/03/04' And PrintTime <= '2024/03/05 23:00:00': tickets 1, 5, 6 and 7 of D1, 2, 3 and 4 of D2
+                // and 10, printed at D2's midnight.
+                Assert.Contains("<td class=\"value\">8</td>", page.Body);
                 using (var db = new EvneNoEntities())
                 {
                     int reportId = db.qmReport.Single(r => r.ReportName == "Advanced-adv").ReportID;
                     Assert.Contains(db.qmReportLog.ToList(), log => log.ReportID == reportId && log.UserID == 1);
+                    // A second transfer of ticket 1 (09:20, called 09:22): its 2 minutes from the first transfer's call are a step.
+                    var t1 = db.qmTicket.Single(x => x.BranchID == s.BranchA && x.TicketNumber == 1).TicketID;
+                    db.qmTransfer.Add(new qmTransfer { TicketID = t1, TerminalID = s.TerminalB, TransferTime = TimeSpan.Parse("09:20"), TransferCallTime = TimeSpan.Parse("09:22"), TransferCalled = true });
+                    // Percentages and names over both branches, from one called appointment ticket alone in its day.
+                    var ap = db.qmAppointment.Add(new qmAppointment { ApointmentName = "Ap-adv", BranchID = s.BranchA, ServiceID = s.ServiceS, SegmentID = s.SegmentG, StartDate = Seeded.D1, EndDate = Seeded.D1, CheckInTime = Seeded.D1 });
+                    db.SaveChanges();
+                    db.qmTicket.Add(new qmTicket { TicketPrefix = "P", TicketNumber = 12, BranchID = s.BranchA, ServiceID = s.ServiceS, SegmentID = s.SegmentG, IsPrinted = true,
+                        PrintTime = new DateTime(2030, 1, 1, 10, 0, 0), CallingTime = new DateTime(2030, 1, 1, 10, 5, 0), CalledUserID = 1, AppointmentID = ap.AppointmentID });
+                    Func<string, string, string, int, string> el = (type, property, kind, id) => "<Element Type=\"Field\" Left=\"0\" Top=\"0\" Width=\"1\" Height=\"1\">"
+                        + "<Branches><Branch>" + s.BranchA + "</Branch><Branch>" + s.BranchB + "</Branch></Branches><ReportType>" + type + "</ReportType>"
+                        + "<Properties><Property>" + property + "</Property><PropertyType>" + kind + "</PropertyType></Properties>"
+                        + "<Details><Detail><Id>" + id + "</Id></Detail></Details></Element>";
+                    int a = ap.AppointmentID;
+                    db.qmReport.Add(new qmReport { ReportName = "Shares-adv", ReportXaml = "<Report Type=\"Advanced\">" + el("Appointment", "TotalTicket", "Percentage", a)
+                        + el("Appointment", "CalledTicket", "Percentage", a) + el("Appointment", "PerformancePerc", "Percentage", a)
+                        + el("Service", "TotalTicket", "Percentage", s.ServiceS) + el("Appointment", "Name", "Normal", a) + "</Report>" });
+                    db.SaveChanges();
+                    Assert.Equal(TimeSpan.FromMinutes(2), new ReportsController().GetSome<qmTicket>("TicketID", t1, "MinimumProcessTime", "Classic", s.BranchA, Seeded.D1, Seeded.D2));
                 }
+                page = ReportSite.Follow(Site.Form("ReportName", "Shares-adv", "ReportType", "Generic", "StartDate", "2030-01-01", "FinishDate", "2030-01-01"));
+                Assert.Equal(5, page.Body.Split(new[] { "<td class=\"value\">100</td>" }, StringSplitOptions.None).Length);
+                Assert.Contains("<td class=\"value\">Ap-adv </td>", page.Body);
+                Assert.DoesNotContain("Ap-adv,Ap-adv", page.Body);
             });
         }
     }
