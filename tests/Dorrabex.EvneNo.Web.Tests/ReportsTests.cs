@@ -616,5 +616,15 @@ namespace Dorrabex.EvneNo.Web.Tests
                 Assert.DoesNotContain("Ap-adv,Ap-adv", page.Body);
             });
         }
+
+        [Fact]
+        public void ExportExcelQuotesTheDatedFileName()
+        {
+            Run(() =>
+            {
+                var page = Site.Get<ReportsController>(c => { c.ExportExcel(new System.Collections.Generic.List<Array> { new[] { "Name" }, new[] { "A" } }); return null; }, "/Reports/ExportExcel");
+                Assert.Equal("attachment; filename=\"Report-" + DateTime.Now.ToLongDateString() + ".xlsx\"", page.Context.Response.Headers["content-disposition"]);
+            });
+        }
     }
 }
