@@ -33,6 +33,12 @@ namespace Dorrabex.EvneNo.Web.Tests
                     Assert.Equal(4, design.DesignType);
                     id = design.ScreenDesignID;
                 }
+                // A visitor with no session neither creates nor edits a design.
+                var stranger = Site.Form("DesignID", id.ToString(), "txtPageName", "Stranger", "txtSourceCode", "<Vote />");
+                Site.Request("/VotebookDesigner/MainDesigner", "", stranger);
+                Site.Request("/VotebookDesigner/EditVotebookDesign", "", stranger);
+                using (var db = new EvneNoEntities())
+                    Assert.False(db.qmScreenDesign.Any(x => x.DesignName == "Stranger"));
                 var body = Site.Get<VotebookDesignerController>(c => c.Index(), "/VotebookDesigner/Index").Body;
                 Assert.Contains("<td>Smiley faces</td>", body);
                 Assert.Contains("/VotebookDesigner/EditVotebookDesign?DesignID=" + id, body);

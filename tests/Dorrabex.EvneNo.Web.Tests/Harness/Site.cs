@@ -58,11 +58,11 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
         /// <summary>The signed-in user of the next calls (Session["MagicUser"]); null for none.</summary>
         public static int? User = 1;
 
-        /// <summary>A full request through the ASP.NET pipeline (routing, filters and all).</summary>
-        public static string Request(string path, string query = "")
+        /// <summary>A full request through the ASP.NET pipeline (routing, filters and all); a form makes it a POST.</summary>
+        public static string Request(string path, string query = "", NameValueCollection form = null)
         {
             var output = new StringWriter();
-            HttpRuntime.ProcessRequest(new WorkerRequest(path, query, output, "GET", null));
+            HttpRuntime.ProcessRequest(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", Body(form)));
             return output.ToString();
         }
 
@@ -86,20 +86,22 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             return form;
         }
 
+        private static byte[] Body(NameValueCollection form)
+        {
+            if (form == null)
+                return null;
+            var text = new StringBuilder();
+            foreach (string key in form)
+                foreach (string value in form.GetValues(key))
+                    text.Append(text.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(key)).Append('=').Append(HttpUtility.UrlEncode(value));
+            return Encoding.UTF8.GetBytes(text.ToString());
+        }
+
         private static Page Call<TController>(Func<TController, ActionResult> action, string path, string query, NameValueCollection form, string cookie = null)
             where TController : Controller, new()
         {
             var output = new StringWriter();
-            byte[] body = null;
-            if (form != null)
-            {
-                var text = new StringBuilder();
-                foreach (string key in form)
-                    foreach (string value in form.GetValues(key))
-                        text.Append(text.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(key)).Append('=').Append(HttpUtility.UrlEncode(value));
-                body = Encoding.UTF8.GetBytes(text.ToString());
-            }
-            var http = new HttpContext(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", body, cookie));
+            var http = new HttpContext(new WorkerRequest(path, query, output, form == null ? "GET" : "POST", Body(form), cookie));
             SessionStateUtility.AddHttpSessionStateToContext(http, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             if (User != null)
