@@ -70,27 +70,27 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             int userid = Convert.ToInt32(Session["MagicUser"].ToString());
                             var user = ctx.qmUser.SingleOrDefault(usr => usr.UserID == userid);
-                            var perimissions = ctx.qmModuleDefinition.Where(definition => definition.UserRoleID == user.UserRoleID).OrderBy(definition => definition.ModuleID).ToList();
-                            bool step = false;
+                            var permissions = ctx.qmModuleDefinition.Where(definition => definition.UserRoleID == user.UserRoleID).OrderBy(definition => definition.ModuleID).ToList();
+                            bool allowed = false;
                             // The app-relative path ("~/...") is preferred, and the raw request
                             // path is used when it is null.
                             string relativePath = Request.AppRelativeCurrentExecutionFilePath ?? path;
                             // Any module granted to the role whose path prefixes the request
                             // allows the page. Without a match the user is sent to /Home.
-                            foreach (var definition in perimissions)
+                            foreach (var definition in permissions)
                             {
                                 if (IsUnderModulePath(relativePath, definition.qmModule.ModulePath))
                                 {
-                                    step = true;
+                                    allowed = true;
                                 }
 
-                                if (step)
+                                if (allowed)
                                 {
                                     break;
                                 }
                             }
 
-                            if (!step)
+                            if (!allowed)
                                 Response.Redirect("/Home");
                         }
                     }
