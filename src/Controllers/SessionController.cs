@@ -140,13 +140,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                             if (user != null && !user.IsDeleted)
                             {
-                                qmLoginLog ll = new qmLoginLog();
-                                ll.AttemptDate = DateTime.Now;
-                                ll.Process = "LOGIN";
-                                ll.Result = "OK";
-                                ll.TryUsername = username;
-                                ll.TryPassword = null; // no password or hash is kept in the log
-                                ctx.qmLoginLog.Add(ll);
+                                qmLoginLog loginLog = new qmLoginLog();
+                                loginLog.AttemptDate = DateTime.Now;
+                                loginLog.Process = "LOGIN";
+                                loginLog.Result = "OK";
+                                loginLog.TryUsername = username;
+                                loginLog.TryPassword = null; // no password or hash is kept in the log
+                                ctx.qmLoginLog.Add(loginLog);
                                 ctx.SaveChanges();
 
                                 if (remember == "on")
@@ -167,26 +167,26 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             }
                             else if (user != null && user.IsDeleted)
                             {
-                                qmLoginLog ll = new qmLoginLog();
-                                ll.AttemptDate = DateTime.Now;
-                                ll.Process = "LOGIN";
-                                ll.Result = "ERR";
-                                ll.TryUsername = username;
-                                ll.TryPassword = null; // no password or hash is kept in the log
-                                ctx.qmLoginLog.Add(ll);
+                                qmLoginLog loginLog = new qmLoginLog();
+                                loginLog.AttemptDate = DateTime.Now;
+                                loginLog.Process = "LOGIN";
+                                loginLog.Result = "ERR";
+                                loginLog.TryUsername = username;
+                                loginLog.TryPassword = null; // no password or hash is kept in the log
+                                ctx.qmLoginLog.Add(loginLog);
                                 ctx.SaveChanges();
                                 return RedirectToAction("", new { result = "3" }); // HATALI GİRİŞ, USER SİLİNMİŞ
 
                             }
                             else
                             {
-                                qmLoginLog ll = new qmLoginLog();
-                                ll.AttemptDate = DateTime.Now;
-                                ll.Process = "LOGIN";
-                                ll.Result = "ERR";
-                                ll.TryUsername = username;
-                                ll.TryPassword = null; // no password or hash is kept in the log
-                                ctx.qmLoginLog.Add(ll);
+                                qmLoginLog loginLog = new qmLoginLog();
+                                loginLog.AttemptDate = DateTime.Now;
+                                loginLog.Process = "LOGIN";
+                                loginLog.Result = "ERR";
+                                loginLog.TryUsername = username;
+                                loginLog.TryPassword = null; // no password or hash is kept in the log
+                                ctx.qmLoginLog.Add(loginLog);
                                 ctx.SaveChanges();
                                 return RedirectToAction("", new { result = "1" }); // YANLIŞ USER BILGILERI
                             }
@@ -220,12 +220,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities ctx = new EvneNoEntities())
             {
-                qmLoginLog ll = new qmLoginLog();
-                ll.AttemptDate = DateTime.Now;
-                ll.Process = "LOGOUT";
-                ll.Result = "OK";
-                ll.UserID = Convert.ToInt32(Session["MagicUser"]);
-                ctx.qmLoginLog.Add(ll);
+                qmLoginLog loginLog = new qmLoginLog();
+                loginLog.AttemptDate = DateTime.Now;
+                loginLog.Process = "LOGOUT";
+                loginLog.Result = "OK";
+                loginLog.UserID = Convert.ToInt32(Session["MagicUser"]);
+                ctx.qmLoginLog.Add(loginLog);
                 ctx.SaveChanges();
             }
 
