@@ -31,7 +31,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     return RedirectToAction("Index", "WebTerminal");
 
 
-                var UserBranch = db.qmUserBranch.Where(x => x.UserID == UserID).ToList();
+                var userBranches = db.qmUserBranch.Where(x => x.UserID == UserID).ToList();
 
 
                 var AllTickets = db.qmTicket.Where(x => x.PrintTime.Day == DateTime.Now.Day
@@ -39,7 +39,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                           && x.PrintTime.Year == DateTime.Now.Year).ToList();
 
                 var Tickets = new List<qmTicket>();
-                foreach (var item in UserBranch)
+                foreach (var item in userBranches)
                 {
                     Tickets.AddRange(AllTickets.Where(x => x.BranchID == item.BranchID));
                 }
@@ -68,13 +68,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ServiceList.AddRange(db.qmService.ToList());
                 ViewBag.ServiceList = ServiceList;
 
-                List<TicketCountPerBranch> TCPB = new List<TicketCountPerBranch>();
+                List<TicketCountPerBranch> ticketCountsPerBranch = new List<TicketCountPerBranch>();
 
 
                 List<qmBranch> branches = new List<qmBranch>();
-                foreach (qmUserBranch UB in UserBranch)
+                foreach (qmUserBranch userBranch in userBranches)
                 {
-                    branches.Add(db.qmBranch.Find(UB.BranchID));
+                    branches.Add(db.qmBranch.Find(userBranch.BranchID));
                 }
 
 
@@ -84,16 +84,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     int TicketCount = db.qmTicket.Where(x => x.BranchID == branch.BranchID).Count();
                     int TerminalCount = 0;
 
-                    foreach (qmTerminalConnection tologinuser in onlineterminals)
+                    foreach (qmTerminalConnection connection in onlineterminals)
                     {
-                        qmTerminal trm = db.qmTerminal.Find(tologinuser.TerminalID);
-                            if (trm.BranchID == branch.BranchID)
+                        qmTerminal connectedTerminal = db.qmTerminal.Find(connection.TerminalID);
+                            if (connectedTerminal.BranchID == branch.BranchID)
                         {
                             TerminalCount = TerminalCount + 1;
                         }
                     }
 
-                    TCPB.Add(new TicketCountPerBranch()
+                    ticketCountsPerBranch.Add(new TicketCountPerBranch()
                     {
                         BranchName = branch.BranchName,
                         TerminalCount = TerminalCount,
@@ -101,18 +101,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     });
 
                 }
-                ViewBag.TCPB = TCPB;
+                ViewBag.TicketCountsPerBranch = ticketCountsPerBranch;
 
-                List<LatestTerminals> LT = new List<LatestTerminals>();
+                List<LatestTerminals> latestTerminals = new List<LatestTerminals>();
 
                 var TerminalConnections = onlineterminals.OrderByDescending(x => x.TerminalConnectionID).Take(10).ToList();
                 foreach (var item in TerminalConnections)
                 {
                     qmTerminal terminal = db.qmTerminal.Find(item.TerminalID);
                     qmBranch onlinebranch = db.qmBranch.Find(Convert.ToInt32(terminal.BranchID));
-                    if (UserBranch.Where(x=>x.BranchID == onlinebranch.BranchID).Count() > 0)
+                    if (userBranches.Where(x=>x.BranchID == onlinebranch.BranchID).Count() > 0)
                     {
-                        LT.Add(new LatestTerminals()
+                        latestTerminals.Add(new LatestTerminals()
                         {
                             BranchName = onlinebranch.BranchName,
                             TerminalName = terminal.TerminalName
@@ -121,7 +121,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
                 }
-                ViewBag.LT = LT;
+                ViewBag.LatestTerminals = latestTerminals;
 
                 ViewBag.Branches = branches;
 
@@ -129,7 +129,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                 var AllTerminals = new List<qmTerminal>();
-                foreach (var item in UserBranch)
+                foreach (var item in userBranches)
                 {
                     AllTerminals.AddRange(db.qmTerminal.Where(x => x.BranchID == item.BranchID).ToList());
                 }
@@ -191,7 +191,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 if (roleName == "Hard Terminal")
                     return RedirectToAction("Index", "WebTerminal");
 
-                var UserBranch = db.qmUserBranch.Where(x => x.UserID == UserID).ToList();
+                var userBranches = db.qmUserBranch.Where(x => x.UserID == UserID).ToList();
 
 
 
@@ -201,7 +201,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                 var Tickets = new List<qmTicket>();
-                foreach (var item in UserBranch)
+                foreach (var item in userBranches)
                 {
                     Tickets.AddRange(AllTickets.Where(x => x.BranchID == item.BranchID));
                 }
@@ -230,13 +230,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ServiceList.AddRange(db.qmService.ToList());
                 ViewBag.ServiceList = ServiceList;
 
-                List<TicketCountPerBranch> TCPB = new List<TicketCountPerBranch>();
+                List<TicketCountPerBranch> ticketCountsPerBranch = new List<TicketCountPerBranch>();
 
 
                 List<qmBranch> branches = new List<qmBranch>();
-                foreach (qmUserBranch UB in UserBranch)
+                foreach (qmUserBranch userBranch in userBranches)
                 {
-                    branches.Add(db.qmBranch.Find(UB.BranchID));
+                    branches.Add(db.qmBranch.Find(userBranch.BranchID));
                 }
 
                 var onlineterminals = db.qmTerminalConnection.ToList();
@@ -246,16 +246,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     int TerminalCount = 0;
                     
                      
-                    foreach (qmTerminalConnection tologinuser in onlineterminals)
+                    foreach (qmTerminalConnection connection in onlineterminals)
                         {
-                            qmTerminal trm = db.qmTerminal.Find(tologinuser.TerminalID);
-                            if (trm.BranchID == branch.BranchID)
+                            qmTerminal connectedTerminal = db.qmTerminal.Find(connection.TerminalID);
+                            if (connectedTerminal.BranchID == branch.BranchID)
                             {
                                 TerminalCount = TerminalCount + 1;
                             }
                         }
 
-                    TCPB.Add(new TicketCountPerBranch()
+                    ticketCountsPerBranch.Add(new TicketCountPerBranch()
                         {
                             BranchName = branch.BranchName,
                             TerminalCount = TerminalCount,
@@ -263,18 +263,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         });
                     
                 }
-                ViewBag.TCPB = TCPB;
+                ViewBag.TicketCountsPerBranch = ticketCountsPerBranch;
 
-                List<LatestTerminals> LT = new List<LatestTerminals>();
+                List<LatestTerminals> latestTerminals = new List<LatestTerminals>();
 
                 var TerminalConnections = onlineterminals.OrderByDescending(x => x.TerminalConnectionID).Take(10).ToList();
                 foreach (var item in TerminalConnections)
                 {
                     qmTerminal terminal = db.qmTerminal.Find(item.TerminalID);
                     qmBranch onlinebranch = db.qmBranch.Find(Convert.ToInt32(terminal.BranchID));
-                    if (UserBranch.Where(x => x.BranchID == onlinebranch.BranchID).Count() > 0)
+                    if (userBranches.Where(x => x.BranchID == onlinebranch.BranchID).Count() > 0)
                     {
-                        LT.Add(new LatestTerminals()
+                        latestTerminals.Add(new LatestTerminals()
                         {
                             BranchName = onlinebranch.BranchName,
                             TerminalName = terminal.TerminalName
@@ -283,14 +283,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
                 }
-                ViewBag.LT = LT;
+                ViewBag.LatestTerminals = latestTerminals;
 
                 ViewBag.Branches = branches;
 
                 List<MostCalledTerminal> MostCalled = new List<MostCalledTerminal>();
 
                 var AllTerminals = new List<qmTerminal>();
-                foreach (var item in UserBranch)
+                foreach (var item in userBranches)
                 {
                     AllTerminals.AddRange(db.qmTerminal.Where(x => x.BranchID == item.BranchID).ToList());
                 }
@@ -408,25 +408,25 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    foreach (qmTransferService TransferSer in TransferServices)
+                    foreach (qmTransferService serviceTransfer in TransferServices)
                     {
-                        qmService TransferService = db.qmService.Find(db.qmSegment.Find(TransferSer.TransferSegmentID).ServiceID);
-                        qmTerminal CalledTerminal1 = db.qmTerminal.Find(TransferSer.CalledTerminalID);
+                        qmService TransferService = db.qmService.Find(db.qmSegment.Find(serviceTransfer.TransferSegmentID).ServiceID);
+                        qmTerminal serviceTransferTerminal = db.qmTerminal.Find(serviceTransfer.CalledTerminalID);
 
-                        history.Add(new TicketTrack() { Action = "Transfer Service (" + TransferService.ServiceName + ")", ActionIcon = "fa fa-list", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + TransferSer.TransferTime.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Transfer Service (" + TransferService.ServiceName + ")", ActionIcon = "fa fa-list", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + serviceTransfer.TransferTime.Ticks), TicketID = Ticket.TicketID });
 
-                        history.Add(new TicketTrack() { Action = "Call (" + CalledTerminal1.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + TransferSer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
+                        history.Add(new TicketTrack() { Action = "Call (" + serviceTransferTerminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(Ticket.PrintTime.Date.Ticks + serviceTransfer.TransferCallTime.Value.Ticks), TicketID = Ticket.TicketID });
 
 
                     }
 
-                    foreach (qmTicketHistory PT in ParkList)
+                    foreach (qmTicketHistory park in ParkList)
                     {
-                        qmTerminal Terminal = db.qmTerminal.Find(PT.TerminalID);
-                        history.Add(new TicketTrack() { Action = "Parked (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-pause", ActionTime = new TimeSpan(PT.ActionTime.Ticks), TicketID = Ticket.TicketID });
+                        qmTerminal Terminal = db.qmTerminal.Find(park.TerminalID);
+                        history.Add(new TicketTrack() { Action = "Parked (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-pause", ActionTime = new TimeSpan(park.ActionTime.Ticks), TicketID = Ticket.TicketID });
 
-                        if (PT.ActionEndTime != null)
-                            history.Add(new TicketTrack() { Action = "Call (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(PT.ActionEndTime.Value.Ticks), TicketID = Ticket.TicketID });
+                        if (park.ActionEndTime != null)
+                            history.Add(new TicketTrack() { Action = "Call (" + Terminal.TerminalName + ")", ActionIcon = "fa fa-bell", ActionTime = new TimeSpan(park.ActionEndTime.Value.Ticks), TicketID = Ticket.TicketID });
 
                     }
 
