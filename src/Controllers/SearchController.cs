@@ -20,7 +20,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             viewModel.SearchKey = searchKey;
 
                 //this block of code will get data in parallel by spinning off a task for each query
-                List<Task> TaskList = GetSeachResult(searchKey,viewModel);
+                List<Task> TaskList = GetSearchResult(searchKey,viewModel);
 
                 //array of tasks
                 foreach (Task tsk in TaskList)
@@ -34,20 +34,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return PartialView("SearchResult", viewModel);
         }
 
-        private List<Task> GetSeachResult(string search,SearchViewModel model)
+        private List<Task> GetSearchResult(string search,SearchViewModel model)
         {
 
             List<Task> TaskList = new List<Task>();
 
-            Task task1 = Task.Factory.StartNew(() => {
+            Task modulesTask = Task.Factory.StartNew(() => {
                 using (EvneNoEntities context = new EvneNoEntities())
                 {
                     model.Modules= context.qmModule.ToList();
                 }
             });
-            TaskList.Add(task1);
+            TaskList.Add(modulesTask);
 
-            Task task2 = Task.Factory.StartNew(() => {
+            Task moduleDefinitionsTask = Task.Factory.StartNew(() => {
                 using (EvneNoEntities context = new EvneNoEntities())
                 {
                     int UserID = Convert.ToInt32(Session["MagicUser"].ToString());
@@ -57,7 +57,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     model.ModuleDefinitions = ModulesList.Where(modules => modules.qmModule.ModuleName.ToLower().Contains((search ?? "").ToLower())).ToList();
                 }
             });
-            TaskList.Add(task2);
+            TaskList.Add(moduleDefinitionsTask);
             return TaskList;
         }
 
@@ -70,7 +70,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             viewModel.SearchKey = searchKey;
 
             //this block of code will get data in parallel by spinning off a task for each query
-            List<Task> TaskList = GetCustomerSeachResult(searchKey, viewModel);
+            List<Task> TaskList = GetCustomerSearchResult(searchKey, viewModel);
 
             //array of tasks
             foreach (Task tsk in TaskList)
@@ -84,17 +84,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return PartialView("SearchResult", viewModel);
         }
 
-        private List<Task> GetCustomerSeachResult(string search, SearchViewModel model)
+        private List<Task> GetCustomerSearchResult(string search, SearchViewModel model)
         {
 
             List<Task> TaskList = new List<Task>();
 
-            Task task1 = Task.Factory.StartNew(() => {
+            Task customersTask = Task.Factory.StartNew(() => {
                 using (EvneNoEntities context = new EvneNoEntities())
                 {
                     model.Customers = new List<qmCustomer>();
-                    List<qmCustomer> clist = context.qmCustomer.ToList();
-                    foreach (qmCustomer c in clist)
+                    List<qmCustomer> customers = context.qmCustomer.ToList();
+                    foreach (qmCustomer c in customers)
                     {
                         string customername = c.Name + " " + c.Surname;
                         if (customername.Contains(search ?? ""))
@@ -106,7 +106,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     
                 }
             });
-            TaskList.Add(task1);
+            TaskList.Add(customersTask);
 
             return TaskList;
         }
