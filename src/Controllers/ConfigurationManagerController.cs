@@ -13,16 +13,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
     {
         public ActionResult Index()
         {
-            using (EvneNoEntities _Entites = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 ConfigurationManagerViewModel viewModel = new ConfigurationManagerViewModel();
-                viewModel.Config = _Entites.qmConfig.FirstOrDefault();
+                viewModel.Config = db.qmConfig.FirstOrDefault();
                 if (viewModel.Config == null)
                 {
                     viewModel.Config = new qmConfig();
-                    _Entites.qmConfig.Add(viewModel.Config);
-                    _Entites.Entry(viewModel.Config).State = EntityState.Added;
-                    _Entites.SaveChanges();
+                    db.qmConfig.Add(viewModel.Config);
+                    db.Entry(viewModel.Config).State = EntityState.Added;
+                    db.SaveChanges();
                 }
                 return View(viewModel);
             }
@@ -33,14 +33,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             if (Validate(viewModel, new ConfigurationManagerValidator(), ModelState))
             {
-                using (EvneNoEntities _Entities = new EvneNoEntities())
+                using (EvneNoEntities db = new EvneNoEntities())
                 {
-                    _Entities.qmConfig.Attach(viewModel.Config);
-                    _Entities.Entry(viewModel.Config).State = EntityState.Modified;
-                    _Entities.SaveChanges();
+                    db.qmConfig.Attach(viewModel.Config);
+                    db.Entry(viewModel.Config).State = EntityState.Modified;
+                    db.SaveChanges();
                     ViewBag.Success = "Configurations successfully saved.";
-                    _Entities.qmLog.Add(new qmLog() { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmConfig", UserID = Convert.ToInt32(Session["MagicUser"]) });
-                    _Entities.SaveChanges();
+                    db.qmLog.Add(new qmLog() { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmConfig", UserID = Convert.ToInt32(Session["MagicUser"]) });
+                    db.SaveChanges();
                     return View(viewModel);
                 }
             }
