@@ -18,10 +18,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (var db = new EvneNoEntities())
             {
                 var viewModel = new ProfileViewModel();
-                var sessionID = Convert.ToInt32(Session["MagicUser"].ToString());
+                var userId = Convert.ToInt32(Session["MagicUser"].ToString());
 
                 viewModel.User = db.qmUser
-                    .Single(user => user.UserID == sessionID);
+                    .Single(user => user.UserID == userId);
 
                 return View(viewModel);
             }
@@ -33,8 +33,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var sessionID = Convert.ToInt32(Session["MagicUser"].ToString());
-                var stored = db.qmUser.AsNoTracking().Single(user => user.UserID == sessionID);
+                var userId = Convert.ToInt32(Session["MagicUser"].ToString());
+                var stored = db.qmUser.AsNoTracking().Single(user => user.UserID == userId);
                 stored.FullName = viewModel.User.FullName;
                 stored.Gender = viewModel.User.Gender;
                 stored.CorporateNumber = viewModel.User.CorporateNumber;
@@ -51,9 +51,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     //Check Password Strength
                     var validator = new ChangePasswordValidator();
-                    var results = Validate(viewModel, validator, ModelState);
+                    var isValid = Validate(viewModel, validator, ModelState);
 
-                    if (!results || !ModelState.IsValid)
+                    if (!isValid || !ModelState.IsValid)
                     {
                         return View(viewModel);
                     }
@@ -74,9 +74,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
                 else
                 {
-                    var results = Validate(viewModel, new ProfileValidator(), ModelState);
+                    var isValid = Validate(viewModel, new ProfileValidator(), ModelState);
 
-                    if (!results)
+                    if (!isValid)
                     {
                         return View(viewModel);
                     }
