@@ -17,7 +17,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 ip = context.qmConfig.FirstOrDefault().HQIP.ToString();
             }
-            ViewBag.WhatReturn = ip;
+            ViewBag.HqIp = ip;
             return View();
         }
 
@@ -25,7 +25,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             try
             {
-                WebRequest objRequest = System.Net.WebRequest.Create("https://queue.branchsite.example");
+                WebRequest objRequest = WebRequest.Create("https://queue.branchsite.example");
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 using (WebResponse objResponse = objRequest.GetResponse())
