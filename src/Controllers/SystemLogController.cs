@@ -26,7 +26,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
             // is disposed before the view reads them.
             using (EvneNoEntities entities = new EvneNoEntities())
             {
-                logs = new List<qmLog>();
                 // Ordering by LogID descending treats the highest ID as the newest entry;
                 // Take(200) caps the page, and fewer rows simply give a shorter list.
                 logs = entities.qmLog.OrderByDescending(x => x.LogID).Take(200).ToList();
