@@ -11,11 +11,11 @@ namespace Dorrabex.EvneNo.Web.Domain.Validators
     {
         public ChangePasswordValidator()
         {
-            RuleFor(password => password.User.FullName).NotNull().WithMessage("Full Name cannot be empty. Please ensure you have entered your full name");
-            RuleFor(password => password.User.Gender).NotNull().WithMessage("Please select gender");
-            RuleFor(password => password.OldPassword).NotNull().WithMessage("Your old password cannot be empty. Please ensure you have entered your old password");
-            RuleFor(password => password.Password).NotNull().WithMessage("New Password cannot be empty. Please ensure you have entered your new password");
-            RuleFor(password => password.ConfirmPassword).NotNull().WithMessage("Confirm Password cannot be empty. Please ensure you have entered your confirm password");
+            RuleFor(profile => profile.User.FullName).NotNull().WithMessage("Full Name cannot be empty. Please ensure you have entered your full name");
+            RuleFor(profile => profile.User.Gender).NotNull().WithMessage("Please select gender");
+            RuleFor(profile => profile.OldPassword).NotNull().WithMessage("Your old password cannot be empty. Please ensure you have entered your old password");
+            RuleFor(profile => profile.Password).NotNull().WithMessage("New Password cannot be empty. Please ensure you have entered your new password");
+            RuleFor(profile => profile.ConfirmPassword).NotNull().WithMessage("Confirm Password cannot be empty. Please ensure you have entered your confirm password");
         }
     }
 }
