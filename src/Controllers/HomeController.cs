@@ -58,9 +58,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 for (int i = 0; i <= 24; i++)
                 {
-                    int TodayTickets = Tickets.Where(x => x.PrintTime.Hour == i).Count();
+                    int ticketsInHour = Tickets.Where(x => x.PrintTime.Hour == i).Count();
 
-                    TicketCounts.Add(TodayTickets);
+                    TicketCounts.Add(ticketsInHour);
                 }
 
                 ViewBag.TicketCounts = TicketCounts;
@@ -220,9 +220,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 for (int i = 0; i <= 24; i++)
                 {
-                    int TodayTickets = Tickets.Where(x => x.PrintTime.Hour == i).Count();
+                    int ticketsInHour = Tickets.Where(x => x.PrintTime.Hour == i).Count();
 
-                    TicketCounts.Add(TodayTickets);
+                    TicketCounts.Add(ticketsInHour);
                 }
 
                 ViewBag.TicketCounts = TicketCounts;
