@@ -12,7 +12,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Validators
             // NotNull lets an empty place name through; only length over 100 fails.
             RuleFor(model => model.Config.PlaceName).NotNull().WithMessage("Place name cannot be empty. Please ensure to enter a correct place name.")
                 .MaximumLength(100).WithMessage("Place name cannot be bigger than 100 character. Please ensure to enter Place Name under 100 character.");
-            // IpAddress also rejects null, so a null HQIP gets both the null and the format
+            // IsIpAddress also rejects null, so a null HQIP gets both the null and the format
             // messages.
             RuleFor(model => model.Config.HQIP).NotNull().WithMessage("HQ IP cannot be empty. Please ensure to enter a correct HQ IP")
                 .Must(ip => IsIpAddress(ip)).WithMessage("Please ensure to enter a correct Ip Address Format")
