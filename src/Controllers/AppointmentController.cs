@@ -142,7 +142,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 TimeSpan StartTime = Appointment.StartDate.TimeOfDay;    //start time of current shfit
                 TimeSpan EndTime = Appointment.EndDate.TimeOfDay;    //end time of current shift
                 TimeSpan ProccesTime = DateAndTime.TimeOfDay;  //time on tkt printing
-                int BreakInterval = Convert.ToInt32(60 / Appointment.AppointmentPerHour); //interval per appointment
+                int BreakInterval = 60 / Appointment.AppointmentPerHour; //interval per appointment
 
                 TimeSpan DateWithTime = StartTime;
 
@@ -160,7 +160,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             PrintTime = DateAndTime,
                             SegmentID = Segment.SegmentID,
                             ServiceID = Service.ServiceID,
-                            TicketNumber = (int)(Segment.TicketStartNumber) + (int)i,
+                            TicketNumber = (int)Segment.TicketStartNumber + i,
                             TicketPrefix = Segment.SegmentPrefix,
                             TicketNote = TicketNote,
                             IsPrinted = false
@@ -331,7 +331,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     CheckInTime = bosapp.CheckInTime,
                     IsActive = bosapp.IsActive,
                     SegmentID = SegmentID,
-                    ServiceID = Convert.ToInt32(Segments.ServiceID),
+                    ServiceID = Segments.ServiceID,
                     BranchID = Convert.ToInt32(DataID),
                     StartDate = bosapp.StartDate,
 
@@ -488,7 +488,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 schedule.CheckInTime = appointment.CheckInTime;
                 schedule.IsActive = appointment.IsActive;
                 schedule.SegmentID = SegmentID;
-                schedule.ServiceID = Convert.ToInt32(Selected_seg.ServiceID);
+                schedule.ServiceID = Selected_seg.ServiceID;
                 schedule.BranchID = Convert.ToInt32(DataID);
                 schedule.StartDate = appointment.StartDate;
                 context.Entry(schedule).State = System.Data.Entity.EntityState.Modified;
