@@ -230,7 +230,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointment",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -259,7 +259,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "CANCEL",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointment",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -367,7 +367,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "CREATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointmentSchedule",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -426,7 +426,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     qmLog LogRecord = new qmLog()
                     {
                         Action = "DELETE",
-                        ActionDate = System.DateTime.Now,
+                        ActionDate = DateTime.Now,
                         TableName = "qmAppointment",
                         UserID = Convert.ToInt32(Session["MagicUser"])
                     };
@@ -537,7 +537,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "UPDATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointmentSchedule",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -613,7 +613,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScheduleBranch",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -643,7 +643,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "DELETE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScheduleBranch",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
