@@ -90,7 +90,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 db.qmLog.Add(new qmLog()
                 {
                     Action = "UPDATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmSurvey",
                     UserID = Convert.ToInt32(Session["MagicUser"]),
                 });
