@@ -251,7 +251,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ticket.NoShow = true;
                 ticket.TicketNote = "CANCELLED BY APPOINTMENT SERVICE";
                 context.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
-                int save = context.SaveChanges();
+                context.SaveChanges();
             }
 
             using (EvneNoEntities context = new EvneNoEntities())
@@ -412,9 +412,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         context.SaveChanges();
                     }
 
-                    var del = new qmAppointment();
-
-                    del = context.qmAppointment.Find(AppointmentID);
+                    var del = context.qmAppointment.Find(AppointmentID);
                     context.qmAppointment.Remove(del);
                     context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
                     context.SaveChanges();
@@ -477,8 +475,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var Selected_seg = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
 
 
-                var schedule = new qmAppointment();
-                schedule = context.qmAppointment.Find(AppointmentID);
+                var schedule = context.qmAppointment.Find(AppointmentID);
                 schedule.ApointmentName = appointment.ApointmentName;
                 schedule.AppointmentID = AppointmentID;
                 schedule.AppointmentPerHour = appointment.AppointmentPerHour;

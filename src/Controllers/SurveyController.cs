@@ -41,8 +41,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [HttpPost]
         public ActionResult CreateSurvey(qmSurvey srv, FormCollection collection)
         {
-            String File = collection.Get("BranchID");
-            int BranchID = Convert.ToInt32(File);
+            int BranchID = Convert.ToInt32(collection.Get("BranchID"));
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmSurvey s = new qmSurvey();
@@ -53,7 +52,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 s.IsActive = true;
                 s.SurveyName = srv.SurveyName;
                 db.qmSurvey.Add(s);
-                int kayit = db.SaveChanges();
+                db.SaveChanges();
             }
             return RedirectToAction("/");
         }
