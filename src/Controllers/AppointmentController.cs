@@ -141,14 +141,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 TimeSpan StartTime = Appointment.StartDate.TimeOfDay;    //start time of current shfit
                 TimeSpan EndTime = Appointment.EndDate.TimeOfDay;    //end time of current shift
-                TimeSpan ProccesTime = DateAndTime.TimeOfDay;  //time on tkt printing
-                int BreakInterval = 60 / Appointment.AppointmentPerHour; //interval per appointment
+                TimeSpan RequestedTime = DateAndTime.TimeOfDay;  //time on tkt printing
+                int SlotInterval = 60 / Appointment.AppointmentPerHour; //interval per appointment
 
-                TimeSpan DateWithTime = StartTime;
+                TimeSpan SlotTime = StartTime;
 
                 for (int i = 0; i < 1440; i++)
                 {
-                    if (DateWithTime == ProccesTime)
+                    if (SlotTime == RequestedTime)
                     {
                         //Create Ticket
                         ticket = new qmTicket()
@@ -167,57 +167,57 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         };
 
 
-                        var ticket3 = context.qmTicket.FirstOrDefault(ticket1 =>
-                            ticket1.AppointmentID == AppointmentID &&
-                            ticket1.PrintTime.Year == DateAndTime.Year &&
-                            ticket1.PrintTime.Month == DateAndTime.Month &&
-                            ticket1.PrintTime.Day == DateAndTime.Day &&
-                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
-                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
-                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" ||
-                            ticket1.PrintTime.Year == DateAndTime.Year &&
-                            ticket1.PrintTime.Month == DateAndTime.Month &&
-                            ticket1.PrintTime.Day == DateAndTime.Day &&
-                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
-                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
-                            ticket1.AppointmentID == AppointmentID &&
-                            ticket1.CalledTerminalID == null &&
-                            ticket1.CalledUserID == null &&
-                            ticket1.CallingTime == null &&
-                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE"
+                        var bookedTicket = context.qmTicket.FirstOrDefault(t =>
+                            t.AppointmentID == AppointmentID &&
+                            t.PrintTime.Year == DateAndTime.Year &&
+                            t.PrintTime.Month == DateAndTime.Month &&
+                            t.PrintTime.Day == DateAndTime.Day &&
+                            t.PrintTime.Hour == DateAndTime.Hour &&
+                            t.PrintTime.Minute == DateAndTime.Minute &&
+                            t.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" ||
+                            t.PrintTime.Year == DateAndTime.Year &&
+                            t.PrintTime.Month == DateAndTime.Month &&
+                            t.PrintTime.Day == DateAndTime.Day &&
+                            t.PrintTime.Hour == DateAndTime.Hour &&
+                            t.PrintTime.Minute == DateAndTime.Minute &&
+                            t.AppointmentID == AppointmentID &&
+                            t.CalledTerminalID == null &&
+                            t.CalledUserID == null &&
+                            t.CallingTime == null &&
+                            t.TicketNote != "CANCELLED BY APPOINTMENT SERVICE"
                             );
 
-                        if (ticket3 == null)
+                        if (bookedTicket == null)
                         {
                             context.qmTicket.Add(ticket);
                             context.Entry(ticket).State = System.Data.Entity.EntityState.Added;
                             context.SaveChanges();
 
-                            ViewBag.Retturn = true;
+                            ViewBag.Booked = true;
                         }
 
                         else
                         {
-                            ViewBag.Retturn = false;
+                            ViewBag.Booked = false;
                         }
 
                         break;
                     }
                     else
                     {
-                        if (BreakInterval < 10)
+                        if (SlotInterval < 10)
                         {
-                            DateWithTime = DateWithTime + TimeSpan.Parse("00:0" + BreakInterval.ToString() + ":00");
+                            SlotTime = SlotTime + TimeSpan.Parse("00:0" + SlotInterval.ToString() + ":00");
                         }
                         else
                         {
-                            if (BreakInterval == 60)
+                            if (SlotInterval == 60)
                             {
-                                DateWithTime = DateWithTime + TimeSpan.Parse("01:00:00");
+                                SlotTime = SlotTime + TimeSpan.Parse("01:00:00");
                             }
                             else
                             {
-                                DateWithTime = DateWithTime + TimeSpan.Parse("00:" + BreakInterval.ToString() + ":00");
+                                SlotTime = SlotTime + TimeSpan.Parse("00:" + SlotInterval.ToString() + ":00");
                             }
                         }
                     }
@@ -225,7 +225,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             }
 
-            using (EvneNoEntities context1 = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
                 qmLog LogRecord = new qmLog()
                 {
@@ -234,8 +234,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     TableName = "qmAppointment",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
-                context1.qmLog.Add(LogRecord);
-                context1.SaveChanges();
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
 
             }
             return View();
