@@ -311,16 +311,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [HttpPost]
         public ActionResult CreateSchedule(qmAppointment bosapp, FormCollection collection)
         {
-            string DataID = collection.Get("data_BranchID");
+            string branchid = collection.Get("data_BranchID");
             string segmentid = collection.Get("data_SegmentID");
             int SegmentID = Convert.ToInt32(segmentid);
-            string List_Date = collection["lstDate"];
+            string DisabledDates = collection["lstDate"];
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                qmSegment Segments = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+                qmSegment Segment = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
 
-                qmAppointment newbosapp = new qmAppointment()
+                qmAppointment newSchedule = new qmAppointment()
                 {
                     ApointmentName = bosapp.ApointmentName,
                     AppointmentPerHour = bosapp.AppointmentPerHour,
@@ -331,30 +331,30 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     CheckInTime = bosapp.CheckInTime,
                     IsActive = bosapp.IsActive,
                     SegmentID = SegmentID,
-                    ServiceID = Segments.ServiceID,
-                    BranchID = Convert.ToInt32(DataID),
+                    ServiceID = Segment.ServiceID,
+                    BranchID = Convert.ToInt32(branchid),
                     StartDate = bosapp.StartDate,
 
                 };
 
-                if (newbosapp != null)
+                if (newSchedule != null)
                 {
-                    context.qmAppointment.Add(newbosapp);
+                    context.qmAppointment.Add(newSchedule);
                     context.SaveChanges();
 
-                    if (List_Date != null)
+                    if (DisabledDates != null)
                     {
-                        string[] Cbox_ID = List_Date.Split(',');
+                        string[] Dates = DisabledDates.Split(',');
 
-                        for (int i = 0; i < Cbox_ID.Count(); i++)
+                        for (int i = 0; i < Dates.Count(); i++)
                         {
-                            qmAppointmentDisable Movedate = new qmAppointmentDisable()
+                            qmAppointmentDisable disabledDate = new qmAppointmentDisable()
                             {
-                                ScheduleID = newbosapp.AppointmentID,
-                                DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                                ScheduleID = newSchedule.AppointmentID,
+                                DisabledDate = Convert.ToDateTime(Dates[i])
                             };
-                            context.qmAppointmentDisable.Add(Movedate);
-                            context.Entry(Movedate).State = System.Data.Entity.EntityState.Added;
+                            context.qmAppointmentDisable.Add(disabledDate);
+                            context.Entry(disabledDate).State = System.Data.Entity.EntityState.Added;
                             context.SaveChanges();
                         }
 
@@ -467,12 +467,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                string DataID = collection.Get("data_BranchID");
+                string branchid = collection.Get("data_BranchID");
                 string segmentid = collection.Get("data_SegmentID");
                 int SegmentID = Convert.ToInt32(segmentid);
-                string List_Date = collection["lstDate"];
+                string DisabledDates = collection["lstDate"];
 
-                var Selected_seg = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+                var segment = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
 
 
                 var schedule = context.qmAppointment.Find(AppointmentID);
@@ -485,8 +485,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 schedule.CheckInTime = appointment.CheckInTime;
                 schedule.IsActive = appointment.IsActive;
                 schedule.SegmentID = SegmentID;
-                schedule.ServiceID = Selected_seg.ServiceID;
-                schedule.BranchID = Convert.ToInt32(DataID);
+                schedule.ServiceID = segment.ServiceID;
+                schedule.BranchID = Convert.ToInt32(branchid);
                 schedule.StartDate = appointment.StartDate;
                 context.Entry(schedule).State = System.Data.Entity.EntityState.Modified;
                 context.SaveChanges();
@@ -494,33 +494,33 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                 //پاک کردن کل تاریخ هایی که قبلا مساورد اشغالی بوده
-                var date = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
+                var oldDates = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
 
-                foreach (qmAppointmentDisable da in date)
+                foreach (qmAppointmentDisable oldDate in oldDates)
                 {
-                    context.Entry(da).State = System.Data.Entity.EntityState.Deleted;
-                    context.qmAppointmentDisable.Remove(da);
+                    context.Entry(oldDate).State = System.Data.Entity.EntityState.Deleted;
+                    context.qmAppointmentDisable.Remove(oldDate);
                     context.SaveChanges();
                 }
 
 
 
 
-                if (List_Date != null)
+                if (DisabledDates != null)
                 {
 
-                    string[] Cbox_ID = List_Date.Split(',');
+                    string[] Dates = DisabledDates.Split(',');
 
-                    for (int i = 0; i < Cbox_ID.Count(); i++)
+                    for (int i = 0; i < Dates.Count(); i++)
                     {
-                        var scheduledate = new qmAppointmentDisable()
+                        var disabledDate = new qmAppointmentDisable()
                         {
                             ScheduleID = AppointmentID,
-                            DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                            DisabledDate = Convert.ToDateTime(Dates[i])
                         };
 
-                        context.qmAppointmentDisable.Add(scheduledate);
-                        context.Entry(scheduledate).State = System.Data.Entity.EntityState.Added;
+                        context.qmAppointmentDisable.Add(disabledDate);
+                        context.Entry(disabledDate).State = System.Data.Entity.EntityState.Added;
                         context.SaveChanges();
                     }
 
