@@ -581,7 +581,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 Branches = context.qmBranch.ToList();
             }
 
-            ViewBag.Schedules = Schedule;
+            ViewBag.Schedule = Schedule;
             ViewBag.Pairs = Pairs;
             ViewBag.Branches = Branches;
 
@@ -626,14 +626,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult RemovePair(int PairID)
         {
-            int next = 0;
+            int removed = 0;
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
                 var del = context.qmScheduleBranch.Where(x => x.ScheduleBranchID == PairID).FirstOrDefault();
                 context.qmScheduleBranch.Remove(del);
                 context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
-                next = context.SaveChanges();
+                removed = context.SaveChanges();
             }
             using (EvneNoEntities context = new EvneNoEntities())
             {
@@ -647,7 +647,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 context.qmLog.Add(LogRecord);
                 context.SaveChanges();
             }
-            if (next > 0)
+            if (removed > 0)
             {
                 return View();
             }
