@@ -141,14 +141,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 TimeSpan StartTime = Appointment.StartDate.TimeOfDay;    //start time of current shfit
                 TimeSpan EndTime = Appointment.EndDate.TimeOfDay;    //end time of current shift
-                TimeSpan ProccesTime = DateAndTime.TimeOfDay;  //time on tkt printing
-                int BreakInterval = Convert.ToInt32(60 / Appointment.AppointmentPerHour); //interval per appointment
+                TimeSpan RequestedTime = DateAndTime.TimeOfDay;  //time on tkt printing
+                int SlotInterval = 60 / Appointment.AppointmentPerHour; //interval per appointment
 
-                TimeSpan DateWithTime = StartTime;
+                TimeSpan SlotTime = StartTime;
 
                 for (int i = 0; i < 1440; i++)
                 {
-                    if (DateWithTime == ProccesTime)
+                    if (SlotTime == RequestedTime)
                     {
                         //Create Ticket
                         ticket = new qmTicket()
@@ -160,64 +160,64 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             PrintTime = DateAndTime,
                             SegmentID = Segment.SegmentID,
                             ServiceID = Service.ServiceID,
-                            TicketNumber = (int)(Segment.TicketStartNumber) + (int)i,
+                            TicketNumber = (int)Segment.TicketStartNumber + i,
                             TicketPrefix = Segment.SegmentPrefix,
                             TicketNote = TicketNote,
                             IsPrinted = false
                         };
 
 
-                        var ticket3 = context.qmTicket.FirstOrDefault(ticket1 =>
-                            ticket1.AppointmentID == AppointmentID &&
-                            ticket1.PrintTime.Year == DateAndTime.Year &&
-                            ticket1.PrintTime.Month == DateAndTime.Month &&
-                            ticket1.PrintTime.Day == DateAndTime.Day &&
-                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
-                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
-                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" ||
-                            ticket1.PrintTime.Year == DateAndTime.Year &&
-                            ticket1.PrintTime.Month == DateAndTime.Month &&
-                            ticket1.PrintTime.Day == DateAndTime.Day &&
-                            ticket1.PrintTime.Hour == DateAndTime.Hour &&
-                            ticket1.PrintTime.Minute == DateAndTime.Minute &&
-                            ticket1.AppointmentID == AppointmentID &&
-                            ticket1.CalledTerminalID == null &&
-                            ticket1.CalledUserID == null &&
-                            ticket1.CallingTime == null &&
-                            ticket1.TicketNote != "CANCELLED BY APPOINTMENT SERVICE"
+                        var bookedTicket = context.qmTicket.FirstOrDefault(t =>
+                            t.AppointmentID == AppointmentID &&
+                            t.PrintTime.Year == DateAndTime.Year &&
+                            t.PrintTime.Month == DateAndTime.Month &&
+                            t.PrintTime.Day == DateAndTime.Day &&
+                            t.PrintTime.Hour == DateAndTime.Hour &&
+                            t.PrintTime.Minute == DateAndTime.Minute &&
+                            t.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" ||
+                            t.PrintTime.Year == DateAndTime.Year &&
+                            t.PrintTime.Month == DateAndTime.Month &&
+                            t.PrintTime.Day == DateAndTime.Day &&
+                            t.PrintTime.Hour == DateAndTime.Hour &&
+                            t.PrintTime.Minute == DateAndTime.Minute &&
+                            t.AppointmentID == AppointmentID &&
+                            t.CalledTerminalID == null &&
+                            t.CalledUserID == null &&
+                            t.CallingTime == null &&
+                            t.TicketNote != "CANCELLED BY APPOINTMENT SERVICE"
                             );
 
-                        if (ticket3 == null)
+                        if (bookedTicket == null)
                         {
                             context.qmTicket.Add(ticket);
                             context.Entry(ticket).State = System.Data.Entity.EntityState.Added;
                             context.SaveChanges();
 
-                            ViewBag.Retturn = true;
+                            ViewBag.Booked = true;
                         }
 
                         else
                         {
-                            ViewBag.Retturn = false;
+                            ViewBag.Booked = false;
                         }
 
                         break;
                     }
                     else
                     {
-                        if (BreakInterval < 10)
+                        if (SlotInterval < 10)
                         {
-                            DateWithTime = DateWithTime + TimeSpan.Parse("00:0" + BreakInterval.ToString() + ":00");
+                            SlotTime = SlotTime + TimeSpan.Parse("00:0" + SlotInterval.ToString() + ":00");
                         }
                         else
                         {
-                            if (BreakInterval == 60)
+                            if (SlotInterval == 60)
                             {
-                                DateWithTime = DateWithTime + TimeSpan.Parse("01:00:00");
+                                SlotTime = SlotTime + TimeSpan.Parse("01:00:00");
                             }
                             else
                             {
-                                DateWithTime = DateWithTime + TimeSpan.Parse("00:" + BreakInterval.ToString() + ":00");
+                                SlotTime = SlotTime + TimeSpan.Parse("00:" + SlotInterval.ToString() + ":00");
                             }
                         }
                     }
@@ -225,17 +225,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             }
 
-            using (EvneNoEntities context1 = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointment",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
-                context1.qmLog.Add(LogRecord);
-                context1.SaveChanges();
+                context.qmLog.Add(LogRecord);
+                context.SaveChanges();
 
             }
             return View();
@@ -251,7 +251,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ticket.NoShow = true;
                 ticket.TicketNote = "CANCELLED BY APPOINTMENT SERVICE";
                 context.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
-                int save = context.SaveChanges();
+                context.SaveChanges();
             }
 
             using (EvneNoEntities context = new EvneNoEntities())
@@ -259,7 +259,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "CANCEL",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointment",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -311,16 +311,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [HttpPost]
         public ActionResult CreateSchedule(qmAppointment bosapp, FormCollection collection)
         {
-            string DataID = collection.Get("data_BranchID");
+            string branchid = collection.Get("data_BranchID");
             string segmentid = collection.Get("data_SegmentID");
             int SegmentID = Convert.ToInt32(segmentid);
-            string List_Date = collection["lstDate"];
+            string DisabledDates = collection["lstDate"];
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                qmSegment Segments = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+                qmSegment Segment = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
 
-                qmAppointment newbosapp = new qmAppointment()
+                qmAppointment newSchedule = new qmAppointment()
                 {
                     ApointmentName = bosapp.ApointmentName,
                     AppointmentPerHour = bosapp.AppointmentPerHour,
@@ -331,30 +331,30 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     CheckInTime = bosapp.CheckInTime,
                     IsActive = bosapp.IsActive,
                     SegmentID = SegmentID,
-                    ServiceID = Convert.ToInt32(Segments.ServiceID),
-                    BranchID = Convert.ToInt32(DataID),
+                    ServiceID = Segment.ServiceID,
+                    BranchID = Convert.ToInt32(branchid),
                     StartDate = bosapp.StartDate,
 
                 };
 
-                if (newbosapp != null)
+                if (newSchedule != null)
                 {
-                    context.qmAppointment.Add(newbosapp);
+                    context.qmAppointment.Add(newSchedule);
                     context.SaveChanges();
 
-                    if (List_Date != null)
+                    if (DisabledDates != null)
                     {
-                        string[] Cbox_ID = List_Date.Split(',');
+                        string[] Dates = DisabledDates.Split(',');
 
-                        for (int i = 0; i < Cbox_ID.Count(); i++)
+                        for (int i = 0; i < Dates.Count(); i++)
                         {
-                            qmAppointmentDisable Movedate = new qmAppointmentDisable()
+                            qmAppointmentDisable disabledDate = new qmAppointmentDisable()
                             {
-                                ScheduleID = newbosapp.AppointmentID,
-                                DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                                ScheduleID = newSchedule.AppointmentID,
+                                DisabledDate = Convert.ToDateTime(Dates[i])
                             };
-                            context.qmAppointmentDisable.Add(Movedate);
-                            context.Entry(Movedate).State = System.Data.Entity.EntityState.Added;
+                            context.qmAppointmentDisable.Add(disabledDate);
+                            context.Entry(disabledDate).State = System.Data.Entity.EntityState.Added;
                             context.SaveChanges();
                         }
 
@@ -367,7 +367,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "CREATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointmentSchedule",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -412,9 +412,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         context.SaveChanges();
                     }
 
-                    var del = new qmAppointment();
-
-                    del = context.qmAppointment.Find(AppointmentID);
+                    var del = context.qmAppointment.Find(AppointmentID);
                     context.qmAppointment.Remove(del);
                     context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
                     context.SaveChanges();
@@ -426,7 +424,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     qmLog LogRecord = new qmLog()
                     {
                         Action = "DELETE",
-                        ActionDate = System.DateTime.Now,
+                        ActionDate = DateTime.Now,
                         TableName = "qmAppointment",
                         UserID = Convert.ToInt32(Session["MagicUser"])
                     };
@@ -469,16 +467,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                string DataID = collection.Get("data_BranchID");
+                string branchid = collection.Get("data_BranchID");
                 string segmentid = collection.Get("data_SegmentID");
                 int SegmentID = Convert.ToInt32(segmentid);
-                string List_Date = collection["lstDate"];
+                string DisabledDates = collection["lstDate"];
 
-                var Selected_seg = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
+                var segment = context.qmSegment.Where(x => x.SegmentID == SegmentID).FirstOrDefault();
 
 
-                var schedule = new qmAppointment();
-                schedule = context.qmAppointment.Find(AppointmentID);
+                var schedule = context.qmAppointment.Find(AppointmentID);
                 schedule.ApointmentName = appointment.ApointmentName;
                 schedule.AppointmentID = AppointmentID;
                 schedule.AppointmentPerHour = appointment.AppointmentPerHour;
@@ -488,8 +485,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 schedule.CheckInTime = appointment.CheckInTime;
                 schedule.IsActive = appointment.IsActive;
                 schedule.SegmentID = SegmentID;
-                schedule.ServiceID = Convert.ToInt32(Selected_seg.ServiceID);
-                schedule.BranchID = Convert.ToInt32(DataID);
+                schedule.ServiceID = segment.ServiceID;
+                schedule.BranchID = Convert.ToInt32(branchid);
                 schedule.StartDate = appointment.StartDate;
                 context.Entry(schedule).State = System.Data.Entity.EntityState.Modified;
                 context.SaveChanges();
@@ -497,33 +494,33 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                 //پاک کردن کل تاریخ هایی که قبلا مساورد اشغالی بوده
-                var date = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
+                var oldDates = context.qmAppointmentDisable.Where(x => x.ScheduleID == AppointmentID).ToList();
 
-                foreach (qmAppointmentDisable da in date)
+                foreach (qmAppointmentDisable oldDate in oldDates)
                 {
-                    context.Entry(da).State = System.Data.Entity.EntityState.Deleted;
-                    context.qmAppointmentDisable.Remove(da);
+                    context.Entry(oldDate).State = System.Data.Entity.EntityState.Deleted;
+                    context.qmAppointmentDisable.Remove(oldDate);
                     context.SaveChanges();
                 }
 
 
 
 
-                if (List_Date != null)
+                if (DisabledDates != null)
                 {
 
-                    string[] Cbox_ID = List_Date.Split(',');
+                    string[] Dates = DisabledDates.Split(',');
 
-                    for (int i = 0; i < Cbox_ID.Count(); i++)
+                    for (int i = 0; i < Dates.Count(); i++)
                     {
-                        var scheduledate = new qmAppointmentDisable()
+                        var disabledDate = new qmAppointmentDisable()
                         {
                             ScheduleID = AppointmentID,
-                            DisabledDate = Convert.ToDateTime(Cbox_ID[i])
+                            DisabledDate = Convert.ToDateTime(Dates[i])
                         };
 
-                        context.qmAppointmentDisable.Add(scheduledate);
-                        context.Entry(scheduledate).State = System.Data.Entity.EntityState.Added;
+                        context.qmAppointmentDisable.Add(disabledDate);
+                        context.Entry(disabledDate).State = System.Data.Entity.EntityState.Added;
                         context.SaveChanges();
                     }
 
@@ -537,7 +534,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "UPDATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmAppointmentSchedule",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -584,7 +581,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 Branches = context.qmBranch.ToList();
             }
 
-            ViewBag.Schedules = Schedule;
+            ViewBag.Schedule = Schedule;
             ViewBag.Pairs = Pairs;
             ViewBag.Branches = Branches;
 
@@ -613,7 +610,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScheduleBranch",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
@@ -629,28 +626,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult RemovePair(int PairID)
         {
-            int next = 0;
+            int removed = 0;
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
                 var del = context.qmScheduleBranch.Where(x => x.ScheduleBranchID == PairID).FirstOrDefault();
                 context.qmScheduleBranch.Remove(del);
                 context.Entry(del).State = System.Data.Entity.EntityState.Deleted;
-                next = context.SaveChanges();
+                removed = context.SaveChanges();
             }
             using (EvneNoEntities context = new EvneNoEntities())
             {
                 qmLog LogRecord = new qmLog()
                 {
                     Action = "DELETE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScheduleBranch",
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
                 context.qmLog.Add(LogRecord);
                 context.SaveChanges();
             }
-            if (next > 0)
+            if (removed > 0)
             {
                 return View();
             }
