@@ -12,11 +12,11 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult Index()
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroup> entity
                 = new List<qmBranchGroup>();
-            entity = CTX.qmBranchGroup
+            entity = db.qmBranchGroup
                 .ToList();
             ViewBag.data = entity;
         }
@@ -26,21 +26,21 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult AddBranch(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranch> entity
                 = new List<qmBranch>();
 
-            entity = CTX.qmBranch
+            entity = db.qmBranch
                 .ToList();
             ViewBag.data = entity;
         }
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
                 = new List<qmBranchGroupMatch>();
 
-            fetchItems = CTX.qmBranchGroupMatch
+            fetchItems = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             ViewBag.dataitems = fetchItems;
@@ -53,37 +53,37 @@ public class BranchGroupController : Controller
     public ActionResult AddBranch
         (int GroupID, FormCollection collection)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
                 = new List<qmBranchGroupMatch>();
-            fetchItems = CTX.qmBranchGroupMatch
+            fetchItems = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             foreach (qmBranchGroupMatch dataitem in fetchItems)
             {
-                CTX.qmBranchGroupMatch.Remove(dataitem);
+                db.qmBranchGroupMatch.Remove(dataitem);
             }
-            CTX.SaveChanges();
+            db.SaveChanges();
         }
-        string entitylist
+        string branchList
             = collection.Get("BranchList");
-        if (entitylist != null)
+        if (branchList != null)
         {
-            string[] lstEntity
-                = entitylist.Split(new char[] { ',' },
+            string[] branchIds
+                = branchList.Split(new char[] { ',' },
                 StringSplitOptions.RemoveEmptyEntries);
-            foreach (string strEntity in lstEntity)
+            foreach (string branchIdText in branchIds)
             {
-                int entity
-                    = Convert.ToInt32(strEntity.ToString());
+                int branchId
+                    = Convert.ToInt32(branchIdText.ToString());
 
                 using (var db = new EvneNoEntities())
                 {
                     qmBranchGroupMatch objBranch
                         = new qmBranchGroupMatch();
                     objBranch.BranchGroupID = GroupID;
-                    objBranch.BranchID = entity;
+                    objBranch.BranchID = branchId;
 
                     db.qmBranchGroupMatch.Add(objBranch);
                     db.SaveChanges();
@@ -114,10 +114,10 @@ public class BranchGroupController : Controller
     [HttpPost]
     public ActionResult CreateGroup(qmBranchGroup formitem)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
-            CTX.qmBranchGroup.Add(formitem);
-            CTX.SaveChanges();
+            db.qmBranchGroup.Add(formitem);
+            db.SaveChanges();
             qmLog objLog = new qmLog()
             {
                 Action = "INSERT",
@@ -125,8 +125,8 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
         return RedirectToAction("/");
     }
@@ -134,10 +134,10 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult EditGroup(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             qmBranchGroup fetchItem
-                = CTX.qmBranchGroup.Find(GroupID);
+                = db.qmBranchGroup.Find(GroupID);
             ViewBag.data = fetchItem;
         }
         return View();
@@ -147,14 +147,14 @@ public class BranchGroupController : Controller
     public ActionResult EditGroup
         (qmBranchGroup group, int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             qmBranchGroup fetchItem
-                = CTX.qmBranchGroup.Find(GroupID);
+                = db.qmBranchGroup.Find(GroupID);
             fetchItem.GroupName = group.GroupName;
-            _ = CTX.Entry(fetchItem).State = System.Data
+            _ = db.Entry(fetchItem).State = System.Data
                 .Entity.EntityState.Modified;
-            CTX.SaveChanges();
+            db.SaveChanges();
             qmLog objLog = new qmLog()
             {
                 Action = "UPDATE",
@@ -162,8 +162,8 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
         return RedirectToAction("/");
     }
@@ -173,23 +173,23 @@ public class BranchGroupController : Controller
     [ValidateAntiForgeryToken]
     public ActionResult DeleteGroup(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
-                = CTX.qmBranchGroupMatch
+                = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             foreach (qmBranchGroupMatch dataitem in fetchItems)
             {
-                CTX.qmBranchGroupMatch.Remove(dataitem);
+                db.qmBranchGroupMatch.Remove(dataitem);
             }
-            CTX.SaveChanges();
+            db.SaveChanges();
             qmBranchGroup fetchItem = new qmBranchGroup();
-            fetchItem = CTX.qmBranchGroup.Find(GroupID);
-            _ = CTX.qmBranchGroup.Remove(fetchItem);
-            _ = CTX.Entry(fetchItem).State = System
+            fetchItem = db.qmBranchGroup.Find(GroupID);
+            _ = db.qmBranchGroup.Remove(fetchItem);
+            _ = db.Entry(fetchItem).State = System
                 .Data.Entity.EntityState.Deleted;
-            CTX.SaveChanges();
+            db.SaveChanges();
 
             qmLog objLog = new qmLog()
             {
@@ -198,8 +198,8 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
         ActionResult RDT
             = RedirectToAction("/");
