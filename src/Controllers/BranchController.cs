@@ -75,7 +75,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     return RedirectToAction("Index", "Branch", new { r = 99 });
                 }
 
-                string data = formCollection.Get("SubBranchID");
+                string subBranchId = formCollection.Get("SubBranchID");
 
                 qmBranch create = new qmBranch() { BranchCode = branchinfo.BranchCode, BranchName = branchinfo.BranchName, CreationDate = DateTime.Now, IPAddress = branchinfo.IPAddress, PortNumber = branchinfo.PortNumber };
 
@@ -84,7 +84,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 context.SaveChanges();
 
 
-                if (data == "null")
+                if (subBranchId == "null")
                 {
 
                     qmBranch selected = context.qmBranch.OrderByDescending(x => x.BranchID).Take(1).FirstOrDefault();
@@ -117,10 +117,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 data = context.qmBranch.Find(BranchID);
                 ViewBag.data = data;
 
-                List<qmBranch> data1 = new List<qmBranch>();
+                List<qmBranch> branches = new List<qmBranch>();
 
-                data1 = context.qmBranch.ToList();
-                ViewBag.dataitem = data1;
+                branches = context.qmBranch.ToList();
+                ViewBag.dataitem = branches;
             }
 
 
@@ -135,10 +135,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                string data = collection.Get("SubBranchID");
+                string subBranchId = collection.Get("SubBranchID");
                 qmBranch update = new qmBranch();
                 update = context.qmBranch.Find(BranchID);
-                update.CentralBranchID = Convert.ToInt32(data);
+                update.CentralBranchID = Convert.ToInt32(subBranchId);
                 update.BranchCode = branch.BranchCode;
                 update.BranchName = branch.BranchName;
                 update.IPAddress = branch.IPAddress;
@@ -250,17 +250,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 int id = Convert.ToInt32(form.Get("txtBranchID"));
 
-                int texted = Convert.ToInt32(form.Get("txtSecuru"));
+                int securityNumber = Convert.ToInt32(form.Get("txtSecuru"));
 
-                int text = 0;
+                int enteredNumber = 0;
 
                 if (form["txtNumber"] != "" && form["txtNumber"] != null)
                 {
-                    text = Convert.ToInt32(form.Get("txtNumber"));
+                    enteredNumber = Convert.ToInt32(form.Get("txtNumber"));
                 }
 
 
-                if (texted == text)
+                if (securityNumber == enteredNumber)
                 {
 
                     qmBranch data = new qmBranch();
