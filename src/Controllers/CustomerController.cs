@@ -49,12 +49,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (viewModel.Customer.CustomerID == 0)
                 {
-                    var ticket = db.qmCustomer.SingleOrDefault(model => model.UniqueID == viewModel.Customer.UniqueID);
+                    var existingCustomer = db.qmCustomer.SingleOrDefault(model => model.UniqueID == viewModel.Customer.UniqueID);
 
-                    if (ticket != null)
+                    if (existingCustomer != null)
                     {
                         ViewBag.Error = "This customer has added system before. You can update customer information right ";
-                        ViewBag.Entity = ticket;
+                        ViewBag.Entity = existingCustomer;
 
                         return View("Form", viewModel);
                     }
@@ -72,12 +72,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     if (viewModel.UniqueIDHash != viewModel.Customer.UniqueID)
                     {
-                        var ticket = db.qmCustomer.SingleOrDefault(model => model.UniqueID == viewModel.Customer.UniqueID);
+                        var existingCustomer = db.qmCustomer.SingleOrDefault(model => model.UniqueID == viewModel.Customer.UniqueID);
 
-                        if (ticket != null)
+                        if (existingCustomer != null)
                         {
                             ViewBag.Error = "This customer has added system before. You can update customer information right ";
-                            ViewBag.Entity = ticket;
+                            ViewBag.Entity = existingCustomer;
 
                             return View("Form", viewModel);
                         }
@@ -142,9 +142,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 qmCustomer model = db.qmCustomer.Find(id);
 
-                var ticket = db.qmTicket.Where(customer => customer.CustomerID == model.CustomerID);
+                var tickets = db.qmTicket.Where(ticket => ticket.CustomerID == model.CustomerID);
 
-                foreach (var item in ticket)
+                foreach (var item in tickets)
                 {
                     item.CustomerID = null;
                     db.qmTicket.Attach(item);
