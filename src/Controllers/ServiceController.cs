@@ -51,16 +51,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
         }
         [NonActionAttribute()]
-        public SelectList ToSelectList(List<string> lstskill)
+        public SelectList ToSelectList(List<string> texts)
         {
-            List<SelectListItem> lst = new List<SelectListItem>();
+            List<SelectListItem> items = new List<SelectListItem>();
 
 
-                foreach (var book in lstskill)
+                foreach (var text in texts)
                 {
-                    lst.Add(new SelectListItem { Text = book, Value = null });
+                    items.Add(new SelectListItem { Text = text, Value = null });
                 }
-            return new SelectList(lst, "Value", "Text");
+            return new SelectList(items, "Value", "Text");
         }
 
         public ActionResult Save(ServiceViewModel viewModel)
