@@ -13,14 +13,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         // GET: Segment
         public ActionResult Index()
         {
-            using (EvneNoEntities enti = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 List<qmSegment> Segments = new List<qmSegment>();
                 List<qmService> services = new List<qmService>();
-                Segments = enti.qmSegment.ToList();
+                Segments = db.qmSegment.ToList();
                 foreach (var Segment in Segments)
                 {
-                    services.Add(enti.qmService.Find(Segment.ServiceID));
+                    services.Add(db.qmService.Find(Segment.ServiceID));
                 }
                 ViewBag.services = services;
                 ViewBag.data = Segments;
@@ -30,13 +30,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult CreateSegment()
         {
-            using (EvneNoEntities enti = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 List<qmService> services = new List<qmService>();
-                services = enti.qmService.ToList();
+                services = db.qmService.ToList();
                 ViewBag.services = services;
                 List<qmAutoTransferRule> atrs = new List<qmAutoTransferRule>();
-                atrs = enti.qmAutoTransferRule.ToList();
+                atrs = db.qmAutoTransferRule.ToList();
                 ViewBag.atrs = atrs;
             }
             return View();
@@ -47,7 +47,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string ServiceID = collection.Get("ServiceID");
             string ATRID = collection.Get("ATRID");
             int result = 0;
-            using (EvneNoEntities ent = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmSegment Segment = new qmSegment();
                 Segment.ServiceID = Convert.ToInt32(ServiceID);
@@ -60,24 +60,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Segment.ATRID = Convert.ToInt32(ATRID);
                 else
                     Segment.ATRID = null;
-                ent.qmSegment.Add(Segment);
-                result = ent.SaveChanges();
-                ent.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
-                ent.SaveChanges();
+                db.qmSegment.Add(Segment);
+                result = db.SaveChanges();
+                db.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
+                db.SaveChanges();
             }
             return RedirectToAction("/");
         }
         [IsLogged]
         public ActionResult EditSegment(int SegmentID)
         {
-            using (EvneNoEntities ent = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmSegment Segment = ent.qmSegment.Find(SegmentID);
+                qmSegment Segment = db.qmSegment.Find(SegmentID);
                 List<qmService> services = new List<qmService>();
-                services = ent.qmService.ToList();
+                services = db.qmService.ToList();
                 ViewBag.services = services;
                 List<qmAutoTransferRule> atrs = new List<qmAutoTransferRule>();
-                atrs = ent.qmAutoTransferRule.ToList();
+                atrs = db.qmAutoTransferRule.ToList();
                 ViewBag.atrs = atrs;
                 ViewBag.service = services;
                 ViewBag.atrs = atrs;
@@ -97,9 +97,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string SegmentPriority = collection.Get("data.SegmentPriority");
             string ATRID = collection.Get("ATRID");
 
-            using (EvneNoEntities ent = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmSegment Segment = ent.qmSegment.Find(Convert.ToInt32(SegmentID));
+                qmSegment Segment = db.qmSegment.Find(Convert.ToInt32(SegmentID));
                 Segment.ServiceID = Convert.ToInt32(ServiceID);
                 Segment.SegmentName = SegmentName;
                 Segment.SegmentPrefix = SegmentPrefix;
@@ -110,24 +110,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Segment.ATRID = Convert.ToInt32(ATRID);
                 else
                     Segment.ATRID = null;
-                ent.Entry(Segment).State = System.Data.Entity.EntityState.Modified;
-                ent.SaveChanges();
-                ent.qmLog.Add(new qmLog { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
-                ent.SaveChanges();
+                db.Entry(Segment).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                db.qmLog.Add(new qmLog { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
+                db.SaveChanges();
             }
             return RedirectToAction("", "Segment");
         }
         [IsLogged]
         public ActionResult PrepareDelete(int SegmentID)
         {
-            using (EvneNoEntities ent = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmAppointment> Appointments = ent.qmAppointment.Where(x => x.SegmentID == SegmentID).ToList();
-                List<qmATR> ATRs = ent.qmATR.Where(x => x.SegmentID == SegmentID || x.TransferSegmentID == SegmentID).ToList();
+                List<qmAppointment> Appointments = db.qmAppointment.Where(x => x.SegmentID == SegmentID).ToList();
+                List<qmATR> ATRs = db.qmATR.Where(x => x.SegmentID == SegmentID || x.TransferSegmentID == SegmentID).ToList();
                 List<qmTicket> Tickets = new List<qmTicket>();
-                Tickets.AddRange(ent.qmTicket.Where(x => x.SegmentID == SegmentID).ToList());
+                Tickets.AddRange(db.qmTicket.Where(x => x.SegmentID == SegmentID).ToList());
                 qmSegment Segment = new qmSegment();
-                Segment = ent.qmSegment.Find(SegmentID);
+                Segment = db.qmSegment.Find(SegmentID);
                 ViewBag.Appointments = Appointments;
                 ViewBag.ATRs = ATRs;
                 ViewBag.Tickets = Tickets;
@@ -138,7 +138,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult DeleteSegment(FormCollection form)
         {
-            using (EvneNoEntities ent = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 int SegmentID = Convert.ToInt32(form["txtSegmentID"]);
                 int securityNumber = Convert.ToInt32(form["txtSecuru"]);
@@ -149,46 +149,46 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
                 if (securityNumber == enteredNumber)
                 {
-                    List<qmAppointment> Appointments = ent.qmAppointment.Where(x => x.SegmentID == SegmentID).ToList();
-                    List<qmATR> ATRs = ent.qmATR.Where(x => x.SegmentID == SegmentID || x.TransferSegmentID == SegmentID).ToList();
+                    List<qmAppointment> Appointments = db.qmAppointment.Where(x => x.SegmentID == SegmentID).ToList();
+                    List<qmATR> ATRs = db.qmATR.Where(x => x.SegmentID == SegmentID || x.TransferSegmentID == SegmentID).ToList();
                     List<qmTicket> Tickets = new List<qmTicket>();
-                    Tickets.AddRange(ent.qmTicket.Where(x => x.SegmentID == SegmentID).ToList());
+                    Tickets.AddRange(db.qmTicket.Where(x => x.SegmentID == SegmentID).ToList());
                     foreach (var appointment in Appointments)
                     {
-                        ent.qmAppointment.Remove(appointment);
-                        ent.Entry(appointment).State = System.Data.Entity.EntityState.Deleted;
-                        ent.SaveChanges();
+                        db.qmAppointment.Remove(appointment);
+                        db.Entry(appointment).State = System.Data.Entity.EntityState.Deleted;
+                        db.SaveChanges();
                     }
                     foreach (var atr in ATRs)
                     {
-                        ent.qmATR.Remove(atr);
-                        ent.Entry(atr).State = System.Data.Entity.EntityState.Deleted;
-                        ent.SaveChanges();
+                        db.qmATR.Remove(atr);
+                        db.Entry(atr).State = System.Data.Entity.EntityState.Deleted;
+                        db.SaveChanges();
                     }
                     #region Delete Tickets
                     foreach (qmTicket Ticket in Tickets)
                     {
-                        var qmMainDisplayFlashes = ent.qmMainDisplayFlash.Where(x => x.TicketID == Ticket.TicketID).ToList();
-                        ent.qmMainDisplayFlash.RemoveRange(qmMainDisplayFlashes);
-                        ent.SaveChanges();
-                        var qmTransfers = ent.qmTransfer.Where(x => x.TicketID == Ticket.TicketID).ToList();
-                        ent.qmTransfer.RemoveRange(qmTransfers);
-                        ent.SaveChanges();
-                        var qmTransferServices = ent.qmTransferService.Where(x => x.TicketID == Ticket.TicketID).ToList();
-                        ent.qmTransferService.RemoveRange(qmTransferServices);
-                        ent.SaveChanges();
-                        ent.qmTicket.Remove(Ticket);
-                        ent.Entry(Ticket).State = System.Data.Entity.EntityState.Deleted;
-                        ent.SaveChanges();
+                        var qmMainDisplayFlashes = db.qmMainDisplayFlash.Where(x => x.TicketID == Ticket.TicketID).ToList();
+                        db.qmMainDisplayFlash.RemoveRange(qmMainDisplayFlashes);
+                        db.SaveChanges();
+                        var qmTransfers = db.qmTransfer.Where(x => x.TicketID == Ticket.TicketID).ToList();
+                        db.qmTransfer.RemoveRange(qmTransfers);
+                        db.SaveChanges();
+                        var qmTransferServices = db.qmTransferService.Where(x => x.TicketID == Ticket.TicketID).ToList();
+                        db.qmTransferService.RemoveRange(qmTransferServices);
+                        db.SaveChanges();
+                        db.qmTicket.Remove(Ticket);
+                        db.Entry(Ticket).State = System.Data.Entity.EntityState.Deleted;
+                        db.SaveChanges();
                     }
                     #endregion
                     qmSegment Segment = new qmSegment();
-                    Segment = ent.qmSegment.Find(SegmentID);
-                    ent.qmSegment.Remove(Segment);
-                    ent.Entry(Segment).State = System.Data.Entity.EntityState.Deleted;
-                    ent.SaveChanges();
-                    ent.qmLog.Add(new qmLog { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
-                    ent.SaveChanges();
+                    Segment = db.qmSegment.Find(SegmentID);
+                    db.qmSegment.Remove(Segment);
+                    db.Entry(Segment).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                    db.qmLog.Add(new qmLog { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmSegment", UserID = Convert.ToInt32(Session["MagicUser"]) });
+                    db.SaveChanges();
                 }
             }
             return RedirectToAction("/");
