@@ -101,7 +101,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.macro = macrolist;
 
                 List<qmTransferRuleGroup> rulelist = db.qmTransferRuleGroup.ToList();
-                ViewBag.rulez = rulelist;
+                ViewBag.rules = rulelist;
 
                 List<qmStatus> statuslist = db.qmStatus.ToList();
                 ViewBag.status = statuslist;
@@ -117,48 +117,48 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult EditTerminal(qmTerminal terminal,int TerminalID, FormCollection collection)
         {
             
-            string data_BranchID = collection.Get("data_BranchID");
-            string data_MacroID = collection.Get("data_MacroID");
+            string branchId = collection.Get("data_BranchID");
+            string macroId = collection.Get("data_MacroID");
            
-            string data_TransferRuleGroupID = collection.Get("data_TransferRuleGroupID");
+            string transferRuleGroupId = collection.Get("data_TransferRuleGroupID");
 
-            int data_NextCallStatusID = Convert.ToInt32(collection.Get("data_NextCallStatusID"));
-            int data_RecallStatusID = Convert.ToInt32(collection.Get("data_RecallStatusID"));
-            int data_ParkStatusID = Convert.ToInt32(collection.Get("data_ParkStatusID"));
-            int data_TransferStatusID = Convert.ToInt32(collection.Get("data_TransferStatusID"));
-            int data_NoShowStatusID = Convert.ToInt32(collection.Get("data_NoShowStatusID"));
-            int data_CloseStatusID = Convert.ToInt32(collection.Get("data_CloseStatusID"));
-            int data_ReadyStatusID = Convert.ToInt32(collection.Get("data_ReadyStatusID"));
-            int data_BreakStatusID = Convert.ToInt32(collection.Get("data_BreakStatusID"));
-            int data_ExitStatusID = Convert.ToInt32(collection.Get("data_ExitStatusID"));
+            int nextCallStatusId = Convert.ToInt32(collection.Get("data_NextCallStatusID"));
+            int recallStatusId = Convert.ToInt32(collection.Get("data_RecallStatusID"));
+            int parkStatusId = Convert.ToInt32(collection.Get("data_ParkStatusID"));
+            int transferStatusId = Convert.ToInt32(collection.Get("data_TransferStatusID"));
+            int noShowStatusId = Convert.ToInt32(collection.Get("data_NoShowStatusID"));
+            int closeStatusId = Convert.ToInt32(collection.Get("data_CloseStatusID"));
+            int readyStatusId = Convert.ToInt32(collection.Get("data_ReadyStatusID"));
+            int breakStatusId = Convert.ToInt32(collection.Get("data_BreakStatusID"));
+            int exitStatusId = Convert.ToInt32(collection.Get("data_ExitStatusID"));
         
             using (var db = new EvneNoEntities())
             {
                 qmTerminal data = new qmTerminal();
                 data = db.qmTerminal.Find(TerminalID);
 
-                data.BranchID = Convert.ToInt32(data_BranchID);
+                data.BranchID = Convert.ToInt32(branchId);
                 data.IPAddress = terminal.IPAddress;
-                data.MacroID = Convert.ToInt32(data_MacroID);
+                data.MacroID = Convert.ToInt32(macroId);
 
                 data.Floor = terminal.Floor;
                 data.TerminalLocation = terminal.TerminalLocation;
                 data.TerminalName = terminal.TerminalName;
                 data.TerminalNumber = terminal.TerminalNumber;
 
-                data.TransferRuleGroupID = Convert.ToInt32(data_TransferRuleGroupID);
+                data.TransferRuleGroupID = Convert.ToInt32(transferRuleGroupId);
 
 
                 List<qmStatus> lstStatus = new List<qmStatus>();
-                lstStatus.Add(db.qmStatus.Find(data_NextCallStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_RecallStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ParkStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_TransferStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_NoShowStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_CloseStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ReadyStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_BreakStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ExitStatusID));
+                lstStatus.Add(db.qmStatus.Find(nextCallStatusId));
+                lstStatus.Add(db.qmStatus.Find(recallStatusId));
+                lstStatus.Add(db.qmStatus.Find(parkStatusId));
+                lstStatus.Add(db.qmStatus.Find(transferStatusId));
+                lstStatus.Add(db.qmStatus.Find(noShowStatusId));
+                lstStatus.Add(db.qmStatus.Find(closeStatusId));
+                lstStatus.Add(db.qmStatus.Find(readyStatusId));
+                lstStatus.Add(db.qmStatus.Find(breakStatusId));
+                lstStatus.Add(db.qmStatus.Find(exitStatusId));
 
                 foreach (var status in lstStatus)
                 {
@@ -167,14 +167,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
 
 
-                        qmStatusTerminal qmST = new qmStatusTerminal()
+                        qmStatusTerminal statusTerminal = new qmStatusTerminal()
                         {
                             StatusID = status.StatusID,
                             TerminalID = TerminalID     
                         };
 
-                        db.qmStatusTerminal.Add(qmST);
-                        db.Entry(qmST).State = EntityState.Added;
+                        db.qmStatusTerminal.Add(statusTerminal);
+                        db.Entry(statusTerminal).State = EntityState.Added;
                         db.SaveChanges();
 
                     }
@@ -182,20 +182,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
 
 
-                data.NextCallStatusID = Convert.ToInt32(data_NextCallStatusID);
-                data.RecallStatusID = Convert.ToInt32(data_RecallStatusID);
-                data.ParkStatusID = Convert.ToInt32(data_ParkStatusID);
-                data.TransferStatusID = Convert.ToInt32(data_TransferStatusID);
-                data.NoShowStatusID = Convert.ToInt32(data_NoShowStatusID);
-                data.CloseStatusID = Convert.ToInt32(data_CloseStatusID);
-                data.ReadyStatusID = Convert.ToInt32(data_ReadyStatusID);
-                data.BreakStatusID = Convert.ToInt32(data_BreakStatusID);
-                data.ExitStatusID = Convert.ToInt32(data_ExitStatusID);
+                data.NextCallStatusID = Convert.ToInt32(nextCallStatusId);
+                data.RecallStatusID = Convert.ToInt32(recallStatusId);
+                data.ParkStatusID = Convert.ToInt32(parkStatusId);
+                data.TransferStatusID = Convert.ToInt32(transferStatusId);
+                data.NoShowStatusID = Convert.ToInt32(noShowStatusId);
+                data.CloseStatusID = Convert.ToInt32(closeStatusId);
+                data.ReadyStatusID = Convert.ToInt32(readyStatusId);
+                data.BreakStatusID = Convert.ToInt32(breakStatusId);
+                data.ExitStatusID = Convert.ToInt32(exitStatusId);
 
                 db.Entry(data).State = EntityState.Modified;
                 db.SaveChanges();
 
-                   qmLog qmL = new qmLog()
+                   qmLog log = new qmLog()
                     {
                         Action = "UPDATE",
                         ActionDate = DateTime.Now,
@@ -203,7 +203,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         UserID = Convert.ToInt32(Session["MagicUser"])
                     };
 
-                    db.qmLog.Add(qmL);
+                    db.qmLog.Add(log);
                     db.SaveChanges();
 
                
@@ -262,7 +262,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     ViewBag.macro = macrolist;
 
                     List<qmTransferRuleGroup> rulelist = db.qmTransferRuleGroup.ToList();
-                    ViewBag.rulez = rulelist;
+                    ViewBag.rules = rulelist;
 
                     List<qmStatus> statuslist = db.qmStatus.ToList();
                     ViewBag.status = statuslist;
@@ -282,27 +282,27 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 return RedirectToAction("Index", "Terminal", new { r = 99 });
             }
 
-            string data_BranchID  = collection.Get("data_BranchID");
-            string data_MacroID  = collection.Get("data_MacroID");
-            string data_TransferRuleGroupID = collection.Get("data_TransferRuleGroupID");
+            string branchId  = collection.Get("data_BranchID");
+            string macroId  = collection.Get("data_MacroID");
+            string transferRuleGroupId = collection.Get("data_TransferRuleGroupID");
 
 
-            int data_NextCallStatusID = Convert.ToInt32(collection.Get("data_NextCallStatusID"));
-            int data_RecallStatusID = Convert.ToInt32(collection.Get("data_RecallStatusID"));
-            int data_ParkStatusID   = Convert.ToInt32(collection.Get("data_ParkStatusID"));
-            int data_TransferStatusID   = Convert.ToInt32(collection.Get("data_TransferStatusID"));
-            int data_NoShowStatusID = Convert.ToInt32(collection.Get("data_NoShowStatusID"));
-            int data_CloseStatusID  = Convert.ToInt32(collection.Get("data_CloseStatusID"));
-            int data_ReadyStatusID   = Convert.ToInt32(collection.Get("data_ReadyStatusID"));
-            int data_BreakStatusID  = Convert.ToInt32(collection.Get("data_BreakStatusID"));
-            int data_ExitStatusID  = Convert.ToInt32(collection.Get("data_ExitStatusID"));
+            int nextCallStatusId = Convert.ToInt32(collection.Get("data_NextCallStatusID"));
+            int recallStatusId = Convert.ToInt32(collection.Get("data_RecallStatusID"));
+            int parkStatusId   = Convert.ToInt32(collection.Get("data_ParkStatusID"));
+            int transferStatusId   = Convert.ToInt32(collection.Get("data_TransferStatusID"));
+            int noShowStatusId = Convert.ToInt32(collection.Get("data_NoShowStatusID"));
+            int closeStatusId  = Convert.ToInt32(collection.Get("data_CloseStatusID"));
+            int readyStatusId   = Convert.ToInt32(collection.Get("data_ReadyStatusID"));
+            int breakStatusId  = Convert.ToInt32(collection.Get("data_BreakStatusID"));
+            int exitStatusId  = Convert.ToInt32(collection.Get("data_ExitStatusID"));
 
             using (var db = new EvneNoEntities())
             {
                 qmTerminal data = new qmTerminal()
                 {
-                    BranchID = Convert.ToInt32(data_BranchID),
-                    MacroID = Convert.ToInt32(data_MacroID),
+                    BranchID = Convert.ToInt32(branchId),
+                    MacroID = Convert.ToInt32(macroId),
                     IPAddress = terminal.IPAddress,
                     Floor = terminal.Floor,                   
                     TerminalLocation = terminal.TerminalLocation,
@@ -311,19 +311,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
                   
                     AutoTransferTerminalID = null,
 
-                    TransferRuleGroupID = Convert.ToInt32(data_TransferRuleGroupID),
+                    TransferRuleGroupID = Convert.ToInt32(transferRuleGroupId),
 
 
 
-                    NextCallStatusID = Convert.ToInt32(data_NextCallStatusID),
-                    RecallStatusID = Convert.ToInt32(data_RecallStatusID),
-                    ParkStatusID = Convert.ToInt32(data_ParkStatusID),
-                    TransferStatusID = Convert.ToInt32(data_TransferStatusID),
-                    NoShowStatusID = Convert.ToInt32(data_NoShowStatusID),
-                    CloseStatusID = Convert.ToInt32(data_CloseStatusID),
-                    ReadyStatusID = Convert.ToInt32(data_ReadyStatusID),
-                    BreakStatusID = Convert.ToInt32(data_BreakStatusID),
-                    ExitStatusID = Convert.ToInt32(data_ExitStatusID)
+                    NextCallStatusID = Convert.ToInt32(nextCallStatusId),
+                    RecallStatusID = Convert.ToInt32(recallStatusId),
+                    ParkStatusID = Convert.ToInt32(parkStatusId),
+                    TransferStatusID = Convert.ToInt32(transferStatusId),
+                    NoShowStatusID = Convert.ToInt32(noShowStatusId),
+                    CloseStatusID = Convert.ToInt32(closeStatusId),
+                    ReadyStatusID = Convert.ToInt32(readyStatusId),
+                    BreakStatusID = Convert.ToInt32(breakStatusId),
+                    ExitStatusID = Convert.ToInt32(exitStatusId)
 
                 };
 
@@ -340,32 +340,32 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                 List<qmStatus> lstStatus = new List<qmStatus>();
-                lstStatus.Add(db.qmStatus.Find(data_NextCallStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_RecallStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ParkStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_TransferStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_NoShowStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_CloseStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ReadyStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_BreakStatusID));
-                lstStatus.Add(db.qmStatus.Find(data_ExitStatusID));
+                lstStatus.Add(db.qmStatus.Find(nextCallStatusId));
+                lstStatus.Add(db.qmStatus.Find(recallStatusId));
+                lstStatus.Add(db.qmStatus.Find(parkStatusId));
+                lstStatus.Add(db.qmStatus.Find(transferStatusId));
+                lstStatus.Add(db.qmStatus.Find(noShowStatusId));
+                lstStatus.Add(db.qmStatus.Find(closeStatusId));
+                lstStatus.Add(db.qmStatus.Find(readyStatusId));
+                lstStatus.Add(db.qmStatus.Find(breakStatusId));
+                lstStatus.Add(db.qmStatus.Find(exitStatusId));
 
                 foreach (var status in lstStatus)
                 {
                     
-                        qmStatusTerminal qmST = new qmStatusTerminal()
+                        qmStatusTerminal statusTerminal = new qmStatusTerminal()
                         {
                             StatusID = status.StatusID,
                             TerminalID = data.TerminalID
                         };
 
-                        db.qmStatusTerminal.Add(qmST);
-                        db.Entry(qmST).State = EntityState.Added;
+                        db.qmStatusTerminal.Add(statusTerminal);
+                        db.Entry(statusTerminal).State = EntityState.Added;
                         db.SaveChanges();
                     
                 }
 
-                qmLog qmL = new qmLog()
+                qmLog log = new qmLog()
                 {
                     Action = "INSERT",
                     ActionDate = DateTime.Now,
@@ -373,7 +373,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     UserID = Convert.ToInt32(Session["MagicUser"])
                 };
 
-                db.qmLog.Add(qmL);
+                db.qmLog.Add(log);
                 db.SaveChanges();
                
             }
@@ -430,14 +430,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 using (var db = new EvneNoEntities())
                 {
                     int TerminalID = Convert.ToInt32(form.Get("txtTerminalID"));
-                    int securu = Convert.ToInt32(form.Get("txtSecuru"));
-                    int computed = 0;
+                    int securityNumber = Convert.ToInt32(form.Get("txtSecuru"));
+                    int enteredNumber = 0;
                     if (form["txtNumber"] != "" && form["txtNumber"] != null)
                     {
-                        computed = Convert.ToInt32(form.Get("txtNumber"));
+                        enteredNumber = Convert.ToInt32(form.Get("txtNumber"));
                     }
 
-                    if (securu == computed)
+                    if (securityNumber == enteredNumber)
                     {
                         using var transaction = db.Database.BeginTransaction();
                         var Terminal = new qmTerminal();
@@ -540,7 +540,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         db.Entry(Terminal).State = EntityState.Deleted;
                         db.SaveChanges();
 
-                        qmLog qmL = new qmLog()
+                        qmLog log = new qmLog()
                         {
                             Action = "DELETE",
                             ActionDate = DateTime.Now,
@@ -548,7 +548,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             UserID = Convert.ToInt32(Session["MagicUser"])
                         };
 
-                        db.qmLog.Add(qmL);
+                        db.qmLog.Add(log);
                         db.SaveChanges();
                         transaction.Commit();
                     }

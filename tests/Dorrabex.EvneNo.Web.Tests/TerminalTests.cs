@@ -68,7 +68,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                     {
                         c.ViewBag.branch = db.qmBranch.ToList();
                         c.ViewBag.macro = db.qmMacro.ToList();
-                        c.ViewBag.rulez = db.qmTransferRuleGroup.ToList();
+                        c.ViewBag.rules = db.qmTransferRuleGroup.ToList();
                         c.ViewBag.status = db.qmStatus.ToList();
                     }
                     return new ViewResult { ViewName = "CreateTerminal", ViewData = c.ViewData };
