@@ -163,8 +163,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 foreach (qmTransferRule item in terminals)
                 {
-                    qmTerminal seg = context.qmTerminal.Find(item.TransferID);
-                    SelectedTerminal.Add(seg);
+                    qmTerminal transferTerminal = context.qmTerminal.Find(item.TransferID);
+                    SelectedTerminal.Add(transferTerminal);
                 }
             }
 
