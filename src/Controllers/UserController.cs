@@ -188,9 +188,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         if (branch.Checked)
                         {
-                            var control = db.qmUserBranch.SingleOrDefault(branchs => branchs.UserID == viewModel.User.UserID && branchs.BranchID == branch.Id);
+                            var existingUserBranch = db.qmUserBranch.SingleOrDefault(branchs => branchs.UserID == viewModel.User.UserID && branchs.BranchID == branch.Id);
 
-                            if (control == null)
+                            if (existingUserBranch == null)
                             {
                                 db.qmUserBranch.Add(userBranch.UserBranch);
                                 db.Entry(userBranch.UserBranch).State = System.Data.Entity.EntityState.Added;
