@@ -125,8 +125,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 viewModel.Terminals = terminals.AsEnumerable().Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
                 viewModel.Terminals.Insert(0, new SelectListItem() { Text = "Select.", Value = "0", Selected = true });
 
-                var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
-                viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
+                var statuses = entities.qmStatus.OrderBy(status => status.StatusName);
+                viewModel.QmStatuses = entities.qmStatus.OrderBy(status => status.StatusName).ToList();
                 viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                 viewModel.Statuses.Insert(0, new SelectListItem() { Text = "Select", Value = "0", Selected = true });
 
@@ -150,8 +150,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     viewModel.Terminals = terminals.AsEnumerable().Select(terminal => new SelectListItem() { Text = terminal.TerminalName, Value = terminal.TerminalID.ToString() }).ToList();
                     viewModel.Terminals.Insert(0, new SelectListItem() { Text = "Select.", Value = "0", Selected = true });
 
-                    var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
-                    viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
+                    var statuses = entities.qmStatus.OrderBy(status => status.StatusName);
+                    viewModel.QmStatuses = entities.qmStatus.OrderBy(status => status.StatusName).ToList();
                     viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                     viewModel.Statuses.Insert(0, new SelectListItem() { Text = "Select", Value = "0", Selected = true });
 
@@ -177,8 +177,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     viewModel.Terminals.Insert(0, new SelectListItem() { Text = "Select.", Value = "0", Selected = false });
 
-                    var statuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName);
-                    viewModel.QmStatuses = entities.qmStatus.OrderBy(terminal => terminal.StatusName).ToList();
+                    var statuses = entities.qmStatus.OrderBy(status => status.StatusName);
+                    viewModel.QmStatuses = entities.qmStatus.OrderBy(status => status.StatusName).ToList();
                     viewModel.Statuses = statuses.AsEnumerable().Select(status => new SelectListItem() { Text = status.StatusName, Value = status.StatusID.ToString() }).ToList();
                     foreach (var status in viewModel.Statuses)
                     {
@@ -232,12 +232,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             foreach(var assignment in viewModel.Assignments)
             {
-                var name = assignment.qmStatus.StatusName;
-                assignment.qmStatus = new qmStatus() { StatusName = name };
+                var statusName = assignment.qmStatus.StatusName;
+                assignment.qmStatus = new qmStatus() { StatusName = statusName };
 
-                var ID = assignment.qmTerminal.TerminalID;
-                var NAME = assignment.qmTerminal.TerminalName;
-                assignment.qmTerminal = new qmTerminal() { TerminalName=NAME,TerminalID=ID};
+                var terminalId = assignment.qmTerminal.TerminalID;
+                var terminalName = assignment.qmTerminal.TerminalName;
+                assignment.qmTerminal = new qmTerminal() { TerminalName=terminalName,TerminalID=terminalId};
             }
 
             return Json(viewModel.Assignments, JsonRequestBehavior.AllowGet);
