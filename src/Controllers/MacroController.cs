@@ -28,18 +28,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmService> service = new List<qmService>();
             List<qmSegment> segment = new List<qmSegment>();
             List<qmTerminal> terminal = new List<qmTerminal>();
-            List<qmAppointment> apoointment = new List<qmAppointment>();
+            List<qmAppointment> appointments = new List<qmAppointment>();
             using (EvneNoEntities ctx = new EvneNoEntities())
             {
                 service = ctx.qmService.ToList();
                 segment = ctx.qmSegment.ToList();
                 terminal = ctx.qmTerminal.ToList();
-                apoointment = ctx.qmAppointment.Where(appointment => appointment.IsActive == true).ToList();
+                appointments = ctx.qmAppointment.Where(appointment => appointment.IsActive == true).ToList();
             }                                    
             ViewBag.service = service;
             ViewBag.segment = segment;
             ViewBag.terminal = terminal;
-            ViewBag.appointment = apoointment;
+            ViewBag.appointment = appointments;
             ActionResult actionResult = View();
             return actionResult;
         }
@@ -79,7 +79,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmService> service = new List<qmService>();
             List<qmSegment> segment = new List<qmSegment>();
             List<qmTerminal> terminal = new List<qmTerminal>();
-            List<qmAppointment> apoointment = new List<qmAppointment>();
+            List<qmAppointment> appointments = new List<qmAppointment>();
             {
                 using (EvneNoEntities ctx = new EvneNoEntities())
                 {
@@ -88,14 +88,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     service = ctx.qmService.ToList();
                     segment = ctx.qmSegment.ToList();
                     terminal = ctx.qmTerminal.ToList();
-                    apoointment = ctx.qmAppointment.Where(appointment => appointment.IsActive == true).ToList();
+                    appointments = ctx.qmAppointment.Where(appointment => appointment.IsActive == true).ToList();
                 }
                 
             }
             ViewBag.service = service;
             ViewBag.segment = segment;
             ViewBag.terminal = terminal;
-            ViewBag.appointment = apoointment;
+            ViewBag.appointment = appointments;
             ActionResult actionResult = View();
             return actionResult;
         }
@@ -137,8 +137,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using(EvneNoEntities ctx = new EvneNoEntities())
             {
-                bool exsit = ctx.qmTerminal.Any(terminal=>terminal.MacroID == id);
-                if(exsit==false)
+                bool inUse = ctx.qmTerminal.Any(terminal=>terminal.MacroID == id);
+                if(inUse==false)
                 {
                     qmMacro macro = ctx.qmMacro.SingleOrDefault(x => x.MacroID == id);
                     ctx.qmMacro.Remove(macro);
