@@ -41,12 +41,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (viewModel.AutoTransferRule.AutoTransferRuleID == 0)
                 {
-                    var atrName = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferName == viewModel.AutoTransferRule.AutoTransferName);
+                    var existingRule = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferName == viewModel.AutoTransferRule.AutoTransferName);
 
-                    if (atrName != null)
+                    if (existingRule != null)
                     {
                         ViewBag.Error = "This work flow has added system before. You can update work flow right ";
-                        ViewBag.Entity = atrName;
+                        ViewBag.Entity = existingRule;
                         viewModel.Atrs = ctx.qmATR.Where(atrs => atrs.AutoTransferRuleID == viewModel.AutoTransferRule.AutoTransferRuleID).ToList();
                         viewModel.Services = ctx.qmService.ToList();
                         viewModel.Segments = ctx.qmSegment.ToList();
@@ -73,12 +73,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     if (viewModel.OldFlowName != viewModel.AutoTransferRule.AutoTransferName)
                     {
-                        var atrName = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferName == viewModel.AutoTransferRule.AutoTransferName);
+                        var existingRule = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferName == viewModel.AutoTransferRule.AutoTransferName);
 
-                        if (atrName != null)
+                        if (existingRule != null)
                         {
                             ViewBag.Error = "This work flow has added system before. You can update work flow right ";
-                            ViewBag.Entity = atrName;
+                            ViewBag.Entity = existingRule;
                             viewModel.Atrs = ctx.qmATR.Where(atrs => atrs.AutoTransferRuleID == viewModel.AutoTransferRule.AutoTransferRuleID).ToList();
                             viewModel.Services = ctx.qmService.ToList();
                             viewModel.Segments = ctx.qmSegment.ToList();
@@ -131,7 +131,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 viewModel.Segments = ctx.qmSegment.ToList();
                 viewModel.OldFlowName = viewModel.AutoTransferRule.AutoTransferName;
 
-                foreach (var atr in viewModel.Atrs.OrderBy(ticket => ticket.Priority))
+                foreach (var atr in viewModel.Atrs.OrderBy(x => x.Priority))
                 {
                     if (!viewModel.PriortyList.Contains(atr.Priority))
                         viewModel.PriortyList.Add(atr.Priority);
@@ -161,8 +161,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     ticket.AutoTransferRuleID = null;
                 }
 
-                var atrName = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferRuleID == id);
-                ctx.qmAutoTransferRule.Remove(atrName);
+                var rule = ctx.qmAutoTransferRule.SingleOrDefault(atr => atr.AutoTransferRuleID == id);
+                ctx.qmAutoTransferRule.Remove(rule);
 
 
                 ctx.SaveChanges();
@@ -190,7 +190,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 using (var ctx = new EvneNoEntities())
                 {
                     var priority = transferRoute.Priority;
-                    var hashedPriorty = priority;
+                    var lowerPriority = priority;
 
                     if (priority > 0)
                     {
@@ -198,17 +198,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         for (int i = 1; i <= priority; i++)
                         {
-                            hashedPriorty = hashedPriorty - 1;
+                            lowerPriority = lowerPriority - 1;
 
-                            if (hashedPriorty == 0)
+                            if (lowerPriority == 0)
                             {
                                 break;
                             }
 
-                            var altPriorty = ctx.qmATR.Where(atr => atr.AutoTransferRuleID == transferRoute.Id && atr.Priority == hashedPriorty).ToList();
-                            if (altPriorty.Count > 0 && altPriorty != null)
+                            var lowerPriorityAtrs = ctx.qmATR.Where(atr => atr.AutoTransferRuleID == transferRoute.Id && atr.Priority == lowerPriority).ToList();
+                            if (lowerPriorityAtrs.Count > 0 && lowerPriorityAtrs != null)
                             {
-                                list.AddRange(altPriorty);
+                                list.AddRange(lowerPriorityAtrs);
                             }
                             else
                             {
@@ -219,7 +219,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
 
-                    var qmTransfer = new qmATR()
+                    var newAtr = new qmATR()
                     {
                         AutoTransferRuleID = transferRoute.Id,
                         ServiceID = transferRoute.ServiceId,
@@ -228,11 +228,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         TransferSegmentID = transferRoute.SegmentTransferId,
                         Priority = transferRoute.Priority
                     };
-                    ctx.qmATR.Add(qmTransfer);
-                    ctx.Entry(qmTransfer).State = EntityState.Added;
+                    ctx.qmATR.Add(newAtr);
+                    ctx.Entry(newAtr).State = EntityState.Added;
                     ctx.SaveChanges();
-                    transferRoute.Id = qmTransfer.ATRID;
-                    var ruleId = qmTransfer.AutoTransferRuleID;
+                    transferRoute.Id = newAtr.ATRID;
+                    var ruleId = newAtr.AutoTransferRuleID;
                     transferRoute.QueryNumber = ctx.qmATR.Where(atr => atr.AutoTransferRuleID == ruleId).ToList().Count() - 1;
 
 
