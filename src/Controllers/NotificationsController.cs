@@ -54,10 +54,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTrigger trigger = new qmTrigger() { TriggerMessage = Msg, TriggerName = Title, TriggerSource = Src };
                 db.qmTrigger.Add(trigger);
                 db.Entry(trigger).State = System.Data.Entity.EntityState.Added;
-                   int retturn =  db.SaveChanges();
+                   int result =  db.SaveChanges();
                 db.qmLog.Add(new qmLog() { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmTrigger", UserID = Convert.ToInt32(Session["MagicUser"]) });
                           db.SaveChanges();
-                ViewBag.retturn = retturn;
+                ViewBag.result = result;
             }
             return View();
         }
@@ -69,11 +69,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTrigger trigger = db.qmTrigger.Find(TriggerID);
                 db.qmTrigger.Remove(trigger);
                 db.Entry(trigger).State = System.Data.Entity.EntityState.Deleted;
-                int retturn = db.SaveChanges();
+                int result = db.SaveChanges();
                 db.qmLog.Add(new qmLog() { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmTrigger", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
-                ViewBag.retturn = retturn;
-                if(retturn == 1)
+                ViewBag.result = result;
+                if(result == 1)
                 {
                     return RedirectToAction("");
                 }
@@ -108,14 +108,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmTriggerCorrespond tc = new qmTriggerCorrespond() { UserID=UserID, TriggerID = TriggerID,SendMail = false,SendMobileNotification = false,SendSMS = false, SendWebNotification = false };
+                qmTriggerCorrespond correspond = new qmTriggerCorrespond() { UserID=UserID, TriggerID = TriggerID,SendMail = false,SendMobileNotification = false,SendSMS = false, SendWebNotification = false };
                 qmUser user = db.qmUser.Find(UserID);
-                db.qmTriggerCorrespond.Add(tc);
-                db.Entry(tc).State = System.Data.Entity.EntityState.Added;
+                db.qmTriggerCorrespond.Add(correspond);
+                db.Entry(correspond).State = System.Data.Entity.EntityState.Added;
                 db.SaveChanges();
                 db.qmLog.Add(new qmLog() { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmTriggerCorrespond", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
-                ViewBag.retturn = tc;
+                ViewBag.result = correspond;
                 ViewBag.user = user;
             }
             return View();
@@ -126,13 +126,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmTriggerCorrespond tc = db.qmTriggerCorrespond.Find(TriggerCorrespondID);
-                db.qmTriggerCorrespond.Remove(tc);
-                db.Entry(tc).State = System.Data.Entity.EntityState.Deleted;
-                int retturn = db.SaveChanges();
+                qmTriggerCorrespond correspond = db.qmTriggerCorrespond.Find(TriggerCorrespondID);
+                db.qmTriggerCorrespond.Remove(correspond);
+                db.Entry(correspond).State = System.Data.Entity.EntityState.Deleted;
+                int result = db.SaveChanges();
                 db.qmLog.Add(new qmLog() { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmTriggerCorrespond", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
-                ViewBag.retturn = retturn;
+                ViewBag.result = result;
             }
             return View();
         }
@@ -147,10 +147,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 trigger.TriggerName = Title;
                 trigger.TriggerMessage = Content;
                 db.Entry(trigger).State = System.Data.Entity.EntityState.Modified;
-                int retturn = db.SaveChanges();
+                int result = db.SaveChanges();
                 db.qmLog.Add(new qmLog() { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmTrigger", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
-                ViewBag.retturn = retturn;
+                ViewBag.result = result;
             }
             return View();
         }
@@ -161,47 +161,47 @@ namespace Dorrabex.EvneNo.Web.Controllers
             
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmTriggerCorrespond tc = db.qmTriggerCorrespond.Find(TriggerID);
+                qmTriggerCorrespond correspond = db.qmTriggerCorrespond.Find(TriggerID);
                 switch (CheckType)
                 {
                     case "mail":
                         if(IsChecked == "true")
                         {
-                            tc.SendMail = true;
+                            correspond.SendMail = true;
                         }
                         else
                         {
-                            tc.SendMail = false;
+                            correspond.SendMail = false;
                         }
                         break;
                     case "sms":
                         if (IsChecked == "true")
                         {
-                            tc.SendSMS = true;
+                            correspond.SendSMS = true;
                         }
                         else
                         {
-                            tc.SendSMS = false;
+                            correspond.SendSMS = false;
                         }
                         break;
                     case "notification":
                         if (IsChecked == "true")
                         {
-                            tc.SendMobileNotification = true;
-                            tc.SendWebNotification = true;
+                            correspond.SendMobileNotification = true;
+                            correspond.SendWebNotification = true;
                         }
                         else
                         {
-                            tc.SendMobileNotification = false;
-                            tc.SendWebNotification = false;
+                            correspond.SendMobileNotification = false;
+                            correspond.SendWebNotification = false;
                         }
                         break;
                     default:
                         break;
                 }
-                db.Entry(tc).State = System.Data.Entity.EntityState.Modified;
-                int retturn = db.SaveChanges();
-                ViewBag.retturn = retturn;
+                db.Entry(correspond).State = System.Data.Entity.EntityState.Modified;
+                int result = db.SaveChanges();
+                ViewBag.result = result;
             }
             return View();
 
