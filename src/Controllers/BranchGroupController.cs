@@ -45,8 +45,7 @@ public class BranchGroupController : Controller
                 .ToList();
             ViewBag.dataitems = fetchItems;
         }
-        ActionResult actionReturned = View();
-        return actionReturned;
+        return View();
     }
     [IsLogged]
     [HttpPost]
@@ -76,7 +75,7 @@ public class BranchGroupController : Controller
             foreach (string branchIdText in branchIds)
             {
                 int branchId
-                    = Convert.ToInt32(branchIdText.ToString());
+                    = Convert.ToInt32(branchIdText);
 
                 using (var db = new EvneNoEntities())
                 {
@@ -100,9 +99,7 @@ public class BranchGroupController : Controller
                 }
             }
         }
-        ActionResult RDT
-            = RedirectToAction("/");
-        return RDT;
+        return RedirectToAction("/");
     }
 
     [IsLogged]
@@ -152,7 +149,7 @@ public class BranchGroupController : Controller
             qmBranchGroup fetchItem
                 = db.qmBranchGroup.Find(GroupID);
             fetchItem.GroupName = group.GroupName;
-            _ = db.Entry(fetchItem).State = System.Data
+            db.Entry(fetchItem).State = System.Data
                 .Entity.EntityState.Modified;
             db.SaveChanges();
             qmLog objLog = new qmLog()
@@ -186,8 +183,8 @@ public class BranchGroupController : Controller
             db.SaveChanges();
             qmBranchGroup fetchItem = new qmBranchGroup();
             fetchItem = db.qmBranchGroup.Find(GroupID);
-            _ = db.qmBranchGroup.Remove(fetchItem);
-            _ = db.Entry(fetchItem).State = System
+            db.qmBranchGroup.Remove(fetchItem);
+            db.Entry(fetchItem).State = System
                 .Data.Entity.EntityState.Deleted;
             db.SaveChanges();
 
@@ -201,9 +198,7 @@ public class BranchGroupController : Controller
             db.qmLog.Add(objLog);
             db.SaveChanges();
         }
-        ActionResult RDT
-            = RedirectToAction("/");
-        return RDT;
+        return RedirectToAction("/");
     }
 }
 }
