@@ -40,8 +40,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             ViewBag.segment = segment;
             ViewBag.terminal = terminal;
             ViewBag.appointment = appointments;
-            ActionResult actionResult = View();
-            return actionResult;
+            return View();
         }
 
         //POST : Add new macro to database
@@ -96,8 +95,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             ViewBag.segment = segment;
             ViewBag.terminal = terminal;
             ViewBag.appointment = appointments;
-            ActionResult actionResult = View();
-            return actionResult;
+            return View();
         }
 
         // POST : Edit macro
