@@ -70,7 +70,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (var context = new EvneNoEntities())
             {
                 context.qmTransferRuleGroup.Add(rulegroup);
-                context.Entry(rulegroup).State = System.Data.Entity.EntityState.Added;
+                context.Entry(rulegroup).State = EntityState.Added;
                 context.SaveChanges();
                 context.qmLog.Add(new qmLog()
                 {
@@ -99,7 +99,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     using (var context = new EvneNoEntities())
                     {
                         context.qmTransferRule.Add(transferRule);
-                        context.Entry(transferRule).State = System.Data.Entity.EntityState.Added;
+                        context.Entry(transferRule).State = EntityState.Added;
                         context.SaveChanges();
                     }
                 }
@@ -118,7 +118,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     using (var context = new EvneNoEntities())
                     {
                         context.qmTransferRule.Add(transferRule);
-                        context.Entry(transferRule).State = System.Data.Entity.EntityState.Added;
+                        context.Entry(transferRule).State = EntityState.Added;
                         context.SaveChanges();
                     }
                 }
@@ -193,9 +193,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     foreach (var item in dbListTransferRules)
                     {
-                        qmTransferRule rule = item;
-                        context.qmTransferRule.Remove(rule);
-                        context.Entry(rule).State = System.Data.Entity.EntityState.Deleted;
+                        context.qmTransferRule.Remove(item);
+                        context.Entry(item).State = EntityState.Deleted;
                         context.SaveChanges();
                         context.qmLog.Add(new qmLog()
                         {
@@ -228,7 +227,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     using (var context = new EvneNoEntities())
                     {
                         context.qmTransferRule.Add(transferRule);
-                        context.Entry(transferRule).State = System.Data.Entity.EntityState.Added;
+                        context.Entry(transferRule).State = EntityState.Added;
                         context.SaveChanges();
                     }
                 }
@@ -247,7 +246,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     using (var context = new EvneNoEntities())
                     {
                         context.qmTransferRule.Add(transferRule);
-                        context.Entry(transferRule).State = System.Data.Entity.EntityState.Added;
+                        context.Entry(transferRule).State = EntityState.Added;
                         context.SaveChanges();
                     }
                 }
@@ -271,11 +270,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 foreach (qmTransferRule r in rules)
                 {
                     context.qmTransferRule.Remove(r);
-                    context.Entry(r).State = System.Data.Entity.EntityState.Deleted;
+                    context.Entry(r).State = EntityState.Deleted;
                 }
                 context.SaveChanges();
                 context.qmTransferRuleGroup.Remove(rulegroup);
-                context.Entry(rulegroup).State = System.Data.Entity.EntityState.Deleted;
+                context.Entry(rulegroup).State = EntityState.Deleted;
                 context.SaveChanges();
                 context.qmLog.Add(new qmLog()
                 {
