@@ -102,7 +102,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [ValidateAntiForgeryToken]
         public JsonResult DeleteUser(int id)
         {
-            using (var db = new Models.EvneNoEntities())
+            using (var db = new EvneNoEntities())
             {
                 var terminalConnection = db.qmTerminalConnection.SingleOrDefault(terminalCon => terminalCon.UserID == id);
                 var message = "";
@@ -127,7 +127,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         Action = "DELETE",
                         ActionDate = DateTime.Now,
                         TableName = "qmUser",
-                        UserID = Convert.ToInt32((Session["MagicUser"]))
+                        UserID = Convert.ToInt32(Session["MagicUser"])
                     });
                     db.SaveChanges();
                     return Json(message, JsonRequestBehavior.AllowGet);
@@ -204,7 +204,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         Action = "INSERT",
                         ActionDate = DateTime.Now,
                         TableName = "qmUser",
-                        UserID = Convert.ToInt32((Session["MagicUser"]))
+                        UserID = Convert.ToInt32(Session["MagicUser"])
                     });
                     db.SaveChanges();
                 }
@@ -265,7 +265,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         Action = "UPDATE",
                         ActionDate = DateTime.Now,
                         TableName = "qmUser",
-                        UserID = Convert.ToInt32((Session["MagicUser"]))
+                        UserID = Convert.ToInt32(Session["MagicUser"])
                     });
                     db.SaveChanges();
                 }
@@ -276,7 +276,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult ImageBrowser()
         {
-            var dir = new System.IO.DirectoryInfo(Server.MapPath("~/Upload/Profile"));
+            var dir = new DirectoryInfo(Server.MapPath("~/Upload/Profile"));
             var fileList = dir.GetFiles().ToList();
             ViewBag.filelist = fileList;
 
