@@ -28,8 +28,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 foreach (var item in gridTerminals)
                 {
 
-                    item.qmMacro.MacroName = (db.qmMacro.Find(item.MacroID)).MacroName;
-                    item.qmBranch.BranchName = (db.qmBranch.Find(item.BranchID)).BranchName;
+                    item.qmMacro.MacroName = db.qmMacro.Find(item.MacroID).MacroName;
+                    item.qmBranch.BranchName = db.qmBranch.Find(item.BranchID).BranchName;
 
                 }
 
@@ -69,8 +69,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 foreach (var item in gridTerminals)
                 {
                     
-                    item.qmMacro.MacroName = (db.qmMacro.Find(item.MacroID)).MacroName;
-                    item.qmBranch.BranchName = (db.qmBranch.Find(item.BranchID)).BranchName;
+                    item.qmMacro.MacroName = db.qmMacro.Find(item.MacroID).MacroName;
+                    item.qmBranch.BranchName = db.qmBranch.Find(item.BranchID).BranchName;
                    
                 }
 
@@ -182,15 +182,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
 
 
-                data.NextCallStatusID = Convert.ToInt32(nextCallStatusId);
-                data.RecallStatusID = Convert.ToInt32(recallStatusId);
-                data.ParkStatusID = Convert.ToInt32(parkStatusId);
-                data.TransferStatusID = Convert.ToInt32(transferStatusId);
-                data.NoShowStatusID = Convert.ToInt32(noShowStatusId);
-                data.CloseStatusID = Convert.ToInt32(closeStatusId);
-                data.ReadyStatusID = Convert.ToInt32(readyStatusId);
-                data.BreakStatusID = Convert.ToInt32(breakStatusId);
-                data.ExitStatusID = Convert.ToInt32(exitStatusId);
+                data.NextCallStatusID = nextCallStatusId;
+                data.RecallStatusID = recallStatusId;
+                data.ParkStatusID = parkStatusId;
+                data.TransferStatusID = transferStatusId;
+                data.NoShowStatusID = noShowStatusId;
+                data.CloseStatusID = closeStatusId;
+                data.ReadyStatusID = readyStatusId;
+                data.BreakStatusID = breakStatusId;
+                data.ExitStatusID = exitStatusId;
 
                 db.Entry(data).State = EntityState.Modified;
                 db.SaveChanges();
@@ -315,15 +315,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
 
-                    NextCallStatusID = Convert.ToInt32(nextCallStatusId),
-                    RecallStatusID = Convert.ToInt32(recallStatusId),
-                    ParkStatusID = Convert.ToInt32(parkStatusId),
-                    TransferStatusID = Convert.ToInt32(transferStatusId),
-                    NoShowStatusID = Convert.ToInt32(noShowStatusId),
-                    CloseStatusID = Convert.ToInt32(closeStatusId),
-                    ReadyStatusID = Convert.ToInt32(readyStatusId),
-                    BreakStatusID = Convert.ToInt32(breakStatusId),
-                    ExitStatusID = Convert.ToInt32(exitStatusId)
+                    NextCallStatusID = nextCallStatusId,
+                    RecallStatusID = recallStatusId,
+                    ParkStatusID = parkStatusId,
+                    TransferStatusID = transferStatusId,
+                    NoShowStatusID = noShowStatusId,
+                    CloseStatusID = closeStatusId,
+                    ReadyStatusID = readyStatusId,
+                    BreakStatusID = breakStatusId,
+                    ExitStatusID = exitStatusId
 
                 };
 
