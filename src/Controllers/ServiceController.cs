@@ -130,7 +130,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.Tickets = Tickets.Distinct().ToList();
 
                 qmService Service = new qmService();
-                Service = db.qmService.Find(ServiceID); ;
+                Service = db.qmService.Find(ServiceID);
                 ViewBag.Service = Service;
 
                 return View();
@@ -232,7 +232,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     //Finally: Delete Service
                     qmService Service = new qmService();
-                    Service = db.qmService.Find(ServiceID); ;
+                    Service = db.qmService.Find(ServiceID);
                     db.qmService.Remove(Service);
                     db.Entry(Service).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
