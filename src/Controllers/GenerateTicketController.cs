@@ -204,7 +204,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string[] values = TerminalList.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             
             foreach (var item in values) {
-                    int terminalid = Convert.ToInt32(item.ToString());
+                    int terminalid = Convert.ToInt32(item);
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
                         var response = new qmGenerateTicketTerminal
