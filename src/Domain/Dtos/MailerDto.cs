@@ -14,22 +14,21 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
             EvneNoEntities databaseContext = new EvneNoEntities();
             qmConfig config = databaseContext.qmConfig.FirstOrDefault();
 
-            string credentialCode = (string)((config.MailPassword != null) ? config.MailPassword : "<MAIL_PASSWORD>");
-            string addressCode = (string)((config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example");
+            string credentialCode = (config.MailPassword != null) ? config.MailPassword : "<MAIL_PASSWORD>";
+            string addressCode = (config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example";
 
-            string from = (string)((config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example");
-            string to = (string)((viewModel.Customer.EMail != null) ? viewModel.Customer.EMail : "");
+            string from = (config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example";
+            string to = (viewModel.Customer.EMail != null) ? viewModel.Customer.EMail : "";
 
             using (SmtpClient smtp = new SmtpClient((config.MailServer != null) ? config.MailServer : "smtp.yandex.com.tr")
             {
                 DeliveryMethod = SmtpDeliveryMethod.Network
             })
             {
-                smtp.Port = (int)((config.MailPort.HasValue) ? Convert.ToInt32(config.MailPort) : 587);
+                smtp.Port = (config.MailPort.HasValue) ? Convert.ToInt32(config.MailPort) : 587;
                 smtp.UseDefaultCredentials = false;
                 smtp.EnableSsl = true;
-                NetworkCredential basicCredential1 = new NetworkCredential(addressCode, credentialCode);
-                smtp.Credentials = basicCredential1;
+                smtp.Credentials = new NetworkCredential(addressCode, credentialCode);
                 if (viewModel.Customer.CustomerID == 0)
                 {
                     MailMessage message = new MailMessage(from, to)
