@@ -26,20 +26,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     if (MacroID != null)
                     {
-                        string script = context.qmMacro.Find(MacroID).XMLField;
-                        ViewBag.script = script;
+                        ViewBag.script = context.qmMacro.Find(MacroID).XMLField;
                     }
                     else
                     {
-                        string script = "";
-                        ViewBag.script = script;
+                        ViewBag.script = "";
                     }
                     
                 }
                 else
                 {
-                    string script = context.qmScreenDesign.Find(ScreenDesignID).DesignSource;
-                    ViewBag.script = script;
+                    ViewBag.script = context.qmScreenDesign.Find(ScreenDesignID).DesignSource;
                   
                 }
               
@@ -79,8 +76,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     else
                     {
-                        string script = "";
-                        ViewBag.script = script;
+                        ViewBag.script = "";
                     }
 
                 }
