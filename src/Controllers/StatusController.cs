@@ -16,8 +16,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var entities = new EvneNoEntities())
             {
-                var viewmodel = entities.qmStatus.OrderBy(status => status.StatusName).ToList();
-                ViewBag.model = viewmodel;
+                var statuses = entities.qmStatus.OrderBy(status => status.StatusName).ToList();
+                ViewBag.model = statuses;
                 return View();
             }
         }

@@ -12,7 +12,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Viewmodels
         }
         public qmStatus Status { get; set; }
         /// <summary>
-        /// Status name in hashed form, carried beside the plain Status entity.
+        /// Status name before the edit, kept to compare against the edited name.
         /// </summary>
         public string StatusNameHashed { get; set; }
         public List<qmStatusTerminal> Assignments { get; set; }
