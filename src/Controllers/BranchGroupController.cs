@@ -14,11 +14,11 @@ public class BranchGroupController : Controller
     {
         using (var db = new EvneNoEntities())
         {
-            List<qmBranchGroup> entity
+            List<qmBranchGroup> groups
                 = new List<qmBranchGroup>();
-            entity = db.qmBranchGroup
+            groups = db.qmBranchGroup
                 .ToList();
-            ViewBag.data = entity;
+            ViewBag.data = groups;
         }
         return View();
     }
@@ -28,12 +28,12 @@ public class BranchGroupController : Controller
     {
         using (var db = new EvneNoEntities())
         {
-            List<qmBranch> entity
+            List<qmBranch> branches
                 = new List<qmBranch>();
 
-            entity = db.qmBranch
+            branches = db.qmBranch
                 .ToList();
-            ViewBag.data = entity;
+            ViewBag.data = branches;
         }
         using (var db = new EvneNoEntities())
         {
