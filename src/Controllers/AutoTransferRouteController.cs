@@ -133,8 +133,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 foreach (var atr in viewModel.Atrs.OrderBy(x => x.Priority))
                 {
-                    if (!viewModel.PriortyList.Contains(atr.Priority))
-                        viewModel.PriortyList.Add(atr.Priority);
+                    if (!viewModel.PriorityList.Contains(atr.Priority))
+                        viewModel.PriorityList.Add(atr.Priority);
                 }
 
                 return View("Form", viewModel);

@@ -9,7 +9,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Viewmodels
         {
             AutoTransferRule = new qmAutoTransferRule();
             Atrs = new List<qmATR>();
-            PriortyList = new List<int>();
+            PriorityList = new List<int>();
         }
 
         public qmAutoTransferRule AutoTransferRule { get; set; }
@@ -17,6 +17,6 @@ namespace Dorrabex.EvneNo.Web.Domain.Viewmodels
         public List<qmATR> Atrs { get; set; }
         public List<qmService> Services { get; set; }
         public List<qmSegment> Segments { get; set; }        
-        public List<int> PriortyList { get; set; }
+        public List<int> PriorityList { get; set; }
     }
 }
