@@ -14,8 +14,8 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
             EvneNoEntities databaseContext = new EvneNoEntities();
             qmConfig config = databaseContext.qmConfig.FirstOrDefault();
 
-            string credentialCode = (config.MailPassword != null) ? config.MailPassword : "<MAIL_PASSWORD>";
-            string addressCode = (config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example";
+            string mailPassword = (config.MailPassword != null) ? config.MailPassword : "<MAIL_PASSWORD>";
+            string mailAccount = (config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example";
 
             string from = (config.MailAddress != null) ? config.MailAddress : "mailer@mailer.example";
             string to = (viewModel.Customer.EMail != null) ? viewModel.Customer.EMail : "";
@@ -28,7 +28,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
                 smtp.Port = (config.MailPort.HasValue) ? Convert.ToInt32(config.MailPort) : 587;
                 smtp.UseDefaultCredentials = false;
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(addressCode, credentialCode);
+                smtp.Credentials = new NetworkCredential(mailAccount, mailPassword);
                 if (viewModel.Customer.CustomerID == 0)
                 {
                     MailMessage message = new MailMessage(from, to)
