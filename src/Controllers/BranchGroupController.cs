@@ -12,13 +12,13 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult Index()
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
-            List<qmBranchGroup> entity
+            List<qmBranchGroup> groups
                 = new List<qmBranchGroup>();
-            entity = CTX.qmBranchGroup
+            groups = db.qmBranchGroup
                 .ToList();
-            ViewBag.data = entity;
+            ViewBag.data = groups;
         }
         return View();
     }
@@ -26,64 +26,63 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult AddBranch(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
-            List<qmBranch> entity
+            List<qmBranch> branches
                 = new List<qmBranch>();
 
-            entity = CTX.qmBranch
+            branches = db.qmBranch
                 .ToList();
-            ViewBag.data = entity;
+            ViewBag.data = branches;
         }
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
                 = new List<qmBranchGroupMatch>();
 
-            fetchItems = CTX.qmBranchGroupMatch
+            fetchItems = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             ViewBag.dataitems = fetchItems;
         }
-        ActionResult actionReturned = View();
-        return actionReturned;
+        return View();
     }
     [IsLogged]
     [HttpPost]
     public ActionResult AddBranch
         (int GroupID, FormCollection collection)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
                 = new List<qmBranchGroupMatch>();
-            fetchItems = CTX.qmBranchGroupMatch
+            fetchItems = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             foreach (qmBranchGroupMatch dataitem in fetchItems)
             {
-                CTX.qmBranchGroupMatch.Remove(dataitem);
+                db.qmBranchGroupMatch.Remove(dataitem);
             }
-            CTX.SaveChanges();
+            db.SaveChanges();
         }
-        string entitylist
+        string branchList
             = collection.Get("BranchList");
-        if (entitylist != null)
+        if (branchList != null)
         {
-            string[] lstEntity
-                = entitylist.Split(new char[] { ',' },
+            string[] branchIds
+                = branchList.Split(new char[] { ',' },
                 StringSplitOptions.RemoveEmptyEntries);
-            foreach (string strEntity in lstEntity)
+            foreach (string branchIdText in branchIds)
             {
-                int entity
-                    = Convert.ToInt32(strEntity.ToString());
+                int branchId
+                    = Convert.ToInt32(branchIdText);
 
                 using (var db = new EvneNoEntities())
                 {
                     qmBranchGroupMatch objBranch
                         = new qmBranchGroupMatch();
                     objBranch.BranchGroupID = GroupID;
-                    objBranch.BranchID = entity;
+                    objBranch.BranchID = branchId;
 
                     db.qmBranchGroupMatch.Add(objBranch);
                     db.SaveChanges();
@@ -100,9 +99,7 @@ public class BranchGroupController : Controller
                 }
             }
         }
-        ActionResult RDT
-            = RedirectToAction("/");
-        return RDT;
+        return RedirectToAction("/");
     }
 
     [IsLogged]
@@ -114,10 +111,10 @@ public class BranchGroupController : Controller
     [HttpPost]
     public ActionResult CreateGroup(qmBranchGroup formitem)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
-            CTX.qmBranchGroup.Add(formitem);
-            CTX.SaveChanges();
+            db.qmBranchGroup.Add(formitem);
+            db.SaveChanges();
             qmLog objLog = new qmLog()
             {
                 Action = "INSERT",
@@ -125,8 +122,8 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
         return RedirectToAction("/");
     }
@@ -134,10 +131,10 @@ public class BranchGroupController : Controller
     [IsLogged]
     public ActionResult EditGroup(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             qmBranchGroup fetchItem
-                = CTX.qmBranchGroup.Find(GroupID);
+                = db.qmBranchGroup.Find(GroupID);
             ViewBag.data = fetchItem;
         }
         return View();
@@ -147,14 +144,14 @@ public class BranchGroupController : Controller
     public ActionResult EditGroup
         (qmBranchGroup group, int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             qmBranchGroup fetchItem
-                = CTX.qmBranchGroup.Find(GroupID);
+                = db.qmBranchGroup.Find(GroupID);
             fetchItem.GroupName = group.GroupName;
-            _ = CTX.Entry(fetchItem).State = System.Data
+            db.Entry(fetchItem).State = System.Data
                 .Entity.EntityState.Modified;
-            CTX.SaveChanges();
+            db.SaveChanges();
             qmLog objLog = new qmLog()
             {
                 Action = "UPDATE",
@@ -162,8 +159,8 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
         return RedirectToAction("/");
     }
@@ -173,23 +170,23 @@ public class BranchGroupController : Controller
     [ValidateAntiForgeryToken]
     public ActionResult DeleteGroup(int GroupID)
     {
-        using (var CTX = new EvneNoEntities())
+        using (var db = new EvneNoEntities())
         {
             List<qmBranchGroupMatch> fetchItems
-                = CTX.qmBranchGroupMatch
+                = db.qmBranchGroupMatch
                 .Where(x => x.BranchGroupID == GroupID)
                 .ToList();
             foreach (qmBranchGroupMatch dataitem in fetchItems)
             {
-                CTX.qmBranchGroupMatch.Remove(dataitem);
+                db.qmBranchGroupMatch.Remove(dataitem);
             }
-            CTX.SaveChanges();
+            db.SaveChanges();
             qmBranchGroup fetchItem = new qmBranchGroup();
-            fetchItem = CTX.qmBranchGroup.Find(GroupID);
-            _ = CTX.qmBranchGroup.Remove(fetchItem);
-            _ = CTX.Entry(fetchItem).State = System
+            fetchItem = db.qmBranchGroup.Find(GroupID);
+            db.qmBranchGroup.Remove(fetchItem);
+            db.Entry(fetchItem).State = System
                 .Data.Entity.EntityState.Deleted;
-            CTX.SaveChanges();
+            db.SaveChanges();
 
             qmLog objLog = new qmLog()
             {
@@ -198,12 +195,10 @@ public class BranchGroupController : Controller
                 TableName = "qmBranchGroup",
                 UserID = Convert.ToInt32(Session["MagicUser"])
             };
-            CTX.qmLog.Add(objLog);
-            CTX.SaveChanges();
+            db.qmLog.Add(objLog);
+            db.SaveChanges();
         }
-        ActionResult RDT
-            = RedirectToAction("/");
-        return RDT;
+        return RedirectToAction("/");
     }
 }
 }

@@ -51,16 +51,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
         }
         [NonActionAttribute()]
-        public SelectList ToSelectList(List<string> lstskill)
+        public SelectList ToSelectList(List<string> texts)
         {
-            List<SelectListItem> lst = new List<SelectListItem>();
+            List<SelectListItem> items = new List<SelectListItem>();
 
 
-                foreach (var book in lstskill)
+                foreach (var text in texts)
                 {
-                    lst.Add(new SelectListItem { Text = book, Value = null });
+                    items.Add(new SelectListItem { Text = text, Value = null });
                 }
-            return new SelectList(lst, "Value", "Text");
+            return new SelectList(items, "Value", "Text");
         }
 
         public ActionResult Save(ServiceViewModel viewModel)
@@ -130,7 +130,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.Tickets = Tickets.Distinct().ToList();
 
                 qmService Service = new qmService();
-                Service = db.qmService.Find(ServiceID); ;
+                Service = db.qmService.Find(ServiceID);
                 ViewBag.Service = Service;
 
                 return View();
@@ -232,7 +232,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     //Finally: Delete Service
                     qmService Service = new qmService();
-                    Service = db.qmService.Find(ServiceID); ;
+                    Service = db.qmService.Find(ServiceID);
                     db.qmService.Remove(Service);
                     db.Entry(Service).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
