@@ -76,9 +76,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     entity.Entry(Transfer).State = EntityState.Added;
                     entity.SaveChanges();
 
-                    // Wher and TID tell the view which target received the ticket.
-                    ViewBag.Wher = entity.qmTerminal.Find(sortedTerminal[0].SegmentID).TerminalName;
-                    ViewBag.TID = sortedTerminal[0].SegmentID;
+                    // TargetName and TargetID tell the view which target received the ticket.
+                    ViewBag.TargetName = entity.qmTerminal.Find(sortedTerminal[0].SegmentID).TerminalName;
+                    ViewBag.TargetID = sortedTerminal[0].SegmentID;
                     ViewBag.Message = "OK++";
                 }
                 else
@@ -98,7 +98,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         int secondCount = entity.qmTransferService.Where(x => x.TransferSegmentID == item.SegmentID).Where(x => x.TransferCalled == null).Count();
                         int totalCount = firstCount + secondCount;
                         // A null ServiceID becomes 0 through Convert.ToInt32.
-                        sortedSegments.Add((new LoadofSegment { SegmentID = item.SegmentID, ServiceID = Convert.ToInt32(item.ServiceID), LoadCount = totalCount }));
+                        sortedSegments.Add(new LoadofSegment { SegmentID = item.SegmentID, ServiceID = Convert.ToInt32(item.ServiceID), LoadCount = totalCount });
                     }
                     sortedSegments = sortedSegments.OrderBy(x => x.LoadCount).ToList();
 
@@ -124,8 +124,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     entity.Entry(Transfer).State = EntityState.Added;
                     entity.SaveChanges();
 
-                    ViewBag.Wher = entity.qmSegment.Find(sortedSegments[0].SegmentID).SegmentName;
-                    ViewBag.TID = sortedSegments[0].SegmentID;
+                    ViewBag.TargetName = entity.qmSegment.Find(sortedSegments[0].SegmentID).SegmentName;
+                    ViewBag.TargetID = sortedSegments[0].SegmentID;
                     ViewBag.Message = "OK++";
                 }
             }
