@@ -13,10 +13,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             try
             {
-                System.Net.IPAddress myIP = System.Net.IPAddress.Parse(IP);
-                System.Net.IPHostEntry GetIPHost = System.Net.Dns.GetHostEntry(myIP);
-                string compName = GetIPHost.HostName.ToString();
-                return compName;
+                System.Net.IPAddress address = System.Net.IPAddress.Parse(IP);
+                System.Net.IPHostEntry hostEntry = System.Net.Dns.GetHostEntry(address);
+                return hostEntry.HostName.ToString();
             }
             catch (Exception err)
             {
@@ -121,20 +120,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 List<qmTicket> ParkedList = new List<qmTicket>();
                 foreach (var item in ticketHistory)
                 {
-                    var tic = db.qmTicket.Find(item.TicketID);
+                    var ticket = db.qmTicket.Find(item.TicketID);
                     if (item.IsCalled != true)
                     {
                         ParkedList.Add(new qmTicket
                         {
-                            BranchID = tic.BranchID,
-                            CalledTerminalID = tic.CalledTerminalID,
-                            CallingTime = tic.CallingTime,
-                            NoShow = tic.NoShow,
-                            PrintTime = tic.PrintTime,
-                            ServiceID = tic.ServiceID,
-                            TicketID = tic.TicketID,
-                            TicketNumber = tic.TicketNumber,
-                            TicketPrefix = tic.TicketPrefix,
+                            BranchID = ticket.BranchID,
+                            CalledTerminalID = ticket.CalledTerminalID,
+                            CallingTime = ticket.CallingTime,
+                            NoShow = ticket.NoShow,
+                            PrintTime = ticket.PrintTime,
+                            ServiceID = ticket.ServiceID,
+                            TicketID = ticket.TicketID,
+                            TicketNumber = ticket.TicketNumber,
+                            TicketPrefix = ticket.TicketPrefix,
                             TicketNote = item.TicketHistoryID.ToString(),
                         });
                     }

@@ -52,7 +52,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmTerminal terminalWeb = db.qmTerminal.Find(TerminalID);
-                List<qmTicket> qmWaitingList = ServiceMacroNextTicket(terminalWeb.TerminalID, terminalWeb.MacroID);
+                List<qmTicket> waitingList = ServiceMacroNextTicket(terminalWeb.TerminalID, terminalWeb.MacroID);
 
                 List<qmService> ServiceList = new List<qmService>();
                 ServiceList = db.qmService.ToList();
@@ -60,7 +60,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 List<qmSegment> SegmentList = new List<qmSegment>();
                 SegmentList = db.qmSegment.ToList();
 
-                ViewBag.WaitingList = qmWaitingList;
+                ViewBag.WaitingList = waitingList;
                 ViewBag.ServiceList = ServiceList;
                 ViewBag.SegmentList = SegmentList;
             }
@@ -78,7 +78,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmTerminal terminalWeb = db.qmTerminal.Find(TerminalID);
                 qmMacro macroWeb = GetMacroByTerminal(TerminalID);
 
-                List<qmAppointment> qmAppointments = new List<qmAppointment>();
+                List<qmAppointment> appointments = new List<qmAppointment>();
 
                 XElement root = XElement.Parse(macroWeb.XMLField);
                 IEnumerable<XElement> lines = root.Elements("line");
@@ -92,12 +92,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                         qmAppointment appointment = db.qmAppointment.Find(appointmentId);
-                        qmAppointments.Add(appointment);
+                        appointments.Add(appointment);
                     }
                 }
 
 
-                List<qmTicket> qmTicket = db.qmTicket
+                List<qmTicket> tickets = db.qmTicket
                     .Where(x => x.AppointmentID != null)
                     .Where(x => x.PrintTime.Day == DateTime.Now.Day)
                     .Where(x => x.PrintTime.Month == DateTime.Now.Month)
@@ -109,8 +109,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 List<qmCustomer> Customers = db.qmCustomer.ToList();
 
-                ViewBag.Appointments = qmAppointments;
-                ViewBag.Tickets = qmTicket;
+                ViewBag.Appointments = appointments;
+                ViewBag.Tickets = tickets;
                 ViewBag.Customers = Customers;
             }
 
@@ -129,15 +129,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     qmTerminal terminalWeb = db.qmTerminal.Find(TerminalID);
 
 
-                    List<qmTicket> qmTicket = new List<qmTicket>();
-                    qmTicket = db.qmTicket
+                    List<qmTicket> tickets = new List<qmTicket>();
+                    tickets = db.qmTicket
                         .Where(x => x.CalledTerminalID == terminalWeb.TerminalID)
                         .Where(y => y.CallingTime.Value.Day == DateTime.Now.Day && y.CallingTime.Value.Month == DateTime.Now.Month && y.CallingTime.Value.Year == DateTime.Now.Year)
                         .OrderByDescending(y => y.CallingTime)
                         .Take(20)
                         .ToList();
 
-                    ViewBag.HistoryList = qmTicket;
+                    ViewBag.HistoryList = tickets;
 
 
                     List<qmService> ServiceList = new List<qmService>();

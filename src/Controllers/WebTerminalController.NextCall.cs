@@ -30,20 +30,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var FreeTickets = ServiceMacroNextTicket(TerminalID, Convert.ToInt32(myTerminal.MacroID));
                         if (FreeTickets.Count > 0)
                         {
-                            qmTicket ct = FreeTickets.First();
+                            qmTicket nextTicket = FreeTickets.First();
 
                             //on le sort de la liste et on le marque comme appelé par nous
-                            qmTicket CallTicket = db.qmTicket.Where(x => x.TicketID == ct.TicketID).FirstOrDefault();
+                            qmTicket CallTicket = db.qmTicket.Where(x => x.TicketID == nextTicket.TicketID).FirstOrDefault();
                             //on le signe comme appelé, à lui ou au transfert
                             if (CallTicket.TicketID != 0)
                             {
-                                var B1 = db.qmTransfer.Where(x => x.TicketID == CallTicket.TicketID && (x.TransferCalled == null || x.TransferCalled == false)).FirstOrDefault();
-                                var B2 = db.qmTransferService.Where(x => x.TicketID == CallTicket.TicketID).FirstOrDefault();
-                                if (B1 != null || B2 != null)
+                                var pendingTransfer = db.qmTransfer.Where(x => x.TicketID == CallTicket.TicketID && (x.TransferCalled == null || x.TransferCalled == false)).FirstOrDefault();
+                                var serviceTransfer = db.qmTransferService.Where(x => x.TicketID == CallTicket.TicketID).FirstOrDefault();
+                                if (pendingTransfer != null || serviceTransfer != null)
                                 {
                                     //on trouve le premier dans l'élément du bas qui a été appelé EST NON LU 
                                     //puis on met a jour le champ qu'il a été appelé
-                                    if (B1 != null)
+                                    if (pendingTransfer != null)
                                     {
                                         qmTransfer MyTransfer = db.qmTransfer.Where(x => x.TicketID == CallTicket.TicketID).OrderByDescending(x => x.TicketID).Where(x => x.TransferCalled == null || x.TransferCalled == false).FirstOrDefault();
                                         if (MyTransfer.TransferCalled == null || MyTransfer.TransferCalled == false)
@@ -59,7 +59,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             transaction.Rollback();
                                         }
                                     }
-                                    else if (B2 != null)
+                                    else if (serviceTransfer != null)
                                     {
                                         qmTransferService MyTransferService = db.qmTransferService.Where(x => x.TicketID == CallTicket.TicketID).OrderByDescending(x => x.TicketID).Where(x => x.TransferCalled == null || x.TransferCalled == false).FirstOrDefault();
                                         if (MyTransferService.TransferCalled == null || MyTransferService.TransferCalled == false)
@@ -96,13 +96,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 {
                                     ViewBag.VotebookMessage = "";
                                     //on reveille les terminaux à partir d'ici
-                                    List<qmVotebook> MyVotebook = db.qmVotebook.Where(x => x.TriggerTerminalID == TerminalID).ToList();
+                                    List<qmVotebook> votebooks = db.qmVotebook.Where(x => x.TriggerTerminalID == TerminalID).ToList();
 
-                                    foreach (qmVotebook vbook in MyVotebook)
+                                    foreach (qmVotebook vbook in votebooks)
                                     {
                                         if (vbook != null)
                                         {
-                                            if (vbook != MyVotebook.Last())
+                                            if (vbook != votebooks.Last())
                                             {
                                                 ViewBag.VotebookMessage += "WakeUpVotebook(" + vbook.VotebookID + "," + CallTicket.TicketID + ")$";
                                             }

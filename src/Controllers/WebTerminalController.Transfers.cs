@@ -18,27 +18,26 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             List<qmTerminal> OnlineTerminals = new List<qmTerminal>();
             List<qmUser> Users = new List<qmUser>();
-            List<qmBranch> Branch = new List<qmBranch>();
-            List<qmTerminalConnection> TerminalIDs = new List<qmTerminalConnection>();
+            List<qmBranch> branches = new List<qmBranch>();
+            List<qmTerminalConnection> connections = new List<qmTerminalConnection>();
             qmTerminal MyTerminal = new qmTerminal();
             using (var context = new EvneNoEntities())
             {
-                TerminalIDs = context.qmTerminalConnection.ToList();
-                var test = TerminalIDs.Select(x => x.TerminalID).Distinct();
+                connections = context.qmTerminalConnection.ToList();
                 MyTerminal = context.qmTerminal.Find(TerminalID);
-                foreach (var qmterminalconnection in TerminalIDs)
+                foreach (var connection in connections)
                 {
-                    var _Terminal = context.qmTerminal.Find(qmterminalconnection.TerminalID);
-                    OnlineTerminals.Add(_Terminal);
+                    var terminal = context.qmTerminal.Find(connection.TerminalID);
+                    OnlineTerminals.Add(terminal);
                 }
                 Users = context.qmUser.ToList();
-                Branch = context.qmBranch.ToList();
+                branches = context.qmBranch.ToList();
             }
 
             ViewBag.OnlineTerminals = OnlineTerminals.OrderBy(x => x.TerminalNumber).Distinct().ToList();
             ViewBag.UserList = Users;
-            ViewBag.Branches = Branch;
-            ViewBag.ConnectionInfo = TerminalIDs;
+            ViewBag.Branches = branches;
+            ViewBag.ConnectionInfo = connections;
             ViewBag.BranchID = MyTerminal.BranchID;
             return View();
         }
@@ -63,18 +62,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 context.Entry(Ticket).State = EntityState.Modified;
                 context.SaveChanges();
 
-                var TransferList = new qmTransfer();
-                TransferList.TicketID = Ticket.TicketID;
+                var transfer = new qmTransfer();
+                transfer.TicketID = Ticket.TicketID;
 
-                TransferList.TerminalID = MyTerminalID;
+                transfer.TerminalID = MyTerminalID;
 
-                TransferList.TransferTerminalID = TransferTerminalID;
-                TransferList.FirstCallTime = Ticket.CallingTime.Value.TimeOfDay;
-                TransferList.TransferTime = DateTime.Now.TimeOfDay;
+                transfer.TransferTerminalID = TransferTerminalID;
+                transfer.FirstCallTime = Ticket.CallingTime.Value.TimeOfDay;
+                transfer.TransferTime = DateTime.Now.TimeOfDay;
                 
                 
-                context.qmTransfer.Add(TransferList);
-                context.Entry(TransferList).State = EntityState.Added;
+                context.qmTransfer.Add(transfer);
+                context.Entry(transfer).State = EntityState.Added;
                 context.SaveChanges();
             }
             return View();
@@ -95,14 +94,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 context.Entry(Ticket).State = EntityState.Modified;
                 context.SaveChanges();
 
-                var IntoService = new qmTransferService();
-                IntoService.FirstCallTime = Ticket.CallingTime.Value.TimeOfDay;
-                IntoService.TransferSegmentID = SegmentID;
-                IntoService.TerminalID = TerminalID;
-                IntoService.TicketID = Ticket.TicketID;
-                IntoService.TransferTime = DateTime.Now.TimeOfDay;
-                context.qmTransferService.Add(IntoService);
-                context.Entry(IntoService).State = EntityState.Added;
+                var transferService = new qmTransferService();
+                transferService.FirstCallTime = Ticket.CallingTime.Value.TimeOfDay;
+                transferService.TransferSegmentID = SegmentID;
+                transferService.TerminalID = TerminalID;
+                transferService.TicketID = Ticket.TicketID;
+                transferService.TransferTime = DateTime.Now.TimeOfDay;
+                context.qmTransferService.Add(transferService);
+                context.Entry(transferService).State = EntityState.Added;
                 context.SaveChanges();
             }
             return View();

@@ -45,22 +45,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     branches = db.qmBranch.ToList();
                     allterminals = db.qmTerminal.ToList();
                     var ATRs = db.qmAutoTransferRule.ToList();
-                    var logginterminal = DeterminateTerminalByIP(ip);
-                    if (logginterminal != null)
+                    var terminal = DeterminateTerminalByIP(ip);
+                    if (terminal != null)
                     {
                         // A terminal with ID 0 is treated the same as no terminal found for this
                         // address.
-                        if(logginterminal.TerminalID == 0)
+                        if(terminal.TerminalID == 0)
                         {
                             ViewBag.IP = ip;
                             return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip });
                         }
                         else
                         {
-                            LoginTerminal = logginterminal;
+                            LoginTerminal = terminal;
                             // The waiting list is built from the terminal's macro, not from a
                             // direct ticket query.
-                            WaitingList = ServiceMacroNextTicket(logginterminal.TerminalID, logginterminal.MacroID);
+                            WaitingList = ServiceMacroNextTicket(terminal.TerminalID, terminal.MacroID);
                         }
                     }
                     else
@@ -74,12 +74,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     List<qmSegment> ServiceTransfer = new List<qmSegment>();
                     List<qmTerminal> TerminalTransfer = new List<qmTerminal>();
                     List<qmStatus> Statuses = new List<qmStatus>();
-                    var tr = db.qmTransferRule.Where(x => x.TransferRuleGroupID == logginterminal.TransferRuleGroupID && x.IsTerminal == false).ToList();
-                    var tt = db.qmTransferRule.Where(x => x.TransferRuleGroupID == logginterminal.TransferRuleGroupID && x.IsTerminal == true).ToList();
-                    var statusterminal = db.qmStatusTerminal.Where(x => x.TerminalID == logginterminal.TerminalID).ToList();
+                    var serviceRules = db.qmTransferRule.Where(x => x.TransferRuleGroupID == terminal.TransferRuleGroupID && x.IsTerminal == false).ToList();
+                    var terminalRules = db.qmTransferRule.Where(x => x.TransferRuleGroupID == terminal.TransferRuleGroupID && x.IsTerminal == true).ToList();
+                    var statusterminal = db.qmStatusTerminal.Where(x => x.TerminalID == terminal.TerminalID).ToList();
                     // Find returns null for a transfer target that no longer exists, so these
                     // lists can hold null entries.
-                    foreach (var item in tr)
+                    foreach (var item in serviceRules)
                     {
                         ServiceTransfer.Add(db.qmSegment.Find(item.TransferID));
                     }
@@ -87,41 +87,41 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         Statuses.Add(db.qmStatus.Find(item.StatusID));
                     }
-                    foreach (var item in tt)
+                    foreach (var item in terminalRules)
                     {
                         TerminalTransfer.Add(db.qmTerminal.Find(item.TransferID));
                     }
                     // This joins the inner text of every segment element in the macro XML with
                     // commas. For example, "<segment>3</segment><segment>7</segment>" becomes
                     // "3,7". If there are no matches, the result is an empty string.
-                    var segs = Regex.Matches(macro.XMLField, "<segment>.*?</segment>");
-                    var StringList = segs.Cast<Match>().Select(match => match.Value).ToList();
-                    var seg = "";
+                    var segmentMatches = Regex.Matches(macro.XMLField, "<segment>.*?</segment>");
+                    var segmentTags = segmentMatches.Cast<Match>().Select(match => match.Value).ToList();
+                    var segmentIds = "";
                     int counterseg = 0;
-                    foreach (var item in StringList)
+                    foreach (var item in segmentTags)
                     {
                         counterseg++;
                         // The last item gets no trailing comma, so the list never ends with a
                         // separator.
-                        if (counterseg == StringList.Count())
+                        if (counterseg == segmentTags.Count())
                         {
-                            var _seg = item;
-                            _seg = item.Replace("<segment>", "").ToString();
-                            _seg = _seg.Replace("</segment>", "").ToString();
-                            seg += _seg;
+                            var segmentId = item;
+                            segmentId = item.Replace("<segment>", "");
+                            segmentId = segmentId.Replace("</segment>", "");
+                            segmentIds += segmentId;
                         }
                         else
                         {
-                            var _seg = item;
-                            _seg = item.Replace("<segment>", "").ToString();
-                            _seg = _seg.Replace("</segment>", "").ToString();
-                            seg += _seg + ",";
+                            var segmentId = item;
+                            segmentId = item.Replace("<segment>", "");
+                            segmentId = segmentId.Replace("</segment>", "");
+                            segmentIds += segmentId + ",";
                         }
                     }
                     // Only an unfinished ticket called at this terminal on today's date counts.
                     // The day, month and year of CallingTime are compared separately against the
                     // server clock, and only the first match is used.
-                    var notended = db.qmTicket.Where(x => x.CalledTerminalID == logginterminal.TerminalID && x.EndTime == null && x.CallingTime.Value.Day == DateTime.Now.Day && x.CallingTime.Value.Month == DateTime.Now.Month && x.CallingTime.Value.Year == DateTime.Now.Year).FirstOrDefault();
+                    var notended = db.qmTicket.Where(x => x.CalledTerminalID == terminal.TerminalID && x.EndTime == null && x.CallingTime.Value.Day == DateTime.Now.Day && x.CallingTime.Value.Month == DateTime.Now.Month && x.CallingTime.Value.Year == DateTime.Now.Year).FirstOrDefault();
                     if (notended != null)
                     {
                         var fromservice = db.qmTransferService.Where(x => x.TicketID == notended.TicketID).OrderByDescending(x => x.TransferServiceID).FirstOrDefault();
@@ -144,13 +144,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // Service and terminal transfers are checked independently. Either
                                 // one alone can set the auto-fill ticket.
                                 if (fromservice != null) {
-                                    if (fromservice.TransferCalled == true && fromservice.TerminalID == logginterminal.TerminalID)
+                                    if (fromservice.TransferCalled == true && fromservice.TerminalID == terminal.TerminalID)
                                     {
                                         ViewBag.AutoFillTicket = notended;
                                     }
                                 }
                                 if(fromterminal != null) {
-                                    if (fromterminal.TransferTerminalID == logginterminal.TerminalID && fromterminal.TransferCalled == true)
+                                    if (fromterminal.TransferTerminalID == terminal.TerminalID && fromterminal.TransferCalled == true)
                                     {
                                         ViewBag.AutoFillTicket = notended;
                                     }
@@ -211,16 +211,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     ViewBag.userlist = userlist;
                     ViewBag.branches = branches;
                     ViewBag.allterminals = allterminals;
-                    var canceledwaitings = new List<qmTicket>();
+                    var emptyList = new List<qmTicket>();
                     // Duplicate tickets from the macro lookup are removed before display. An empty
                     // list is passed when nothing is waiting.
-                    ViewBag.WaitingList = WaitingList.Count > 0 ? WaitingList.Distinct().ToList() : canceledwaitings;
-                    ViewBag.LoginTerminal = logginterminal;
+                    ViewBag.WaitingList = WaitingList.Count > 0 ? WaitingList.Distinct().ToList() : emptyList;
+                    ViewBag.LoginTerminal = terminal;
                     ViewBag.ServiceList = ServiceList;
                     ViewBag.SegmentList = SegmentList;
                     ViewBag.TerminalTransfer = TerminalTransfer;
                     ViewBag.ServiceTransfer = ServiceTransfer;
-                    ViewBag.Segments = seg;
+                    ViewBag.Segments = segmentIds;
                     ViewBag.Statuses = Statuses;
                     ViewBag.Maintenance = IsLicenseValid;
                     ViewBag.ATRs = ATRs;
@@ -232,9 +232,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 // Frame 0 is where the exception was thrown. GetFileLineNumber gives 0 when no
                 // debug symbols are available.
-                StackTrace _st = new StackTrace(ex, true);
-                StackFrame _sf = _st.GetFrame(0);
-                int line = _sf.GetFileLineNumber();
+                StackTrace stackTrace = new StackTrace(ex, true);
+                StackFrame frame = stackTrace.GetFrame(0);
+                int line = frame.GetFileLineNumber();
                 string ip = "";
                 // The address is resolved again because the try block's local is out of scope
                 // here.
