@@ -20,12 +20,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (var ctx = new EvneNoEntities())
             {
                 qmTicket ticket = ctx.qmTicket.Find(TicketID);
-                qmAutoTransferRule ATR = ctx.qmAutoTransferRule.Find(ticket.AutoTransferRuleID);
-                if (ATR != null)
+                qmAutoTransferRule rule = ctx.qmAutoTransferRule.Find(ticket.AutoTransferRuleID);
+                if (rule != null)
                 {
-                    var route = ctx.qmATR.Where(x => x.AutoTransferRuleID == ATR.AutoTransferRuleID).OrderBy(x => x.Priority).ToList();
-                    var atrhistory = ctx.qmAutoTransferHistory.Where(x => x.TicketID == TicketID).ToList();
-                    foreach (qmAutoTransferHistory item in atrhistory)
+                    var route = ctx.qmATR.Where(x => x.AutoTransferRuleID == rule.AutoTransferRuleID).OrderBy(x => x.Priority).ToList();
+                    var stepHistory = ctx.qmAutoTransferHistory.Where(x => x.TicketID == TicketID).ToList();
+                    foreach (qmAutoTransferHistory item in stepHistory)
                     {
                         route.Remove(ctx.qmATR.Find(item.ATRID));
                     }
@@ -37,84 +37,84 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         if (route.Where(x => x.Priority == route[0].Priority).Count() > 1)
                         {
-                            var dat = new List<LoadofSegment>();
+                            var loads = new List<LoadofSegment>();
                             foreach (qmATR item in route)
                             {
-                                int Qcount = ctx.qmTicket.Where(x => x.ServiceID == item.TransferServiceID).Where(x => x.SegmentID == item.TransferSegmentID).Where(x => x.CalledTerminalID == null).Where(x => x.CallingTime == null).Count();
-                                int TRCount = ctx.qmTransferService.Where(x => x.TransferSegmentID == item.TransferSegmentID).Where(x => x.TransferCalled == null).Count();
-                                int countr = Qcount + TRCount;
+                                int waitingCount = ctx.qmTicket.Where(x => x.ServiceID == item.TransferServiceID).Where(x => x.SegmentID == item.TransferSegmentID).Where(x => x.CalledTerminalID == null).Where(x => x.CallingTime == null).Count();
+                                int transferCount = ctx.qmTransferService.Where(x => x.TransferSegmentID == item.TransferSegmentID).Where(x => x.TransferCalled == null).Count();
+                                int loadCount = waitingCount + transferCount;
                                 if (item.Priority == route[0].Priority)
                                 {
-                                    dat.Add(new LoadofSegment()
+                                    loads.Add(new LoadofSegment()
                                     {
-                                        LoadCount = countr,
-                                        SegmentID = Convert.ToInt32(item.TransferSegmentID),
-                                        ServiceID = Convert.ToInt32(item.TransferServiceID),
+                                        LoadCount = loadCount,
+                                        SegmentID = item.TransferSegmentID,
+                                        ServiceID = item.TransferServiceID,
                                         AutoTR = item.ATRID
                                     });
                                 }
                             }
-                            dat = dat.OrderBy(x => x.LoadCount).ToList();
-                            var joinedData = dat[0];
-                            if (joinedData.SegmentID == 99999)
+                            loads = loads.OrderBy(x => x.LoadCount).ToList();
+                            var leastLoaded = loads[0];
+                            if (leastLoaded.SegmentID == 99999)
                             {
-                                qmAutoTransferHistory tmp1 = new qmAutoTransferHistory()
+                                qmAutoTransferHistory history = new qmAutoTransferHistory()
                                 {
-                                    ATRID = joinedData.AutoTR,
+                                    ATRID = leastLoaded.AutoTR,
                                     TicketID = ticket.TicketID
                                 };
-                                ctx.qmAutoTransferHistory.Add(tmp1);
+                                ctx.qmAutoTransferHistory.Add(history);
                                 ctx.SaveChanges();
-                                TransferToService(TerminalID, Convert.ToInt32(ticket.SegmentID), TicketID);
-                                ViewBag.TransferredTo = ticket.SegmentID.ToString();
-                                qmSegment transferSegment1 = ctx.qmSegment.Find(ticket.SegmentID);
-                                ViewBag.SegmentName = transferSegment1.SegmentName;
-                            }
-                            else
-                            {
-                                qmAutoTransferHistory tmp = new qmAutoTransferHistory()
-                                {
-                                    ATRID = joinedData.AutoTR,
-                                    TicketID = ticket.TicketID
-                                };
-                                ctx.qmAutoTransferHistory.Add(tmp);
-                                ctx.SaveChanges();
-                                TransferToService(TerminalID, Convert.ToInt32(joinedData.SegmentID), TicketID);
-                                ViewBag.TransferredTo = joinedData.SegmentID.ToString();
-                                qmSegment transferSegment = ctx.qmSegment.Find(joinedData.SegmentID);
-                                ViewBag.SegmentName = transferSegment.SegmentName;
-                            }
-                        }
-                        else
-                        {
-                            route = route.OrderBy(x => x.Priority).ToList();
-                            qmATR ATR2 = route[0];
-                            if (ATR2.TransferSegmentID == 99999)
-                            {
-                                qmAutoTransferHistory tmp1 = new qmAutoTransferHistory()
-                                {
-                                    ATRID = ATR2.ATRID,
-                                    TicketID = ticket.TicketID
-                                };
-                                ctx.qmAutoTransferHistory.Add(tmp1);
-                                ctx.SaveChanges();
-                                TransferToService(TerminalID, Convert.ToInt32(ticket.SegmentID), TicketID);
+                                TransferToService(TerminalID, ticket.SegmentID, TicketID);
                                 ViewBag.TransferredTo = ticket.SegmentID.ToString();
                                 qmSegment transferSegment = ctx.qmSegment.Find(ticket.SegmentID);
                                 ViewBag.SegmentName = transferSegment.SegmentName;
                             }
                             else
                             {
-                                qmAutoTransferHistory tmp = new qmAutoTransferHistory()
+                                qmAutoTransferHistory history = new qmAutoTransferHistory()
                                 {
-                                    ATRID = ATR2.ATRID,
+                                    ATRID = leastLoaded.AutoTR,
+                                    TicketID = ticket.TicketID
+                                };
+                                ctx.qmAutoTransferHistory.Add(history);
+                                ctx.SaveChanges();
+                                TransferToService(TerminalID, leastLoaded.SegmentID, TicketID);
+                                ViewBag.TransferredTo = leastLoaded.SegmentID.ToString();
+                                qmSegment transferSegment = ctx.qmSegment.Find(leastLoaded.SegmentID);
+                                ViewBag.SegmentName = transferSegment.SegmentName;
+                            }
+                        }
+                        else
+                        {
+                            route = route.OrderBy(x => x.Priority).ToList();
+                            qmATR firstStep = route[0];
+                            if (firstStep.TransferSegmentID == 99999)
+                            {
+                                qmAutoTransferHistory history = new qmAutoTransferHistory()
+                                {
+                                    ATRID = firstStep.ATRID,
+                                    TicketID = ticket.TicketID
+                                };
+                                ctx.qmAutoTransferHistory.Add(history);
+                                ctx.SaveChanges();
+                                TransferToService(TerminalID, ticket.SegmentID, TicketID);
+                                ViewBag.TransferredTo = ticket.SegmentID.ToString();
+                                qmSegment transferSegment = ctx.qmSegment.Find(ticket.SegmentID);
+                                ViewBag.SegmentName = transferSegment.SegmentName;
+                            }
+                            else
+                            {
+                                qmAutoTransferHistory history = new qmAutoTransferHistory()
+                                {
+                                    ATRID = firstStep.ATRID,
                                     TicketID = TicketID
                                 };
-                                ctx.qmAutoTransferHistory.Add(tmp);
+                                ctx.qmAutoTransferHistory.Add(history);
                                 ctx.SaveChanges();
-                                TransferToService(TerminalID, Convert.ToInt32(ATR2.TransferSegmentID), TicketID);
-                                ViewBag.TransferredTo = ATR2.TransferSegmentID.ToString();
-                                qmSegment transferSegment = ctx.qmSegment.Find(ATR2.TransferSegmentID);
+                                TransferToService(TerminalID, firstStep.TransferSegmentID, TicketID);
+                                ViewBag.TransferredTo = firstStep.TransferSegmentID.ToString();
+                                qmSegment transferSegment = ctx.qmSegment.Find(firstStep.TransferSegmentID);
                                 ViewBag.SegmentName = transferSegment.SegmentName;
                             }
                         }
@@ -146,12 +146,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var ctx = new EvneNoEntities())
             {
-                var t1 = ctx.qmTicket.Find(t);
-                t1.CustomerID = c;
-                var c1 = ctx.qmCustomer.Find(c);
-                ctx.Entry(t1).State = EntityState.Modified;
+                var ticket = ctx.qmTicket.Find(t);
+                ticket.CustomerID = c;
+                var customer = ctx.qmCustomer.Find(c);
+                ctx.Entry(ticket).State = EntityState.Modified;
                 ctx.SaveChanges();
-                ViewBag.Customer = c1;
+                ViewBag.Customer = customer;
             }
             return View();
         }
