@@ -53,9 +53,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             ViewBag.TicketID = getTicketID;
             ViewBag.TerminalID = TerminalID;
 
-            var getView = View();
-
-            return getView;
+            return View();
         }
 
         [IsLogged]
@@ -64,35 +62,35 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             if (TicketID != 0)
             {
-                qmTicket qmTicket = GetTicket(TicketID);
-                qmConfig GetConfig = this.GetConfig();
+                qmTicket ticket = GetTicket(TicketID);
+                qmConfig config = this.GetConfig();
                 bool endTicketResult = false;
-                if (qmTicket.CustomerID != null && qmTicket.CustomerID != 0)
+                if (ticket.CustomerID != null && ticket.CustomerID != 0)
                 {
-                    qmCustomer qmCustomer = this.GetCustomer(Convert.ToInt32(qmTicket.CustomerID));
-                    if ((qmCustomer.DeviceToken != null || qmCustomer.DeviceToken2 != null) && (qmCustomer.DeviceToken != "" || qmCustomer.DeviceToken2 != ""))
+                    qmCustomer customer = this.GetCustomer(Convert.ToInt32(ticket.CustomerID));
+                    if ((customer.DeviceToken != null || customer.DeviceToken2 != null) && (customer.DeviceToken != "" || customer.DeviceToken2 != ""))
                     {
-                        if (qmCustomer.DeviceToken == null)
+                        if (customer.DeviceToken == null)
                         {
-                            endTicketResult = this.EndTicketMethod(qmTicket.TicketID, Convert.ToBoolean(GetConfig.MobileFeedbackOn), qmCustomer.DeviceToken2);
+                            endTicketResult = this.EndTicketMethod(ticket.TicketID, Convert.ToBoolean(config.MobileFeedbackOn), customer.DeviceToken2);
                         }
-                        else if (qmCustomer.DeviceToken != null)
+                        else if (customer.DeviceToken != null)
                         {
-                            endTicketResult = this.EndTicketMethod(qmTicket.TicketID, Convert.ToBoolean(GetConfig.MobileFeedbackOn), qmCustomer.DeviceToken);
+                            endTicketResult = this.EndTicketMethod(ticket.TicketID, Convert.ToBoolean(config.MobileFeedbackOn), customer.DeviceToken);
                         }
                         else
                         {
-                            endTicketResult = this.EndTicketMethod(qmTicket.TicketID, Convert.ToBoolean(GetConfig.MobileFeedbackOn), "");
+                            endTicketResult = this.EndTicketMethod(ticket.TicketID, Convert.ToBoolean(config.MobileFeedbackOn), "");
                         }
                     }
                     else
                     {
-                        endTicketResult = this.EndTicketMethod(qmTicket.TicketID, false, "");
+                        endTicketResult = this.EndTicketMethod(ticket.TicketID, false, "");
                     }
                 }
                 else
                 {
-                    endTicketResult = this.EndTicketMethod(qmTicket.TicketID, false, "");
+                    endTicketResult = this.EndTicketMethod(ticket.TicketID, false, "");
                 }
                 if (endTicketResult)
                 {
@@ -110,14 +108,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult SelfManualCall(int TicketID, int TerminalID, int UserID)
         {
-            int tmlID = Convert.ToInt32(TerminalID);
-            int tickID = Convert.ToInt32(TicketID);
-            int usrID = Convert.ToInt32(UserID);
-            bool result = ManualCallMethod(tickID, tmlID, usrID);
+            bool result = ManualCallMethod(TicketID, TerminalID, UserID);
             if (result)
             {
-                ViewBag.BagMessage = "TicketCalled(" + tickID.ToString() + "," + tmlID.ToString() + ")" + "   " + "[" + DateTime.Now.ToString() + "]" + "   ";
-                ViewBag.InterBag = "FlashNumber(" + tickID.ToString() + "," + tmlID.ToString() + ")" + "   " + "[" + DateTime.Now.ToString() + "]" + "   ";
+                ViewBag.BagMessage = "TicketCalled(" + TicketID.ToString() + "," + TerminalID.ToString() + ")" + "   " + "[" + DateTime.Now.ToString() + "]" + "   ";
+                ViewBag.InterBag = "FlashNumber(" + TicketID.ToString() + "," + TerminalID.ToString() + ")" + "   " + "[" + DateTime.Now.ToString() + "]" + "   ";
             }
             else
             {
@@ -135,11 +130,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 using (var SelfContext = new EvneNoEntities())
                 {
-                    qmTicket qmTicket = new qmTicket();
-                    qmTicket = SelfContext.qmTicket.Find(TicketID);
+                    qmTicket ticket = new qmTicket();
+                    ticket = SelfContext.qmTicket.Find(TicketID);
 
-                    List<qmTransferService> qmTransferService = SelfContext.qmTransferService.Where(x => x.TicketID == TicketID).ToList();
-                    foreach (var item in qmTransferService)
+                    List<qmTransferService> serviceTransfers = SelfContext.qmTransferService.Where(x => x.TicketID == TicketID).ToList();
+                    foreach (var item in serviceTransfers)
                     {
                         if (item != null)
                         {
@@ -149,8 +144,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         }
                     }
 
-                    List<qmTransfer> qmTransfer = SelfContext.qmTransfer.Where(x => x.TicketID == TicketID).ToList();
-                    foreach (var item in qmTransfer)
+                    List<qmTransfer> terminalTransfers = SelfContext.qmTransfer.Where(x => x.TicketID == TicketID).ToList();
+                    foreach (var item in terminalTransfers)
                     {
                         if (item != null)
                         {
@@ -160,13 +155,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         }
                     }
 
-                    if (qmTicket != null && qmTransferService.Count() <= 0 && qmTransfer.Count() <= 0)
+                    if (ticket != null && serviceTransfers.Count() <= 0 && terminalTransfers.Count() <= 0)
                     {
-                        qmTicket.CallingTime = DateTime.Now;
-                        qmTicket.CalledTerminalID = TerminalID;
-                        qmTicket.CalledUserID = LoginUserID;
+                        ticket.CallingTime = DateTime.Now;
+                        ticket.CalledTerminalID = TerminalID;
+                        ticket.CalledUserID = LoginUserID;
 
-                        SelfContext.Entry(qmTicket).State = System.Data.Entity.EntityState.Modified;
+                        SelfContext.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
                         SelfContext.SaveChanges();
                     }
 
@@ -184,17 +179,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public qmTerminal GetTerminal(int TerminalID)
         {
-            qmTerminal qmTerminal = new qmTerminal();
+            qmTerminal terminal = new qmTerminal();
             using (var SelfContext = new EvneNoEntities())
             {
-                var getTerminal = SelfContext.qmTerminal.Find(TerminalID);
-                if (getTerminal != null)
+                var found = SelfContext.qmTerminal.Find(TerminalID);
+                if (found != null)
                 {
-                    qmTerminal = getTerminal;
+                    terminal = found;
                 }
             }
 
-            return qmTerminal;
+            return terminal;
         }
 
         /// <summary>
@@ -207,23 +202,23 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 using (var SelfContext = new EvneNoEntities())
                 {
-                    var updateData = SelfContext.qmTicket.Find(TicketID);
+                    var ticket = SelfContext.qmTicket.Find(TicketID);
 
-                    updateData.EndTime = DateTime.Now;
-                    SelfContext.Entry(updateData).State = System.Data.Entity.EntityState.Modified;
+                    ticket.EndTime = DateTime.Now;
+                    SelfContext.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
 
                     int result = SelfContext.SaveChanges();
 
                     if (result == 1)
                     {
-                        qmConfig qmConfig = GetConfig();
+                        qmConfig config = GetConfig();
 
                         if (MobileTicketingEnabled && DeviceToken != "")
                         {
-                            Notification notf = new Notification();
-                            notf.serverKey = qmConfig.MobileServerKey;
-                            notf.senderId = qmConfig.MobileSenderID;
-                            string result2 = notf.SendNotification(DeviceToken, qmConfig.MobileTitle, qmConfig.MobileDescription);
+                            Notification notification = new Notification();
+                            notification.serverKey = config.MobileServerKey;
+                            notification.senderId = config.MobileSenderID;
+                            string result2 = notification.SendNotification(DeviceToken, config.MobileTitle, config.MobileDescription);
                         }
 
                         return true;
@@ -240,29 +235,29 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         private qmTicket GetTicket(int ServiceID, int SegmentID)
         {
-            qmTicket qmTicket = new qmTicket();
+            qmTicket ticket = new qmTicket();
 
             using (var SelfContext = new EvneNoEntities())
             {
                 var service = SelfContext.qmService.Find(ServiceID);
                 var segment = SelfContext.qmSegment.Find(SegmentID);
 
-                qmTicket getTicket = new qmTicket();
+                qmTicket found = new qmTicket();
                 if (segment.SegmentPrefix != null)
                 {
-                    getTicket = SelfContext.qmTicket.Where(x => x.ServiceID == ServiceID && x.TicketPrefix == segment.SegmentPrefix && x.CallingTime == null && x.CalledTerminalID == null).OrderBy(l => l.PrintTime).FirstOrDefault();
+                    found = SelfContext.qmTicket.Where(x => x.ServiceID == ServiceID && x.TicketPrefix == segment.SegmentPrefix && x.CallingTime == null && x.CalledTerminalID == null).OrderBy(l => l.PrintTime).FirstOrDefault();
                 }
                 else
                 {
-                    getTicket = SelfContext.qmTicket.Where(x => x.ServiceID == ServiceID && x.TicketNumber >= segment.TicketStartNumber && x.TicketNumber <= segment.TicketFinishNumber && x.CallingTime == null && x.CalledTerminalID == null).OrderBy(l => l.PrintTime).FirstOrDefault();
+                    found = SelfContext.qmTicket.Where(x => x.ServiceID == ServiceID && x.TicketNumber >= segment.TicketStartNumber && x.TicketNumber <= segment.TicketFinishNumber && x.CallingTime == null && x.CalledTerminalID == null).OrderBy(l => l.PrintTime).FirstOrDefault();
                 }
-                if (getTicket != null)
+                if (found != null)
                 {
-                    qmTicket = getTicket;
+                    ticket = found;
                 }
             }
 
-            return qmTicket;
+            return ticket;
         }
 
 
@@ -270,15 +265,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             if (TicketID != 0)
             {
-                qmTicket qmTicket = new qmTicket();
+                qmTicket ticket = new qmTicket();
 
                 using (var SelfContext = new EvneNoEntities())
                 {
-                    qmTicket getTicket = SelfContext.qmTicket.Find(TicketID);
-                    qmTicket = getTicket;
+                    qmTicket found = SelfContext.qmTicket.Find(TicketID);
+                    ticket = found;
                 }
 
-                return qmTicket;
+                return ticket;
             }
             else
             {
@@ -288,15 +283,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public qmCustomer GetCustomer(int CustomerID)
         {
-            qmCustomer qmCustomer = new qmCustomer();
+            qmCustomer customer = new qmCustomer();
 
             using (var SelfContext = new EvneNoEntities())
             {
-                qmCustomer getTicket = SelfContext.qmCustomer.Find(CustomerID);
-                qmCustomer = getTicket;
+                qmCustomer found = SelfContext.qmCustomer.Find(CustomerID);
+                customer = found;
             }
 
-            return qmCustomer;
+            return customer;
         }
 
         public qmConfig GetConfig()
