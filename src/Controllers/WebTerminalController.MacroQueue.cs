@@ -96,7 +96,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             return TicketList;
         }
 
-        public Dorrabex.EvneNo.Web.Models.qmTicket GetLastCalledTicket(int TerminalID)
+        public qmTicket GetLastCalledTicket(int TerminalID)
         {
             using (EvneNoEntities dataContext = new EvneNoEntities())
             {
@@ -125,7 +125,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmTicket> fifoList = new List<qmTicket>();
             List<qmTicket> advanceList = new List<qmTicket>();
             List<qmTicket> fullList = new List<qmTicket>();
-            int degisen = 0;
             EvneNoEntities dataContext = new EvneNoEntities();
             using (var dcTransaction = dataContext.Database.BeginTransaction())
             {
@@ -135,13 +134,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         // Without an explicit macro, the terminal's assigned macro is used. In
                         // both branches the terminal is loaded for its BranchID.
-                        macro = GetMacroByTerminal(Convert.ToInt32(TerminalID));
-                        terminal = GetTerminal(Convert.ToInt32(TerminalID));
+                        macro = GetMacroByTerminal(TerminalID);
+                        terminal = GetTerminal(TerminalID);
                     }
                     else
                     {
                         macro = dataContext.qmMacro.Find(MacroID);
-                        terminal = GetTerminal(Convert.ToInt32(TerminalID));
+                        terminal = GetTerminal(TerminalID);
                     }
                     // The macro XML holds "line" elements. Each has a "type" attribute and
                     // type-specific children, and a missing attribute or element throws.
@@ -155,15 +154,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         if (el.Attribute("type").Value == "APPOINTMENT")
                         {
                             int appointmentID = Convert.ToInt32(el.Element("argument").Value);
-                            Dorrabex.EvneNo.Web.Models.qmAppointment appointment = dataContext.qmAppointment.Find(appointmentID);
-                            DateTime suan = DateTime.Now;
-                            TimeSpan zamanLimit = TimeSpan.Parse("00:00:59");
+                            qmAppointment appointment = dataContext.qmAppointment.Find(appointmentID);
+                            DateTime now = DateTime.Now;
                             // Only tickets printed on today's calendar date for this appointment
                             // and branch are included. They must be printed, not yet called by any
                             // terminal or user, not marked no-show, and not carrying the
                             // appointment service's cancellation note.
                             var list = dataContext.qmTicket.
-                               Where(x => x.AppointmentID == appointment.AppointmentID && x.BranchID == terminal.BranchID && x.PrintTime.Day == suan.Day && x.PrintTime.Month == suan.Month && x.PrintTime.Year == suan.Year && x.IsPrinted == true && x.CalledTerminalID == null && x.CalledUserID == null && x.NoShow != true && x.TicketNote != "CANCELLED BY APPOINTMENT SERVICE");
+                               Where(x => x.AppointmentID == appointment.AppointmentID && x.BranchID == terminal.BranchID && x.PrintTime.Day == now.Day && x.PrintTime.Month == now.Month && x.PrintTime.Year == now.Year && x.IsPrinted == true && x.CalledTerminalID == null && x.CalledUserID == null && x.NoShow != true && x.TicketNote != "CANCELLED BY APPOINTMENT SERVICE");
                             if (list.Count() > 0)
                             {
                                 appointmentList.AddRange(list);
@@ -182,9 +180,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 .Where(y => y.TransferCalled == null).ToList();
                                 if (transferlist.Count() > 0)
                                 {
-                                    foreach (qmTransfer tra in transferlist)
+                                    foreach (qmTransfer transfer in transferlist)
                                     {
-                                        qmTicket ticket = dataContext.qmTicket.Find(tra.TicketID);
+                                        qmTicket ticket = dataContext.qmTicket.Find(transfer.TicketID);
                                         // Transfers are stored without a branch, so the ticket's
                                         // branch is checked. This keeps tickets from other
                                         // branches out of the list.
@@ -201,9 +199,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                Where(x => x.TransferTerminalID == TTID && x.TransferCalled == null).ToList();
                                 if (transferlist.Count() > 0)
                                 {
-                                    foreach (qmTransfer tra in transferlist)
+                                    foreach (qmTransfer transfer in transferlist)
                                     {
-                                        qmTicket ticket = dataContext.qmTicket.Find(tra.TicketID);
+                                        qmTicket ticket = dataContext.qmTicket.Find(transfer.TicketID);
                                         if (ticket.BranchID == terminal.BranchID)
                                         {
                                             transferList.Add(ticket);
@@ -262,22 +260,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         if (el.Attribute("type").Value == "Advance")
                         {
-                            List<AdvanceItem> NTicketList = new List<AdvanceItem>();
+                            List<AdvanceItem> advanceItems = new List<AdvanceItem>();
                             List<qmTicket> SegmentTicketList = new List<qmTicket>();
                             List<int> segmentList = new List<int>();
                             int totalCallCount = 0;
                             //get all of Advance segments
-                            IEnumerable<XElement> fifos =
+                            IEnumerable<XElement> adLines =
                              from se in el.Elements("ad")
                              select se;
-                            //fifos contains ServiceID, SegmentID and CallCount
-                            foreach (XElement fif in fifos)
+                            //adLines contains ServiceID, SegmentID and CallCount
+                            foreach (XElement ad in adLines)
                             {
-                                int ServiceID = Convert.ToInt32(fif.Element("service").Value);
-                                int segmentid = Convert.ToInt32(fif.Element("segment").Value);
-                                int ticketcount = Convert.ToInt32(fif.Element("count").Value);
+                                int ServiceID = Convert.ToInt32(ad.Element("service").Value);
+                                int segmentid = Convert.ToInt32(ad.Element("segment").Value);
+                                int ticketcount = Convert.ToInt32(ad.Element("count").Value);
                                 // The sum of all counts is the length of one rotation cycle and
-                                // the modulus at line 286.
+                                // the modulus of the rotation below.
                                 totalCallCount = totalCallCount + ticketcount;
                                 AdvanceItem item = new AdvanceItem()
                                 {
@@ -285,7 +283,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                     SegmentID = segmentid,
                                     CallCount = ticketcount
                                 };
-                                NTicketList.Add(item);
+                                advanceItems.Add(item);
                                 SegmentTicketList.AddRange(dataContext.qmTicket.Where(x => x.CalledTerminalID == null
                                 & x.CalledUserID == null && x.CallingTime == null && x.ServiceID == ServiceID && x.SegmentID == segmentid && x.BranchID == terminal.BranchID).ToList());
                                 for (int i = 0; i < ticketcount; i++)
@@ -315,24 +313,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // rotation picks up where today's calls left off. If the chosen
                                 // segment has no ticket left, FirstOrDefault yields null. Null is
                                 // added, Remove does nothing, and the loop moves on to the next
-                                // slot. Those nulls are stripped at line 309. The loop ends only
+                                // slot. Those nulls are stripped before merging. The loop ends only
                                 // when every ticket in SegmentTicketList has been placed; each
                                 // one's segment has a slot. With every count 0 the list is empty,
                                 // so the loop does not run.
-                                int ModRest = (ticketCount + i) % totalCallCount;
+                                int slot = (ticketCount + i) % totalCallCount;
                                 //Modulo 
-                                if (ModRest == 0)
+                                if (slot == 0)
                                 {
-                                    qmTicket TTicket = SegmentTicketList.Where(x => x.SegmentID == segmentList[0]).FirstOrDefault();
-                                    advanceList.Add(TTicket);
-                                    SegmentTicketList.Remove(TTicket);
+                                    qmTicket nextTicket = SegmentTicketList.Where(x => x.SegmentID == segmentList[0]).FirstOrDefault();
+                                    advanceList.Add(nextTicket);
+                                    SegmentTicketList.Remove(nextTicket);
                                     continue;
                                 }
                                 else
                                 {
-                                    qmTicket TTicket = SegmentTicketList.Where(x => x.SegmentID == segmentList[ModRest]).FirstOrDefault();
-                                    advanceList.Add(TTicket);
-                                    SegmentTicketList.Remove(TTicket);
+                                    qmTicket nextTicket = SegmentTicketList.Where(x => x.SegmentID == segmentList[slot]).FirstOrDefault();
+                                    advanceList.Add(nextTicket);
+                                    SegmentTicketList.Remove(nextTicket);
                                     continue;
                                 }
                             }
