@@ -48,18 +48,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult Terminal(FormCollection collection)
         {
             qmTerminal terminal = new qmTerminal();
-            string numb2 = collection.Get("lstTerminal");
-            ViewBag.TerminalID = numb2;
+            string terminalId = collection.Get("lstTerminal");
+            ViewBag.TerminalID = terminalId;
 
-            string numb3 = HttpContext.Session["MagicUser"].ToString();
+            string userId = HttpContext.Session["MagicUser"].ToString();
 
-            ViewBag.UserID = numb3;
+            ViewBag.UserID = userId;
 
             bool reset = false;
             List<qmTicket> AllTickets = new List<qmTicket>();
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                terminal = context.qmTerminal.Find(Convert.ToInt32(numb2));
+                terminal = context.qmTerminal.Find(Convert.ToInt32(terminalId));
 
                 List<qmService> services = new List<qmService>();
 
@@ -101,7 +101,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 foreach ( qmTicket item in AllTickets)
                 {
-                    item.CalledTerminalID = Convert.ToInt32(numb2);
+                    item.CalledTerminalID = Convert.ToInt32(terminalId);
                     item.CallingTime = DateTime.Now;
                     item.NoShow = true;
                                         
@@ -129,11 +129,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             if(reset == false)
             {
-                ViewBag.ResetComission = false;
+                ViewBag.ResetDone = false;
             }
             else
             {
-                ViewBag.ResetComission = true;
+                ViewBag.ResetDone = true;
             }
 
             return View();
@@ -174,7 +174,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
            public List<qmTicket> MacroNextTicket(int  TerminalID)
             {
-                qmMacro macro = (this.GetMacroByTerminal(TerminalID));
+                qmMacro macro = this.GetMacroByTerminal(TerminalID);
 
                 List<qmTicket> result = new List<qmTicket>();
                 List<qmTicket> FIFOTicketList = new List<qmTicket>();
@@ -349,7 +349,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             foreach (var item in calledlist)
                             {
 
-                                var targetsegmentid = ReturnTicketSegment(Convert.ToInt32(item.ServiceID), Convert.ToInt32(item.TicketNumber), item.TicketPrefix);
+                                var targetsegmentid = ReturnTicketSegment(item.ServiceID, Convert.ToInt32(item.TicketNumber), item.TicketPrefix);
 
                                 var advanceitem = AdvanceTicketList.Where(x => x.ServiceID == item.ServiceID).Where(y => y.SegmentID == targetsegmentid).FirstOrDefault();
 
@@ -377,9 +377,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 result.RemoveAll(item => item == null);
 
-                List<qmTicket> templist = result.Distinct().ToList();
-
-                return templist;
+                return result.Distinct().ToList();
             }
 
             public ActionResult GetWaitingCustomers(int TerminalID)
@@ -453,9 +451,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             }
 
-                List<qmTicket> templistresult = templist;
-
-                return templistresult;
+                return templist;
             }
 
             public ActionResult TicketHistoryView(int TerminalID)
@@ -488,28 +484,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 using (EvneNoEntities context = new EvneNoEntities())
                 {
-                    var sonuc = context.qmTicket.Find(Convert.ToInt32(TicketID));
+                    var ticket = context.qmTicket.Find(Convert.ToInt32(TicketID));
 
                     var tid = TerminalID;
 
-                    if (sonuc != null)
+                    if (ticket != null)
                     {
-                        ViewBag.ticket = sonuc;
+                        ViewBag.ticket = ticket;
 
-                        tid = sonuc.CalledTerminalID.ToString();
+                        tid = ticket.CalledTerminalID.ToString();
 
-                        ViewBag.toplambekleyen = this.WaitingListCount(Convert.ToInt32(tid)).ToString();
+                        ViewBag.WaitingCount = this.WaitingListCount(Convert.ToInt32(tid)).ToString();
 
-                        var thisservice = context.qmService.Find(sonuc.ServiceID);
+                        var thisservice = context.qmService.Find(ticket.ServiceID);
 
                         ViewBag.service = thisservice.ServiceName;
 
-                        var thissegment = context.qmSegment.Where(x => x.ServiceID == sonuc.ServiceID).Where(y => y.TicketStartNumber <= sonuc.TicketNumber).Where(z => z.TicketFinishNumber >= sonuc.TicketNumber).FirstOrDefault();
+                        var thissegment = context.qmSegment.Where(x => x.ServiceID == ticket.ServiceID).Where(y => y.TicketStartNumber <= ticket.TicketNumber).Where(z => z.TicketFinishNumber >= ticket.TicketNumber).FirstOrDefault();
 
                         ViewBag.segment = thissegment.SegmentName;
 
 
-                        var thisterminal = context.qmTerminal.Find(sonuc.CalledTerminalID);
+                        var thisterminal = context.qmTerminal.Find(ticket.CalledTerminalID);
 
                         var thismacro = context.qmMacro.Find(thisterminal.MacroID);
 
@@ -525,7 +521,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             TicketNumber = 0,
                             TicketPrefix = "NO TICKET WAITING",
                         };
-                        ViewBag.toplambekleyen = "0";
+                        ViewBag.WaitingCount = "0";
                         ViewBag.service = "n/a";
                         ViewBag.segment = "n/a";
                         ViewBag.macro = "n/a";
@@ -614,13 +610,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 foreach (var item in connections)
                 {
-                    var num = context.qmTerminal.Find(item.TerminalID);
+                    var terminal = context.qmTerminal.Find(item.TerminalID);
                  
-                    var xuser = context.qmUser.Find(item.UserID);
+                    var user = context.qmUser.Find(item.UserID);
 
-                    users.Add(xuser);
+                    users.Add(user);
 
-                    terminals.Add(num);
+                    terminals.Add(terminal);
                 }
             }
             ViewBag.terminals = terminals.OrderBy(x => x.TerminalNumber).ToList();
@@ -638,13 +634,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 foreach (var item in connections)
                 {
-                    var num = context.qmTerminal.Find(item.TerminalID);
+                    var terminal = context.qmTerminal.Find(item.TerminalID);
 
-                    var xuser = context.qmUser.Find(item.UserID);
+                    var user = context.qmUser.Find(item.UserID);
 
-                    users.Add(xuser);
+                    users.Add(user);
 
-                    terminals.Add(num);
+                    terminals.Add(terminal);
                 }
             }
             ViewBag.terminals = terminals.OrderBy(x => x.TerminalNumber).ToList();
@@ -660,9 +656,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 var terminal = context.qmTerminal.Find(TerminalID);
 
-                var thisticketcheck = context.qmTicket.Find(TicketID);
+                var ticket = context.qmTicket.Find(TicketID);
 
-                var chticket = context.qmTicket.Find(thisticketcheck.TicketID);
+                var chticket = context.qmTicket.Find(ticket.TicketID);
 
                 TimeSpan TicketTime;
                 TimeSpan.TryParse(chticket.CallingTime.Value.ToShortTimeString(), out TicketTime);
@@ -672,10 +668,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     var transfer = new qmTransfer();
 
-                    transfer.TicketID = thisticketcheck.TicketID;
+                    transfer.TicketID = ticket.TicketID;
                     transfer.TerminalID = MyTerminalID;
                     transfer.TransferTerminalID = TerminalID;
-                    transfer.FirstCallTime = thisticketcheck.CallingTime.Value.TimeOfDay;
+                    transfer.FirstCallTime = ticket.CallingTime.Value.TimeOfDay;
                     transfer.TransferTime = DateTime.Now.TimeOfDay;
 
 
@@ -714,26 +710,26 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                var terminal = context.qmSegment.Find(SegmentID);
+                var segment = context.qmSegment.Find(SegmentID);
 
-                var thisticketcheck = context.qmTicket.Find(TicketID);
+                var ticket = context.qmTicket.Find(TicketID);
 
-                var chticket = context.qmTicket.Find(thisticketcheck.TicketID);
+                var chticket = context.qmTicket.Find(ticket.TicketID);
                 
                 TimeSpan TicketTime;
-                TimeSpan.TryParse(thisticketcheck.CallingTime.Value.ToShortTimeString(), out TicketTime);
+                TimeSpan.TryParse(ticket.CallingTime.Value.ToShortTimeString(), out TicketTime);
 
                 TimeSpan myTime;
                 TimeSpan.TryParse(DateTime.Now.ToShortTimeString(), out myTime);
 
                     var transferservice = new qmTransferService();
 
-                    transferservice.FirstCallTime = thisticketcheck.CallingTime.Value.TimeOfDay;
+                    transferservice.FirstCallTime = ticket.CallingTime.Value.TimeOfDay;
                     transferservice.TransferSegmentID = SegmentID;
 
                     transferservice.TerminalID = TerminalID;
 
-                    transferservice.TicketID = thisticketcheck.TicketID;
+                    transferservice.TicketID = ticket.TicketID;
 
                     transferservice.TransferTime = DateTime.Now.TimeOfDay;
 
