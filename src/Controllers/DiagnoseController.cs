@@ -16,16 +16,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db=new EvneNoEntities())
             {
-                var ss = db.qmService.ToList();
-                var sg = db.qmSegment.ToList();
-                var ts = db.qmTerminal.ToList();
-                var us = db.qmUser.ToList();
-                var br = db.qmBranch.ToList();
-                ViewBag.Service = ss;
-                ViewBag.Segment = sg;
-                ViewBag.Terminal = ts;
-                ViewBag.User = us;
-                ViewBag.Branches = br;
+                ViewBag.Service = db.qmService.ToList();
+                ViewBag.Segment = db.qmSegment.ToList();
+                ViewBag.Terminal = db.qmTerminal.ToList();
+                ViewBag.User = db.qmUser.ToList();
+                ViewBag.Branches = db.qmBranch.ToList();
             }
 
             return View();
@@ -64,13 +59,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
             }
         
 
-            var t = PrintNextTicket(ServiceID, SegmentID, BranchID, ATRID, CustomerID);
+            var ticket = PrintNextTicket(ServiceID, SegmentID, BranchID, ATRID, CustomerID);
 
             
                
 
 
-            ViewBag.Ticket = t;
+            ViewBag.Ticket = ticket;
             ViewBag.Service = service;
             ViewBag.Segment = segment;
             ViewBag.Branch = branch;
@@ -80,9 +75,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult RequestCallTicket(int TerminalID, int UserID)
         {
-            var t=CallNextTicket(TerminalID, UserID);
+            var ticket=CallNextTicket(TerminalID, UserID);
 
-            ViewBag.Ticket = t;
+            ViewBag.Ticket = ticket;
             ViewBag.Terminal = TerminalID;
             ViewBag.User = UserID;
         
@@ -122,26 +117,26 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var segments = db.qmSegment.Where(x => x.ServiceID == item.ServiceID).ToList();
                     foreach (var segment in segments)
                     {
-                        var trs = db.qmTransferService.Where(x => x.TransferSegmentID == segment.SegmentID && x.TransferCalled== null).ToList();
-                        foreach (var trt in trs)
+                        var serviceTransfers = db.qmTransferService.Where(x => x.TransferSegmentID == segment.SegmentID && x.TransferCalled== null).ToList();
+                        foreach (var serviceTransfer in serviceTransfers)
                         {
-                            trt.TransferCallTime = timenow;
-                            trt.TransferCalled = true;
-                            db.Entry(trt).State = System.Data.Entity.EntityState.Modified;
+                            serviceTransfer.TransferCallTime = timenow;
+                            serviceTransfer.TransferCalled = true;
+                            db.Entry(serviceTransfer).State = System.Data.Entity.EntityState.Modified;
                             db.SaveChanges();
                             count++;
                         }
                     }
 
                     var transfers = db.qmTransfer.Where(x => x.TransferCalled == null && x.TransferCallTime == null).ToList();
-                    foreach (var tt in transfers)
+                    foreach (var transfer in transfers)
                     {
-                       var tkt= db.qmTicket.Where(x => x.TicketID == tt.TicketID).FirstOrDefault();
-                        if (tkt.ServiceID == item.ServiceID)
+                       var transferTicket= db.qmTicket.Where(x => x.TicketID == transfer.TicketID).FirstOrDefault();
+                        if (transferTicket.ServiceID == item.ServiceID)
                         {
-                            tt.TransferCallTime = timenow;
-                            tt.TransferCalled = true;
-                            db.Entry(tt).State = System.Data.Entity.EntityState.Modified;
+                            transfer.TransferCallTime = timenow;
+                            transfer.TransferCalled = true;
+                            db.Entry(transfer).State = System.Data.Entity.EntityState.Modified;
                             db.SaveChanges();
                             count++;
                         }
@@ -172,9 +167,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult ResetPostTickets(FormCollection form)
         {
-            string tString = form.Get("ResetTime");
+            string resetTimeText = form.Get("ResetTime");
 
-            DateTime ResetTime = DateTime.Parse(tString);
+            DateTime ResetTime = DateTime.Parse(resetTimeText);
 
 
             string ret = "";
@@ -204,25 +199,25 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    var trs = db.qmTransferService.Where(x => db.qmSegment.Any(s => s.SegmentID == x.TransferSegmentID && s.ServiceID == item.ServiceID) && x.TransferCalled == null && x.TransferCallTime==null).ToList();
-                    foreach (var trt in trs)
+                    var serviceTransfers = db.qmTransferService.Where(x => db.qmSegment.Any(s => s.SegmentID == x.TransferSegmentID && s.ServiceID == item.ServiceID) && x.TransferCalled == null && x.TransferCallTime==null).ToList();
+                    foreach (var serviceTransfer in serviceTransfers)
                     {
-                        trt.TransferCallTime = TimeSpan.Parse(DateTime.Now.ToShortTimeString()); ;
-                        trt.TransferCalled = true;
-                        db.Entry(trt).State = System.Data.Entity.EntityState.Modified;
+                        serviceTransfer.TransferCallTime = TimeSpan.Parse(DateTime.Now.ToShortTimeString()); ;
+                        serviceTransfer.TransferCalled = true;
+                        db.Entry(serviceTransfer).State = System.Data.Entity.EntityState.Modified;
                         db.SaveChanges();
                         count++;
                     }
 
                     var transfers = db.qmTransfer.Where(x => x.TransferCalled == null && x.TransferCallTime == null).ToList();
-                    foreach (var tt in transfers)
+                    foreach (var transfer in transfers)
                     {
-                        var tkt = db.qmTicket.Where(x => x.TicketID == tt.TicketID).FirstOrDefault();
-                        if (tkt.ServiceID == item.ServiceID)
+                        var transferTicket = db.qmTicket.Where(x => x.TicketID == transfer.TicketID).FirstOrDefault();
+                        if (transferTicket.ServiceID == item.ServiceID)
                         {
-                            tt.TransferCallTime = TimeSpan.Parse(DateTime.Now.ToShortTimeString());
-                            tt.TransferCalled = true;
-                            db.Entry(tt).State = System.Data.Entity.EntityState.Modified;
+                            transfer.TransferCallTime = TimeSpan.Parse(DateTime.Now.ToShortTimeString());
+                            transfer.TransferCalled = true;
+                            db.Entry(transfer).State = System.Data.Entity.EntityState.Modified;
                             db.SaveChanges();
                             count++;
                         }
@@ -256,8 +251,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             ticket.IsPrinted = true;
             ticket.CustomerID = CustomerID;
 
-            TimeSpan tempdate;
-            TimeSpan timesorgu;
+            TimeSpan lastPrintTime;
+            TimeSpan timeNow;
             qmTicket LastTicket;
             using (EvneNoEntities db = new EvneNoEntities())
             {
@@ -266,9 +261,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 qmBranch branch = db.qmBranch.Find(BranchID);
 
 
-                TimeSpan.TryParse(DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString(), out timesorgu);
+                TimeSpan.TryParse(DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString(), out timeNow);
 
-                if ((timesorgu > service.PauseStart && timesorgu < service.PauseEnd || timesorgu < service.WorkTimeStart || timesorgu > service.WorkTimeFinish) && service.Is24Hours == false)
+                if ((timeNow > service.PauseStart && timeNow < service.PauseEnd || timeNow < service.WorkTimeStart || timeNow > service.WorkTimeFinish) && service.Is24Hours == false)
                 {
          
                     ticket.BranchID = 1;
@@ -306,10 +301,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         ticket.ServiceID = service.ServiceID;
                         if (service.Is24Hours == false)
                         {
-                            TimeSpan.TryParse(LastTicket.PrintTime.Hour.ToString() + ":" + LastTicket.PrintTime.Minute.ToString() + ":" + LastTicket.PrintTime.Second.ToString(), out tempdate);
+                            TimeSpan.TryParse(LastTicket.PrintTime.Hour.ToString() + ":" + LastTicket.PrintTime.Minute.ToString() + ":" + LastTicket.PrintTime.Second.ToString(), out lastPrintTime);
 
-                            if ((timesorgu > service.ResetTime && tempdate < service.ResetTime)
-                                || ((timesorgu > service.Reset2Time && tempdate < service.Reset2Time)))
+                            if ((timeNow > service.ResetTime && lastPrintTime < service.ResetTime)
+                                || ((timeNow > service.Reset2Time && lastPrintTime < service.Reset2Time)))
                             {
                                 ticket.TicketNumber = segment.TicketStartNumber;
 
@@ -441,28 +436,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
             if (TicketID != 0)
             {
                 qmTicket result = new qmTicket();
-                using (EvneNoEntities dB = new EvneNoEntities())
+                using (EvneNoEntities db = new EvneNoEntities())
                 {
-                    var dTicket = dB.qmTicket.Find(TicketID);
+                    var stored = db.qmTicket.Find(TicketID);
 
-                    result.BranchID = dTicket.BranchID;
-                    result.CalledTerminalID = dTicket.CalledTerminalID;
-                    result.CallingTime = dTicket.CallingTime;
-                    result.NoShow = dTicket.NoShow;
-                    result.PrintTime = dTicket.PrintTime;
-                    result.ServiceID = dTicket.ServiceID;
-                    result.TicketID = dTicket.TicketID;
-                    result.TicketNumber = dTicket.TicketNumber;
-                    result.TicketPrefix = dTicket.TicketPrefix;
-                    result.AppointmentID = dTicket.AppointmentID;
-                    result.CustomerID = dTicket.CustomerID;
-                    result.AutoTransferRuleID = dTicket.AutoTransferRuleID;
-                    result.CalledUserID = dTicket.CalledUserID;
-                    result.EndTime = dTicket.EndTime;
-                    result.IsPrinted = dTicket.IsPrinted;
-                    result.NoShow = dTicket.NoShow;
-                    result.SegmentID = dTicket.SegmentID;
-                    result.TicketNote = dTicket.TicketNote;
+                    result.BranchID = stored.BranchID;
+                    result.CalledTerminalID = stored.CalledTerminalID;
+                    result.CallingTime = stored.CallingTime;
+                    result.NoShow = stored.NoShow;
+                    result.PrintTime = stored.PrintTime;
+                    result.ServiceID = stored.ServiceID;
+                    result.TicketID = stored.TicketID;
+                    result.TicketNumber = stored.TicketNumber;
+                    result.TicketPrefix = stored.TicketPrefix;
+                    result.AppointmentID = stored.AppointmentID;
+                    result.CustomerID = stored.CustomerID;
+                    result.AutoTransferRuleID = stored.AutoTransferRuleID;
+                    result.CalledUserID = stored.CalledUserID;
+                    result.EndTime = stored.EndTime;
+                    result.IsPrinted = stored.IsPrinted;
+                    result.NoShow = stored.NoShow;
+                    result.SegmentID = stored.SegmentID;
+                    result.TicketNote = stored.TicketNote;
 
                 }
                 return result;
@@ -480,16 +475,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             qmService lservice;
             qmTicket lastTicket;
-            using (EvneNoEntities dB = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
-                lservice = dB.qmService.Find(ServiceID);
+                lservice = db.qmService.Find(ServiceID);
 
-                var segment = dB.qmSegment.Find(SegmentID);
+                var segment = db.qmSegment.Find(SegmentID);
                 lastTicket = new qmTicket();
                 if (segment.SegmentPrefix != null)
                 {
 
-                    lastTicket = dB.qmTicket.Where(x => x.ServiceID == ServiceID)
+                    lastTicket = db.qmTicket.Where(x => x.ServiceID == ServiceID)
                     .Where(y => y.TicketPrefix == segment.SegmentPrefix)
                     .Where(t => t.CallingTime == null)
                     .Where(k => k.CalledTerminalID == null)
@@ -499,7 +494,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
                 else
                 {
-                    lastTicket = dB.qmTicket.Where(x => x.ServiceID == ServiceID)
+                    lastTicket = db.qmTicket.Where(x => x.ServiceID == ServiceID)
                    .Where(y => y.TicketNumber >= segment.TicketStartNumber)
                    .Where(z => z.TicketNumber <= segment.TicketFinishNumber)
                    .Where(t => t.CallingTime == null)
@@ -546,7 +541,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
      
         public qmTicket CallNextTicket(int TerminalID, int LoginUserID)
         {
-            qmMacro tMacro = GetMacroByTerminal(TerminalID);
+            qmMacro macro = GetMacroByTerminal(TerminalID);
 
             qmTicket result = new qmTicket();
 
@@ -572,13 +567,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var LastTransfer = db.qmTransfer.Where(x => x.TerminalID == TerminalID).Where(x=> x.TransferCalled==true).OrderByDescending(x => x.TransferID).FirstOrDefault();
                     if (LastTransfer != null)
                     {
-                        var tempLast= db.qmTicket.Find(LastTransfer.TicketID);
-                        if (tempLast!=null)
+                        var transferredTicket= db.qmTicket.Find(LastTransfer.TicketID);
+                        if (transferredTicket!=null)
                         {
-                            if (tempLast.EndTime==null)
+                            if (transferredTicket.EndTime==null)
                             {
-                                tempLast.EndTime = DateTime.Now;
-                                db.Entry(tempLast).State = System.Data.Entity.EntityState.Modified;
+                                transferredTicket.EndTime = DateTime.Now;
+                                db.Entry(transferredTicket).State = System.Data.Entity.EntityState.Modified;
                                 db.SaveChanges();
                             }
                           
@@ -588,13 +583,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var LastTransferService = db.qmTransferService.Where(x => x.TerminalID == TerminalID).Where(x => x.TransferCalled == true).OrderByDescending(x => x.TransferServiceID).FirstOrDefault();
                     if (LastTransferService != null)
                     {
-                        var tempLast = db.qmTicket.Find(LastTransferService.TicketID);
-                        if (tempLast != null)
+                        var transferredTicket = db.qmTicket.Find(LastTransferService.TicketID);
+                        if (transferredTicket != null)
                         {
-                            if (tempLast.EndTime == null)
+                            if (transferredTicket.EndTime == null)
                             {
-                                tempLast.EndTime = DateTime.Now;
-                                db.Entry(tempLast).State = System.Data.Entity.EntityState.Modified;
+                                transferredTicket.EndTime = DateTime.Now;
+                                db.Entry(transferredTicket).State = System.Data.Entity.EntityState.Modified;
                                 db.SaveChanges();
                             }
                                
@@ -611,37 +606,37 @@ namespace Dorrabex.EvneNo.Web.Controllers
             qmTicket ticket = new qmTicket();
 
 
-            foreach (var item in XElement.Parse(tMacro.XMLField).Elements("line"))
+            foreach (var item in XElement.Parse(macro.XMLField).Elements("line"))
             {
 
                 //APPOINTMENT WORKSHEET START
                 if (item.Attribute("type").Value == "APPOINTMENT")
                 {
-                    int code = Convert.ToInt32(item.Element("argument").Value);
+                    int appointmentId = Convert.ToInt32(item.Element("argument").Value);
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
-                        var appointment = db.qmAppointment.Find(code);
-                        DateTime suan = DateTime.Now;
+                        var appointment = db.qmAppointment.Find(appointmentId);
+                        DateTime now = DateTime.Now;
 
-                        TimeSpan tolerans = TimeSpan.Parse("00:00:59");
+                        TimeSpan tolerance = TimeSpan.Parse("00:00:59");
 
                         var appoints = db.qmTicket.Where(x => x.AppointmentID == appointment.AppointmentID)
-                        .Where(x => x.PrintTime.Day == suan.Day).Where(x => x.PrintTime.Month == suan.Month).Where(x => x.PrintTime.Year == suan.Year).Where(x => x.IsPrinted == true)
+                        .Where(x => x.PrintTime.Day == now.Day).Where(x => x.PrintTime.Month == now.Month).Where(x => x.PrintTime.Year == now.Year).Where(x => x.IsPrinted == true)
 
                         .Where(x => x.CalledTerminalID == null).Where(x => x.CalledUserID == null).Where(x => x.NoShow != true).Where(x => x.TicketNote != "CANCELLED BY APPOINTMENT SERVICE").ToList();
 
 
 
-                        qmTicket pTicket = new qmTicket();
-                        foreach (var zItem in appoints)
+                        qmTicket appointmentTicket = new qmTicket();
+                        foreach (var appointed in appoints)
                         {
-                            var p = Convert.ToDateTime(pTicket.PrintTime) - suan;
-                            var z = Convert.ToDateTime(zItem.PrintTime) - suan;
-                            if (z < tolerans)
+                            var p = Convert.ToDateTime(appointmentTicket.PrintTime) - now;
+                            var z = Convert.ToDateTime(appointed.PrintTime) - now;
+                            if (z < tolerance)
                             {
                                 if (z > p)
                                 {
-                                    pTicket = zItem;
+                                    appointmentTicket = appointed;
                                 }
 
                             }
@@ -649,22 +644,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         }
 
-                        if (pTicket != null)
+                        if (appointmentTicket != null)
                         {
-                            ticket.BranchID = pTicket.BranchID;
-                            ticket.CalledTerminalID = pTicket.CalledTerminalID;
+                            ticket.BranchID = appointmentTicket.BranchID;
+                            ticket.CalledTerminalID = appointmentTicket.CalledTerminalID;
                             ticket.CalledUserID = LoginUserID;
                             if (ticket.CallingTime != null)
                             {
-                                ticket.CallingTime = pTicket.CallingTime;
+                                ticket.CallingTime = appointmentTicket.CallingTime;
                             }
                             ticket.EndTime = DateTime.Now;
-                            ticket.NoShow = pTicket.NoShow;
-                            ticket.PrintTime = pTicket.PrintTime;
-                            ticket.ServiceID = pTicket.ServiceID;
-                            ticket.TicketID = pTicket.TicketID;
-                            ticket.TicketNumber = pTicket.TicketNumber;
-                            ticket.TicketPrefix = pTicket.TicketPrefix;
+                            ticket.NoShow = appointmentTicket.NoShow;
+                            ticket.PrintTime = appointmentTicket.PrintTime;
+                            ticket.ServiceID = appointmentTicket.ServiceID;
+                            ticket.TicketID = appointmentTicket.TicketID;
+                            ticket.TicketNumber = appointmentTicket.TicketNumber;
+                            ticket.TicketPrefix = appointmentTicket.TicketPrefix;
 
                         }
 
@@ -840,22 +835,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (item.Attribute("type").Value == "FIFO")
                 {
-                    List<qmTicket> tTickets = new List<qmTicket>();
+                    List<qmTicket> fifoTickets = new List<qmTicket>();
                     foreach (var fItem in item.Elements("fifo"))
                     {
                         int ServiceID = Convert.ToInt32(fItem.Element("service").Value);
                         int SegmentID = Convert.ToInt32(fItem.Element("segment").Value);
 
-                        qmTicket xTicket = GetTicket(ServiceID, SegmentID);
-                        if (xTicket.TicketID != 0)
+                        qmTicket fifoTicket = GetTicket(ServiceID, SegmentID);
+                        if (fifoTicket.TicketID != 0)
                         {
-                            tTickets.Add(xTicket);
+                            fifoTickets.Add(fifoTicket);
                         }
 
                     }
 
 
-                    ticket = tTickets.Distinct().OrderBy(x => x.PrintTime).Take(1).FirstOrDefault();
+                    ticket = fifoTickets.Distinct().OrderBy(x => x.PrintTime).Take(1).FirstOrDefault();
 
                     if (ticket != null)
                     {
@@ -870,29 +865,29 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (item.Attribute("type").Value == "Advance")
                 {
-                    List<AdvanceItem> aTickets = new List<AdvanceItem>();
+                    List<AdvanceItem> advanceItems = new List<AdvanceItem>();
 
                     int totalticketcount = 0;
                     foreach (var adItem in item.Elements("ad"))
                     {
                         int ServiceID = Convert.ToInt32(adItem.Element("service").Value);
                         int SegmentID = Convert.ToInt32(adItem.Element("segment").Value);
-                        int Count = Convert.ToInt32(adItem.Element("count").Value);
-                        totalticketcount = totalticketcount + Count;
-                        AdvanceItem a = new AdvanceItem() { ServiceID = ServiceID, SegmentID = SegmentID, CallCount = Count };
-                        aTickets.Add(a);
+                        int callCount = Convert.ToInt32(adItem.Element("count").Value);
+                        totalticketcount = totalticketcount + callCount;
+                        AdvanceItem advanceItem = new AdvanceItem() { ServiceID = ServiceID, SegmentID = SegmentID, CallCount = callCount };
+                        advanceItems.Add(advanceItem);
                     }
 
 
                     // ÖNCEKİ BİLETLERDEN GELENLERİ SAY
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
-                        var bf = db.qmTicket.Where(x => x.CallingTime != null).Where(y => y.CalledTerminalID != null).OrderByDescending(z => z.CallingTime).Take(totalticketcount).ToList();
-                        foreach (var item2 in bf)
+                        var recentlyCalled = db.qmTicket.Where(x => x.CallingTime != null).Where(y => y.CalledTerminalID != null).OrderByDescending(z => z.CallingTime).Take(totalticketcount).ToList();
+                        foreach (var calledTicket in recentlyCalled)
                         {
-                            var targetsegmentid = ReturnTicketSegment(Convert.ToInt32(item2.ServiceID), Convert.ToInt32(item2.TicketNumber), item2.TicketPrefix);
+                            var targetsegmentid = ReturnTicketSegment(calledTicket.ServiceID, Convert.ToInt32(calledTicket.TicketNumber), calledTicket.TicketPrefix);
 
-                            var targetitem = aTickets.Where(x => x.ServiceID == item2.ServiceID).Where(y => y.SegmentID == targetsegmentid).FirstOrDefault();
+                            var targetitem = advanceItems.Where(x => x.ServiceID == calledTicket.ServiceID).Where(y => y.SegmentID == targetsegmentid).FirstOrDefault();
                             if (targetitem != null)
                             {
                                 targetitem.CallCount = targetitem.CallCount - 1;
@@ -905,11 +900,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
                     // ÖNCELIKLI SIRAYI ÇEK
-                    foreach (var aTempItem in aTickets)
+                    foreach (var advanceItem in advanceItems)
                     {
-                        if (aTempItem.CallCount > 0)
+                        if (advanceItem.CallCount > 0)
                         {
-                            qmTicket adTicket = GetTicket(aTempItem.ServiceID, aTempItem.SegmentID);
+                            qmTicket adTicket = GetTicket(advanceItem.ServiceID, advanceItem.SegmentID);
                             if (adTicket.TicketID != 0)
                             {
                                 ticket = adTicket;
@@ -923,10 +918,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         List<qmTicket> adTickets = new List<qmTicket>();
 
 
-                        foreach (var aTempItem in aTickets)
+                        foreach (var advanceItem in advanceItems)
                         {
 
-                            qmTicket adTicket = GetTicket(aTempItem.ServiceID, aTempItem.SegmentID);
+                            qmTicket adTicket = GetTicket(advanceItem.ServiceID, advanceItem.SegmentID);
                             if (adTicket.TicketID != 0)
                             {
 
