@@ -21,14 +21,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             string myip = Request.GetIpAddress();
 
-            using (EvneNoEntities contextc = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                var selectedds = contextc.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
+                var selectedds = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
                 if (selectedds != null)
                 {
                     ViewBag.selectedds = selectedds;
                 }
-                var branches = contextc.qmBranch.ToList();
+                var branches = context.qmBranch.ToList();
                 ViewBag.branches = branches;
             }
 
@@ -38,9 +38,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult GetSignages(int BranchID)
         {
-            using (EvneNoEntities contexte = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                var data = contexte.qmDigitalSignage.Where(x => x.BranchID == BranchID).ToList();
+                var data = context.qmDigitalSignage.Where(x => x.BranchID == BranchID).ToList();
                 ViewBag.data = data;
             }
 
@@ -49,9 +49,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult GetTicketNumber(int TicketID)
         {
-            using (EvneNoEntities contextssss = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                qmTicket ticket = contextssss.qmTicket.Find(TicketID);
+                qmTicket ticket = context.qmTicket.Find(TicketID);
                 ViewBag.ticket = ticket;
             }
             return View();
@@ -59,16 +59,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult GetCallerImage(int TerminalID)
         {
-            using (EvneNoEntities contextcxc = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                qmTerminal terminal = contextcxc.qmTerminal.Find(TerminalID);
+                qmTerminal terminal = context.qmTerminal.Find(TerminalID);
 
-                var connection = contextcxc.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).FirstOrDefault();
+                var connection = context.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).FirstOrDefault();
 
                 var CallerImage = "";
                 if (connection != null && connection.TerminalConnectionID != 0)
                 {
-                    CallerImage = contextcxc.qmUser.Where(x => x.UserID == connection.UserID).FirstOrDefault().ProfilePicture;
+                    CallerImage = context.qmUser.Where(x => x.UserID == connection.UserID).FirstOrDefault().ProfilePicture;
                 }
 
                 ViewBag.callerImage = CallerImage;
@@ -78,9 +78,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult GetFloorNumber(int TerminalID)
         {
-            using (EvneNoEntities contextf = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                qmTerminal terminal = contextf.qmTerminal.Find(TerminalID);
+                qmTerminal terminal = context.qmTerminal.Find(TerminalID);
                 ViewBag.terminal = terminal;
             }
 
@@ -115,8 +115,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 if (TicketID != 0)
                 {
                     qmTicket ticket = context.qmTicket.Find(TicketID);
-                    int ID = Convert.ToInt32(ticket.ServiceID);
-                    qmService service = context.qmService.Find(ID);
+                    qmService service = context.qmService.Find(ticket.ServiceID);
                     ViewBag.service = service;
                 }
             }
@@ -125,11 +124,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult GetTellerNameByID(int TerminalID)
         {
-            using (EvneNoEntities contextc = new EvneNoEntities())
+            using (EvneNoEntities context = new EvneNoEntities())
             {
-                var terminalco = contextc.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).OrderByDescending(x => x.TerminalConnectionID).FirstOrDefault();
-                int userID = terminalco == null ? 0 : Convert.ToInt32(terminalco.UserID);
-                var teller = contextc.qmUser.Find(userID);
+                var connection = context.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).OrderByDescending(x => x.TerminalConnectionID).FirstOrDefault();
+                int userID = connection == null ? 0 : connection.UserID;
+                var teller = context.qmUser.Find(userID);
                 ViewBag.teller = teller;
             }
             return View();
@@ -142,30 +141,29 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 string myip = Request.GetIpAddress();
 
-                var term = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
-                if (term == null)
+                var signageAtAddress = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
+                if (signageAtAddress == null)
                     return RedirectToAction("SelectSignage");
-                int dsid = term.DigitalSignageID;
+                int signageId = signageAtAddress.DigitalSignageID;
 
                 List<string> TerminalList = new List<string>();
                 qmScreenDesign ScreenDesign = new qmScreenDesign();
 
-                qmDigitalSignage ds = context.qmDigitalSignage.Find(dsid);
-                qmScreenDesign sc = context.qmScreenDesign.Find(ds.ScreenDesignID);
-                ScreenDesign = sc;
+                qmDigitalSignage signage = context.qmDigitalSignage.Find(signageId);
+                ScreenDesign = context.qmScreenDesign.Find(signage.ScreenDesignID);
 
-                var terminalid = context.qmDSTerminal.Where(x => x.DigitalSignageID == dsid).ToList();
-                foreach (qmDSTerminal terminals in terminalid)
+                var signageTerminals = context.qmDSTerminal.Where(x => x.DigitalSignageID == signageId).ToList();
+                foreach (qmDSTerminal signageTerminal in signageTerminals)
                 {
-                    TerminalList.Add(terminals.TerminalID.ToString());
+                    TerminalList.Add(signageTerminal.TerminalID.ToString());
                 }
 
                 List<qmScheduleDS> Schedules = new List<qmScheduleDS>();
-                var scheddsid = context.qmDSSchedule.Where(x => x.DigitalSignageID == term.DigitalSignageID).ToList();
+                var signageSchedules = context.qmDSSchedule.Where(x => x.DigitalSignageID == signageAtAddress.DigitalSignageID).ToList();
 
-                foreach (qmDSSchedule schedules in scheddsid)
+                foreach (qmDSSchedule signageSchedule in signageSchedules)
                 {
-                    qmScheduleDS sched = context.qmScheduleDS.Find(schedules.ScheduleDSID);
+                    qmScheduleDS sched = context.qmScheduleDS.Find(signageSchedule.ScheduleDSID);
                     Schedules.Add(sched);
                 }
 
@@ -174,7 +172,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.Schedules = Schedules;
                 ViewBag.ScreenDesign = ScreenDesign;
                 ViewBag.TerminalList = TerminalList;
-                ViewBag.DigitalSignageID = dsid;
+                ViewBag.DigitalSignageID = signageId;
                 ViewBag.ListOfTerminals = listofterminals;
 
             }
