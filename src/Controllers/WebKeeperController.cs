@@ -12,13 +12,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
     {
         public ActionResult Index()
         {
-            List<qmService> lst = new List<qmService>();
+            List<qmService> services = new List<qmService>();
             using (EvneNoEntities _db = new EvneNoEntities())
             {
-                lst.AddRange(_db.qmService.ToList());
+                services.AddRange(_db.qmService.ToList());
             }
 
-            ViewBag.Services = lst;
+            ViewBag.Services = services;
             return View();
         }
 
@@ -50,9 +50,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             bool result = false;
             using (EvneNoEntities _db = new EvneNoEntities())
             {
-                qmTicket tk = _db.qmTicket.Where(x => x.TicketID == TicketID).FirstOrDefault();
-                tk.NoShow = true;
-                _db.Entry(tk).State = System.Data.Entity.EntityState.Modified;
+                qmTicket ticket = _db.qmTicket.Where(x => x.TicketID == TicketID).FirstOrDefault();
+                ticket.NoShow = true;
+                _db.Entry(ticket).State = System.Data.Entity.EntityState.Modified;
                 if (_db.SaveChanges() == 1)
                     result = true;
                 else
@@ -75,10 +75,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
            int result;
             using (EvneNoEntities _db = new EvneNoEntities())
             {
-                var query = _db.qmConnection.Where(x => x.Token == ConnectionID).FirstOrDefault();
-                if (query != null)
+                var connection = _db.qmConnection.Where(x => x.Token == ConnectionID).FirstOrDefault();
+                if (connection != null)
                 {
-                     _db.qmConnection.Remove(query);
+                     _db.qmConnection.Remove(connection);
                      result = _db.SaveChanges();
                 }
 
@@ -120,7 +120,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 _db.SaveChanges();
             }
 
-            ViewBag.Statu = Status;
+            ViewBag.Status = Status;
             return View();
         }
 
@@ -131,22 +131,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 try
                 {
-                    List<qmTerminalConnection> lst = new List<qmTerminalConnection>();
-                    lst = _db.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).ToList();
+                    List<qmTerminalConnection> connections = new List<qmTerminalConnection>();
+                    connections = _db.qmTerminalConnection.Where(x => x.TerminalID == TerminalID).ToList();
 
-                    foreach (var item in lst)
+                    foreach (var item in connections)
                     {
                         _db.qmTerminalConnection.Remove(item);
                         _db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                         _db.SaveChanges();
                     }
 
-                    qmTerminalConnection qConn = new qmTerminalConnection();
-                    qConn.ConnectionID = ConnectionID;
-                    qConn.TerminalID = TerminalID;
-                    qConn.UserID = UserID;
-                    _db.qmTerminalConnection.Add(qConn);
-                    _db.Entry(qConn).State = System.Data.Entity.EntityState.Added;
+                    qmTerminalConnection connection = new qmTerminalConnection();
+                    connection.ConnectionID = ConnectionID;
+                    connection.TerminalID = TerminalID;
+                    connection.UserID = UserID;
+                    _db.qmTerminalConnection.Add(connection);
+                    _db.Entry(connection).State = System.Data.Entity.EntityState.Added;
                     _db.SaveChanges();
 
                     result = true;
@@ -167,9 +167,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 try
                 {
-                    qmTerminalConnection qConn = _db.qmTerminalConnection.Where(x => x.ConnectionID == ConnectionID).FirstOrDefault();
-                    _db.qmTerminalConnection.Remove(qConn);
-                    _db.Entry(qConn).State = System.Data.Entity.EntityState.Deleted;
+                    qmTerminalConnection connection = _db.qmTerminalConnection.Where(x => x.ConnectionID == ConnectionID).FirstOrDefault();
+                    _db.qmTerminalConnection.Remove(connection);
+                    _db.Entry(connection).State = System.Data.Entity.EntityState.Deleted;
                     _db.SaveChanges();
 
                     result = true;
