@@ -5,9 +5,7 @@ using System.Web;
 using System.Web.Mvc;
 using Dorrabex.EvneNo.Web.Models;
 using System.Dynamic;
-using SqlConnection = System.Data.SQLite.SQLiteConnection;
-using SqlCommand = System.Data.SQLite.SQLiteCommand;
-using SqlDataReader = System.Data.SQLite.SQLiteDataReader;
+using System.Data.SQLite;
 using System.Configuration;
 using System.Text;
 
@@ -43,12 +41,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 try
                 {
                     StringBuilder resultHTML = new StringBuilder();
-                    using (SqlConnection sqlcon = new SqlConnection(ConfigurationManager.ConnectionStrings["EvneNoEntityPoint"].ConnectionString))
+                    using (SQLiteConnection connection = new SQLiteConnection(ConfigurationManager.ConnectionStrings["EvneNoEntityPoint"].ConnectionString))
                     {
-                        sqlcon.Open();
-                        SqlCommand sqlcom = sqlcon.CreateCommand();
-                        sqlcom.CommandText = query;
-                        SqlDataReader reader = sqlcom.ExecuteReader();
+                        connection.Open();
+                        SQLiteCommand command = connection.CreateCommand();
+                        command.CommandText = query;
+                        SQLiteDataReader reader = command.ExecuteReader();
 
                         if (reader.HasRows)
                         {
