@@ -17,10 +17,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             var myip = Request.ServerVariables["REMOTE_ADDR"];
             using (var db = new EvneNoEntities())
             {
-                var qmVotebook = db.qmVotebook.Where(x => x.VotebookIP == myip).FirstOrDefault();
-                if (qmVotebook != null)
+                var votebook = db.qmVotebook.Where(x => x.VotebookIP == myip).FirstOrDefault();
+                if (votebook != null)
                 {
-                    ViewBag.selectedvotebook = qmVotebook;
+                    ViewBag.selectedvotebook = votebook;
                 }
             }
             ViewBag.IP = myip;
@@ -87,10 +87,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var SurveyFill = db.qmSurveyFill.Where(x => x.SurveyFillID == SurveyFillID).FirstOrDefault();
-                SurveyFill.FinishTime = DateTime.Now;
-                SurveyFill.TotalPoint = TotalPoint;
-                db.Entry(SurveyFill).State = EntityState.Modified;
+                var surveyFill = db.qmSurveyFill.Where(x => x.SurveyFillID == SurveyFillID).FirstOrDefault();
+                surveyFill.FinishTime = DateTime.Now;
+                surveyFill.TotalPoint = TotalPoint;
+                db.Entry(surveyFill).State = EntityState.Modified;
                 db.SaveChanges();
             }
             return View();
