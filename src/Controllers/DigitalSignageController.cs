@@ -23,10 +23,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (EvneNoEntities context = new EvneNoEntities())
             {
-                var selectedds = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
-                if (selectedds != null)
+                var signage = context.qmDigitalSignage.Where(x => x.IPAddress == myip).FirstOrDefault();
+                if (signage != null)
                 {
-                    ViewBag.selectedds = selectedds;
+                    ViewBag.SelectedSignage = signage;
                 }
                 var branches = context.qmBranch.ToList();
                 ViewBag.branches = branches;

@@ -29,18 +29,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult OnlineList(int TerminalID)
         {
-            List<qmTerminalConnection> tco = new List<qmTerminalConnection>();
+            List<qmTerminalConnection> connections = new List<qmTerminalConnection>();
             List<qmUser> userlist = new List<qmUser>();
             List<qmBranch> branches = new List<qmBranch>();
             List<qmTerminal> allterminals = new List<qmTerminal>();
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmTerminal LoginTerminal = db.qmTerminal.Find(TerminalID);
-                tco = db.qmTerminalConnection.ToList();
+                connections = db.qmTerminalConnection.ToList();
                 userlist = db.qmUser.ToList();
                 branches = db.qmBranch.ToList();
                 allterminals = db.qmTerminal.ToList();
-                ViewBag.tco = tco;
+                ViewBag.Connections = connections;
                 ViewBag.userlist = userlist;
                 ViewBag.branches = branches;
                 ViewBag.allterminals = allterminals;

@@ -34,13 +34,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     return RedirectToAction("ThrowError", new { ErrorCode = 1, message = ip });
                 }
                 List<qmTicket> WaitingList = new List<qmTicket>();
-                List<qmTerminalConnection> tco = new List<qmTerminalConnection>();
+                List<qmTerminalConnection> connections = new List<qmTerminalConnection>();
                 List<qmUser> userlist = new List<qmUser>();
                 List<qmBranch> branches = new List<qmBranch>();
                 List<qmTerminal> allterminals = new List<qmTerminal>();
                 using (EvneNoEntities db = new EvneNoEntities())
                 {
-                    tco = db.qmTerminalConnection.ToList();
+                    connections = db.qmTerminalConnection.ToList();
                     userlist = db.qmUser.ToList();
                     branches = db.qmBranch.ToList();
                     allterminals = db.qmTerminal.ToList();
@@ -207,7 +207,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             }
                         }
                     }
-                    ViewBag.tco = tco;
+                    ViewBag.Connections = connections;
                     ViewBag.userlist = userlist;
                     ViewBag.branches = branches;
                     ViewBag.allterminals = allterminals;
