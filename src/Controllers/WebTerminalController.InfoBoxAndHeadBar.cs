@@ -67,14 +67,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (var ctx = new EvneNoEntities())
             {
-                var terminalT = ctx.qmTerminal.Find(TerminalID);
+                var found = ctx.qmTerminal.Find(TerminalID);
                 // An unknown terminal sends the user to the error action before any tickets are
                 // loaded.
-                if (terminalT == null || terminalT.TerminalID == 0)
+                if (found == null || found.TerminalID == 0)
                     return RedirectToAction("ThrowError", new { ErrorCode = 1 });
 
-                terminal = terminalT;
-                ticketForMacro = ServiceMacroNextTicket(terminalT.TerminalID, terminalT.MacroID);
+                terminal = found;
+                ticketForMacro = ServiceMacroNextTicket(found.TerminalID, found.MacroID);
                 terminalConnectionList = ctx.qmTerminalConnection.ToList();
 
                 ViewBag.TerminalConnections = terminalConnectionList.Count();

@@ -15,20 +15,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult SelfParkTicket(int TicketID, int TerminalID)
         {
-            int qmTicketHistoryResult = 0;
+            int result = 0;
             using (var SelfContext = new EvneNoEntities())
             {
-                qmTicketHistory qmTicketHistory = new qmTicketHistory();
-                qmTicketHistory.TicketID = TicketID;
-                qmTicketHistory.ActionTime = DateTime.Now;
-                qmTicketHistory.TakedAction = "Park";
-                qmTicketHistory.TerminalID = TerminalID;
+                qmTicketHistory history = new qmTicketHistory();
+                history.TicketID = TicketID;
+                history.ActionTime = DateTime.Now;
+                history.TakedAction = "Park";
+                history.TerminalID = TerminalID;
 
-                SelfContext.qmTicketHistory.Add(qmTicketHistory);
-                qmTicketHistoryResult = SelfContext.SaveChanges();
+                SelfContext.qmTicketHistory.Add(history);
+                result = SelfContext.SaveChanges();
             }
 
-            ViewBag.ReturnType = qmTicketHistoryResult;
+            ViewBag.ReturnType = result;
             ViewBag.TicketID = TicketID;
             ViewBag.TerminalID = TerminalID;
             return View();
