@@ -5,7 +5,9 @@ using System.Web;
 using System.Web.Mvc;
 using Dorrabex.EvneNo.Web.Models;
 using System.Dynamic;
-using System.Data.SQLite;
+using SqlConnection = System.Data.SQLite.SQLiteConnection;
+using SqlCommand = System.Data.SQLite.SQLiteCommand;
+using SqlDataReader = System.Data.SQLite.SQLiteDataReader;
 using System.Configuration;
 using System.Text;
 
@@ -41,12 +43,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 try
                 {
                     StringBuilder resultHTML = new StringBuilder();
-                    using (SQLiteConnection connection = new SQLiteConnection(ConfigurationManager.ConnectionStrings["EvneNoEntityPoint"].ConnectionString))
+                    using (SqlConnection sqlcon = new SqlConnection(ConfigurationManager.ConnectionStrings["EvneNoEntityPoint"].ConnectionString))
                     {
-                        connection.Open();
-                        SQLiteCommand command = connection.CreateCommand();
-                        command.CommandText = query;
-                        SQLiteDataReader reader = command.ExecuteReader();
+                        sqlcon.Open();
+                        SqlCommand sqlcom = sqlcon.CreateCommand();
+                        sqlcom.CommandText = query;
+                        SqlDataReader reader = sqlcom.ExecuteReader();
 
                         if (reader.HasRows)
                         {
