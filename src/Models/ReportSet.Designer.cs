@@ -300,7 +300,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
 
         /// <summary>
-        ///The "AppointmentReport" table, filled by index in ReporterController.8.cs (AppointmentReport).
+        ///The "AppointmentReport" table, filled by index in ReporterController.CustomerAndAppointmentReports.cs (AppointmentReport).
         ///</summary>
         public partial class AppointmentReportDataTable : global::System.Data.TypedTableBase<AppointmentReportRow> {
             
@@ -341,7 +341,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "BranchBasedReport" table, filled by index in ReporterController.2.cs (BranchBasedReport).
+        ///The "BranchBasedReport" table, filled by index in ReporterController.BranchBasedReport.cs (BranchBasedReport).
         ///</summary>
         public partial class BranchBasedReportDataTable : global::System.Data.TypedTableBase<BranchBasedReportRow> {
             
@@ -387,7 +387,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "CustomerBasedReport" table, filled by index in ReporterController.8.cs (CustomerBasedReport).
+        ///The "CustomerBasedReport" table, filled by index in ReporterController.CustomerAndAppointmentReports.cs (CustomerBasedReport).
         ///</summary>
         public partial class CustomerBasedReportDataTable : global::System.Data.TypedTableBase<CustomerBasedReportRow> {
             
@@ -442,7 +442,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "DetailedTicketJourneyReport" table, filled by index in ReporterController.9.cs (DetailedTicketJourney).
+        ///The "DetailedTicketJourneyReport" table, filled by index in ReporterController.DetailedTicketJourney.cs (DetailedTicketJourney).
         ///</summary>
         public partial class DetailedTicketJourneyReportDataTable : global::System.Data.TypedTableBase<DetailedTicketJourneyReportRow> {
             
@@ -488,7 +488,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "DetailedTicketReport" table, filled by index in ReporterController.6.cs (DetailedTicketReport).
+        ///The "DetailedTicketReport" table, filled by index in ReporterController.DetailedTicketReport.cs (DetailedTicketReport).
         ///</summary>
         public partial class DetailedTicketReportDataTable : global::System.Data.TypedTableBase<DetailedTicketReportRow> {
             
@@ -534,7 +534,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "SegmentBasedReport" table, filled by index in ReporterController.7.cs (SegmentBasedReport).
+        ///The "SegmentBasedReport" table, filled by index in ReporterController.SegmentBasedReport.cs (SegmentBasedReport).
         ///</summary>
         public partial class SegmentBasedReportDataTable : global::System.Data.TypedTableBase<SegmentBasedReportRow> {
             
@@ -581,7 +581,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "ServiceBasedReport" table, filled by index in ReporterController.5.cs (ServiceBasedReport).
+        ///The "ServiceBasedReport" table, filled by index in ReporterController.ServiceBasedReport.cs (ServiceBasedReport).
         ///</summary>
         public partial class ServiceBasedReportDataTable : global::System.Data.TypedTableBase<ServiceBasedReportRow> {
             
@@ -627,7 +627,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "TerminalBasedReport" table, filled by index in ReporterController.3.cs (TerminalBasedReport).
+        ///The "TerminalBasedReport" table, filled by index in ReporterController.TerminalBasedReport.cs (TerminalBasedReport).
         ///</summary>
         public partial class TerminalBasedReportDataTable : global::System.Data.TypedTableBase<TerminalBasedReportRow> {
             
@@ -672,7 +672,7 @@ namespace Dorrabex.EvneNo.Web.Models {
         }
         
         /// <summary>
-        ///The "UserBasedReport" table, filled by index in ReporterController.4.cs (UserBasedReport).
+        ///The "UserBasedReport" table, filled by index in ReporterController.UserBasedReport.cs (UserBasedReport).
         ///</summary>
         public partial class UserBasedReportDataTable : global::System.Data.TypedTableBase<UserBasedReportRow> {
             
