@@ -18,7 +18,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             // The context lives only for this request. Loaded tickets are materialized by AddRange
             // before it is disposed.
-            using (var _dbContext = new EvneNoEntities())
+            using (var db = new EvneNoEntities())
             {
 
                 // The model arrives through TempData, which holds it for only one following
@@ -38,8 +38,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // are loaded, ordered by TicketID. Tickets from every checked branch are
                         // collected into a single list, which the per-branch loop below filters by
                         // BranchID.
-                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id)).OrderBy(ticket => ticket.TicketID);
-                        viewModel.Tickets.AddRange(tt);
+                        var tickets = db.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id)).OrderBy(ticket => ticket.TicketID);
+                        viewModel.Tickets.AddRange(tickets);
                     }
                 }
 
@@ -60,18 +60,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     reportProperties.NotCalledTicket = viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id && !ticket.CalledTerminalID.HasValue && !ticket.CallingTime.HasValue && !ticket.CalledUserID.HasValue).ToString();
                     reportProperties.TotalTicket = viewModel.Tickets.Count(count => count.BranchID == branch.Id).ToString();
 
-                    decimal x = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id));
-                    decimal y = Convert.ToDecimal(viewModel.Tickets.Count);
-                    decimal perc = 0;
+                    decimal branchTicketCount = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id));
+                    decimal allTicketCount = Convert.ToDecimal(viewModel.Tickets.Count);
+                    decimal percentage = 0;
 
-                    if (x != 0 && y != 0)
+                    if (branchTicketCount != 0 && allTicketCount != 0)
                     {
-                        perc = (x / y) * 100;
+                        percentage = (branchTicketCount / allTicketCount) * 100;
                     }
 
                     // The value is formatted with the current culture, so the decimal separator
                     // can differ from ".".
-                    reportProperties.PerformancePerc = string.Format("{0} %", perc);
+                    reportProperties.PerformancePerc = string.Format("{0} %", percentage);
 
                     // The text is cut to 4 characters when the second character is ".", and to 5
                     // otherwise. This limits how many digits of the percentage are shown.
@@ -101,13 +101,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
                 // The report name is expected to match exactly one qmReport row. SingleOrDefault
                 // throws if it matches more than one.
-                viewModel.Log.ReportID = _dbContext.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
+                viewModel.Log.ReportID = db.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
                 viewModel.Log.RequestTime = DateTime.Now;
-                _dbContext.qmReportLog.Add(viewModel.Log);
-                _dbContext.Entry(viewModel.Log).State = EntityState.Added;
+                db.qmReportLog.Add(viewModel.Log);
+                db.Entry(viewModel.Log).State = EntityState.Added;
 
 
-                _dbContext.SaveChanges();
+                db.SaveChanges();
                 return View(viewModel);
 
             }
@@ -115,7 +115,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult BranchProcessTime()
         {
-            using (var _dbContext = new EvneNoEntities())
+            using (var db = new EvneNoEntities())
             {
 
                 var viewModel = (ReportViewModel)TempData["Model"];
@@ -131,8 +131,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         // This query matches the BranchBased filter but also requires CallingTime,
                         // so only tickets that were called count toward process times.
-                        var tt = _dbContext.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
-                        viewModel.Tickets.AddRange(tt);
+                        var tickets = db.qmTicket.Where(ticket => (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CallingTime != null) && (ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CallingTime != null)).OrderBy(ticket => ticket.TicketID);
+                        viewModel.Tickets.AddRange(tickets);
                     }
                 }
 
@@ -146,20 +146,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     reportProperties.TotalTicket = totalTicket.ToString();
 
                     List<TimeSpan> timeSpans = new List<TimeSpan>();
-                    TimeSpan tsum = new TimeSpan();
+                    TimeSpan averageTime = new TimeSpan();
 
-                    var tt = viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id);
+                    var tickets = viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id);
 
-                    foreach (var tickt in tt)
+                    foreach (var ticket in tickets)
                     {
                         // Durations use PrintTime and EndTime with their dates, to the whole
                         // second. For example, printed 09:15:00 and ended 09:42:30 gives
                         // 00:27:30.
-                        TimeSpan t1 = new TimeSpan(tickt.PrintTime.Date.Ticks) + new TimeSpan(tickt.PrintTime.Hour, tickt.PrintTime.Minute, tickt.PrintTime.Second);
-                        TimeSpan t2 = new TimeSpan(tickt.EndTime.Value.Date.Ticks) + new TimeSpan(tickt.EndTime.Value.Hour, tickt.EndTime.Value.Minute, tickt.EndTime.Value.Second);
-                        TimeSpan t3 = new TimeSpan(t2.Ticks - t1.Ticks);
-                        timeSpans.Add(t3);
-                        tsum += t3;
+                        TimeSpan printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                        TimeSpan endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+                        TimeSpan processTime = new TimeSpan(endTime.Ticks - printTime.Ticks);
+                        timeSpans.Add(processTime);
+                        averageTime += processTime;
 
                     }
 
@@ -168,11 +168,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // The average divides the summed ticks by the branch's ticket count. For
                         // example, 3 tickets totalling 00:30:00 average 00:10:00. The guard keeps
                         // a branch with no tickets from dividing by zero.
-                        tsum = new TimeSpan(tsum.Ticks / totalTicket);
+                        averageTime = new TimeSpan(averageTime.Ticks / totalTicket);
                     }
                     else
                     {
-                        tsum = new TimeSpan();
+                        averageTime = new TimeSpan();
                     }
 
 
@@ -203,11 +203,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // the average itself.
                         if (timeSpans.Min() < TimeSpan.FromDays(1))
                         {
-                            reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", tsum.Hours, tsum.Minutes, tsum.Seconds);
+                            reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", averageTime.Hours, averageTime.Minutes, averageTime.Seconds);
                         }
                         else
                         {
-                            reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", tsum.Days, tsum.Hours, tsum.Minutes, tsum.Seconds);
+                            reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", averageTime.Days, averageTime.Hours, averageTime.Minutes, averageTime.Seconds);
                         }
 
                     }
@@ -217,20 +217,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // and Max would throw on an empty list.
                         reportProperties.MinProcessTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
                         reportProperties.MaxProcessTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
-                        reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", tsum.Hours, tsum.Minutes, tsum.Seconds);
+                        reportProperties.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", averageTime.Hours, averageTime.Minutes, averageTime.Seconds);
 
                     }
                     viewModel.ReportProperties.Add(reportProperties);
                 }
 
                 viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
-                viewModel.Log.ReportID = _dbContext.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
+                viewModel.Log.ReportID = db.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
                 viewModel.Log.RequestTime = DateTime.Now;
-                _dbContext.qmReportLog.Add(viewModel.Log);
-                _dbContext.Entry(viewModel.Log).State = EntityState.Added;
+                db.qmReportLog.Add(viewModel.Log);
+                db.Entry(viewModel.Log).State = EntityState.Added;
 
 
-                _dbContext.SaveChanges();
+                db.SaveChanges();
                 return View(viewModel);
 
             }

@@ -44,71 +44,71 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 // loaded only for checked branches.
                 for (int i = 0; i < viewModel.UserBranches.Count; i++)
                 {
-                    ReportViewModel rModel = new ReportViewModel();
+                    ReportViewModel reportProperty = new ReportViewModel();
                     var branch = viewModel.UserBranches[i];
-                    rModel.BranchName = branch.Name;
+                    reportProperty.BranchName = branch.Name;
                     // This count is the divisor for the average. It comes from the same branch
-                    // filter as the loop below, so it always equals lst.Count.
+                    // filter as the loop below, so it always equals operationTimes.Count.
                     var totalCount = viewModel.Tickets.Count(ticket => ticket.BranchID == branch.Id);
-                    rModel.TotalTicket = totalCount.ToString();
-                    List<TimeSpan> lst = new List<TimeSpan>();
+                    reportProperty.TotalTicket = totalCount.ToString();
+                    List<TimeSpan> operationTimes = new List<TimeSpan>();
                     TimeSpan totalOperationTime = new TimeSpan();
-                    foreach (var tck in viewModel.Tickets.Where((ticket => ticket.BranchID == branch.Id)))
+                    foreach (var ticket in viewModel.Tickets.Where((ticket => ticket.BranchID == branch.Id)))
                     {
                         // The date is kept with the time, to the whole second. For example,
                         // called at 09:15:30 and ended at 09:27:10 gives 00:11:40, and a ticket
                         // that ends after midnight still gets its true span.
-                        TimeSpan ts1 = new TimeSpan(tck.CallingTime.Value.Date.Ticks) + new TimeSpan(tck.CallingTime.Value.Hour, tck.CallingTime.Value.Minute, tck.CallingTime.Value.Second);
-                        TimeSpan ts2 = new TimeSpan(tck.EndTime.Value.Date.Ticks) + new TimeSpan(tck.EndTime.Value.Hour, tck.EndTime.Value.Minute, tck.EndTime.Value.Second);
+                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                        TimeSpan endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
                         // This is the per-ticket service time. It feeds both the min/max list and
                         // the running total used for the average.
-                        TimeSpan ts3 = new TimeSpan(ts2.Ticks - ts1.Ticks);
-                        lst.Add(ts3);
-                        totalOperationTime = totalOperationTime + ts3;
+                        TimeSpan operationTime = new TimeSpan(endTime.Ticks - callingTime.Ticks);
+                        operationTimes.Add(operationTime);
+                        totalOperationTime = totalOperationTime + operationTime;
                     }
-                    //Avarage Time
+                    //Average Time
                     if (totalCount > 0)
                         totalOperationTime = new TimeSpan(totalOperationTime.Ticks / totalCount);
                     else
                         totalOperationTime = new TimeSpan(0);
                     //Min Time
-                    if (lst.Count > 0)
+                    if (operationTimes.Count > 0)
                     {
                         // Spans under one day print as HH:mm:ss. Spans of a day or more get a
                         // leading day field, DD:HH:mm:ss.
-                        if (lst.Min() < TimeSpan.FromDays(1))
+                        if (operationTimes.Min() < TimeSpan.FromDays(1))
                         {
-                            rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", lst.Min().Hours, lst.Min().Minutes, lst.Min().Seconds);
+                            reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
                         }
                         else
                         {
-                            rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", lst.Min().Days, lst.Min().Hours, lst.Min().Minutes, lst.Min().Seconds);
+                            reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Min().Days, operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
                         }
                         //Max Time
-                        if (lst.Max() < TimeSpan.FromDays(1))
+                        if (operationTimes.Max() < TimeSpan.FromDays(1))
                         {
-                            rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", lst.Max().Hours, lst.Max().Minutes, lst.Max().Seconds);
+                            reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
                         }
                         else
                         {
-                            rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", lst.Max().Days, lst.Max().Hours, lst.Max().Minutes, lst.Max().Seconds);
+                            reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Max().Days, operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
                         }
 
-                        if(lst.Min() < TimeSpan.FromDays(1))
-                            rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                        if(operationTimes.Min() < TimeSpan.FromDays(1))
+                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
                         else
-                            rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalOperationTime.Days, totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalOperationTime.Days, totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
                     }
                     else
                     {
                         // A branch with no tickets, including any unchecked branch, still gets a
                         // row showing 00:00:00 for every time.
-                        rModel.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
-                        rModel.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
-                        rModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
+                        reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationTime.Hours, totalOperationTime.Minutes, totalOperationTime.Seconds);
                     }
                     // Rows keep the order of UserBranches.
-                    viewModel.ReportProperties.Add(rModel);
+                    viewModel.ReportProperties.Add(reportProperty);
                 }
 
                 // A missing session value converts to 0 rather than throwing.

@@ -52,14 +52,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     int ticketCount = viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id).Count();
                     report.TotalTicket = ticketCount.ToString();
 
-                    List<TimeSpan> allProccessingDurations = new List<TimeSpan>();
-                    TimeSpan totalProccessingDuration = new TimeSpan();
+                    List<TimeSpan> allProcessingDurations = new List<TimeSpan>();
+                    TimeSpan totalProcessingDuration = new TimeSpan();
 
                     List<TimeSpan> allWaitingDurations = new List<TimeSpan>();
                     TimeSpan totalWaitingDuration = new TimeSpan();
 
-                    List<TimeSpan> allProccessTimeForOperatorDurations = new List<TimeSpan>();
-                    TimeSpan totalProccessTimeForOperatorDuration = new TimeSpan();
+                    List<TimeSpan> allOperationDurations = new List<TimeSpan>();
+                    TimeSpan totalOperationDuration = new TimeSpan();
 
 
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id))
@@ -76,12 +76,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // plus waiting for the same ticket. Any of the three can come out negative
                         // when the times are out of order.
                         TimeSpan processingDuration = endTime - printTime;
-                        allProccessingDurations.Add(processingDuration);
-                        totalProccessingDuration += processingDuration;
+                        allProcessingDurations.Add(processingDuration);
+                        totalProcessingDuration += processingDuration;
 
                         TimeSpan operationDuration = endTime - callingTime;
-                        allProccessTimeForOperatorDurations.Add(operationDuration);
-                        totalProccessTimeForOperatorDuration += operationDuration;
+                        allOperationDurations.Add(operationDuration);
+                        totalOperationDuration += operationDuration;
 
                         TimeSpan waitingDuration = callingTime - printTime;
                         allWaitingDurations.Add(waitingDuration);
@@ -93,77 +93,77 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // The average is the total ticks divided by the number of tickets, rounded
                         // toward zero. For example, totals of 00:10:00 and 00:05:01 over 2 tickets
                         // give 7,505,000,000 ticks, which is 00:07:30.5 and shows as 00:07:30.
-                        totalProccessingDuration = new TimeSpan(totalProccessingDuration.Ticks / ticketCount);
-                        totalProccessTimeForOperatorDuration = new TimeSpan(totalProccessTimeForOperatorDuration.Ticks / ticketCount);
+                        totalProcessingDuration = new TimeSpan(totalProcessingDuration.Ticks / ticketCount);
+                        totalOperationDuration = new TimeSpan(totalOperationDuration.Ticks / ticketCount);
                         totalWaitingDuration = new TimeSpan(totalWaitingDuration.Ticks / ticketCount);
                     }
                     else
                     {
-                        totalProccessingDuration = new TimeSpan();
-                        totalProccessTimeForOperatorDuration = new TimeSpan();
+                        totalProcessingDuration = new TimeSpan();
+                        totalOperationDuration = new TimeSpan();
                         totalWaitingDuration = new TimeSpan();
                     }
 
 
-                    if (allProccessingDurations.Count > 0)
+                    if (allProcessingDurations.Count > 0)
                     {
                         // Below one day the value shows as hh:mm:ss, otherwise as dd:hh:mm:ss. A
                         // negative span is less than one day, so it takes the short form with each
                         // field negative; -00:05:00 prints as 00:-05:00.
-                        if (allProccessingDurations.Min() < TimeSpan.FromDays(1))
-                            report.MinProcessTime = string.Format("{0:00}:{1:00}:{2:00}", allProccessingDurations.Min().Hours, allProccessingDurations.Min().Minutes, allProccessingDurations.Min().Seconds);
+                        if (allProcessingDurations.Min() < TimeSpan.FromDays(1))
+                            report.MinProcessTime = string.Format("{0:00}:{1:00}:{2:00}", allProcessingDurations.Min().Hours, allProcessingDurations.Min().Minutes, allProcessingDurations.Min().Seconds);
                         else
-                            report.MinProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProccessingDurations.Min().Days, allProccessingDurations.Min().Hours, allProccessingDurations.Min().Minutes, allProccessingDurations.Min().Seconds);
+                            report.MinProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProcessingDurations.Min().Days, allProcessingDurations.Min().Hours, allProcessingDurations.Min().Minutes, allProcessingDurations.Min().Seconds);
                     }
                     else
                         report.MinProcessTime = new TimeSpan().ToString();
 
-                    if (allProccessingDurations.Count > 0)
+                    if (allProcessingDurations.Count > 0)
                     {
-                        if (allProccessingDurations.Max() < TimeSpan.FromDays(1))
-                            report.MaxProcessTime = string.Format("{0:00}:{1:00}:{2:00}", allProccessingDurations.Max().Hours, allProccessingDurations.Max().Minutes, allProccessingDurations.Max().Seconds);
+                        if (allProcessingDurations.Max() < TimeSpan.FromDays(1))
+                            report.MaxProcessTime = string.Format("{0:00}:{1:00}:{2:00}", allProcessingDurations.Max().Hours, allProcessingDurations.Max().Minutes, allProcessingDurations.Max().Seconds);
                         else
-                            report.MaxProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProccessingDurations.Max().Days, allProccessingDurations.Max().Hours, allProccessingDurations.Max().Minutes, allProccessingDurations.Max().Seconds);
+                            report.MaxProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProcessingDurations.Max().Days, allProcessingDurations.Max().Hours, allProcessingDurations.Max().Minutes, allProcessingDurations.Max().Seconds);
                     }
                     else
                         report.MaxProcessTime = new TimeSpan().ToString();
 
-                    if (allProccessingDurations.Count > 0 && allProccessingDurations.Count > 0)
+                    if (allProcessingDurations.Count > 0 && allProcessingDurations.Count > 0)
                     {
-                        if (totalProccessingDuration < TimeSpan.FromDays(1))
-                            report.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", totalProccessingDuration.Hours, totalProccessingDuration.Minutes, totalProccessingDuration.Seconds);
+                        if (totalProcessingDuration < TimeSpan.FromDays(1))
+                            report.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", totalProcessingDuration.Hours, totalProcessingDuration.Minutes, totalProcessingDuration.Seconds);
                         else
-                            report.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalProccessingDuration.Days, totalProccessingDuration.Hours, totalProccessingDuration.Minutes, totalProccessingDuration.Seconds);
+                            report.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalProcessingDuration.Days, totalProcessingDuration.Hours, totalProcessingDuration.Minutes, totalProcessingDuration.Seconds);
                     }
                     else
                         report.AverageProcessTime = new TimeSpan().ToString();
 
-                    if (allProccessTimeForOperatorDurations.Count > 0)
+                    if (allOperationDurations.Count > 0)
                     {
-                        if (allProccessTimeForOperatorDurations.Min() < TimeSpan.FromDays(1))
-                            report.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", allProccessTimeForOperatorDurations.Min().Hours, allProccessTimeForOperatorDurations.Min().Minutes, allProccessTimeForOperatorDurations.Min().Seconds);
+                        if (allOperationDurations.Min() < TimeSpan.FromDays(1))
+                            report.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", allOperationDurations.Min().Hours, allOperationDurations.Min().Minutes, allOperationDurations.Min().Seconds);
                         else
-                            report.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProccessTimeForOperatorDurations.Min().Days, allProccessTimeForOperatorDurations.Min().Hours, allProccessTimeForOperatorDurations.Min().Minutes, allProccessTimeForOperatorDurations.Min().Seconds);
+                            report.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allOperationDurations.Min().Days, allOperationDurations.Min().Hours, allOperationDurations.Min().Minutes, allOperationDurations.Min().Seconds);
                     }
                     else
                         report.MinOperationTime = new TimeSpan().ToString();
 
-                    if (allProccessTimeForOperatorDurations.Count > 0)
+                    if (allOperationDurations.Count > 0)
                     {
-                        if (allProccessTimeForOperatorDurations.Max() < TimeSpan.FromDays(1))
-                            report.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", allProccessTimeForOperatorDurations.Max().Hours, allProccessTimeForOperatorDurations.Max().Minutes, allProccessTimeForOperatorDurations.Max().Seconds);
+                        if (allOperationDurations.Max() < TimeSpan.FromDays(1))
+                            report.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", allOperationDurations.Max().Hours, allOperationDurations.Max().Minutes, allOperationDurations.Max().Seconds);
                         else
-                            report.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allProccessTimeForOperatorDurations.Max().Days, allProccessTimeForOperatorDurations.Max().Hours, allProccessTimeForOperatorDurations.Max().Minutes, allProccessTimeForOperatorDurations.Max().Seconds);
+                            report.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", allOperationDurations.Max().Days, allOperationDurations.Max().Hours, allOperationDurations.Max().Minutes, allOperationDurations.Max().Seconds);
                     }
                     else
                         report.MaxOperationTime = new TimeSpan().ToString();
 
-                    if (allProccessTimeForOperatorDurations.Count > 0 && allProccessTimeForOperatorDurations.Count > 0)
+                    if (allOperationDurations.Count > 0 && allOperationDurations.Count > 0)
                     {
-                        if (totalProccessTimeForOperatorDuration < TimeSpan.FromDays(1))
-                            report.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalProccessTimeForOperatorDuration.Hours, totalProccessTimeForOperatorDuration.Minutes, totalProccessTimeForOperatorDuration.Seconds);
+                        if (totalOperationDuration < TimeSpan.FromDays(1))
+                            report.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", totalOperationDuration.Hours, totalOperationDuration.Minutes, totalOperationDuration.Seconds);
                         else
-                            report.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalProccessTimeForOperatorDuration.Days, totalProccessTimeForOperatorDuration.Hours, totalProccessTimeForOperatorDuration.Minutes, totalProccessTimeForOperatorDuration.Seconds);
+                            report.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalOperationDuration.Days, totalOperationDuration.Hours, totalOperationDuration.Minutes, totalOperationDuration.Seconds);
                     }
                     else
                         report.AverageOperationTime = new TimeSpan().ToString();

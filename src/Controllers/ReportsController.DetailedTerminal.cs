@@ -54,28 +54,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                 }
 
-                List<int> terminalNumbers = new List<int>();
+                List<int> terminalIds = new List<int>();
                 foreach (qmTicket calledTicket in viewModel.Tickets)
                 {
                     // Each terminal is reported once, on the first ticket seen for it. A null id
                     // gives 0 from GetValueOrDefault and is left out by the checks that follow, so
                     // no row is made for a missing or zero terminal.
-                    if (!terminalNumbers.Contains(calledTicket.CalledTerminalID.GetValueOrDefault())
+                    if (!terminalIds.Contains(calledTicket.CalledTerminalID.GetValueOrDefault())
                         && calledTicket.CalledTerminalID != null
                         && calledTicket.CalledTerminalID != 0)
                     {
                         // Each terminal row is a separate ReportViewModel, used only for its
                         // display fields.
                         ReportViewModel terminal = new ReportViewModel();
-                        int terinalId = calledTicket.CalledTerminalID.GetValueOrDefault();
-                        terminalNumbers.Add(terinalId);
+                        int terminalId = calledTicket.CalledTerminalID.GetValueOrDefault();
+                        terminalIds.Add(terminalId);
                         // This reads qmTerminal through the ticket, so it must run while the db
                         // context is still open inside the using block.
                         terminal.TerminalNumber = calledTicket.qmTerminal.TerminalNumber.ToString();
                         terminal.TerminalName = calledTicket.qmTerminal.TerminalName;
                         // The count and the loop below both cover tickets from every checked
                         // branch that share this terminal id.
-                        int totalCount = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terinalId);
+                        int totalCount = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terminalId);
                         terminal.TotalTicket = totalCount.ToString();
 
                         List<TimeSpan> waitingTiming = new List<TimeSpan>();
@@ -85,13 +85,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         List<TimeSpan> processTiming = new List<TimeSpan>();
                         TimeSpan processTime = new TimeSpan();
 
-                        foreach (qmTicket ticket1 in viewModel.Tickets.Where(ticket => ticket.CalledTerminalID == terinalId))
+                        foreach (qmTicket terminalTicket in viewModel.Tickets.Where(ticket => ticket.CalledTerminalID == terminalId))
                         {
                             // The date and the time to the whole second are kept, so fractions
                             // of a second are dropped before differences are taken.
-                            TimeSpan printTime = new TimeSpan(ticket1.PrintTime.Date.Ticks) + new TimeSpan(ticket1.PrintTime.Hour, ticket1.PrintTime.Minute, ticket1.PrintTime.Second);
-                            TimeSpan callingTime = new TimeSpan(ticket1.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket1.CallingTime.Value.Hour, ticket1.CallingTime.Value.Minute, ticket1.CallingTime.Value.Second);
-                            TimeSpan endTime = new TimeSpan(ticket1.EndTime.Value.Date.Ticks) + new TimeSpan(ticket1.EndTime.Value.Hour, ticket1.EndTime.Value.Minute, ticket1.EndTime.Value.Second);
+                            TimeSpan printTime = new TimeSpan(terminalTicket.PrintTime.Date.Ticks) + new TimeSpan(terminalTicket.PrintTime.Hour, terminalTicket.PrintTime.Minute, terminalTicket.PrintTime.Second);
+                            TimeSpan callingTime = new TimeSpan(terminalTicket.CallingTime.Value.Date.Ticks) + new TimeSpan(terminalTicket.CallingTime.Value.Hour, terminalTicket.CallingTime.Value.Minute, terminalTicket.CallingTime.Value.Second);
+                            TimeSpan endTime = new TimeSpan(terminalTicket.EndTime.Value.Date.Ticks) + new TimeSpan(terminalTicket.EndTime.Value.Hour, terminalTicket.EndTime.Value.Minute, terminalTicket.EndTime.Value.Second);
 
                             // Waiting time is calling time minus print time. For example, printed
                             // at 09:58:10 and called at 10:03:40 gives 00:05:30.

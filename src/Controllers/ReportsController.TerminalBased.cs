@@ -30,7 +30,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         // PrintTime is compared inclusively at both ends, and only finished
                         // tickets are taken, called or not.
-                        var testTicketss = context.qmTicket
+                        var tickets = context.qmTicket
                      .Where
                      (
                          ticket => ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate
@@ -40,7 +40,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                          && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id
                      )
                      .OrderBy(ticket => ticket.TicketID);
-                        viewModel.Tickets.AddRange(testTicketss);
+                        viewModel.Tickets.AddRange(tickets);
                     }
                      
                 }
@@ -52,24 +52,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     var terminal = terminals[i];
                     var reportProperty = new ReportViewModel();                
-                    var terinalId = terminal.TerminalID;
+                    var terminalId = terminal.TerminalID;
                     reportProperty.TerminalNumber = terminal.TerminalNumber.ToString();
                     reportProperty.TerminalName = terminal.TerminalName;
-                    reportProperty.CalledTicket = viewModel.Tickets.Count(ticket => ticket.BranchID == terminal.BranchID && ticket.CalledTerminalID == terinalId && ticket.CallingTime != null).ToString();
+                    reportProperty.CalledTicket = viewModel.Tickets.Count(ticket => ticket.BranchID == terminal.BranchID && ticket.CalledTerminalID == terminalId && ticket.CallingTime != null).ToString();
                     reportProperty.NotCalledTicket = viewModel.Tickets.Count(ticket => ticket.BranchID == terminal.BranchID && ticket.CallingTime == null && ticket.CalledUserID == null && ticket.CalledTerminalID == null).ToString();
                     // No-show and total counts match on terminal only, not branch.
-                    reportProperty.NoShowTicket = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terinalId && ticket.NoShow).ToString();
-                    var totalTicket1 = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terinalId);
-                    reportProperty.TotalTicket = totalTicket1.ToString();
-                    decimal totalTicket = totalTicket1;
+                    reportProperty.NoShowTicket = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terminalId && ticket.NoShow).ToString();
+                    var ticketCount = viewModel.Tickets.Count(ticket => ticket.CalledTerminalID == terminalId);
+                    reportProperty.TotalTicket = ticketCount.ToString();
+                    decimal totalTicket = ticketCount;
                     // The share is this terminal's tickets over every called ticket collected
                     // from all checked branches, e.g. 3 of 12 gives 25.
-                    decimal totalTicketsss = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.CalledTerminalID != null));
+                    decimal calledTicketCount = Convert.ToDecimal(viewModel.Tickets.Count(ticket => ticket.CalledTerminalID != null));
                     decimal performance = new decimal(0);
                     // Skipping the division when either count is zero avoids a divide-by-zero and
                     // leaves the share at 0, shown as "0 %".
-                    if (totalTicket != 0 && totalTicketsss != 0)
-                        performance = (totalTicket / totalTicketsss) * 100;
+                    if (totalTicket != 0 && calledTicketCount != 0)
+                        performance = (totalTicket / calledTicketCount) * 100;
                     reportProperty.PerformancePerc = "" + performance + " %";
                     // The second character is '.' only when the percentage has one whole digit, so
                     // four characters keep two decimals, e.g. 8.3333 becomes "8.33 %"; otherwise

@@ -31,27 +31,27 @@ namespace Dorrabex.EvneNo.Web.Controllers {
                     }
                 }
 
-                var terinalIds = new List<int>();
-                // This emits one row per distinct non-zero terminal. terinalIds keeps a terminal's
+                var terminalIds = new List<int>();
+                // This emits one row per distinct non-zero terminal. terminalIds keeps a terminal's
                 // later tickets from adding a second row.
                 foreach (var ticket in viewModel.Tickets) {
-                    if (!terinalIds.Contains(ticket.CalledTerminalID.GetValueOrDefault()) && ticket.CalledTerminalID != null &&
+                    if (!terminalIds.Contains(ticket.CalledTerminalID.GetValueOrDefault()) && ticket.CalledTerminalID != null &&
                         ticket.CalledTerminalID != 0) {
                         var reportProp = new ReportViewModel();
-                        var terinalId = ticket.CalledTerminalID;
-                        terinalIds.Add((int)terinalId);
+                        var terminalId = ticket.CalledTerminalID;
+                        terminalIds.Add((int)terminalId);
                         reportProp.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
                         reportProp.TerminalName = ticket.qmTerminal.TerminalName;
-                        var totalTicket = viewModel.Tickets.Count(t => t.CalledTerminalID == terinalId);
+                        var totalTicket = viewModel.Tickets.Count(t => t.CalledTerminalID == terminalId);
                         reportProp.TotalTicket = totalTicket.ToString();
 
                         var operationTime = new List<TimeSpan>();
                         TimeSpan totalDuration = new TimeSpan();
-                        foreach (var tic in viewModel.Tickets.Where(t => t.CalledTerminalID == terinalId)) {
+                        foreach (var terminalTicket in viewModel.Tickets.Where(t => t.CalledTerminalID == terminalId)) {
                             // The date is kept with the time, so 09:15:30 to 09:22:10 of one day
                             // gives 00:06:40 and a span past midnight stays positive.
-                            var start = new TimeSpan(((DateTime)tic.CallingTime).Date.Ticks) + new TimeSpan(((DateTime)tic.CallingTime).Hour, ((DateTime)tic.CallingTime).Minute, ((DateTime)tic.CallingTime).Second);
-                            var end = new TimeSpan(((DateTime)tic.EndTime).Date.Ticks) + new TimeSpan(((DateTime)tic.EndTime).Hour, ((DateTime)tic.EndTime).Minute, ((DateTime)tic.EndTime).Second);
+                            var start = new TimeSpan(((DateTime)terminalTicket.CallingTime).Date.Ticks) + new TimeSpan(((DateTime)terminalTicket.CallingTime).Hour, ((DateTime)terminalTicket.CallingTime).Minute, ((DateTime)terminalTicket.CallingTime).Second);
+                            var end = new TimeSpan(((DateTime)terminalTicket.EndTime).Date.Ticks) + new TimeSpan(((DateTime)terminalTicket.EndTime).Hour, ((DateTime)terminalTicket.EndTime).Minute, ((DateTime)terminalTicket.EndTime).Second);
                             var ts = new TimeSpan(end.Ticks - start.Ticks);
                             operationTime.Add(ts);
                             totalDuration += ts;

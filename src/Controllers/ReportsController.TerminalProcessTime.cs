@@ -12,7 +12,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
     {
         public ActionResult TerminalProcessTime()
         {
-            using (EvneNoEntities dc = new EvneNoEntities())
+            using (EvneNoEntities db = new EvneNoEntities())
             {
                 // The model comes from TempData, which normally lasts one request. Without it the
                 // user goes back to Index.
@@ -26,7 +26,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             // Only checked branches are queried. A ticket must lie in the date
                             // range and have print, call and end times and a called desk. System
                             // and appointment-service cancellations are left out.
-                            viewModel.Tickets.AddRange(dc.qmTicket
+                            viewModel.Tickets.AddRange(db.qmTicket
                                 .Where(ticket => ticket.PrintTime >= viewModel.StartDate &&
                                     ticket.PrintTime <= viewModel.FinishDate &&
                                     ticket.PrintTime != null &&
@@ -39,32 +39,32 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 .OrderBy(ticket => ticket.TicketID));
                         }
                     }
-                    List<int> terminals = new List<int>();
+                    List<int> terminalIds = new List<int>();
                     foreach (qmTicket ticket in viewModel.Tickets)
                     {
                         // Each desk is reported once, on the first ticket seen for it. A missing
                         // or zero desk id gets no row.
-                        if (!terminals.Contains(ticket.CalledTerminalID.GetValueOrDefault()) && ticket.CalledTerminalID != null && ticket.CalledTerminalID != 0)
+                        if (!terminalIds.Contains(ticket.CalledTerminalID.GetValueOrDefault()) && ticket.CalledTerminalID != null && ticket.CalledTerminalID != 0)
                         {
                             ReportViewModel reportProperty = new ReportViewModel();
-                            int terinalId = (int)ticket.CalledTerminalID;
-                            terminals.Add(terinalId);
+                            int terminalId = (int)ticket.CalledTerminalID;
+                            terminalIds.Add(terminalId);
                             reportProperty.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
                             reportProperty.TerminalName = ticket.qmTerminal.TerminalName;
                             // Counts and times below use the in-memory list gathered from all
                             // checked branches.
-                            int ticketCount = viewModel.Tickets.Count(ticketSearch => ticketSearch.CalledTerminalID == terinalId);
+                            int ticketCount = viewModel.Tickets.Count(ticketSearch => ticketSearch.CalledTerminalID == terminalId);
                             reportProperty.TotalTicket = ticketCount.ToString();
                             List<TimeSpan> processTimes = new List<TimeSpan>();
                             TimeSpan processTime = new TimeSpan();
-                            foreach (qmTicket procingTicket in viewModel.Tickets.Where(ticketSearch => ticketSearch.CalledTerminalID == terinalId))
+                            foreach (qmTicket terminalTicket in viewModel.Tickets.Where(ticketSearch => ticketSearch.CalledTerminalID == terminalId))
                             {
                                 // Handling time runs from the print time to the end time, dates
                                 // included, to the whole second. For example,
                                 // printed at 09:58:30 and ended at 10:12:10 gives 00:13:40.
-                                TimeSpan calltime = new TimeSpan(procingTicket.PrintTime.Date.Ticks) + new TimeSpan(procingTicket.PrintTime.Hour, procingTicket.PrintTime.Minute, procingTicket.PrintTime.Second);
-                                TimeSpan endTime = new TimeSpan(procingTicket.EndTime.Value.Date.Ticks) + new TimeSpan(procingTicket.EndTime.Value.Hour, procingTicket.EndTime.Value.Minute, procingTicket.EndTime.Value.Second);
-                                TimeSpan timeTaken = new TimeSpan(endTime.Ticks - calltime.Ticks);
+                                TimeSpan printTime = new TimeSpan(terminalTicket.PrintTime.Date.Ticks) + new TimeSpan(terminalTicket.PrintTime.Hour, terminalTicket.PrintTime.Minute, terminalTicket.PrintTime.Second);
+                                TimeSpan endTime = new TimeSpan(terminalTicket.EndTime.Value.Date.Ticks) + new TimeSpan(terminalTicket.EndTime.Value.Hour, terminalTicket.EndTime.Value.Minute, terminalTicket.EndTime.Value.Second);
+                                TimeSpan timeTaken = new TimeSpan(endTime.Ticks - printTime.Ticks);
                                 processTimes.Add(timeTaken);
                                 processTime += timeTaken;
                             }
@@ -104,12 +104,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Every report shown writes a log row with the requesting user, the report and
                     // the request time.
                     viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
-                    viewModel.Log.ReportID = dc.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
+                    viewModel.Log.ReportID = db.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
                     viewModel.Log.RequestTime = DateTime.Now;
-                    dc.qmReportLog.Add(viewModel.Log);
+                    db.qmReportLog.Add(viewModel.Log);
                     // Marks the log entry as new, so SaveChanges inserts it.
-                    dc.Entry(viewModel.Log).State = EntityState.Added;
-                    dc.SaveChanges();
+                    db.Entry(viewModel.Log).State = EntityState.Added;
+                    db.SaveChanges();
                     return View(viewModel);
                 }
                 return RedirectToAction("Index");

@@ -51,12 +51,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     });
                 }
 
-                var rnd = new Random();
+                var random = new Random();
                 for (var i = 0; i < viewModel.UserBranches.Count; i++)
                 {
-                    var red = rnd.Next(256);
-                    var green = rnd.Next(256);
-                    var blue = rnd.Next(256);
+                    var red = random.Next(256);
+                    var green = random.Next(256);
+                    var blue = random.Next(256);
 
                     var colour = string.Format("rgba({0}, {1}, {2}, 0.5)", red, green, blue);
                     var border = string.Format("rgba({0}, {1}, {2}, 1)", red, green, blue);
@@ -68,17 +68,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     for (var i = 0; i <= 24; i++)
                     {
-                        int obj;
-                        obj = 0;
+                        int hourCount;
+                        hourCount = 0;
                         foreach (var branch in branches)
                         {
-                            obj += db.qmTicket.Where(x => x.PrintTime.Day == DateTime.Now.Day)
+                            hourCount += db.qmTicket.Where(x => x.PrintTime.Day == DateTime.Now.Day)
                                 .Where(x => x.PrintTime.Month == DateTime.Now.Month)
                                 .Where(x => x.PrintTime.Year == DateTime.Now.Year)
                                 .Where(x => x.PrintTime.Hour == i)
                                 .Count(ticket => ticket.BranchID == branch.BranchID);
                         }
-                        viewModel.TicketCounts.Add(obj);
+                        viewModel.TicketCounts.Add(hourCount);
                     }
                 }
 
@@ -318,11 +318,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     var userId = users[i].UserID;
 
-                    var cnt = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId);
+                    var ticketCount = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId);
 
-                    if (cnt > 0)
+                    if (ticketCount > 0)
                     {
-                        var prop = new ReportViewModel
+                        var property = new ReportViewModel
                         {
                             UserName = users[i].FullName,
                             CorporateNumber = users[i].CorporateNumber,
@@ -332,29 +332,29 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         };
 
                         var performance = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId);
-                        prop.TotalTicket = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId).ToString();
+                        property.TotalTicket = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId).ToString();
 
                         var total = Convert.ToDecimal(viewModel.Tickets.Count);
                         decimal performancePerc = 0;
                         if (performance != 0 && total != 0)
                             performancePerc = (Decimal)performance / total * 100;
-                        prop.PerformancePerc = string.Format("{0}", performancePerc);
+                        property.PerformancePerc = string.Format("{0}", performancePerc);
 
                         
 
-                        if (prop.PerformancePerc[1].ToString()==".")
+                        if (property.PerformancePerc[1].ToString()==".")
                         {
-                            if(prop.PerformancePerc.Length>=4)
-                                prop.PerformancePerc = prop.PerformancePerc.Substring(0, 4);
+                            if(property.PerformancePerc.Length>=4)
+                                property.PerformancePerc = property.PerformancePerc.Substring(0, 4);
                         }
                         else
                         {
-                            if (prop.PerformancePerc.Length >= 5)
-                                prop.PerformancePerc = prop.PerformancePerc.Substring(0, 5);
+                            if (property.PerformancePerc.Length >= 5)
+                                property.PerformancePerc = property.PerformancePerc.Substring(0, 5);
                         }
-                        prop.PerformancePerc += " %";
+                        property.PerformancePerc += " %";
 
-                        viewModel.ReportProperties.Add(prop);
+                        viewModel.ReportProperties.Add(property);
                     }
                 }
 
