@@ -96,9 +96,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var ctx = new EvneNoEntities())
             {
-                var validation = Validate(viewModel, new Domain.Validators.GenericReportValidator(), ModelState);
+                var isValid = Validate(viewModel, new Domain.Validators.GenericReportValidator(), ModelState);
 
-                if (validation == false)
+                if (isValid == false)
                     return View("Form", viewModel);
 
                 if (viewModel.Report.ReportID == 0)
@@ -127,18 +127,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ctx.Configuration.LazyLoadingEnabled = false;
                 if (type == "customer")
                 {
-                    var factCustomers = new List<CustomerDTO>();
-                    var qCustomers = ctx.qmCustomer.Select(customer => new CustomerDTO { CustomerID = customer.CustomerID, Name = customer.Name, Surname = customer.Surname }).ToList();
+                    var matchingCustomers = new List<CustomerDTO>();
+                    var allCustomers = ctx.qmCustomer.Select(customer => new CustomerDTO { CustomerID = customer.CustomerID, Name = customer.Name, Surname = customer.Surname }).ToList();
 
-                    foreach (var item in qCustomers)
+                    foreach (var item in allCustomers)
                     {
                         var fullName = (item.Name + " " + item.Surname).ToLower();
                         if (fullName.Contains(key.ToLower()))
                         {
-                            factCustomers.Add(item);
+                            matchingCustomers.Add(item);
                         }
                     }
-                    var box = factCustomers.Select(customer => new { customer.CustomerID, customer.Name, customer.Surname, Checked = false });
+                    var box = matchingCustomers.Select(customer => new { customer.CustomerID, customer.Name, customer.Surname, Checked = false });
                     var customers = new List<CheckBoxViewModel>();
                     foreach (var item in box)
                     {
@@ -150,19 +150,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (type == "user")
                 {
-                    var factUsers = new List<UserDTO>();
-                    var qUsers = ctx.qmUser.Select(user => new UserDTO { UserID = user.UserID, FullName = user.FullName }).ToList();
+                    var matchingUsers = new List<UserDTO>();
+                    var allUsers = ctx.qmUser.Select(user => new UserDTO { UserID = user.UserID, FullName = user.FullName }).ToList();
 
-                    foreach (var item in qUsers)
+                    foreach (var item in allUsers)
                     {
                         var fullName = (item.FullName ?? "").ToLower();
                         if (fullName.Contains(key.ToLower()))
                         {
-                            factUsers.Add(item);
+                            matchingUsers.Add(item);
                         }
                     }
 
-                    var box = factUsers.Select(user => new { user.UserID, user.FullName, Checked = false });
+                    var box = matchingUsers.Select(user => new { user.UserID, user.FullName, Checked = false });
                     var users = new List<CheckBoxViewModel>();
                     foreach (var item in box)
                     {

@@ -27,8 +27,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     return RedirectToAction("Index");
                 }
-                var validationResult = Validate(viewModel, new ReportValidator(), ModelState);
-                if (!validationResult)
+                var isValid = Validate(viewModel, new ReportValidator(), ModelState);
+                if (!isValid)
                 {
                     return View(viewModel);
                 }
@@ -48,64 +48,64 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 for (int i = 0; i < viewModel.Tickets.Count; i++)
                 {
                     qmTicket ticket = viewModel.Tickets[i];
-                    var rprvModel = new ReportViewModel();
+                    var reportProperty = new ReportViewModel();
 
-                    rprvModel.TicketNumber = string.Format("{0} {1}", ticket.TicketPrefix, ticket.TicketNumber);
+                    reportProperty.TicketNumber = string.Format("{0} {1}", ticket.TicketPrefix, ticket.TicketNumber);
 
                     if (ticket.qmBranch != null)
-                        rprvModel.BranchName = ticket.qmBranch.BranchName;
+                        reportProperty.BranchName = ticket.qmBranch.BranchName;
 
                     if (ticket.qmService != null)
-                        rprvModel.ServiceName = ticket.qmService.ServiceName;
+                        reportProperty.ServiceName = ticket.qmService.ServiceName;
 
                     if (ticket.qmSegment != null)
-                        rprvModel.SegmentName = ticket.qmSegment.SegmentName;
+                        reportProperty.SegmentName = ticket.qmSegment.SegmentName;
 
                     if (ticket.qmTerminal != null)
-                        rprvModel.CalledTerminalName = ticket.qmTerminal.TerminalName;
+                        reportProperty.CalledTerminalName = ticket.qmTerminal.TerminalName;
 
                     if (ticket.qmTerminal != null)
-                        rprvModel.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
+                        reportProperty.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
 
                     if (ticket.qmUser != null)
-                        rprvModel.CalledUserName = ticket.qmUser.FullName;
+                        reportProperty.CalledUserName = ticket.qmUser.FullName;
 
                     if (ticket.IsPrinted)
-                        rprvModel.VisitDate = ticket.PrintTime.ToLongDateString();
+                        reportProperty.VisitDate = ticket.PrintTime.ToLongDateString();
                     else
-                        rprvModel.VisitDate = "NA";
+                        reportProperty.VisitDate = "NA";
 
                     if (!ticket.IsPrinted)
-                        rprvModel.PrintTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.PrintTime = "Not Printed - " + ticket.TicketNote;
                     else
-                        rprvModel.PrintTime = ticket.PrintTime.ToLongTimeString();
+                        reportProperty.PrintTime = ticket.PrintTime.ToLongTimeString();
 
                     // The branches run in order: not printed, then not called, then the call time.
                     // So CallingTime.Value is read only when the ticket is printed and has been
                     // called.
                     if (!ticket.IsPrinted)
-                        rprvModel.CallTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.CallTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        rprvModel.CallTime = "Not Called - " + ticket.TicketNote;
+                        reportProperty.CallTime = "Not Called - " + ticket.TicketNote;
                     else
-                        rprvModel.CallTime = ticket.CallingTime.Value.ToLongTimeString();
+                        reportProperty.CallTime = ticket.CallingTime.Value.ToLongTimeString();
 
                     // EndTime.Value is read only after the earlier branches rule out unprinted,
                     // uncalled and unended tickets.
                     if (!ticket.IsPrinted)
-                        rprvModel.EndTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.EndTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        rprvModel.EndTime = "Not Called - " + ticket.TicketNote;
+                        reportProperty.EndTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        rprvModel.EndTime = "Not Ended - " + ticket.TicketNote;
+                        reportProperty.EndTime = "Not Ended - " + ticket.TicketNote;
                     else
-                        rprvModel.EndTime = ticket.EndTime.Value.ToLongTimeString();
+                        reportProperty.EndTime = ticket.EndTime.Value.ToLongTimeString();
 
                     #region WaitingTime
                     if (!ticket.IsPrinted)
-                        rprvModel.WaitingTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.WaitingTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        rprvModel.WaitingTime = "Not Called - " + ticket.TicketNote;
+                        reportProperty.WaitingTime = "Not Called - " + ticket.TicketNote;
                     else
                     {
                         // Both sides are nullable, so span is null if either time is missing. The
@@ -115,11 +115,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // get a leading day field, so 1 day 2 h 3 min 4 s prints as 01:02:03:04.
                         if (span < TimeSpan.FromDays(1))
                         {
-                            rprvModel.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            rprvModel.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
                     #endregion
@@ -128,21 +128,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Despite the name, this is the single ticket's service time, from call to
                     // end, not an average.
                     if (!ticket.IsPrinted)
-                        rprvModel.AverageOperationTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.AverageOperationTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        rprvModel.AverageOperationTime = "Not Called - " + ticket.TicketNote;
+                        reportProperty.AverageOperationTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        rprvModel.AverageOperationTime = "Not Ended - " + ticket.TicketNote;
+                        reportProperty.AverageOperationTime = "Not Ended - " + ticket.TicketNote;
                     else
                     {
                         var span = ticket.EndTime - ticket.CallingTime;
                         if (span < TimeSpan.FromDays(1))
                         {
-                            rprvModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            rprvModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
 
@@ -151,27 +151,27 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     #region AverageProcessTime
                     // This is the ticket's total time from print to end, waiting plus service.
                     if (!ticket.IsPrinted)
-                        rprvModel.AverageProcessTime = "Not Printed - " + ticket.TicketNote;
+                        reportProperty.AverageProcessTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        rprvModel.AverageProcessTime = "Not Called - " + ticket.TicketNote;
+                        reportProperty.AverageProcessTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        rprvModel.AverageProcessTime = "Not Ended - " + ticket.TicketNote;
+                        reportProperty.AverageProcessTime = "Not Ended - " + ticket.TicketNote;
                     else
                     {
                         var span = ticket.EndTime - ticket.PrintTime;
                         if (span < TimeSpan.FromDays(1))
                         {
-                            rprvModel.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            rprvModel.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            reportProperty.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
 
                     #endregion
 
-                    viewModel.ReportProperties.Add(rprvModel);
+                    viewModel.ReportProperties.Add(reportProperty);
                 }
 
                 // Session["MagicUser"] holds the user id. Convert.ToInt32 gives 0 when the entry
