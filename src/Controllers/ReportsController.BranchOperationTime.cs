@@ -53,7 +53,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     reportProperty.TotalTicket = totalCount.ToString();
                     List<TimeSpan> operationTimes = new List<TimeSpan>();
                     TimeSpan totalOperationTime = new TimeSpan();
-                    foreach (var ticket in viewModel.Tickets.Where((ticket => ticket.BranchID == branch.Id)))
+                    foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id))
                     {
                         // The date is kept with the time, to the whole second. For example,
                         // called at 09:15:30 and ended at 09:27:10 gives 00:11:40, and a ticket

@@ -165,11 +165,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             if (ticketModel.CustomerID != null && ticketModel.CustomerID > 0)
                             {
                                 if (customerName)
-                                    reportDto.CustomerName = context.qmCustomer.SingleOrDefault(customer => (int?)customer.CustomerID == ticketModel.CustomerID).Name;
+                                    reportDto.CustomerName = context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Name;
                                 if (customerSurname)
-                                    reportDto.CustomerSurname = context.qmCustomer.SingleOrDefault(customer => (int?)customer.CustomerID == ticketModel.CustomerID).Surname;
+                                    reportDto.CustomerSurname = context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Surname;
                                 if (customerFullname)
-                                    reportDto.CustomerFullname = context.qmCustomer.SingleOrDefault(customer => (int?)customer.CustomerID == ticketModel.CustomerID).Name + " " + context.qmCustomer.SingleOrDefault(customer => (int?)customer.CustomerID == ticketModel.CustomerID).Surname;
+                                    reportDto.CustomerFullname = context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Name + " " + context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Surname;
                             }
                             viewModel.ReportDtos.Add(reportDto);
                         }

@@ -105,13 +105,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     //newly created
                     ctx.qmReport.Add(viewModel.Report);
-                    ctx.Entry(viewModel.Report).State = System.Data.Entity.EntityState.Added;
+                    ctx.Entry(viewModel.Report).State = EntityState.Added;
                     ctx.SaveChanges();
                 }
                 else
                 {
                     ctx.qmReport.Attach(viewModel.Report);
-                    ctx.Entry(viewModel.Report).State = System.Data.Entity.EntityState.Modified;
+                    ctx.Entry(viewModel.Report).State = EntityState.Modified;
                     ctx.SaveChanges();
                 }
 

@@ -66,9 +66,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         // Each timestamp keeps its date and whole seconds, so a ticket printed
                         // at 23:50 and ended at 00:10 the next day gives 20 minutes.
-                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan((int)ticket.CallingTime.Value.Hour, (int)ticket.CallingTime.Value.Minute, (int)ticket.CallingTime.Value.Second);
+                        TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
                         TimeSpan printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                        TimeSpan endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan((int)ticket.EndTime.Value.Hour, (int)ticket.EndTime.Value.Minute, (int)ticket.EndTime.Value.Second);
+                        TimeSpan endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
 
 
                         // Processing runs from print to end, operation runs from call to end, and

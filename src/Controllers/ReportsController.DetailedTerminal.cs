@@ -192,7 +192,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 viewModel.Log.ReportID = 15;
                 viewModel.Log.RequestTime = DateTime.Now;
                 db.qmReportLog.Add(viewModel.Log);
-                db.Entry(viewModel.Log).State = System.Data.Entity.EntityState.Added;
+                db.Entry(viewModel.Log).State = EntityState.Added;
                 db.SaveChanges();
                 return View(viewModel);
             }

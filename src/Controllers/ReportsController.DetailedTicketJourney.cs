@@ -19,7 +19,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 // The model arrives through TempData from a previous request and is read only
                 // once, so a refresh or a direct visit finds nothing and goes back to Index.
-                var viewModel = (ReportViewModel)(TempData["Model"]);
+                var viewModel = (ReportViewModel)TempData["Model"];
                 if (viewModel == null)
                     return RedirectToAction("Index");
                 foreach (var branch in viewModel.UserBranches)

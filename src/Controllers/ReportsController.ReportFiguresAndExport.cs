@@ -128,7 +128,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
                         if (customerJourneys.Count == 0)
                         {
-                            TimeSpan rp = (TimeSpan)(ticket.EndTime - ticket.CallingTime ?? DateTime.Now - DateTime.Now.AddHours(23));
+                            TimeSpan rp = ticket.EndTime - ticket.CallingTime ?? DateTime.Now - DateTime.Now.AddHours(23);
                             // Only positive spans go into the list, so zero or negative gaps never
                             // become the minimum.
                             if (rp > TimeSpan.Zero)

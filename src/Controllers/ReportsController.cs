@@ -337,7 +337,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var total = Convert.ToDecimal(viewModel.Tickets.Count);
                         decimal performancePerc = 0;
                         if (performance != 0 && total != 0)
-                            performancePerc = (Decimal)performance / total * 100;
+                            performancePerc = performance / total * 100;
                         property.PerformancePerc = string.Format("{0}", performancePerc);
 
                         
