@@ -18,24 +18,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var context = new EvneNoEntities())
             {
-                var model = new
-                {
-                    viewModel = (ReportViewModel)TempData["Model"]
-                };
+                var viewModel = (ReportViewModel)TempData["Model"];
 
                 // TempData holds the model for one read only, so a reload without a fresh request
                 // from Index is sent back there.
-                if (model.viewModel == null)
+                if (viewModel == null)
                     return RedirectToAction("Index");
 
                 //Reports
-                foreach (var branch in model.viewModel.UserBranches)
+                foreach (var branch in viewModel.UserBranches)
                 {
                     // Tickets are added only for checked branches. Each matching ticket must have
                     // a print, calling and end time and a calling user, with its print time inside
                     // the selected range.
                     if (branch.Checked)
-                        model.viewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null && ticket.PrintTime >= model.viewModel.StartDate && ticket.PrintTime <= model.viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
+                        viewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY SYSTEM" && ticket.BranchID == branch.Id && ticket.CalledUserID != null && ticket.PrintTime >= viewModel.StartDate && ticket.PrintTime <= viewModel.FinishDate && ticket.CallingTime != null && ticket.PrintTime != null && ticket.EndTime != null && ticket.TicketNote != "CANCELLED BY APPOINTMENT SERVICE" && ticket.BranchID == branch.Id && ticket.CalledUserID != null));
                 }
 
                 //Calculate
@@ -46,21 +43,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 for (var i = 0; i < users.Count; i++)
                 {
                     var userId = users[i].UserID;
-                    var countByUser = model.viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId);
+                    var countByUser = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId);
                     // Users who served no tickets in the range get no report row.
                     if (countByUser > 0)
                     {
                         var properties = new ReportViewModel
                         {
                             UserName = users[i].FullName,
-                            TotalTicket = model.viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId).ToString()
+                            TotalTicket = viewModel.Tickets.Count(ticket => ticket.CalledUserID == userId).ToString()
                         };
 
                         var processTimeList = new List<TimeSpan>();
                         var averageProcessTime = new TimeSpan();
                         // Each ticket of this user adds one span to the min/max list and to the
                         // running total used for the average.
-                        foreach (var ticket in model.viewModel.Tickets.Where(ticket => ticket.CalledUserID == userId))
+                        foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.CalledUserID == userId))
                         {
                             // PrintTime and EndTime are compared with their dates, to the whole
                             // second. For example, 09:15:00 to 09:42:30 gives 00:27:30.
@@ -124,24 +121,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         }
 
                         //Add
-                        model.viewModel.ReportProperties.Add(properties);
+                        viewModel.ReportProperties.Add(properties);
                     }
                 }
 
 
                 // The request is logged against the session user before the view is rendered. A
                 // failure while saving the log stops the report from being shown.
-                model.viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
                 // The report name must match exactly one qmReport row, because SingleOrDefault
                 // throws when more than one row matches.
-                model.viewModel.Log.ReportID = context.qmReport.SingleOrDefault(report => report.ReportName == model.viewModel.ReportName).ReportID;
-                model.viewModel.Log.RequestTime = DateTime.Now;
+                viewModel.Log.ReportID = context.qmReport.SingleOrDefault(report => report.ReportName == viewModel.ReportName).ReportID;
+                viewModel.Log.RequestTime = DateTime.Now;
 
-                context.qmReportLog.Add(model.viewModel.Log);
-                context.Entry(model.viewModel.Log).State = EntityState.Added;
+                context.qmReportLog.Add(viewModel.Log);
+                context.Entry(viewModel.Log).State = EntityState.Added;
                 context.SaveChanges();
 
-                return View(model.viewModel);
+                return View(viewModel);
 
             }
         }
