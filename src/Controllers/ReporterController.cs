@@ -42,8 +42,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 // Only the first 1000 customers are offered for selection.
                 List<qmCustomer> customers = dbc.qmCustomer.Take(1000).ToList();
 
-                ViewBag.Branch = userBranches;
-                ViewBag.Customer = customers;
+                ViewBag.Branches = userBranches;
+                ViewBag.Customers = customers;
             }
 
             return View();
