@@ -99,7 +99,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 var report = db.qmReport.SingleOrDefault(rpt => rpt.ReportName == viewModel.ReportName);
 
-                viewModel.TicketID = report.ReportID;
+                viewModel.ReportID = report.ReportID;
                 viewModel.ReportType = string.IsNullOrEmpty(report.ReportXaml)
                     ? ReportType.Classic
                     : ReportType.Generic;
@@ -237,9 +237,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 return View(viewModel);
             }
 
-            if (viewModel.TicketID > 0)
+            if (viewModel.ReportID > 0)
             {
-                TempData["Id"] = viewModel.TicketID;
+                TempData["Id"] = viewModel.ReportID;
                 TempData["Start"] = viewModel.StartDate;
                 TempData["End"] = viewModel.FinishDate;
 

@@ -81,13 +81,13 @@ namespace Dorrabex.EvneNo.Web.Domain.Dtos
         public double PerformancePerc { get; set; }
         public System.TimeSpan MinimumProcessTime { get; set; }
         public System.TimeSpan MaximumProcessTime { get; set; }
-        public System.TimeSpan AvarageProcessTime { get; set; }
+        public System.TimeSpan AverageProcessTime { get; set; }
         public System.TimeSpan MinimumWaitingTime { get; set; }
         public System.TimeSpan MaximumWaitingTime { get; set; }
-        public System.TimeSpan AvarageWaitingTime { get; set; }
+        public System.TimeSpan AverageWaitingTime { get; set; }
 
         public System.TimeSpan MinimumOperationTime { get; set; }
         public System.TimeSpan MaximumOperationTime { get; set; }
-        public System.TimeSpan AvarageOperationTime { get; set; }
+        public System.TimeSpan AverageOperationTime { get; set; }
     }
 }

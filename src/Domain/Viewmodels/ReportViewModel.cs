@@ -74,7 +74,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Viewmodels
         public string VisitDate { get; set; }
         public string SearchKey { get; set; }
         public int CustomerID { get; set; }
-        public int TicketID { get; set; }
+        public int ReportID { get; set; }
         public string MinProcessTime { get; set; }
         public string MaxProcessTime { get; set; }
         public string AverageProcessTime { get; set; }
