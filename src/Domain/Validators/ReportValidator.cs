@@ -15,7 +15,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Validators
             RuleFor(rule => rule.FinishDate).NotEmpty().WithMessage("Please ensure to select a end date").GreaterThanOrEqualTo(report => report.StartDate).WithMessage("Please ensure to your selected day is greater than start date or equal");
             // The branch rule is registered only for classic reports. Other report types never
             // check branches.
-            When(new System.Func<ReportViewModel, bool>(rule => rule.ReportType == ReportType.Classic), () =>
+            When(rule => rule.ReportType == ReportType.Classic, () =>
             {
                 // At least one branch must be checked for a classic report.
                 RuleFor(rule => rule.UserBranches).Must(rule => rule.Any(item => item.Checked)).
@@ -23,7 +23,7 @@ namespace Dorrabex.EvneNo.Web.Domain.Validators
             });
             // The report name is matched exactly, including case. Any other spelling skips the
             // search key check.
-            When(new System.Func<ReportViewModel, bool>(rule => rule.ReportName == "Customer Journey Report"), () =>
+            When(rule => rule.ReportName == "Customer Journey Report", () =>
             {
                 RuleFor(rule => rule.SearchKey).NotEmpty().WithMessage("Please ensure you enter the search key");
             });
