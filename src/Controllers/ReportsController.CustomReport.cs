@@ -243,16 +243,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             {
                                                 if (genericDto.Property.PropertyType == "Count" || genericDto.Property.PropertyType == "Normal")
                                                 {
-                                                    // GetSome returns an object whose runtime type
+                                                    // GetFigure returns an object whose runtime type
                                                     // depends on the property. Counts and percentages
                                                     // are unboxed to double here, and MinimumProcessTime
                                                     // is unboxed to TimeSpan below. Each call is limited
                                                     // to one branch and to the requested period.
-                                                    genericDto.PropertyNames.TotalTicket += (double)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.TotalTicket += (double)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                 }
                                                 else if (genericDto.Property.PropertyType == "Percentage")
                                                 {
-                                                    object value = GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    object value = GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                     genericDto.PropertyNames.TotalTicket += (double)value;
                                                     // On the last branch only, a positive percentage
                                                     // total is cut to two decimals rather than rounded:
@@ -300,11 +300,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             {
                                                 if (genericDto.Property.PropertyType == "Count")
                                                 {
-                                                    genericDto.PropertyNames.CalledTicket += (double)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.CalledTicket += (double)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                 }
                                                 else if (genericDto.Property.PropertyType == "Percentage")
                                                 {
-                                                    genericDto.PropertyNames.CalledTicket += (double)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.CalledTicket += (double)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                     // Same last-branch trimming as for TotalTicket: a
                                                     // called percentage of 7.891 becomes 7.89, and
                                                     // 45.678 becomes 45.67.
@@ -316,14 +316,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             {
                                                 if (genericDto.Property.PropertyType == "Count")
                                                 {
-                                                    genericDto.PropertyNames.NoShowTicket += (double)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.NoShowTicket += (double)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                 }
                                             }
                                             else if (genericDto.Property.PropertyName == "PerformancePerc")
                                             {
                                                 if (genericDto.Property.PropertyType == "Percentage")
                                                 {
-                                                    genericDto.PropertyNames.PerformancePerc += (double)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.PerformancePerc += (double)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                     // Same last-branch trimming: a performance sum of
                                                     // 88.8888 becomes 88.88.
                                                     if (i == genericDto.Branches.Count - 1 && genericDto.PropertyNames.PerformancePerc > 0)
@@ -332,7 +332,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             }
                                             else if (genericDto.Property.PropertyName == "MinimumProcessTime")
                                             {
-                                                var minimumProcessTime = (TimeSpan)GetSome<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                var minimumProcessTime = (TimeSpan)GetFigure<qmTicket>("AppointmentID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                 // A zero TimeSpan means no minimum has been recorded
                                                 // yet. The first branch's value is taken as is, and
                                                 // each later branch replaces it only when it is
@@ -365,11 +365,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                             {
                                                 if (genericDto.Property.PropertyType == "Count" || genericDto.Property.PropertyType == "Normal")
                                                 {
-                                                    genericDto.PropertyNames.TotalTicket += (double)GetSome<qmTicket>("ServiceID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    genericDto.PropertyNames.TotalTicket += (double)GetFigure<qmTicket>("ServiceID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                 }
                                                 else if (genericDto.Property.PropertyType == "Percentage")
                                                 {
-                                                    object value = GetSome<qmTicket>("ServiceID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
+                                                    object value = GetFigure<qmTicket>("ServiceID", itemId, genericDto.Property.PropertyName, genericDto.Property.PropertyType, genericDto.Branches[i].BranchID, startDate, endDate);
                                                     genericDto.PropertyNames.TotalTicket += (double)value;
                                                     // Service totals get the same last-branch trimming
                                                     // as appointment totals. For example, 1.23456

@@ -20,7 +20,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// and print-date range. Count and Normal give a double count, Percentage a double
         /// percentage, and Classic a TimeSpan. Sum and any other type give a bare object.
         /// </summary>
-        public object GetSome<TEntity>(string entityNameId, int entityId,
+        public object GetFigure<TEntity>(string entityNameId, int entityId,
                                                             string property, string propertyType,
                                                             int branchId, DateTime startDate, DateTime endDate)
         {

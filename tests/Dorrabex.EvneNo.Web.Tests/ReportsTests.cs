@@ -630,7 +630,7 @@ namespace Dorrabex.EvneNo.Web.Tests
                         + el("Appointment", "CalledTicket", "Percentage", a) + el("Appointment", "PerformancePerc", "Percentage", a)
                         + el("Service", "TotalTicket", "Percentage", s.ServiceS) + el("Appointment", "Name", "Normal", a) + "</Report>" });
                     db.SaveChanges();
-                    Assert.Equal(TimeSpan.FromMinutes(2), new ReportsController().GetSome<qmTicket>("TicketID", t1, "MinimumProcessTime", "Classic", s.BranchA, Seeded.D1, Seeded.D2));
+                    Assert.Equal(TimeSpan.FromMinutes(2), new ReportsController().GetFigure<qmTicket>("TicketID", t1, "MinimumProcessTime", "Classic", s.BranchA, Seeded.D1, Seeded.D2));
                 }
                 page = ReportSite.Follow(Site.Form("ReportName", "Shares-adv", "ReportType", "Generic", "StartDate", "2030-01-01", "FinishDate", "2030-01-01"));
                 Assert.Equal(5, page.Body.Split(new[] { "<td class=\"value\">100</td>" }, StringSplitOptions.None).Length);
