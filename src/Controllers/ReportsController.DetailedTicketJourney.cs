@@ -19,7 +19,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 // The model arrives through TempData from a previous request and is read only
                 // once, so a refresh or a direct visit finds nothing and goes back to Index.
-                var viewModel = (ReportViewModel)(TempData["Model"]);
+                var viewModel = (ReportViewModel)TempData["Model"];
                 if (viewModel == null)
                     return RedirectToAction("Index");
                 foreach (var branch in viewModel.UserBranches)
@@ -189,10 +189,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     // Only history rows that have both a start and an end time and are marked as
                     // called count as parking.
-                    var parkes = Entities.qmTicketHistory.Where(park => park.TicketID == ticketId && park.ActionTime != null && park.ActionEndTime != null && park.IsCalled != null && park.IsCalled == true);
-                    if (parkes.Count() > 0)
+                    var parks = Entities.qmTicketHistory.Where(park => park.TicketID == ticketId && park.ActionTime != null && park.ActionEndTime != null && park.IsCalled != null && park.IsCalled == true);
+                    if (parks.Count() > 0)
                     {
-                        foreach (var park in parkes)
+                        foreach (var park in parks)
                         {
                             var terminalId = park.TerminalID;
                             var journey = new CustomerJourneyDTO()
