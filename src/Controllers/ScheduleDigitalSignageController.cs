@@ -16,8 +16,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                var dss = db.qmScheduleDS.ToList();
-                ViewBag.data = dss;
+                var schedules = db.qmScheduleDS.ToList();
+                ViewBag.data = schedules;
             }
             return View();
         }
@@ -28,10 +28,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
 
-                var dss1 = db.qmScreenDesign.ToList();
-                var dss = db.qmDigitalSignage.ToList();
-                ViewBag.dss = dss;
-                ViewBag.data = dss1;
+                var designs = db.qmScreenDesign.ToList();
+                var signages = db.qmDigitalSignage.ToList();
+                ViewBag.signages = signages;
+                ViewBag.designs = designs;
             }
             return View();
         }
@@ -70,13 +70,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 db.SaveChanges();
 
                 var id = db.qmScheduleDS.OrderByDescending(x => x.ScheduleDS).Take(1).FirstOrDefault().ScheduleDS;
-                var profile = collection.Get("data_DigitalSignage");
-                if( profile != null)
+                var signageIds = collection.Get("data_DigitalSignage");
+                if( signageIds != null)
                 {
-                    string[] substrings = profile.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] substrings = signageIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var substring in substrings)
                     {
-                        var dsId = Convert.ToInt32(substring.ToString());
+                        var dsId = Convert.ToInt32(substring);
                         db.qmDSSchedule.Add(
                             new qmDSSchedule
                             {
@@ -98,16 +98,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                var profile = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
-                foreach (var pro in profile)
+                var signageLinks = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
+                foreach (var link in signageLinks)
                 {
-                    db.qmDSSchedule.Remove(pro);
+                    db.qmDSSchedule.Remove(link);
                 }
                 db.SaveChanges();
-                var group = new qmScheduleDS();
-                group = db.qmScheduleDS.Find(ScheduleID);
-                db.qmScheduleDS.Remove(group);
-                db.Entry(group).State = System.Data.Entity.EntityState.Deleted;
+                var schedule = db.qmScheduleDS.Find(ScheduleID);
+                db.qmScheduleDS.Remove(schedule);
+                db.Entry(schedule).State = System.Data.Entity.EntityState.Deleted;
                 db.SaveChanges();
             }
             return RedirectToAction("/");
@@ -118,14 +117,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                var dss = db.qmDigitalSignage.ToList();
-                var data = db.qmScreenDesign.ToList();
-                var profile = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
-                var profileS = db.qmScheduleDS.Find(ScheduleID);
-                ViewBag.dss = dss;
-                ViewBag.data = data;
-                ViewBag.schedule = profile;
-                ViewBag.profile = profileS;
+                var signages = db.qmDigitalSignage.ToList();
+                var designs = db.qmScreenDesign.ToList();
+                var signageLinks = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
+                var existing = db.qmScheduleDS.Find(ScheduleID);
+                ViewBag.signages = signages;
+                ViewBag.designs = designs;
+                ViewBag.signageLinks = signageLinks;
+                ViewBag.schedule = existing;
             }
             return View();
         }
@@ -141,14 +140,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var endScreen = Convert.ToInt32(collection.Get("data_EndScreenDesignID"));
                 var initialDate = Convert.ToDateTime(collection.Get("txtStartDate"));
                 var endDate = Convert.ToDateTime(collection.Get("txtEndDate"));
-                var list = db.qmScheduleDS.Find(ScheduleID);
-                list.EndDate = endDate;
-                list.EndScreenDesignID = endScreen;
-                list.ScheduleName = name;
-                list.StartDate = initialDate;
-                list.StartScreenDesignID = initialScreen;
+                var existing = db.qmScheduleDS.Find(ScheduleID);
+                existing.EndDate = endDate;
+                existing.EndScreenDesignID = endScreen;
+                existing.ScheduleName = name;
+                existing.StartDate = initialDate;
+                existing.StartScreenDesignID = initialScreen;
 
-                db.Entry(list).State = System.Data.Entity.EntityState.Modified;
+                db.Entry(existing).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
                 db.qmLog.Add(
@@ -162,20 +161,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 );
                 db.SaveChanges();
 
-                var profile = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
-                foreach (var pro in profile)
+                var signageLinks = db.qmDSSchedule.Where(x => x.ScheduleDSID == ScheduleID).ToList();
+                foreach (var link in signageLinks)
                 {
-                    db.qmDSSchedule.Remove(pro);
+                    db.qmDSSchedule.Remove(link);
                 }
 
                 db.SaveChanges();
-                var profil2e = collection.Get("data_DigitalSignage");
-                if (profil2e != null)
+                var signageIds = collection.Get("data_DigitalSignage");
+                if (signageIds != null)
                 {
-                    string[] substrings = profil2e.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] substrings = signageIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var substring in substrings)
                     {
-                        var dsId = Convert.ToInt32(substring.ToString());
+                        var dsId = Convert.ToInt32(substring);
                         db.qmDSSchedule.Add(
                             new qmDSSchedule
                             {
