@@ -58,7 +58,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "UPDATE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -94,7 +94,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "DELETE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -136,7 +136,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "INSERT";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
             }

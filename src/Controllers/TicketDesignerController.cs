@@ -111,7 +111,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "INSERT",
                     ActionDate = System.DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 dc.SaveChanges();
 
@@ -157,7 +157,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "UPDATE",
                     ActionDate = System.DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 dc.SaveChanges();
 
