@@ -74,7 +74,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "UPDATE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (DigitalSignage)",
-                    UserID = (int?)Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
@@ -107,7 +107,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "DELETE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = (int?)Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
@@ -162,7 +162,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     DesignName = PageName,
                     DesignSource = SourceCode,
-                    DesignType = (int?)Convert.ToInt32(4),
+                    DesignType = 4,
                     CreationDate = DateTime.Now,
                     LastEditDate = DateTime.Now
                 });
@@ -172,7 +172,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "INSERT",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = (int?)Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
