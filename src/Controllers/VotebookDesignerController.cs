@@ -18,7 +18,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmScreenDesign> QTemplates;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                QTemplates = new List<qmScreenDesign>();
                 QTemplates = db.qmScreenDesign.Where(x => x.DesignType == 4).ToList();
                 ViewBag.data = QTemplates;
             }
@@ -35,14 +34,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 qmScreenDesign screenDesign = db.qmScreenDesign.Find(DesignID);
                 ViewBag.Design = screenDesign;
-                List<qmTerminal> terminals = new List<qmTerminal>();
-                terminals = db.qmTerminal.ToList();
+                List<qmTerminal> terminals = db.qmTerminal.ToList();
                 ViewBag.TerminalList = terminals;
-                List<qmMacro> macros = new List<qmMacro>();
-                macros = db.qmMacro.ToList();
+                List<qmMacro> macros = db.qmMacro.ToList();
                 ViewBag.MacroList = macros;
-                List<qmBranch> branches = new List<qmBranch>();
-                branches = db.qmBranch.ToList();
+                List<qmBranch> branches = db.qmBranch.ToList();
                 ViewBag.BranchList = branches;
             }
                 ViewBag.DesignID = DesignID;
@@ -123,20 +119,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
 
-                List<qmTerminal> terminals = new List<qmTerminal>();
-                terminals = db.qmTerminal.ToList();
+                List<qmTerminal> terminals = db.qmTerminal.ToList();
                 ViewBag.TerminalList = terminals;
-                List<qmCustomer> customers = new List<qmCustomer>();
-                customers = db.qmCustomer.ToList();
+                List<qmCustomer> customers = db.qmCustomer.ToList();
                 ViewBag.CustomerList = customers;
-                List<qmSegment> segments = new List<qmSegment>();
-                segments = db.qmSegment.ToList();
+                List<qmSegment> segments = db.qmSegment.ToList();
                 ViewBag.SegmentList = segments;
-                List<qmService> services = new List<qmService>();
-                services = db.qmService.ToList();
+                List<qmService> services = db.qmService.ToList();
                 ViewBag.ServiceList = services;
-                List<qmBranch> branches = new List<qmBranch>();
-                branches = db.qmBranch.ToList();
+                List<qmBranch> branches = db.qmBranch.ToList();
                 ViewBag.BranchList = branches;
 
 
