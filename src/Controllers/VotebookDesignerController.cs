@@ -15,11 +15,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
          [IsLogged]
         public ActionResult Index()
         {
-            List<qmScreenDesign> QTemplates;
+            List<qmScreenDesign> designs;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                QTemplates = db.qmScreenDesign.Where(x => x.DesignType == 4).ToList();
-                ViewBag.data = QTemplates;
+                designs = db.qmScreenDesign.Where(x => x.DesignType == 4).ToList();
+                ViewBag.data = designs;
             }
 
 
@@ -87,11 +87,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmVotebook> zone = db.qmVotebook.Where(x => x.ScreenDesignID == DesignID).ToList();
-                foreach (qmVotebook qmZone in zone)
+                List<qmVotebook> votebooks = db.qmVotebook.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (qmVotebook votebook in votebooks)
                 {
-                    qmZone.ScreenDesignID = zone.FirstOrDefault().ScreenDesignID;
-                    db.Entry(qmZone).State = System.Data.Entity.EntityState.Deleted;
+                    votebook.ScreenDesignID = votebooks.FirstOrDefault().ScreenDesignID;
+                    db.Entry(votebook).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
