@@ -14,9 +14,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _designList = new System.Collections.Generic.List<qmScreenDesign>();
-                _designList = db.qmScreenDesign.Where(x => x.DesignType == 2).ToList();
-                ViewBag.data = _designList;
+                var designs = db.qmScreenDesign.Where(x => x.DesignType == 2).ToList();
+                ViewBag.data = designs;
             }
             return View();
         }
