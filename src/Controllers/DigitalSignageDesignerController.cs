@@ -25,8 +25,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _design = db.qmScreenDesign.Find(DesignID);
-                ViewBag.Design = _design;
+                var design = db.qmScreenDesign.Find(DesignID);
+                ViewBag.Design = design;
 
                 ViewBag.TerminalList = db.qmTerminal.ToList();
                 ViewBag.MacroList = db.qmMacro.ToList();
@@ -45,11 +45,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (var db = new EvneNoEntities())
             {
-                var _design = db.qmScreenDesign.Find(DesignID);
-                _design.DesignName = txtPageName;
-                _design.DesignSource = txtSourceCode;
-                _design.LastEditDate = DateTime.Now;
-                db.Entry(_design).State = System.Data.Entity.EntityState.Modified;
+                var design = db.qmScreenDesign.Find(DesignID);
+                design.DesignName = txtPageName;
+                design.DesignSource = txtSourceCode;
+                design.LastEditDate = DateTime.Now;
+                db.Entry(design).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
                 //Log Save
@@ -70,23 +70,23 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _scheduleds_start = db.qmScheduleDS.Where(x => x.StartScreenDesignID == DesignID || x.EndScreenDesignID == DesignID).ToList();
-                var _digital_signage = db.qmDigitalSignage.Where(x => x.ScreenDesignID == DesignID).ToList();
-                foreach (var item in _scheduleds_start)
+                var schedules = db.qmScheduleDS.Where(x => x.StartScreenDesignID == DesignID || x.EndScreenDesignID == DesignID).ToList();
+                var signages = db.qmDigitalSignage.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (var item in schedules)
                 {
                     db.qmScheduleDS.Remove(item);
                     db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
-                foreach (var item in _digital_signage)
+                foreach (var item in signages)
                 {
-                    item.ScreenDesignID = _digital_signage.FirstOrDefault().ScreenDesignID;
+                    item.ScreenDesignID = signages.FirstOrDefault().ScreenDesignID;
                     db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
-                var _design = db.qmScreenDesign.Find(DesignID);
-                db.qmScreenDesign.Remove(_design);
+                var design = db.qmScreenDesign.Find(DesignID);
+                db.qmScreenDesign.Remove(design);
                 db.SaveChanges();
                 //Log Save
                 qmLog log = new qmLog();
