@@ -14,28 +14,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult Index()
         {
-            List<qmScreenDesign> design = new List<qmScreenDesign>();
-            List<qmSegment> service = new List<qmSegment>();
+            List<qmScreenDesign> designs = new List<qmScreenDesign>();
+            List<qmSegment> segments = new List<qmSegment>();
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 // DesignType 3 marks ticket layouts. Create always saves with this type, so only
                 // designs made here are listed.
-                design = dc.qmScreenDesign.Where(x => x.DesignType == 3).ToList();
-                service = dc.qmSegment.ToList();
+                designs = dc.qmScreenDesign.Where(x => x.DesignType == 3).ToList();
+                segments = dc.qmSegment.ToList();
             }
 
             // SegmentPrefix is overwritten on these detached objects with the service name for
             // display only. Nothing is saved back.
-            foreach (qmSegment ser in service)
+            foreach (qmSegment segment in segments)
             {
                 // Each segment opens its own context through GetServiceName, so there is one query
                 // per segment.
-                qmService getSer = GetServiceName(Convert.ToInt32(ser.ServiceID));
-                ser.SegmentPrefix = getSer?.ServiceName;
+                qmService service = GetServiceName(Convert.ToInt32(segment.ServiceID));
+                segment.SegmentPrefix = service?.ServiceName;
             }
 
-            ViewBag.service = service;
-            ViewBag.design = design;
+            ViewBag.segments = segments;
+            ViewBag.designs = designs;
 
             return View();
         }
@@ -48,9 +48,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 // Find returns null for an unknown id, and Remove is then called with that null.
-                qmScreenDesign s = dc.qmScreenDesign.Find(DesignID);
+                qmScreenDesign design = dc.qmScreenDesign.Find(DesignID);
 
-                dc.qmScreenDesign.Remove(s);
+                dc.qmScreenDesign.Remove(design);
                 dc.SaveChanges();
             }
             return RedirectToAction("/");
@@ -62,12 +62,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         private qmService GetServiceName(int ServiceID)
         {
-            qmService ser = new qmService();
+            qmService service = new qmService();
             using (EvneNoEntities dc = new EvneNoEntities())
             {
-                ser = dc.qmService.Find(ServiceID);
+                service = dc.qmService.Find(ServiceID);
             }
-            return ser;
+            return service;
         }
 
 
@@ -76,8 +76,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dc = new EvneNoEntities())
             {
-                var terminal = dc.qmTerminal.ToList();
-                ViewBag.TerminalList = terminal;
+                var terminals = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminals;
             }
 
 
@@ -90,13 +90,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult MainDesigner(FormCollection collection)
         {
             string txtPageName = collection.Get("txtPageName");
-            string pagedesign = collection.Get("txtSourceCode");
+            string pageSource = collection.Get("txtSourceCode");
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 dc.qmScreenDesign.Add(new qmScreenDesign()
                 {
                     DesignName = txtPageName,
-                    DesignSource = pagedesign,
+                    DesignSource = pageSource,
                     DesignType = 3,
                     CreationDate = System.DateTime.Now,
                     LastEditDate = System.DateTime.Now
@@ -126,8 +126,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 var design = dc.qmScreenDesign.Find(DesignID);
                 ViewBag.Design = design;
-                var terminal = dc.qmTerminal.ToList();
-                ViewBag.TerminalList = terminal;
+                var terminals = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminals;
             }
             ViewBag.DesignID = DesignID;
 
@@ -140,13 +140,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult EditDesign(int DesignID, FormCollection collection)
         {
             string txtPageName = collection.Get("txtPageName");
-            string pagedesign = collection.Get("txtSourceCode");
+            string pageSource = collection.Get("txtSourceCode");
 
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 var design = dc.qmScreenDesign.Find(DesignID);
                 design.DesignName = txtPageName;
-                design.DesignSource = pagedesign;
+                design.DesignSource = pageSource;
                 design.LastEditDate = System.DateTime.Now;
                 // Marks every column as modified, so the whole row is written, not only the three
                 // changed fields.
@@ -214,9 +214,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 string filename = Path.GetFileName(file.FileName);
                 if (IsMediaFile(filename, "video/"))
                 {
-                    string filename2 = Path.Combine(Server.MapPath("~/Upload/Video"), filename);
+                    string path = Path.Combine(Server.MapPath("~/Upload/Video"), filename);
 
-                    file.SaveAs(filename2);
+                    file.SaveAs(path);
                 }
             }
 
