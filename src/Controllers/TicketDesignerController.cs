@@ -98,8 +98,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     DesignName = txtPageName,
                     DesignSource = pageSource,
                     DesignType = 3,
-                    CreationDate = System.DateTime.Now,
-                    LastEditDate = System.DateTime.Now
+                    CreationDate = DateTime.Now,
+                    LastEditDate = DateTime.Now
 
                 });
 
@@ -109,7 +109,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 dc.qmLog.Add(new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
                     UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
@@ -147,7 +147,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 var design = dc.qmScreenDesign.Find(DesignID);
                 design.DesignName = txtPageName;
                 design.DesignSource = pageSource;
-                design.LastEditDate = System.DateTime.Now;
+                design.LastEditDate = DateTime.Now;
                 // Marks every column as modified, so the whole row is written, not only the three
                 // changed fields.
                 dc.Entry(design).State = System.Data.Entity.EntityState.Modified;
@@ -155,7 +155,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 dc.qmLog.Add(new qmLog()
                 {
                     Action = "UPDATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
                     UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
