@@ -14,8 +14,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult Index()
         {
-            List<qmScreenDesign> designs = new List<qmScreenDesign>();
-            List<qmSegment> segments = new List<qmSegment>();
+            List<qmScreenDesign> designs;
+            List<qmSegment> segments;
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 // DesignType 3 marks ticket layouts. Create always saves with this type, so only
@@ -57,12 +57,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         /// <summary>
-        /// Returns null when no service has the id. The fresh qmService is replaced by the result
-        /// of Find.
+        /// Returns null when no service has the id.
         /// </summary>
         private qmService GetServiceName(int ServiceID)
         {
-            qmService service = new qmService();
+            qmService service;
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 service = dc.qmService.Find(ServiceID);
