@@ -15,22 +15,22 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
 
             List<qmScreenDesign> designs = new List<qmScreenDesign>();
-            List<qmSegment> segment = new List<qmSegment>();
+            List<qmSegment> segments = new List<qmSegment>();
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 designs = db.qmScreenDesign.Where(x => x.DesignType == 1).ToList();
-                segment = db.qmSegment.ToList();
+                segments = db.qmSegment.ToList();
 
             }
-            qmService segname;
-            foreach (var s in segment)
+            qmService service;
+            foreach (var segment in segments)
             {
-                segname = GetServiceName(Convert.ToInt32(s.ServiceID));
-                s.SegmentPrefix = segname?.ServiceName;
+                service = GetServiceName(Convert.ToInt32(segment.ServiceID));
+                segment.SegmentPrefix = service?.ServiceName;
 
             }
-            ViewBag.service = segment;
-            ViewBag.design = designs;
+            ViewBag.segments = segments;
+            ViewBag.designs = designs;
 
             return View();
         }
@@ -39,19 +39,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
-            var kiosk = new List<qmKiosk>();
+            var kiosks = new List<qmKiosk>();
 
             using (var db = new EvneNoEntities())
             {
-                kiosk = db.qmKiosk.Where(x => x.ScreenDesignID == DesignID).ToList();
-                foreach (var k in kiosk)
+                kiosks = db.qmKiosk.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (var kiosk in kiosks)
                 {
-                    k.ScreenDesignID = kiosk.FirstOrDefault().ScreenDesignID;
-                    db.Entry(k).State = System.Data.Entity.EntityState.Deleted;
+                    kiosk.ScreenDesignID = kiosks.FirstOrDefault().ScreenDesignID;
+                    db.Entry(kiosk).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
-                var DeleteDesign = db.qmScreenDesign.Find(DesignID);
-                db.qmScreenDesign.Remove(DeleteDesign);
+                var design = db.qmScreenDesign.Find(DesignID);
+                db.qmScreenDesign.Remove(design);
                 db.SaveChanges();
 
                 //Log
@@ -66,12 +66,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         private qmService GetServiceName(int ServiceID)
         {
-            var services = new qmService();
+            var service = new qmService();
             using (var db = new EvneNoEntities())
             {
-                services = db.qmService.Find(ServiceID);
+                service = db.qmService.Find(ServiceID);
             }
-            return services;
+            return service;
         }
         [IsLogged]
         public ActionResult MainDesigner()
@@ -81,13 +81,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 List<qmTerminal> TerminalList = db.qmTerminal.ToList();
                 ViewBag.TerminalList = TerminalList;
-                var service = db.qmService.ToList();
-                ViewBag.services = service;
-                var Atrs = db.qmAutoTransferRule.ToList();
-                ViewBag.Atrs = Atrs;
-                var segment = db.qmSegment.ToList();
+                var services = db.qmService.ToList();
+                ViewBag.services = services;
+                var autoTransferRules = db.qmAutoTransferRule.ToList();
+                ViewBag.AutoTransferRules = autoTransferRules;
+                var segments = db.qmSegment.ToList();
 
-                ViewBag.segments = segment;
+                ViewBag.segments = segments;
 
 
                 var designs = db.qmScreenDesign.ToList();
@@ -107,34 +107,34 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult MainDesigner(FormCollection collection)
         {
             var txtPageName = collection.Get("txtPageName");
-            var PageSource = collection.Get("txtSourceCode");
+            var pageSource = collection.Get("txtSourceCode");
 
             using (var db = new EvneNoEntities())
             {
-                var noDesign = db.qmScreenDesign.Any(design => design.DesignType == 1);
+                var hadKioskDesign = db.qmScreenDesign.Any(design => design.DesignType == 1);
 
                 db.qmScreenDesign.Add(new qmScreenDesign
                 {
                     DesignName = txtPageName,
-                    DesignSource = PageSource.Replace("<Font>\"", "<Font>").Replace("\"</Font>", "</Font>"),
+                    DesignSource = pageSource.Replace("<Font>\"", "<Font>").Replace("\"</Font>", "</Font>"),
                     DesignType = 1,
                     CreationDate = DateTime.Now,
                     LastEditDate = DateTime.Now
                 });
                 db.SaveChanges();
 
-                if (noDesign == false)
+                if (hadKioskDesign == false)
                 {
 
-                    var Design = db.qmScreenDesign.SingleOrDefault(design => design.DesignType == 1);
-                    var index = Design.DesignSource.IndexOf("PauseScreen=\"");
+                    var kioskDesign = db.qmScreenDesign.SingleOrDefault(design => design.DesignType == 1);
+                    var index = kioskDesign.DesignSource.IndexOf("PauseScreen=\"");
                     if (index >= 0)
                     {
-                        var PageNew = Design.DesignSource.Substring(index, Design.DesignSource.IndexOf('"', index + 13) - index + 1);
-                        Design.DesignSource = Design.DesignSource.Replace(PageNew, $"PauseScreen=\"{Design.ScreenDesignID}\"");
+                        var pauseScreenAttribute = kioskDesign.DesignSource.Substring(index, kioskDesign.DesignSource.IndexOf('"', index + 13) - index + 1);
+                        kioskDesign.DesignSource = kioskDesign.DesignSource.Replace(pauseScreenAttribute, $"PauseScreen=\"{kioskDesign.ScreenDesignID}\"");
                     }
-                    db.qmScreenDesign.Attach(Design);
-                    db.Entry(Design).State = System.Data.Entity.EntityState.Modified;
+                    db.qmScreenDesign.Attach(kioskDesign);
+                    db.Entry(kioskDesign).State = System.Data.Entity.EntityState.Modified;
                     db.SaveChanges();
                 }
 
@@ -153,19 +153,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var designFind = db.qmScreenDesign.Find(DesignID);
+                var design = db.qmScreenDesign.Find(DesignID);
 
-                ViewBag.Design = designFind;
+                ViewBag.Design = design;
 
                 List<qmTerminal> TerminalList = db.qmTerminal.ToList();
                 ViewBag.TerminalList = TerminalList;
-                var service = db.qmService.ToList();
-                ViewBag.services = service;
-                var Atrs = db.qmAutoTransferRule.ToList();
-                ViewBag.Atrs = Atrs;
-                var segment = db.qmSegment.ToList();
+                var services = db.qmService.ToList();
+                ViewBag.services = services;
+                var autoTransferRules = db.qmAutoTransferRule.ToList();
+                ViewBag.AutoTransferRules = autoTransferRules;
+                var segments = db.qmSegment.ToList();
 
-                ViewBag.segments = segment;
+                ViewBag.segments = segments;
 
 
                 var designs = db.qmScreenDesign.ToList();
@@ -180,16 +180,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult EditDesign(int DesignID, FormCollection collection)
         {
             var txtPageName = collection.Get("txtPageName");
-            var PageSource = collection.Get("txtSourceCode");
+            var pageSource = collection.Get("txtSourceCode");
 
             using (var db = new EvneNoEntities())
             {
-                var Design = db.qmScreenDesign.Find(DesignID);
-                Design.DesignName = txtPageName;
-                Design.DesignSource = PageSource.Replace("<Font>\"", "<Font>").Replace("\"</Font>", "</Font>");
-                Design.LastEditDate = DateTime.Now;
+                var design = db.qmScreenDesign.Find(DesignID);
+                design.DesignName = txtPageName;
+                design.DesignSource = pageSource.Replace("<Font>\"", "<Font>").Replace("\"</Font>", "</Font>");
+                design.LastEditDate = DateTime.Now;
 
-                db.Entry(Design).State = System.Data.Entity.EntityState.Modified;
+                db.Entry(design).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
                 //Log
@@ -282,12 +282,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string reffernce = reff;
             if (file != null && file.ContentLength > 0)
             {
-                var DirectoryName = form.Get("dir");
+                var directoryName = form.Get("dir");
                 var fileName = System.IO.Path.GetFileName(file.FileName);
-                var Path = System.IO.Path.Combine(MapImagePath(DirectoryName), fileName);
+                var path = System.IO.Path.Combine(MapImagePath(directoryName), fileName);
                 if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
                 {
-                    file.SaveAs(Path);
+                    file.SaveAs(path);
                 }
             }
             else
@@ -321,10 +321,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
 
                 var fileName = System.IO.Path.GetFileName(file.FileName);
-                var Path = System.IO.Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
+                var path = System.IO.Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
                 if (new[] { ".mp4", ".webm", ".ogg", ".ogv", ".mov", ".avi", ".wmv" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
                 {
-                    file.SaveAs(Path);
+                    file.SaveAs(path);
                 }
             }
             return RedirectToAction("VideoBrowser", "KioskDesigner", new { reff = reff });
