@@ -14,8 +14,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult Index()
         {
 
-            List<qmScreenDesign> designs = new List<qmScreenDesign>();
-            List<qmSegment> segments = new List<qmSegment>();
+            List<qmScreenDesign> designs;
+            List<qmSegment> segments;
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 designs = db.qmScreenDesign.Where(x => x.DesignType == 1).ToList();
@@ -39,7 +39,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteDesign(int DesignID)
         {
-            var kiosks = new List<qmKiosk>();
+            List<qmKiosk> kiosks;
 
             using (var db = new EvneNoEntities())
             {
@@ -66,7 +66,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         private qmService GetServiceName(int ServiceID)
         {
-            var service = new qmService();
+            qmService service;
             using (var db = new EvneNoEntities())
             {
                 service = db.qmService.Find(ServiceID);
@@ -279,7 +279,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ImageBrowser(HttpPostedFileBase file, FormCollection form, string reff)
         {
-            string reffernce = reff;
             if (file != null && file.ContentLength > 0)
             {
                 var directoryName = form.Get("dir");
@@ -294,7 +293,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 ImageBrowser(form.Get("CreateDirectory") == "true", form.Get("DirectoryName"), null, form.Get("DeleteFolder") == "true", form.Get("DeleteFile") == "true", form.Get("FileName"));
             }
-            return RedirectToAction("ImageBrowser", new { reff = reffernce, SubFolder = form.Get("SubFolder") });
+            return RedirectToAction("ImageBrowser", new { reff = reff, SubFolder = form.Get("SubFolder") });
 
 
         }
