@@ -235,7 +235,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
             }
 
-            var dir = new System.IO.DirectoryInfo(MapImagePath(SubFolder));
+            var dir = new DirectoryInfo(MapImagePath(SubFolder));
 
             var fileList = dir.GetFiles().ToList();
 
@@ -263,12 +263,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         private string MapImagePath(string relativePath)
         {
-            var baseDir = System.IO.Path.GetFullPath(Server.MapPath("~/Upload/Image"))
-                .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
-            var fullPath = System.IO.Path.GetFullPath(Server.MapPath("~/Upload/Image/" + relativePath))
-                .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+            var baseDir = Path.GetFullPath(Server.MapPath("~/Upload/Image"))
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var fullPath = Path.GetFullPath(Server.MapPath("~/Upload/Image/" + relativePath))
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             if (!fullPath.Equals(baseDir, StringComparison.OrdinalIgnoreCase) &&
-                !fullPath.StartsWith(baseDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                !fullPath.StartsWith(baseDir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 throw new HttpException(400, "Invalid path");
             }
@@ -282,9 +282,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             if (file != null && file.ContentLength > 0)
             {
                 var directoryName = form.Get("dir");
-                var fileName = System.IO.Path.GetFileName(file.FileName);
-                var path = System.IO.Path.Combine(MapImagePath(directoryName), fileName);
-                if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
+                var fileName = Path.GetFileName(file.FileName);
+                var path = Path.Combine(MapImagePath(directoryName), fileName);
+                if (new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
                 {
                     file.SaveAs(path);
                 }
@@ -302,7 +302,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
         public ActionResult VideoBrowser()
         {
-            var dir = new System.IO.DirectoryInfo(Server.MapPath("~/Upload/Video"));
+            var dir = new DirectoryInfo(Server.MapPath("~/Upload/Video"));
 
             var fileList = dir.GetFiles().ToList();
             ViewBag.filelist = fileList;
@@ -319,9 +319,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
             if (file != null && file.ContentLength > 0)
             {
 
-                var fileName = System.IO.Path.GetFileName(file.FileName);
-                var path = System.IO.Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
-                if (new[] { ".mp4", ".webm", ".ogg", ".ogv", ".mov", ".avi", ".wmv" }.Contains(System.IO.Path.GetExtension(fileName).ToLowerInvariant()))
+                var fileName = Path.GetFileName(file.FileName);
+                var path = Path.Combine(Server.MapPath("~/Upload/Video"), fileName);
+                if (new[] { ".mp4", ".webm", ".ogg", ".ogv", ".mov", ".avi", ".wmv" }.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
                 {
                     file.SaveAs(path);
                 }
