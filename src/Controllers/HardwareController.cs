@@ -84,15 +84,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [HttpPost]
         public ActionResult CreateDigitalSignage(qmDigitalSignage dsinfo, FormCollection formCollection)
         {
-            string _branchid = formCollection.Get("BranchID");
-            string _screendesignid = formCollection.Get("ScreenDesignID");
+            string branchId = formCollection.Get("BranchID");
+            string screenDesignId = formCollection.Get("ScreenDesignID");
 
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 db.qmDigitalSignage.Add(new qmDigitalSignage()
                 {
-                    BranchID = Convert.ToInt32(_branchid),
-                    ScreenDesignID = Convert.ToInt32(_screendesignid),
+                    BranchID = Convert.ToInt32(branchId),
+                    ScreenDesignID = Convert.ToInt32(screenDesignId),
                     DigitalSignageLocation = dsinfo.DigitalSignageLocation,
                     DigitalSignageName = dsinfo.DigitalSignageName,
                     IPAddress = dsinfo.IPAddress,
@@ -128,8 +128,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dbe = new EvneNoEntities())
             {
-                List<qmDSTerminal> lm = dbe.qmDSTerminal.Where(x => x.DigitalSignageID == DSID).ToList();
-                foreach (var item in lm)
+                List<qmDSTerminal> oldLinks = dbe.qmDSTerminal.Where(x => x.DigitalSignageID == DSID).ToList();
+                foreach (var item in oldLinks)
                 {
                     dbe.qmDSTerminal.Remove(item);
                 }
@@ -138,11 +138,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string TerminalList = collection.Get("TerminalList");
             if (TerminalList != null)
             {
-                string[] lmpstr;
-                lmpstr = TerminalList.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string fline in lmpstr)
+                string[] terminalIds;
+                terminalIds = TerminalList.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string terminalIdText in terminalIds)
                 {
-                    int terminalid = Convert.ToInt32(fline.ToString());
+                    int terminalid = Convert.ToInt32(terminalIdText.ToString());
 
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
@@ -185,14 +185,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [HttpPost]
         public ActionResult EditDigitalSignage(int Edited, qmDigitalSignage digitalsignage, FormCollection formCollection)
         {
-            string _branchid = formCollection.Get("BranchID");
-            string _screendesignid = formCollection.Get("ScreenDesignID");
+            string branchId = formCollection.Get("BranchID");
+            string screenDesignId = formCollection.Get("ScreenDesignID");
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmDigitalSignage existing = db.qmDigitalSignage.Find(Edited);
 
-                existing.BranchID = Convert.ToInt32(_branchid);
-                existing.ScreenDesignID = Convert.ToInt32(_screendesignid);
+                existing.BranchID = Convert.ToInt32(branchId);
+                existing.ScreenDesignID = Convert.ToInt32(screenDesignId);
                 existing.DigitalSignageLocation = digitalsignage.DigitalSignageLocation;
                 existing.DigitalSignageName = digitalsignage.DigitalSignageName;
                 existing.IPAddress = digitalsignage.IPAddress;
@@ -355,10 +355,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmMDResponsibility> Resp = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
-                db.qmMDResponsibility.RemoveRange(Resp);
-                List<qmMainDisplayFlash> MDF = db.qmMainDisplayFlash.Where(x => x.MainDisplayID == MainDisplayID).ToList();
-                db.qmMainDisplayFlash.RemoveRange(MDF);
+                List<qmMDResponsibility> responsibilities = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
+                db.qmMDResponsibility.RemoveRange(responsibilities);
+                List<qmMainDisplayFlash> flashes = db.qmMainDisplayFlash.Where(x => x.MainDisplayID == MainDisplayID).ToList();
+                db.qmMainDisplayFlash.RemoveRange(flashes);
                 qmMainDisplay data = new qmMainDisplay();
                 data = db.qmMainDisplay.Find(MainDisplayID);
                 db.qmMainDisplay.Remove(data);
@@ -389,17 +389,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmBranch> Branhces = new List<qmBranch>();
-                Branhces = db.qmBranch.ToList();
-                ViewBag.branches = Branhces;
+                List<qmBranch> branches = new List<qmBranch>();
+                branches = db.qmBranch.ToList();
+                ViewBag.branches = branches;
 
                 List<qmInterface> Interfaces = db.qmInterface.ToList();
                 foreach (var intfc in Interfaces)
                 {
                     int counterDisplays = db.qmCounterDisplay.Where(x => x.InterfaceID == intfc.InterfaceID).Count();
-                    List<qmMDResponsibility> mdresponsibilies = db.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
+                    List<qmMDResponsibility> mdResponsibilities = db.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
                     int rowpiecescount = 0;
-                    foreach (var resp in mdresponsibilies)
+                    foreach (var resp in mdResponsibilities)
                     {
                         qmMainDisplay display = db.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
                         rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
@@ -416,12 +416,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ViewBag.Interfaces = Interfaces;
             }
 
-            List<qmMDResponsibility> mdrespdb;
+            List<qmMDResponsibility> responsibilities;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                mdrespdb = new List<qmMDResponsibility>();
-                mdrespdb = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
-                ViewBag.dataitems = mdrespdb;
+                responsibilities = new List<qmMDResponsibility>();
+                responsibilities = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
+                ViewBag.dataitems = responsibilities;
             }
             return View();
         }
@@ -431,8 +431,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dbe = new EvneNoEntities())
             {
-                List<qmMDResponsibility> lm = dbe.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
-                foreach (var item in lm)
+                List<qmMDResponsibility> oldResponsibilities = dbe.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
+                foreach (var item in oldResponsibilities)
                 {
                     dbe.qmMDResponsibility.Remove(item);
                 }
@@ -441,16 +441,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
             string TerminalList = collection.Get("TerminalList");
             if (TerminalList != null)
             {
-                string[] lmpstr;
-                lmpstr = TerminalList.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string fline in lmpstr)
+                string[] assignments;
+                assignments = TerminalList.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string assignment in assignments)
                 {
-                    string[] minidata;
-                    minidata = fline.Split(new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                    int terminalid = Convert.ToInt32(minidata[0].ToString());
-                    string arrowdirection = minidata[1].ToString();
-                    int fakeid = Convert.ToInt32(minidata[2].ToString());
-                    int interfaceid = Convert.ToInt32(minidata[3].ToString());
+                    string[] parts;
+                    parts = assignment.Split(new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                    int terminalid = Convert.ToInt32(parts[0].ToString());
+                    string arrowdirection = parts[1].ToString();
+                    int fakeid = Convert.ToInt32(parts[2].ToString());
+                    int interfaceid = Convert.ToInt32(parts[3].ToString());
 
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
@@ -531,9 +531,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             foreach (var intfc in interfaces)
                             {
                                 int counterDisplays = context.qmCounterDisplay.Where(x => x.InterfaceID == intfc.InterfaceID).Count();
-                                List<qmMDResponsibility> mdresponsibilies = context.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
+                                List<qmMDResponsibility> mdResponsibilities = context.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
                                 int rowpiecescount = 0;
-                                foreach (var resp in mdresponsibilies)
+                                foreach (var resp in mdResponsibilities)
                                 {
                                     qmMainDisplay display = context.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
                                     rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
@@ -580,9 +580,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 foreach (var intfc in interfaces)
                 {
                     int counterDisplays = db.qmCounterDisplay.Where(x => x.InterfaceID == intfc.InterfaceID).Count();
-                    List<qmMDResponsibility> mdresponsibilies = db.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
+                    List<qmMDResponsibility> mdResponsibilities = db.qmMDResponsibility.Where(x => x.InterfaceID == intfc.InterfaceID).ToList();
                     int rowpiecescount = 0;
-                    foreach (var resp in mdresponsibilies)
+                    foreach (var resp in mdResponsibilities)
                     {
                         qmMainDisplay display = db.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
                         rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
@@ -698,10 +698,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmKiosk existing = db.qmKiosk.Find(KioskID);
-                int scrd = Convert.ToInt32(form.Get("ScreenDesignID"));
-                int bransched = Convert.ToInt32(form.Get("BranchID"));
-                existing.ScreenDesignID = scrd;
-                existing.BranchID = bransched;
+                int screenDesignId = Convert.ToInt32(form.Get("ScreenDesignID"));
+                int branchId = Convert.ToInt32(form.Get("BranchID"));
+                existing.ScreenDesignID = screenDesignId;
+                existing.BranchID = branchId;
                 existing.IPAddress = kiosk.IPAddress;
                 existing.KioskLocation = kiosk.KioskLocation;
                 existing.KioskName = kiosk.KioskName;
@@ -762,10 +762,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 qmKiosk kiosk = new qmKiosk();
 
-                int scrd = Convert.ToInt32(form.Get("ScreenDesignID"));
-                int bransched = Convert.ToInt32(form.Get("BranchID"));
-                kiosk.ScreenDesignID = scrd;
-                kiosk.BranchID = bransched;
+                int screenDesignId = Convert.ToInt32(form.Get("ScreenDesignID"));
+                int branchId = Convert.ToInt32(form.Get("BranchID"));
+                kiosk.ScreenDesignID = screenDesignId;
+                kiosk.BranchID = branchId;
 
                 kiosk.IPAddress = formkiosk.IPAddress;
                 kiosk.KioskLocation = formkiosk.KioskLocation;
@@ -842,8 +842,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 qmInterface existing = db.qmInterface.Find(InterfaceID);
-                int bransched = Convert.ToInt32(form.Get("BranchID"));
-                existing.BranchID = bransched;
+                int branchId = Convert.ToInt32(form.Get("BranchID"));
+                existing.BranchID = branchId;
 
                 existing.InterfaceName = sinterface.InterfaceName;
                 existing.IPAddress = sinterface.IPAddress;
@@ -902,8 +902,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 qmInterface sinterface = new qmInterface();
 
-                int bransched = Convert.ToInt32(form.Get("BranchID"));
-                sinterface.BranchID = bransched;
+                int branchId = Convert.ToInt32(form.Get("BranchID"));
+                sinterface.BranchID = branchId;
 
                 sinterface.InterfaceName = forminterface.InterfaceName;
                 sinterface.IPAddress = forminterface.IPAddress;
