@@ -142,7 +142,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 terminalIds = TerminalList.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string terminalIdText in terminalIds)
                 {
-                    int terminalid = Convert.ToInt32(terminalIdText.ToString());
+                    int terminalid = Convert.ToInt32(terminalIdText);
 
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
@@ -402,7 +402,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     foreach (var resp in mdResponsibilities)
                     {
                         qmMainDisplay display = db.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
-                        rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
+                        rowpiecescount = rowpiecescount + display.RowPiece;
                     }
 
                     int control = counterDisplays + rowpiecescount;
@@ -447,10 +447,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     string[] parts;
                     parts = assignment.Split(new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                    int terminalid = Convert.ToInt32(parts[0].ToString());
-                    string arrowdirection = parts[1].ToString();
-                    int fakeid = Convert.ToInt32(parts[2].ToString());
-                    int interfaceid = Convert.ToInt32(parts[3].ToString());
+                    int terminalid = Convert.ToInt32(parts[0]);
+                    string arrowdirection = parts[1];
+                    int fakeid = Convert.ToInt32(parts[2]);
+                    int interfaceid = Convert.ToInt32(parts[3]);
 
                     using (EvneNoEntities db = new EvneNoEntities())
                     {
@@ -536,7 +536,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 foreach (var resp in mdResponsibilities)
                                 {
                                     qmMainDisplay display = context.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
-                                    rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
+                                    rowpiecescount = rowpiecescount + display.RowPiece;
                                 }
 
                                 int control = counterDisplays + rowpiecescount;
@@ -585,7 +585,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     foreach (var resp in mdResponsibilities)
                     {
                         qmMainDisplay display = db.qmMainDisplay.Where(x => x.MainDisplayID == resp.MainDisplayID).FirstOrDefault();
-                        rowpiecescount = rowpiecescount + Convert.ToInt32(display.RowPiece);
+                        rowpiecescount = rowpiecescount + display.RowPiece;
                     }
 
                     int control = counterDisplays + rowpiecescount;
