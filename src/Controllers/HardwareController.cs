@@ -228,8 +228,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     db.SaveChanges();
                 }
 
-                qmDigitalSignage data = new qmDigitalSignage();
-                data = db.qmDigitalSignage.Find(DigitalSignageID);
+                qmDigitalSignage data = db.qmDigitalSignage.Find(DigitalSignageID);
                 db.qmDigitalSignage.Remove(data);
                 db.Entry(data).State = System.Data.Entity.EntityState.Deleted;
                 db.SaveChanges();
@@ -359,8 +358,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 db.qmMDResponsibility.RemoveRange(responsibilities);
                 List<qmMainDisplayFlash> flashes = db.qmMainDisplayFlash.Where(x => x.MainDisplayID == MainDisplayID).ToList();
                 db.qmMainDisplayFlash.RemoveRange(flashes);
-                qmMainDisplay data = new qmMainDisplay();
-                data = db.qmMainDisplay.Find(MainDisplayID);
+                qmMainDisplay data = db.qmMainDisplay.Find(MainDisplayID);
                 db.qmMainDisplay.Remove(data);
                 db.Entry(data).State = System.Data.Entity.EntityState.Deleted;
                 db.SaveChanges();
@@ -382,15 +380,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmTerminal> Terminals;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                Terminals = new List<qmTerminal>();
                 Terminals = db.qmTerminal.ToList();
                 ViewBag.data = Terminals;
             }
 
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmBranch> branches = new List<qmBranch>();
-                branches = db.qmBranch.ToList();
+                List<qmBranch> branches = db.qmBranch.ToList();
                 ViewBag.branches = branches;
 
                 List<qmInterface> Interfaces = db.qmInterface.ToList();
@@ -419,7 +415,6 @@ namespace Dorrabex.EvneNo.Web.Controllers
             List<qmMDResponsibility> responsibilities;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                responsibilities = new List<qmMDResponsibility>();
                 responsibilities = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
                 ViewBag.dataitems = responsibilities;
             }
@@ -635,8 +630,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                qmCounterDisplay data = new qmCounterDisplay();
-                data = db.qmCounterDisplay.Find(CounterDisplayID);
+                qmCounterDisplay data = db.qmCounterDisplay.Find(CounterDisplayID);
                 db.qmCounterDisplay.Remove(data);
                 db.Entry(data).State = System.Data.Entity.EntityState.Deleted;
                 db.SaveChanges();
