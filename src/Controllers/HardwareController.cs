@@ -381,7 +381,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 Terminals = db.qmTerminal.ToList();
-                ViewBag.data = Terminals;
+                ViewBag.terminals = Terminals;
             }
 
             using (EvneNoEntities db = new EvneNoEntities())
@@ -416,7 +416,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
                 responsibilities = db.qmMDResponsibility.Where(x => x.MainDisplayID == MainDisplayID).ToList();
-                ViewBag.dataitems = responsibilities;
+                ViewBag.responsibilities = responsibilities;
             }
             return View();
         }
