@@ -1023,10 +1023,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int screendesignid = Convert.ToInt32(form.Get("ScreenDesignID"));
                 int terminalid = Convert.ToInt32(form.Get("TerminalID"));
                 int surveyid = Convert.ToInt32(form.Get("SurveyID"));
-                int? terminalID = null;
+                int? triggerTerminalId = null;
                 if (terminalid > 0)
                 {
-                    terminalID = terminalid;
+                    triggerTerminalId = terminalid;
                 }
 
                 qmVotebook vote = new qmVotebook()
@@ -1034,7 +1034,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     ScreenDesignID = screendesignid,
                     SleepVideoURL = formvotebook.SleepVideoURL,
                     SurveyID = surveyid,
-                    TriggerTerminalID = terminalID,
+                    TriggerTerminalID = triggerTerminalId,
                     VotebookIP = formvotebook.VotebookIP,
                     VotebookName = formvotebook.VotebookName
                 };
@@ -1074,15 +1074,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 int screendesignid = Convert.ToInt32(form.Get("ScreenDesignID"));
                 int terminalid = Convert.ToInt32(form.Get("TerminalID"));
                 int surveyid = Convert.ToInt32(form.Get("SurveyID"));
-                int? terminalID = null;
+                int? triggerTerminalId = null;
                 if (terminalid > 0)
                 {
-                    terminalID = terminalid;
+                    triggerTerminalId = terminalid;
                 }
                 vote.ScreenDesignID = screendesignid;
                 vote.SleepVideoURL = data.SleepVideoURL;
                 vote.SurveyID = surveyid;
-                vote.TriggerTerminalID = terminalID;
+                vote.TriggerTerminalID = triggerTerminalId;
                 vote.VotebookIP = data.VotebookIP;
                 vote.VotebookName = data.VotebookName;
                 db.Entry(vote).State = System.Data.Entity.EntityState.Modified;
