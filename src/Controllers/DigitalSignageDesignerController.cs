@@ -14,9 +14,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _designList = new System.Collections.Generic.List<qmScreenDesign>();
-                _designList = db.qmScreenDesign.Where(x => x.DesignType == 2).ToList();
-                ViewBag.data = _designList;
+                var designs = db.qmScreenDesign.Where(x => x.DesignType == 2).ToList();
+                ViewBag.data = designs;
             }
             return View();
         }
@@ -26,8 +25,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _design = db.qmScreenDesign.Find(DesignID);
-                ViewBag.Design = _design;
+                var design = db.qmScreenDesign.Find(DesignID);
+                ViewBag.Design = design;
 
                 ViewBag.TerminalList = db.qmTerminal.ToList();
                 ViewBag.MacroList = db.qmMacro.ToList();
@@ -46,11 +45,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
             using (var db = new EvneNoEntities())
             {
-                var _design = db.qmScreenDesign.Find(DesignID);
-                _design.DesignName = txtPageName;
-                _design.DesignSource = txtSourceCode;
-                _design.LastEditDate = DateTime.Now;
-                db.Entry(_design).State = System.Data.Entity.EntityState.Modified;
+                var design = db.qmScreenDesign.Find(DesignID);
+                design.DesignName = txtPageName;
+                design.DesignSource = txtSourceCode;
+                design.LastEditDate = DateTime.Now;
+                db.Entry(design).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
                 //Log Save
@@ -58,7 +57,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "UPDATE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -71,30 +70,30 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var db = new EvneNoEntities())
             {
-                var _scheduleds_start = db.qmScheduleDS.Where(x => x.StartScreenDesignID == DesignID || x.EndScreenDesignID == DesignID).ToList();
-                var _digital_signage = db.qmDigitalSignage.Where(x => x.ScreenDesignID == DesignID).ToList();
-                foreach (var item in _scheduleds_start)
+                var schedules = db.qmScheduleDS.Where(x => x.StartScreenDesignID == DesignID || x.EndScreenDesignID == DesignID).ToList();
+                var signages = db.qmDigitalSignage.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (var item in schedules)
                 {
                     db.qmScheduleDS.Remove(item);
                     db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
-                foreach (var item in _digital_signage)
+                foreach (var item in signages)
                 {
-                    item.ScreenDesignID = _digital_signage.FirstOrDefault().ScreenDesignID;
+                    item.ScreenDesignID = signages.FirstOrDefault().ScreenDesignID;
                     db.Entry(item).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
-                var _design = db.qmScreenDesign.Find(DesignID);
-                db.qmScreenDesign.Remove(_design);
+                var design = db.qmScreenDesign.Find(DesignID);
+                db.qmScreenDesign.Remove(design);
                 db.SaveChanges();
                 //Log Save
                 qmLog log = new qmLog();
                 log.Action = "DELETE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -136,7 +135,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "INSERT";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
             }

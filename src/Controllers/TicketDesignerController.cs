@@ -14,28 +14,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
         [IsLogged]
         public ActionResult Index()
         {
-            List<qmScreenDesign> design = new List<qmScreenDesign>();
-            List<qmSegment> service = new List<qmSegment>();
+            List<qmScreenDesign> designs;
+            List<qmSegment> segments;
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 // DesignType 3 marks ticket layouts. Create always saves with this type, so only
                 // designs made here are listed.
-                design = dc.qmScreenDesign.Where(x => x.DesignType == 3).ToList();
-                service = dc.qmSegment.ToList();
+                designs = dc.qmScreenDesign.Where(x => x.DesignType == 3).ToList();
+                segments = dc.qmSegment.ToList();
             }
 
             // SegmentPrefix is overwritten on these detached objects with the service name for
             // display only. Nothing is saved back.
-            foreach (qmSegment ser in service)
+            foreach (qmSegment segment in segments)
             {
                 // Each segment opens its own context through GetServiceName, so there is one query
                 // per segment.
-                qmService getSer = GetServiceName(Convert.ToInt32(ser.ServiceID));
-                ser.SegmentPrefix = getSer?.ServiceName;
+                qmService service = GetServiceName(Convert.ToInt32(segment.ServiceID));
+                segment.SegmentPrefix = service?.ServiceName;
             }
 
-            ViewBag.service = service;
-            ViewBag.design = design;
+            ViewBag.segments = segments;
+            ViewBag.designs = designs;
 
             return View();
         }
@@ -48,26 +48,25 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 // Find returns null for an unknown id, and Remove is then called with that null.
-                qmScreenDesign s = dc.qmScreenDesign.Find(DesignID);
+                qmScreenDesign design = dc.qmScreenDesign.Find(DesignID);
 
-                dc.qmScreenDesign.Remove(s);
+                dc.qmScreenDesign.Remove(design);
                 dc.SaveChanges();
             }
             return RedirectToAction("/");
         }
 
         /// <summary>
-        /// Returns null when no service has the id. The fresh qmService is replaced by the result
-        /// of Find.
+        /// Returns null when no service has the id.
         /// </summary>
         private qmService GetServiceName(int ServiceID)
         {
-            qmService ser = new qmService();
+            qmService service;
             using (EvneNoEntities dc = new EvneNoEntities())
             {
-                ser = dc.qmService.Find(ServiceID);
+                service = dc.qmService.Find(ServiceID);
             }
-            return ser;
+            return service;
         }
 
 
@@ -76,8 +75,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dc = new EvneNoEntities())
             {
-                var terminal = dc.qmTerminal.ToList();
-                ViewBag.TerminalList = terminal;
+                var terminals = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminals;
             }
 
 
@@ -90,16 +89,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult MainDesigner(FormCollection collection)
         {
             string txtPageName = collection.Get("txtPageName");
-            string pagedesign = collection.Get("txtSourceCode");
+            string pageSource = collection.Get("txtSourceCode");
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 dc.qmScreenDesign.Add(new qmScreenDesign()
                 {
                     DesignName = txtPageName,
-                    DesignSource = pagedesign,
+                    DesignSource = pageSource,
                     DesignType = 3,
-                    CreationDate = System.DateTime.Now,
-                    LastEditDate = System.DateTime.Now
+                    CreationDate = DateTime.Now,
+                    LastEditDate = DateTime.Now
 
                 });
 
@@ -109,9 +108,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 dc.qmLog.Add(new qmLog()
                 {
                     Action = "INSERT",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 dc.SaveChanges();
 
@@ -126,8 +125,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 var design = dc.qmScreenDesign.Find(DesignID);
                 ViewBag.Design = design;
-                var terminal = dc.qmTerminal.ToList();
-                ViewBag.TerminalList = terminal;
+                var terminals = dc.qmTerminal.ToList();
+                ViewBag.TerminalList = terminals;
             }
             ViewBag.DesignID = DesignID;
 
@@ -140,14 +139,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
         public ActionResult EditDesign(int DesignID, FormCollection collection)
         {
             string txtPageName = collection.Get("txtPageName");
-            string pagedesign = collection.Get("txtSourceCode");
+            string pageSource = collection.Get("txtSourceCode");
 
             using (EvneNoEntities dc = new EvneNoEntities())
             {
                 var design = dc.qmScreenDesign.Find(DesignID);
                 design.DesignName = txtPageName;
-                design.DesignSource = pagedesign;
-                design.LastEditDate = System.DateTime.Now;
+                design.DesignSource = pageSource;
+                design.LastEditDate = DateTime.Now;
                 // Marks every column as modified, so the whole row is written, not only the three
                 // changed fields.
                 dc.Entry(design).State = System.Data.Entity.EntityState.Modified;
@@ -155,9 +154,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 dc.qmLog.Add(new qmLog()
                 {
                     Action = "UPDATE",
-                    ActionDate = System.DateTime.Now,
+                    ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 dc.SaveChanges();
 
@@ -214,9 +213,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 string filename = Path.GetFileName(file.FileName);
                 if (IsMediaFile(filename, "video/"))
                 {
-                    string filename2 = Path.Combine(Server.MapPath("~/Upload/Video"), filename);
+                    string path = Path.Combine(Server.MapPath("~/Upload/Video"), filename);
 
-                    file.SaveAs(filename2);
+                    file.SaveAs(path);
                 }
             }
 

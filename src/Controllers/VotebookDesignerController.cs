@@ -15,12 +15,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
          [IsLogged]
         public ActionResult Index()
         {
-            List<qmScreenDesign> QTemplates;
+            List<qmScreenDesign> designs;
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                QTemplates = new List<qmScreenDesign>();
-                QTemplates = db.qmScreenDesign.Where(x => x.DesignType == 4).ToList();
-                ViewBag.data = QTemplates;
+                designs = db.qmScreenDesign.Where(x => x.DesignType == 4).ToList();
+                ViewBag.data = designs;
             }
 
 
@@ -35,14 +34,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
             {
                 qmScreenDesign screenDesign = db.qmScreenDesign.Find(DesignID);
                 ViewBag.Design = screenDesign;
-                List<qmTerminal> terminals = new List<qmTerminal>();
-                terminals = db.qmTerminal.ToList();
+                List<qmTerminal> terminals = db.qmTerminal.ToList();
                 ViewBag.TerminalList = terminals;
-                List<qmMacro> macros = new List<qmMacro>();
-                macros = db.qmMacro.ToList();
+                List<qmMacro> macros = db.qmMacro.ToList();
                 ViewBag.MacroList = macros;
-                List<qmBranch> branches = new List<qmBranch>();
-                branches = db.qmBranch.ToList();
+                List<qmBranch> branches = db.qmBranch.ToList();
                 ViewBag.BranchList = branches;
             }
                 ViewBag.DesignID = DesignID;
@@ -74,7 +70,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "UPDATE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (DigitalSignage)",
-                    UserID = (int?)Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
@@ -91,11 +87,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities db = new EvneNoEntities())
             {
-                List<qmVotebook> zone = db.qmVotebook.Where(x => x.ScreenDesignID == DesignID).ToList();
-                foreach (qmVotebook qmZone in zone)
+                List<qmVotebook> votebooks = db.qmVotebook.Where(x => x.ScreenDesignID == DesignID).ToList();
+                foreach (qmVotebook votebook in votebooks)
                 {
-                    qmZone.ScreenDesignID = zone.FirstOrDefault().ScreenDesignID;
-                    db.Entry(qmZone).State = System.Data.Entity.EntityState.Deleted;
+                    votebook.ScreenDesignID = votebooks.FirstOrDefault().ScreenDesignID;
+                    db.Entry(votebook).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
@@ -107,7 +103,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "DELETE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = (int?)Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
@@ -123,20 +119,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities db = new EvneNoEntities())
             {
 
-                List<qmTerminal> terminals = new List<qmTerminal>();
-                terminals = db.qmTerminal.ToList();
+                List<qmTerminal> terminals = db.qmTerminal.ToList();
                 ViewBag.TerminalList = terminals;
-                List<qmCustomer> customers = new List<qmCustomer>();
-                customers = db.qmCustomer.ToList();
+                List<qmCustomer> customers = db.qmCustomer.ToList();
                 ViewBag.CustomerList = customers;
-                List<qmSegment> segments = new List<qmSegment>();
-                segments = db.qmSegment.ToList();
+                List<qmSegment> segments = db.qmSegment.ToList();
                 ViewBag.SegmentList = segments;
-                List<qmService> services = new List<qmService>();
-                services = db.qmService.ToList();
+                List<qmService> services = db.qmService.ToList();
                 ViewBag.ServiceList = services;
-                List<qmBranch> branches = new List<qmBranch>();
-                branches = db.qmBranch.ToList();
+                List<qmBranch> branches = db.qmBranch.ToList();
                 ViewBag.BranchList = branches;
 
 
@@ -162,7 +153,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     DesignName = PageName,
                     DesignSource = SourceCode,
-                    DesignType = (int?)Convert.ToInt32(4),
+                    DesignType = 4,
                     CreationDate = DateTime.Now,
                     LastEditDate = DateTime.Now
                 });
@@ -172,7 +163,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "INSERT",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = (int?)Convert.ToInt32(Session["MagicUser"])
+                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
                 });
                 db.SaveChanges();
             }
