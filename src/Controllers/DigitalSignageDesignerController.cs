@@ -57,7 +57,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "UPDATE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -93,7 +93,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "DELETE";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
                 //Log Save
@@ -135,7 +135,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 log.Action = "INSERT";
                 log.ActionDate = DateTime.Now;
                 log.TableName = "qmScreenDesign (DigitalSignage)";
-                log.UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]);
+                log.UserID = Convert.ToInt32(Session["MagicUser"]);
                 db.qmLog.Add(log);
                 db.SaveChanges();
             }

@@ -55,7 +55,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 db.SaveChanges();
 
                 //Log
-                db.qmLog.Add(new qmLog { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kiosk)", UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]) });
+                db.qmLog.Add(new qmLog { Action = "DELETE", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kiosk)", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
 
             }
@@ -139,7 +139,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
 
                 //Log
-                db.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kisok)", UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]) });
+                db.qmLog.Add(new qmLog { Action = "INSERT", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kisok)", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
             }
 
@@ -193,7 +193,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 db.SaveChanges();
 
                 //Log
-                db.qmLog.Add(new qmLog { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kiosk)", UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser]) });
+                db.qmLog.Add(new qmLog { Action = "UPDATE", ActionDate = DateTime.Now, TableName = "qmScreenDesign (Kiosk)", UserID = Convert.ToInt32(Session["MagicUser"]) });
                 db.SaveChanges();
 
             }

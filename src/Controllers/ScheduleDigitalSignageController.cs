@@ -64,7 +64,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         Action = "INSERT",
                         ActionDate = DateTime.Now,
                         TableName = "qmScheduleDS",
-                        UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                        UserID = Convert.ToInt32(Session["MagicUser"])
                     }
                     );
                 db.SaveChanges();
@@ -156,7 +156,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         Action = "UPDATE",
                         ActionDate = DateTime.Now,
                         TableName = "qmScheduleDS",
-                        UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                        UserID = Convert.ToInt32(Session["MagicUser"])
                     }
                 );
                 db.SaveChanges();

@@ -110,7 +110,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "INSERT",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session["MagicUser"])
                 });
                 dc.SaveChanges();
 
@@ -156,7 +156,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "UPDATE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Ticket)",
-                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session["MagicUser"])
                 });
                 dc.SaveChanges();
 

@@ -70,7 +70,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "UPDATE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (DigitalSignage)",
-                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session["MagicUser"])
                 });
                 db.SaveChanges();
             }
@@ -103,7 +103,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "DELETE",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session["MagicUser"])
                 });
                 db.SaveChanges();
             }
@@ -163,7 +163,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     Action = "INSERT",
                     ActionDate = DateTime.Now,
                     TableName = "qmScreenDesign (Votebook)",
-                    UserID = Convert.ToInt32(Session[Constants.SessionKeys.MagicUser])
+                    UserID = Convert.ToInt32(Session["MagicUser"])
                 });
                 db.SaveChanges();
             }
