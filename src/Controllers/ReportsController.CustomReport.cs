@@ -32,15 +32,15 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     {
                         return RedirectToAction("CustomReports");
                     }
-                    GenericReportViewModel viewModel = new GenericReportViewModel();
-                    viewModel.Report = report;
+                    GenericReportViewModel myViewModel = new GenericReportViewModel();
+                    myViewModel.Report = report;
                     // The root element's first attribute decides between a Quick and an Advanced
                     // layout. For any other value, the report is only logged and shown with an
                     // empty body.
-                    var type = XElement.Parse(viewModel.Report.ReportXaml).FirstAttribute.Value;
+                    var type = XElement.Parse(myViewModel.Report.ReportXaml).FirstAttribute.Value;
                     if (type == "Quick") 
                     {
-                        var elements = XElement.Parse(viewModel.Report.ReportXaml);
+                        var elements = XElement.Parse(myViewModel.Report.ReportXaml);
                         var branches = elements.Element("Branches").Elements("Branch").ToList();
                         for (int i = 0; i < branches.Count; i++)
                         {
@@ -48,7 +48,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             // expected to be the numeric text.
                             var branchId = Convert.ToInt32(branches[i].FirstNode.ToString());
                             var branch = context.qmBranch.SingleOrDefault(b => b.BranchID == branchId);
-                            viewModel.Branches.Add(branch);
+                            myViewModel.Branches.Add(branch);
                             // The same service and segment pairs are applied to every selected
                             // branch. Tickets are queried per branch, service and segment, so two
                             // branches sharing three pairs run six queries.
@@ -62,17 +62,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 var service = context.qmService.SingleOrDefault(s => s.ServiceID == serviceId);
                                 // Services and segments are kept unique in the view model, so the
                                 // per-ticket lookups by id below find one match.
-                                if(!viewModel.Services.Contains(service))
-                                    viewModel.Services.Add(service);
+                                if(!myViewModel.Services.Contains(service))
+                                    myViewModel.Services.Add(service);
                                 var segmentId = Convert.ToInt32(XElement.Parse(servicesSegments[j].LastNode.ToString()).Value);
                                 var segment = context.qmSegment.SingleOrDefault(s => s.SegmentID == segmentId);
-                                if (!viewModel.Segments.Contains(segment))
-                                    viewModel.Segments.Add(segment);
+                                if (!myViewModel.Segments.Contains(segment))
+                                    myViewModel.Segments.Add(segment);
                                 // A quick report lists only tickets that have been printed,
                                 // called, assigned a terminal and ended within the period. The
                                 // null checks let the rows below read CallingTime and EndTime
                                 // through .Value. Both period bounds are inclusive.
-                                viewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.BranchID == branchId && ticket.ServiceID == serviceId && ticket.SegmentID == segmentId && ticket.PrintTime >= startDate && ticket.PrintTime <= endDate&&ticket.PrintTime!=null&&ticket.CallingTime!=null&&ticket.CalledTerminalID!=null&&ticket.EndTime!=null));
+                                myViewModel.Tickets.AddRange(context.qmTicket.Where(ticket => ticket.BranchID == branchId && ticket.ServiceID == serviceId && ticket.SegmentID == segmentId && ticket.PrintTime >= startDate && ticket.PrintTime <= endDate&&ticket.PrintTime!=null&&ticket.CallingTime!=null&&ticket.CalledTerminalID!=null&&ticket.EndTime!=null));
                             }
                         }
 
@@ -95,20 +95,20 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var customerName = elements.Element("Items").Elements("Item").Any(x => x.LastNode.ToString().Contains("Customer Name"));
                         var customerSurname = elements.Element("Items").Elements("Item").Any(x => x.LastNode.ToString().Contains("Customer Surname"));
                         var customerFullname = elements.Element("Items").Elements("Item").Any(x => x.LastNode.ToString().Contains("Customer Fullname"));
-                        for (int j=0;j<viewModel.Tickets.Count();j++)
+                        for (int j=0;j<myViewModel.Tickets.Count();j++)
                         {
-                            var ticketModel = viewModel.Tickets[j];
+                            var ticketModel = myViewModel.Tickets[j];
                             var reportDto = new ReportDto();
                             reportDto.TicketId = ticketModel.TicketID;
                             // The ticket number is always filled, whatever the selected items, as
                             // the prefix and number joined by a space.
                             reportDto.TicketNumber = string.Format("{0} {1}",ticketModel.TicketPrefix,ticketModel.TicketNumber);
                             if (branchName)
-                                reportDto.BranchName = viewModel.Branches.SingleOrDefault(branch => branch.BranchID == ticketModel.BranchID).BranchName;
+                                reportDto.BranchName = myViewModel.Branches.SingleOrDefault(att => att.BranchID == ticketModel.BranchID).BranchName;
                             if (serviceName)
-                                reportDto.ServiceName = viewModel.Services.SingleOrDefault(service => service.ServiceID == ticketModel.ServiceID).ServiceName;
+                                reportDto.ServiceName = myViewModel.Services.SingleOrDefault(atu => atu.ServiceID == ticketModel.ServiceID).ServiceName;
                             if (segmentName)
-                                reportDto.SegmentName = viewModel.Segments.SingleOrDefault(segment => segment.SegmentID == ticketModel.SegmentID).SegmentName;
+                                reportDto.SegmentName = myViewModel.Segments.SingleOrDefault(atv => atv.SegmentID == ticketModel.SegmentID).SegmentName;
                             if (terminalNumber)
                                 reportDto.TerminalNumber = ticketModel.qmTerminal.TerminalName;
                             if (tellerName)
@@ -171,9 +171,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 if (customerFullname)
                                     reportDto.CustomerFullname = context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Name + " " + context.qmCustomer.SingleOrDefault(customer => customer.CustomerID == ticketModel.CustomerID).Surname;
                             }
-                            viewModel.ReportDtos.Add(reportDto);
+                            myViewModel.ReportDtos.Add(reportDto);
                         }
-                        return View("QuickReport", viewModel);
+                        return View("QuickReport", myViewModel);
                     }
                     else if (type == "Advanced")
                     {
@@ -202,8 +202,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                     // elements name that branch. This avoids double counting in
                                     // the later per-appointment and per-service counts. These
                                     // tickets are not limited to the requested period.
-                                    if(!viewModel.Tickets.Any(x=>x.BranchID==itemId))
-                                        viewModel.Tickets.AddRange(context.qmTicket.Where(x => x.BranchID == itemId));
+                                    if(!myViewModel.Tickets.Any(x=>x.BranchID==itemId))
+                                        myViewModel.Tickets.AddRange(context.qmTicket.Where(x => x.BranchID == itemId));
                                     genericDto.Branches.Add(qmBranch);
                                 }
                             }
@@ -270,7 +270,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                     // already loaded for the element branches. It is not
                                                     // filtered by date, and it is added once per branch,
                                                     // so with two branches a count of 5 becomes 10.
-                                                    genericDto.PropertyNames.TotalTicket += viewModel.Tickets.Count(ticket => ticket.AppointmentID == itemId);
+                                                    genericDto.PropertyNames.TotalTicket += myViewModel.Tickets.Count(ticket => ticket.AppointmentID == itemId);
                                                 }
                                             }
                                             else if (genericDto.Property.PropertyName == "Name" && i == 0)
@@ -382,7 +382,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                 {
                                                     // Same loaded-ticket fallback as for appointments,
                                                     // keyed by ServiceID and added once per branch.
-                                                    genericDto.PropertyNames.TotalTicket += viewModel.Tickets.Count(ticket => ticket.ServiceID == itemId);
+                                                    genericDto.PropertyNames.TotalTicket += myViewModel.Tickets.Count(ticket => ticket.ServiceID == itemId);
                                                 }
                                             }
                                         }
@@ -408,21 +408,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // details have been processed.
                                 genericDto.Properties.Add(new Property(){PropertyName=element.Element("Properties").Element("Property").Value,PropertyType=element.Element("Properties").Element("PropertyType").Value});
                             }
-                            viewModel.GenericDto.Add(genericDto);
+                            myViewModel.GenericDto.Add(genericDto);
                         }
                     }
                     // Every request that reaches this point is logged against the session user and
                     // the report, using local server time.
-                    viewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
-                    viewModel.Log.ReportID = report.ReportID;
-                    viewModel.Log.RequestTime = DateTime.Now;
-                    context.qmReportLog.Add(viewModel.Log);
+                    myViewModel.Log.UserID = Convert.ToInt32(Session["MagicUser"]);
+                    myViewModel.Log.ReportID = report.ReportID;
+                    myViewModel.Log.RequestTime = DateTime.Now;
+                    context.qmReportLog.Add(myViewModel.Log);
                     // Marking the entity as Added makes sure SaveChanges inserts a new log row.
-                    context.Entry(viewModel.Log).State = System.Data.Entity.EntityState.Added;
+                    context.Entry(myViewModel.Log).State = System.Data.Entity.EntityState.Added;
                     context.SaveChanges();
                     // Advanced reports and those of unknown type render the Detail view, while
                     // quick reports have already returned QuickReport.
-                    return View("Detail", viewModel);
+                    return View("Detail", myViewModel);
                 }
                 else
                 {

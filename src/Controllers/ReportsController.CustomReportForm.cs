@@ -96,9 +96,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (var ctx = new EvneNoEntities())
             {
-                var isValid = Validate(viewModel, new Domain.Validators.GenericReportValidator(), ModelState);
+                var validation = Validate(viewModel, new Domain.Validators.GenericReportValidator(), ModelState);
 
-                if (isValid == false)
+                if (validation == false)
                     return View("Form", viewModel);
 
                 if (viewModel.Report.ReportID == 0)
@@ -127,18 +127,18 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 ctx.Configuration.LazyLoadingEnabled = false;
                 if (type == "customer")
                 {
-                    var matchingCustomers = new List<CustomerDTO>();
-                    var allCustomers = ctx.qmCustomer.Select(customer => new CustomerDTO { CustomerID = customer.CustomerID, Name = customer.Name, Surname = customer.Surname }).ToList();
+                    var factCustomers = new List<CustomerDTO>();
+                    var qCustomers = ctx.qmCustomer.Select(customer => new CustomerDTO { CustomerID = customer.CustomerID, Name = customer.Name, Surname = customer.Surname }).ToList();
 
-                    foreach (var item in allCustomers)
+                    foreach (var item in qCustomers)
                     {
                         var fullName = (item.Name + " " + item.Surname).ToLower();
                         if (fullName.Contains(key.ToLower()))
                         {
-                            matchingCustomers.Add(item);
+                            factCustomers.Add(item);
                         }
                     }
-                    var box = matchingCustomers.Select(customer => new { customer.CustomerID, customer.Name, customer.Surname, Checked = false });
+                    var box = factCustomers.Select(customer => new { customer.CustomerID, customer.Name, customer.Surname, Checked = false });
                     var customers = new List<CheckBoxViewModel>();
                     foreach (var item in box)
                     {
@@ -150,19 +150,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 if (type == "user")
                 {
-                    var matchingUsers = new List<UserDTO>();
-                    var allUsers = ctx.qmUser.Select(user => new UserDTO { UserID = user.UserID, FullName = user.FullName }).ToList();
+                    var factUsers = new List<UserDTO>();
+                    var qUsers = ctx.qmUser.Select(user => new UserDTO { UserID = user.UserID, FullName = user.FullName }).ToList();
 
-                    foreach (var item in allUsers)
+                    foreach (var item in qUsers)
                     {
                         var fullName = (item.FullName ?? "").ToLower();
                         if (fullName.Contains(key.ToLower()))
                         {
-                            matchingUsers.Add(item);
+                            factUsers.Add(item);
                         }
                     }
 
-                    var box = matchingUsers.Select(user => new { user.UserID, user.FullName, Checked = false });
+                    var box = factUsers.Select(user => new { user.UserID, user.FullName, Checked = false });
                     var users = new List<CheckBoxViewModel>();
                     foreach (var item in box)
                     {

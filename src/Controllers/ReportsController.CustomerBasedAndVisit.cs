@@ -49,19 +49,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                 }
 
-                var customerIds = new List<int>();
+                var customerList = new List<int>();
                 foreach (var ticketInfo in viewModel.Tickets)
                 {
-                    // The customerIds check skips customers who already have a row. Tickets with
+                    // The customerList check skips customers who already have a row. Tickets with
                     // no customer or customer 0 never get a row.
-                    if (!customerIds.Contains(ticketInfo.CustomerID.GetValueOrDefault()) && ticketInfo.CustomerID != null && ticketInfo.CustomerID != 0)
+                    if (!customerList.Contains(ticketInfo.CustomerID.GetValueOrDefault()) && ticketInfo.CustomerID != null && ticketInfo.CustomerID != 0)
                     {
                         ReportViewModel reportItem = new ReportViewModel();
                         var customerId = ticketInfo.CustomerID;
-                        customerIds.Add(ticketInfo.CustomerID.GetValueOrDefault());
+                        customerList.Add(ticketInfo.CustomerID.GetValueOrDefault());
 
                         var customerInfo = evneNoEntities.qmCustomer
-                            .SingleOrDefault(customer => customer.CustomerID == customerId);
+                            .SingleOrDefault(cstmr => cstmr.CustomerID == customerId);
 
                         reportItem.Name = customerInfo.Name;
                         reportItem.Surname = customerInfo.Surname;
@@ -85,13 +85,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         // Each ticket counted as a visit adds one waiting, one service and one total
                         // span to the lists and to the running sums.
-                        foreach (var visitTicket in viewModel.Tickets.Where(ticket => ticket.CustomerID == customerId && ticket.AppointmentID == null))
+                        foreach (var app in viewModel.Tickets.Where(ticket => ticket.CustomerID == customerId && ticket.AppointmentID == null))
                         {
                             // Each stamp keeps its date and whole seconds. For example, printed
                             // 09:58:30 and called 10:05:10 gives a waiting time of 00:06:40.
-                            TimeSpan printTime = new TimeSpan(visitTicket.PrintTime.Date.Ticks) + new TimeSpan(visitTicket.PrintTime.Hour, visitTicket.PrintTime.Minute, visitTicket.PrintTime.Second);
-                            TimeSpan callingTime = new TimeSpan(visitTicket.CallingTime.Value.Date.Ticks) + new TimeSpan(visitTicket.CallingTime.Value.Hour, visitTicket.CallingTime.Value.Minute, visitTicket.CallingTime.Value.Second);
-                            TimeSpan endTime = new TimeSpan(visitTicket.EndTime.Value.Date.Ticks) + new TimeSpan(visitTicket.EndTime.Value.Hour, visitTicket.EndTime.Value.Minute, visitTicket.EndTime.Value.Second);
+                            TimeSpan printTime = new TimeSpan(app.PrintTime.Date.Ticks) + new TimeSpan(app.PrintTime.Hour, app.PrintTime.Minute, app.PrintTime.Second);
+                            TimeSpan callingTime = new TimeSpan(app.CallingTime.Value.Date.Ticks) + new TimeSpan(app.CallingTime.Value.Hour, app.CallingTime.Value.Minute, app.CallingTime.Value.Second);
+                            TimeSpan endTime = new TimeSpan(app.EndTime.Value.Date.Ticks) + new TimeSpan(app.EndTime.Value.Hour, app.EndTime.Value.Minute, app.EndTime.Value.Second);
 
                             // Waiting runs from print to call, service from call to end, and total
                             // from print to end. Each total equals its waiting plus its service.
@@ -309,14 +309,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                 // The customer is looked up again for every ticket, so a customer with many visits
                 // is queried once per visit.
-                foreach (var ticket in viewModel.Tickets)
+                foreach (var customer in viewModel.Tickets)
                 {
-                    var customer = evneNoEntities.qmCustomer
-                        .SingleOrDefault(cust => cust.CustomerID == ticket.CustomerID);
+                    var temp = evneNoEntities.qmCustomer
+                        .SingleOrDefault(cust => cust.CustomerID == customer.CustomerID);
 
                     // The full name and the search key are both lower-cased, so matching ignores
                     // case. For example, "ali" matches "Ali Veli".
-                    var fullName = (customer.Name + " " + customer.Surname).ToLower();
+                    var tempName = (temp.Name + " " + temp.Surname).ToLower();
                     var searchString = "";
                     if (!string.IsNullOrEmpty(viewModel.SearchKey))
                     {
@@ -325,24 +325,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     // An empty or missing search key lets every ticket through. Otherwise any
                     // substring of "name surname", including across the space, is a match.
-                    if (fullName.Contains(searchString) ||
-                        fullName == searchString ||
+                    if (tempName.Contains(searchString) ||
+                        tempName == searchString ||
                         string.IsNullOrEmpty(viewModel.SearchKey))
                     {
                         ReportViewModel reportItem = new ReportViewModel();
-                        reportItem.Name = customer.Name;
-                        reportItem.Surname = customer.Surname;
+                        reportItem.Name = temp.Name;
+                        reportItem.Surname = temp.Surname;
                         // The branch, service and segment names are read through navigation
                         // properties, so each may load its related row from the database.
-                        reportItem.BranchName = ticket.qmBranch.BranchName;
-                        reportItem.ServiceName = ticket.qmService.ServiceName;
-                        reportItem.SegmentName = ticket.qmSegment.SegmentName;
+                        reportItem.BranchName = customer.qmBranch.BranchName;
+                        reportItem.ServiceName = customer.qmService.ServiceName;
+                        reportItem.SegmentName = customer.qmSegment.SegmentName;
                         // The ticket number is shown as prefix, a space, then the number, e.g. "A
                         // 12".
-                        reportItem.TicketNumber = ticket.TicketPrefix + " " + ticket.TicketNumber.ToString();
+                        reportItem.TicketNumber = customer.TicketPrefix + " " + customer.TicketNumber.ToString();
                         // Only the date part of the print time is shown, formatted for the current
                         // culture.
-                        reportItem.VisitDate = ticket.PrintTime.ToShortDateString();
+                        reportItem.VisitDate = customer.PrintTime.ToShortDateString();
 
                         viewModel.ReportProperties.Add(reportItem);
                     }

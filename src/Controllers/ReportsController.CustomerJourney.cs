@@ -43,64 +43,64 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 for (int i = 0; i < viewModel.Tickets.Count(); i++)
                 {
                     int customerId = viewModel.Tickets[i].CustomerID.GetValueOrDefault();
-                    var customer = entities.qmCustomer.SingleOrDefault(cust => cust.CustomerID == customerId);
+                    var customerQuery = entities.qmCustomer.SingleOrDefault(cust => cust.CustomerID == customerId);
 
                     var ticket = viewModel.Tickets[i];
 
                     // The customer is looked up by the ticket's CustomerID, so this compares that
                     // stored id against the requested customer.
-                    if (customer.CustomerID == viewModel.CustomerID)
+                    if (customerQuery.CustomerID == viewModel.CustomerID)
                     {
                         var ticketId = viewModel.Tickets[i].TicketID;
                         // One view model is built per matching ticket and holds that visit's
                         // labels and journey entries.
-                        var visit = new ReportViewModel();
+                        var ReportViewModel = new ReportViewModel();
 
-                        visit.Name = customer.Name;
-                        visit.Surname = customer.Surname;
-                        visit.VisitDate = viewModel.Tickets[i].PrintTime.ToShortDateString();
-                        visit.TerminalName = viewModel.Tickets[i].CalledTerminalID.ToString();
-                        visit.TerminalNumber = viewModel.Tickets[i].CalledTerminalID.ToString();
-                        visit.Start = viewModel.Tickets[i].PrintTime.ToString("HH:mm");
+                        ReportViewModel.Name = customerQuery.Name;
+                        ReportViewModel.Surname = customerQuery.Surname;
+                        ReportViewModel.VisitDate = viewModel.Tickets[i].PrintTime.ToShortDateString();
+                        ReportViewModel.TerminalName = viewModel.Tickets[i].CalledTerminalID.ToString();
+                        ReportViewModel.TerminalNumber = viewModel.Tickets[i].CalledTerminalID.ToString();
+                        ReportViewModel.Start = viewModel.Tickets[i].PrintTime.ToString("HH:mm");
 
                         // A ticket that was not printed shows its note in place of each time, so
                         // the note explains the gap.
                         if (!ticket.IsPrinted)
-                            visit.PrintTime = "Not Printed - " + ticket.TicketNote;
+                            ReportViewModel.PrintTime = "Not Printed - " + ticket.TicketNote;
                         else
-                            visit.PrintTime = ticket.PrintTime.ToLongTimeString();
+                            ReportViewModel.PrintTime = ticket.PrintTime.ToLongTimeString();
 
                         if (viewModel.Tickets[i].EndTime != null)
-                            visit.End = viewModel.Tickets[i].EndTime.Value.ToString("HH:mm");
+                            ReportViewModel.End = viewModel.Tickets[i].EndTime.Value.ToString("HH:mm");
 
-                        visit.BranchName = viewModel.Tickets[i].qmBranch.BranchName;
-                        visit.ServiceName = viewModel.Tickets[i].qmService.ServiceName;
-                        visit.SegmentName = viewModel.Tickets[i].qmSegment.SegmentName;
-                        visit.TicketNumber = viewModel.Tickets[i].TicketPrefix + " " + viewModel.Tickets[i].TicketNumber.ToString();
+                        ReportViewModel.BranchName = viewModel.Tickets[i].qmBranch.BranchName;
+                        ReportViewModel.ServiceName = viewModel.Tickets[i].qmService.ServiceName;
+                        ReportViewModel.SegmentName = viewModel.Tickets[i].qmSegment.SegmentName;
+                        ReportViewModel.TicketNumber = viewModel.Tickets[i].TicketPrefix + " " + viewModel.Tickets[i].TicketNumber.ToString();
 
                         if (!ticket.IsPrinted)
-                            visit.CallTime = "Not Printed - " + ticket.TicketNote;
+                            ReportViewModel.CallTime = "Not Printed - " + ticket.TicketNote;
                         else
                         {
                             // Missing times get a status label plus the note, in place of a
                             // formatted time.
                             if (ticket.CallingTime == null && ticket.IsPrinted)
-                                visit.CallTime = "Not Called - " + ticket.TicketNote;
+                                ReportViewModel.CallTime = "Not Called - " + ticket.TicketNote;
                             else
-                                visit.CallTime = ticket.CallingTime.Value.ToLongTimeString();
+                                ReportViewModel.CallTime = ticket.CallingTime.Value.ToLongTimeString();
                         }                           
 
                         if (!ticket.IsPrinted)
-                            visit.EndTime = "Not Printed - " + ticket.TicketNote;
+                            ReportViewModel.EndTime = "Not Printed - " + ticket.TicketNote;
                         else
                         {
                             if (ticket.CallingTime == null && ticket.IsPrinted)
-                                visit.EndTime = "Not Called - " + ticket.TicketNote;
+                                ReportViewModel.EndTime = "Not Called - " + ticket.TicketNote;
                             else
                                 if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                                    visit.EndTime = "Not Ended - " + ticket.TicketNote;
+                                    ReportViewModel.EndTime = "Not Ended - " + ticket.TicketNote;
                                 else
-                                    visit.EndTime = ticket.EndTime.Value.ToLongTimeString();
+                                    ReportViewModel.EndTime = ticket.EndTime.Value.ToLongTimeString();
                         }                            
 
                         // The count query runs before the loop, and enumerating runs the query
@@ -123,33 +123,33 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // The label reads "number / name" from the transfer's own
                                 // terminal, for example "12 / Desk A".
                                 selectedTransfer.Name = string.Format("{0} / {1}", transfer.qmTerminal.TerminalNumber, transfer.qmTerminal.TerminalName);
-                                visit.JourneyDTO.Add(selectedTransfer);
+                                ReportViewModel.JourneyDTO.Add(selectedTransfer);
                             }
                         }
 
                         // Service transfers name the service reached through the target segment. A
                         // null service name becomes an empty string.
-                        var serviceTransfers = entities.qmTransferService.Where(serviceTransfer => serviceTransfer.TicketID == ticketId);
-                        if (serviceTransfers.Count() > 0)
+                        var serviceSegments = entities.qmTransferService.Where(service => service.TicketID == ticketId);
+                        if (serviceSegments.Count() > 0)
                         {
-                            foreach (var serviceTransfer in serviceTransfers)
+                            foreach (var service in serviceSegments)
                             {
-                                var segment = entities.qmSegment.SingleOrDefault(segm => segm.SegmentID == serviceTransfer.TransferSegmentID);
-                                var terminalId = serviceTransfer.TerminalID;
+                                var segment = entities.qmSegment.SingleOrDefault(segm => segm.SegmentID == service.TransferSegmentID);
+                                var terminalId = service.TerminalID;
 
                                 var transfer = new CustomerJourneyDTO();
-                                transfer.TicketID = serviceTransfer.TicketID;
+                                transfer.TicketID = service.TicketID;
                                 transfer.TerminalID = entities.qmTerminal.SingleOrDefault(terminal => terminal.TerminalID == terminalId).TerminalNumber;
-                                transfer.TransferSegmentID = serviceTransfer.TransferSegmentID;
-                                transfer.FirstCallTime = serviceTransfer.FirstCallTime;
-                                transfer.TransferTime = serviceTransfer.TransferTime;
-                                transfer.TransferCalled = serviceTransfer.TransferCalled;
-                                transfer.TransferCallTime = serviceTransfer.TransferCallTime;
-                                transfer.CalledTerminalID = serviceTransfer.CalledTerminalID;
+                                transfer.TransferSegmentID = service.TransferSegmentID;
+                                transfer.FirstCallTime = service.FirstCallTime;
+                                transfer.TransferTime = service.TransferTime;
+                                transfer.TransferCalled = service.TransferCalled;
+                                transfer.TransferCallTime = service.TransferCallTime;
+                                transfer.CalledTerminalID = service.CalledTerminalID;
                                 transfer.JourneyType = JourneyType.ServiceTransfer;
                                 transfer.Name = segment.qmService.ServiceName ?? "";
 
-                                visit.JourneyDTO.Add(transfer);
+                                ReportViewModel.JourneyDTO.Add(transfer);
                             }
                         }
 
@@ -171,21 +171,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 parkDTO.TransferTime = TimeSpan.Parse(string.Format("{0}:{1}:{2}", park.ActionTime.Hour, park.ActionTime.Minute, park.ActionTime.Second));
                                 parkDTO.TransferCallTime = TimeSpan.Parse(string.Format("{0}:{1}:{2}", park.ActionEndTime.Value.Hour, park.ActionEndTime.Value.Minute, park.ActionEndTime.Value.Second));
                                 parkDTO.JourneyType = JourneyType.Park;
-                                visit.JourneyDTO.Add(parkDTO);
+                                ReportViewModel.JourneyDTO.Add(parkDTO);
                             }
                         }
 
                         if (viewModel.Tickets[i].NoShow)
-                            visit.NoShowTicket = "End (No Show)";
+                            ReportViewModel.NoShowTicket = "End (No Show)";
                         else
-                            visit.NoShowTicket = "End";
+                            ReportViewModel.NoShowTicket = "End";
 
                         // Journey entries are shown in order of time of day. Because dates are
                         // dropped, entries from visits that cross midnight sort by clock time
                         // alone.
-                        visit.JourneyDTO = visit.JourneyDTO.OrderBy(journey => journey.TransferTime).ToList();
+                        ReportViewModel.JourneyDTO = ReportViewModel.JourneyDTO.OrderBy(journey => journey.TransferTime).ToList();
 
-                        viewModel.ReportProperties.Add(visit);
+                        viewModel.ReportProperties.Add(ReportViewModel);
                     }
                 }
 

@@ -66,8 +66,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         reportProperty.TotalTicket = totalTickets.ToString();
 
                         List<TimeSpan> waitingTimeList = new List<TimeSpan>();
-                        TimeSpan sumWaitingTime = new TimeSpan();
-                        List<TimeSpan> operationTimes = new List<TimeSpan>();
+                        TimeSpan sumReceptionTime = new TimeSpan();
+                        List<TimeSpan> receptionTimes = new List<TimeSpan>();
                         TimeSpan sumOperationTime = new TimeSpan();
                         List<TimeSpan> processTimes = new List<TimeSpan>();
                         TimeSpan sumProcessingTime = new TimeSpan();
@@ -84,12 +84,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             var endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second); var waitingTime = new TimeSpan(callingTime.Ticks - printTime.Ticks);
 
                             waitingTimeList.Add(waitingTime);
-                            sumWaitingTime += waitingTime;
+                            sumReceptionTime += waitingTime;
 
-                            var operationTime = new TimeSpan(endTime.Ticks - callingTime.Ticks);
+                            var receptionTime = new TimeSpan(endTime.Ticks - callingTime.Ticks);
 
-                            operationTimes.Add(operationTime);
-                            sumOperationTime += operationTime;
+                            receptionTimes.Add(receptionTime);
+                            sumOperationTime += receptionTime;
 
                             var processTime = new TimeSpan(endTime.Ticks - printTime.Ticks);
 
@@ -104,7 +104,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                             // The sum variable is reused to hold the average. Tick division is
                             // integer division, so any fraction of a tick is dropped. For example,
                             // 3 tickets totalling 00:10:00 give 00:03:20.
-                            sumWaitingTime = new TimeSpan(sumWaitingTime.Ticks / totalTickets);
+                            sumReceptionTime = new TimeSpan(sumReceptionTime.Ticks / totalTickets);
 
                             // Values under one day are shown as hh:mm:ss. Longer ones get a
                             // leading day field, as dd:hh:mm:ss, because Hours alone wraps at 24.
@@ -128,34 +128,34 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                             if (waitingTimeList.Min() < TimeSpan.FromDays(1))
                             {
-                                reportProperty.AverageWaitingTime = string.Format("{0:00}:{1:00}:{2:00}", sumWaitingTime.Hours, sumWaitingTime.Minutes, sumWaitingTime.Seconds);
+                                reportProperty.AverageWaitingTime = string.Format("{0:00}:{1:00}:{2:00}", sumReceptionTime.Hours, sumReceptionTime.Minutes, sumReceptionTime.Seconds);
                             }
                             else
                             {
-                                reportProperty.AverageWaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", sumWaitingTime.Days, sumWaitingTime.Hours, sumWaitingTime.Minutes, sumWaitingTime.Seconds);
+                                reportProperty.AverageWaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", sumReceptionTime.Days, sumReceptionTime.Hours, sumReceptionTime.Minutes, sumReceptionTime.Seconds);
                             }
 
                             sumOperationTime = new TimeSpan(sumOperationTime.Ticks / totalTickets);
 
-                            if (operationTimes.Min() < TimeSpan.FromDays(1))
+                            if (receptionTimes.Min() < TimeSpan.FromDays(1))
                             {
-                                reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
+                                reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}", receptionTimes.Min().Hours, receptionTimes.Min().Minutes, receptionTimes.Min().Seconds);
                             }
                             else
                             {
-                                reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Min().Days, operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
+                                reportProperty.MinOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", receptionTimes.Min().Days, receptionTimes.Min().Hours, receptionTimes.Min().Minutes, receptionTimes.Min().Seconds);
                             }
 
-                            if (operationTimes.Max() < TimeSpan.FromDays(1))
+                            if (receptionTimes.Max() < TimeSpan.FromDays(1))
                             {
-                                reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
+                                reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}", receptionTimes.Max().Hours, receptionTimes.Max().Minutes, receptionTimes.Max().Seconds);
                             }
                             else
                             {
-                                reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Max().Days, operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
+                                reportProperty.MaxOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", receptionTimes.Max().Days, receptionTimes.Max().Hours, receptionTimes.Max().Minutes, receptionTimes.Max().Seconds);
                             }
 
-                            if (operationTimes.Min() < TimeSpan.FromDays(1))
+                            if (receptionTimes.Min() < TimeSpan.FromDays(1))
                             {
                                 reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", sumOperationTime.Hours, sumOperationTime.Minutes, sumOperationTime.Seconds);
                             }

@@ -27,8 +27,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     return RedirectToAction("Index");
                 }
-                var isValid = Validate(viewModel, new ReportValidator(), ModelState);
-                if (!isValid)
+                var validationResult = Validate(viewModel, new ReportValidator(), ModelState);
+                if (!validationResult)
                 {
                     return View(viewModel);
                 }
@@ -48,64 +48,64 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 for (int i = 0; i < viewModel.Tickets.Count; i++)
                 {
                     qmTicket ticket = viewModel.Tickets[i];
-                    var reportProperty = new ReportViewModel();
+                    var rprvModel = new ReportViewModel();
 
-                    reportProperty.TicketNumber = string.Format("{0} {1}", ticket.TicketPrefix, ticket.TicketNumber);
+                    rprvModel.TicketNumber = string.Format("{0} {1}", ticket.TicketPrefix, ticket.TicketNumber);
 
                     if (ticket.qmBranch != null)
-                        reportProperty.BranchName = ticket.qmBranch.BranchName;
+                        rprvModel.BranchName = ticket.qmBranch.BranchName;
 
                     if (ticket.qmService != null)
-                        reportProperty.ServiceName = ticket.qmService.ServiceName;
+                        rprvModel.ServiceName = ticket.qmService.ServiceName;
 
                     if (ticket.qmSegment != null)
-                        reportProperty.SegmentName = ticket.qmSegment.SegmentName;
+                        rprvModel.SegmentName = ticket.qmSegment.SegmentName;
 
                     if (ticket.qmTerminal != null)
-                        reportProperty.CalledTerminalName = ticket.qmTerminal.TerminalName;
+                        rprvModel.CalledTerminalName = ticket.qmTerminal.TerminalName;
 
                     if (ticket.qmTerminal != null)
-                        reportProperty.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
+                        rprvModel.TerminalNumber = ticket.qmTerminal.TerminalNumber.ToString();
 
                     if (ticket.qmUser != null)
-                        reportProperty.CalledUserName = ticket.qmUser.FullName;
+                        rprvModel.CalledUserName = ticket.qmUser.FullName;
 
                     if (ticket.IsPrinted)
-                        reportProperty.VisitDate = ticket.PrintTime.ToLongDateString();
+                        rprvModel.VisitDate = ticket.PrintTime.ToLongDateString();
                     else
-                        reportProperty.VisitDate = "NA";
+                        rprvModel.VisitDate = "NA";
 
                     if (!ticket.IsPrinted)
-                        reportProperty.PrintTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.PrintTime = "Not Printed - " + ticket.TicketNote;
                     else
-                        reportProperty.PrintTime = ticket.PrintTime.ToLongTimeString();
+                        rprvModel.PrintTime = ticket.PrintTime.ToLongTimeString();
 
                     // The branches run in order: not printed, then not called, then the call time.
                     // So CallingTime.Value is read only when the ticket is printed and has been
                     // called.
                     if (!ticket.IsPrinted)
-                        reportProperty.CallTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.CallTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        reportProperty.CallTime = "Not Called - " + ticket.TicketNote;
+                        rprvModel.CallTime = "Not Called - " + ticket.TicketNote;
                     else
-                        reportProperty.CallTime = ticket.CallingTime.Value.ToLongTimeString();
+                        rprvModel.CallTime = ticket.CallingTime.Value.ToLongTimeString();
 
                     // EndTime.Value is read only after the earlier branches rule out unprinted,
                     // uncalled and unended tickets.
                     if (!ticket.IsPrinted)
-                        reportProperty.EndTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.EndTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        reportProperty.EndTime = "Not Called - " + ticket.TicketNote;
+                        rprvModel.EndTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        reportProperty.EndTime = "Not Ended - " + ticket.TicketNote;
+                        rprvModel.EndTime = "Not Ended - " + ticket.TicketNote;
                     else
-                        reportProperty.EndTime = ticket.EndTime.Value.ToLongTimeString();
+                        rprvModel.EndTime = ticket.EndTime.Value.ToLongTimeString();
 
                     #region WaitingTime
                     if (!ticket.IsPrinted)
-                        reportProperty.WaitingTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.WaitingTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        reportProperty.WaitingTime = "Not Called - " + ticket.TicketNote;
+                        rprvModel.WaitingTime = "Not Called - " + ticket.TicketNote;
                     else
                     {
                         // Both sides are nullable, so span is null if either time is missing. The
@@ -115,11 +115,11 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // get a leading day field, so 1 day 2 h 3 min 4 s prints as 01:02:03:04.
                         if (span < TimeSpan.FromDays(1))
                         {
-                            reportProperty.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            reportProperty.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.WaitingTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
                     #endregion
@@ -128,21 +128,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Despite the name, this is the single ticket's service time, from call to
                     // end, not an average.
                     if (!ticket.IsPrinted)
-                        reportProperty.AverageOperationTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.AverageOperationTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        reportProperty.AverageOperationTime = "Not Called - " + ticket.TicketNote;
+                        rprvModel.AverageOperationTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        reportProperty.AverageOperationTime = "Not Ended - " + ticket.TicketNote;
+                        rprvModel.AverageOperationTime = "Not Ended - " + ticket.TicketNote;
                     else
                     {
                         var span = ticket.EndTime - ticket.CallingTime;
                         if (span < TimeSpan.FromDays(1))
                         {
-                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            reportProperty.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.AverageOperationTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
 
@@ -151,27 +151,27 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     #region AverageProcessTime
                     // This is the ticket's total time from print to end, waiting plus service.
                     if (!ticket.IsPrinted)
-                        reportProperty.AverageProcessTime = "Not Printed - " + ticket.TicketNote;
+                        rprvModel.AverageProcessTime = "Not Printed - " + ticket.TicketNote;
                     else if (ticket.CallingTime == null && ticket.IsPrinted)
-                        reportProperty.AverageProcessTime = "Not Called - " + ticket.TicketNote;
+                        rprvModel.AverageProcessTime = "Not Called - " + ticket.TicketNote;
                     else if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                        reportProperty.AverageProcessTime = "Not Ended - " + ticket.TicketNote;
+                        rprvModel.AverageProcessTime = "Not Ended - " + ticket.TicketNote;
                     else
                     {
                         var span = ticket.EndTime - ticket.PrintTime;
                         if (span < TimeSpan.FromDays(1))
                         {
-                            reportProperty.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}", span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                         else
                         {
-                            reportProperty.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
+                            rprvModel.AverageProcessTime = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", span.Value.Days, span.Value.Hours, span.Value.Minutes, span.Value.Seconds);
                         }
                     }
 
                     #endregion
 
-                    viewModel.ReportProperties.Add(reportProperty);
+                    viewModel.ReportProperties.Add(rprvModel);
                 }
 
                 // Session["MagicUser"] holds the user id. Convert.ToInt32 gives 0 when the entry

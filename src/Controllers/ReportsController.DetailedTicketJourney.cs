@@ -189,10 +189,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
                     // Only history rows that have both a start and an end time and are marked as
                     // called count as parking.
-                    var parks = Entities.qmTicketHistory.Where(park => park.TicketID == ticketId && park.ActionTime != null && park.ActionEndTime != null && park.IsCalled != null && park.IsCalled == true);
-                    if (parks.Count() > 0)
+                    var parkes = Entities.qmTicketHistory.Where(park => park.TicketID == ticketId && park.ActionTime != null && park.ActionEndTime != null && park.IsCalled != null && park.IsCalled == true);
+                    if (parkes.Count() > 0)
                     {
-                        foreach (var park in parks)
+                        foreach (var park in parkes)
                         {
                             var terminalId = park.TerminalID;
                             var journey = new CustomerJourneyDTO()

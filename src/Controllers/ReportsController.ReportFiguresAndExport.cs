@@ -25,7 +25,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                             int branchId, DateTime startDate, DateTime endDate)
         {
             string query;
-            string constraint;
+            string constrain;
             object result;
             int count = 0;
             // Wraps the column name in brackets and doubles any closing bracket, so a name
@@ -34,13 +34,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
             using (EvneNoEntities context = new EvneNoEntities())
             {
                 query = "";
-                constraint = "";
+                constrain = "";
                 if (propertyType == "Count" ||
                     propertyType == "Normal")
                 {
                     // Each filter starts with "And" because it is appended after the date
                     // conditions. An unknown property adds no filter.
-                    constraint = property == "TotalTicket" ? ""
+                    constrain = property == "TotalTicket" ? ""
                                 : property == "TotalVisit" ? "And CustomerID IS NOT NULL"
                                 : property == "CalledTicket" ? "And CallingTime IS NOT NULL"
                                 : property == "NoShowTicket" ? "And NoShow IS NOT NULL"
@@ -48,24 +48,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // startDate is formatted as yyyy/MM/dd text, so only its date part reaches the
                     // query; endDate keeps its time, so the end day's tickets up to it count.
                     query = $"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                            + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constraint}";
+                            + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}";
                     // Every matching row is loaded and mapped to TEntity before it is counted.
                     count = context.Database.SqlQuery<TEntity>(query).Count();
                     result = Convert.ToDouble(count);
                 }
                 else if (propertyType == "Percentage")
                 {
-                    constraint = property == "TotalTicket" ? ""
+                    constrain = property == "TotalTicket" ? ""
                                 : property == "CalledTicket" ? "And CalledUserID IS NOT NULL"
                                 : property == "NoShowTicket" ? "And NoShow IS NOT NULL"
                                 : "";
                     // The denominator has no branch or entity filter. It counts every ticket in
                     // the date range that meets the same constraint.
                     var totalCount = Convert.ToDouble(context.Database
-                                                                      .SqlQuery<TEntity>($"select * from dbo.qmTicket Where PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constraint}").Count());
+                                                                      .SqlQuery<TEntity>($"select * from dbo.qmTicket Where PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}").Count());
                     var customerCount = Convert.ToDouble(context.Database
                                                                 .SqlQuery<TEntity>($"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                                                                + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constraint}").Count());
+                                                                + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}").Count());
                     // Share of all tickets, for example 50 of 200 gives 25.0. A zero total or a
                     // branchId of zero or less gives 0.0, which avoids dividing by zero.
                     result = (totalCount > 0 && branchId > 0) ? customerCount / totalCount * 100.0 : 0.0;
@@ -78,10 +78,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     // All three times must be present, because the service spans below read
                     // CallingTime.Value and EndTime.Value.
-                    constraint = "And PrintTime IS NOT NULL And CallingTime IS NOT NULL And EndTime IS NOT NULL";
+                    constrain = "And PrintTime IS NOT NULL And CallingTime IS NOT NULL And EndTime IS NOT NULL";
                     var tickets = context.Database
                                             .SqlQuery<qmTicket>($"select * from dbo.qmTicket Where BranchID = {branchId} And {column} = {entityId}"
-                                                         + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constraint}")
+                                                         + $" And PrintTime >= '{startDate.ToString("yyyy/MM/dd")}' And PrintTime <= '{endDate.ToString("yyyy/MM/dd HH:mm:ss")}' {constrain}")
                                             .ToList();
                     var listProcessTimes = new List<TimeSpan>();
                     var total = new TimeSpan();
@@ -94,14 +94,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             foreach (var transfer in transferList)
                             {
-                                var journey = new CustomerJourneyDTO
+                                var temp = new CustomerJourneyDTO
                                 {
                                     TicketID = ticket.TicketID,
                                     FirstCallTime = transfer.FirstCallTime,
                                     TransferTime = transfer.TransferTime,
                                     TransferCallTime = transfer.TransferCallTime,
                                 };
-                                customerJourneys.Add(journey);
+                                customerJourneys.Add(temp);
                             }
                         }
                         var transferServiceList = context.qmTransferService.Where(transfer => transfer.TicketID == ticket.TicketID);
@@ -109,14 +109,14 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             foreach (var transfer in transferServiceList)
                             {
-                                var journey = new CustomerJourneyDTO
+                                var temp = new CustomerJourneyDTO
                                 {
                                     TicketID = ticket.TicketID,
                                     FirstCallTime = transfer.FirstCallTime,
                                     TransferTime = transfer.TransferTime,
                                     TransferCallTime = transfer.TransferCallTime,
                                 };
-                                customerJourneys.Add(journey);
+                                customerJourneys.Add(temp);
                             }
                         }
                         // Sorting by TransferTime puts the steps in order, so each step's span
@@ -211,44 +211,44 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         public void ExportExcel(List<Array> data)
         {
-            var columnLetters = new List<string>();
-            columnLetters.Add("A");
-            columnLetters.Add("B");
-            columnLetters.Add("C");
-            columnLetters.Add("D");
-            columnLetters.Add("E");
-            columnLetters.Add("F");
-            columnLetters.Add("G");
-            columnLetters.Add("H");
-            columnLetters.Add("I");
-            columnLetters.Add("J");
-            columnLetters.Add("K");
-            columnLetters.Add("L");
-            columnLetters.Add("M");
-            columnLetters.Add("N");
-            columnLetters.Add("O");
-            columnLetters.Add("P");
-            columnLetters.Add("Q");
-            columnLetters.Add("R");
-            columnLetters.Add("S");
-            columnLetters.Add("T");
-            columnLetters.Add("U");
-            columnLetters.Add("V");
-            columnLetters.Add("W");
-            columnLetters.Add("X");
+            var alphabets = new List<string>();
+            alphabets.Add("A");
+            alphabets.Add("B");
+            alphabets.Add("C");
+            alphabets.Add("D");
+            alphabets.Add("E");
+            alphabets.Add("F");
+            alphabets.Add("G");
+            alphabets.Add("H");
+            alphabets.Add("I");
+            alphabets.Add("J");
+            alphabets.Add("K");
+            alphabets.Add("L");
+            alphabets.Add("M");
+            alphabets.Add("N");
+            alphabets.Add("O");
+            alphabets.Add("P");
+            alphabets.Add("Q");
+            alphabets.Add("R");
+            alphabets.Add("S");
+            alphabets.Add("T");
+            alphabets.Add("U");
+            alphabets.Add("V");
+            alphabets.Add("W");
+            alphabets.Add("X");
 
             ExcelPackage excel = new ExcelPackage();
             // The sheet name carries the current date and time.
             var workSheet = excel.Workbook.Worksheets.Add("Report " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToShortTimeString());
             for (int i = 0; i < data[0].Length; i++)
-                workSheet.Cells[columnLetters[i] + "1"].Value = data[0].GetValue(i);
+                workSheet.Cells[alphabets[i] + "1"].Value = data[0].GetValue(i);
  
             // Data rows start at row 2, under the header.
             int displayRowNum = 2;
             for (int i = 1; i < data.Count; i++)
             {
                 for (int j = 0; j < data[i].Length; j++)
-                    workSheet.Cells[String.Format(columnLetters[j] + "{0}", displayRowNum)].Value = data[i].GetValue(j);
+                    workSheet.Cells[String.Format(alphabets[j] + "{0}", displayRowNum)].Value = data[i].GetValue(j);
                 displayRowNum++;
             }
             // Column widths are fitted to their content across columns A to AZ.

@@ -27,7 +27,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // Tickets must have print, calling and end times, and a print time within
                         // the chosen range, to count. ToList runs the query for each checked
                         // branch separately before the results are merged.
-                        List<qmTicket> branchTickets = db.qmTicket.Where(ticket => ticket.PrintTime >= viewModel.StartDate &&
+                        List<qmTicket> ticks = db.qmTicket.Where(ticket => ticket.PrintTime >= viewModel.StartDate &&
                                                                            ticket.PrintTime <= viewModel.FinishDate &&
                                                                            ticket.PrintTime != null &&
                                                                            ticket.CallingTime != null &&
@@ -43,7 +43,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                                                            ticket.BranchID == branch.Id
                                                                           ).OrderBy(ticket => ticket.TicketID).ToList();
 
-                        viewModel.Tickets.AddRange(branchTickets);
+                        viewModel.Tickets.AddRange(ticks);
                     }
                 }
 
@@ -59,17 +59,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // row.
                     List<qmSegment> segments = db.qmSegment.Where(segment => segment.ServiceID == service.ServiceID).ToList();
 
-                    ReportViewModel reportProperty = new ReportViewModel();
+                    ReportViewModel p = new ReportViewModel();
 
-                    reportProperty.ServiceName = service.ServiceName;
+                    p.ServiceName = service.ServiceName;
 
-                    int ticketCount = viewModel.Tickets.Count(ticket => ticket.ServiceID == service.ServiceID);
+                    int counter = viewModel.Tickets.Count(ticket => ticket.ServiceID == service.ServiceID);
 
-                    reportProperty.TotalTicket = ticketCount.ToString();
+                    p.TotalTicket = counter.ToString();
 
-                    List<TimeSpan> operationTimes = new List<TimeSpan>();
+                    List<TimeSpan> timespans = new List<TimeSpan>();
 
-                    TimeSpan totalTime = new TimeSpan();
+                    TimeSpan totalSeconds = new TimeSpan();
 
                     foreach (qmTicket ticket in viewModel.Tickets.Where(ticket => ticket.ServiceID == service.ServiceID))
                     {
@@ -80,50 +80,50 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                         TimeSpan finishTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
 
-                        TimeSpan operationTime = new TimeSpan(finishTime.Ticks - startTime.Ticks);
+                        TimeSpan timeSpan = new TimeSpan(finishTime.Ticks - startTime.Ticks);
 
-                        operationTimes.Add(operationTime);
+                        timespans.Add(timeSpan);
 
-                        totalTime += operationTime;
+                        totalSeconds += timeSpan;
                     }
 
-                    // The average divides the summed branchTickets by the ticket count. For example, spans
-                    // of 2, 4 and 9 minutes sum to 15 minutes and average 00:05:00. The ticketCount
+                    // The average divides the summed ticks by the ticket count. For example, spans
+                    // of 2, 4 and 9 minutes sum to 15 minutes and average 00:05:00. The counter
                     // check prevents division by zero for a service with no tickets.
-                    if (ticketCount > 0)
-                        totalTime = new TimeSpan(totalTime.Ticks / ticketCount);
+                    if (counter > 0)
+                        totalSeconds = new TimeSpan(totalSeconds.Ticks / counter);
                     else
-                        totalTime = new TimeSpan();
+                        totalSeconds = new TimeSpan();
 
-                    if (operationTimes.Count > 0)
+                    if (timespans.Count > 0)
                     {
                         // Spans under one day are shown as hh:mm:ss, and anything longer gets a
                         // leading day field as dd:hh:mm:ss.
-                        if (operationTimes.Min() < TimeSpan.FromDays(1))
-                            reportProperty.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}", operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
+                        if (timespans.Min() < TimeSpan.FromDays(1))
+                            p.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}", timespans.Min().Hours, timespans.Min().Minutes, timespans.Min().Seconds);
                         else
-                            reportProperty.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Min().Days, operationTimes.Min().Hours, operationTimes.Min().Minutes, operationTimes.Min().Seconds);
+                            p.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", timespans.Min().Days, timespans.Min().Hours, timespans.Min().Minutes, timespans.Min().Seconds);
 
-                        if (operationTimes.Max() < TimeSpan.FromDays(1))
-                            reportProperty.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}", operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
+                        if (timespans.Max() < TimeSpan.FromDays(1))
+                            p.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}", timespans.Max().Hours, timespans.Max().Minutes, timespans.Max().Seconds);
                         else
-                            reportProperty.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", operationTimes.Max().Days, operationTimes.Max().Hours, operationTimes.Max().Minutes, operationTimes.Max().Seconds);
+                            p.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", timespans.Max().Days, timespans.Max().Hours, timespans.Max().Minutes, timespans.Max().Seconds);
 
-                        if (operationTimes.Min() < TimeSpan.FromDays(1))
-                            reportProperty.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}", totalTime.Hours, totalTime.Minutes, totalTime.Seconds);
+                        if (timespans.Min() < TimeSpan.FromDays(1))
+                            p.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}", totalSeconds.Hours, totalSeconds.Minutes, totalSeconds.Seconds);
                         else
-                            reportProperty.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalTime.Days, totalTime.Hours, totalTime.Minutes, totalTime.Seconds);
+                            p.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}:{3:00}", totalSeconds.Days, totalSeconds.Hours, totalSeconds.Minutes, totalSeconds.Seconds);
                     }
                     else
                     {
                         // A service with no matching tickets still gets a row, with 00:00:00 in
                         // all three time columns.
-                        reportProperty.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
-                        reportProperty.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
-                        reportProperty.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        p.MinOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        p.MaxOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
+                        p.AverageOperationTime = String.Format("{0:00}:{1:00}:{2:00}", new TimeSpan().Hours, new TimeSpan().Minutes, new TimeSpan().Seconds);
                     }
 
-                    viewModel.ReportProperties.Add(reportProperty);
+                    viewModel.ReportProperties.Add(p);
                 }
 
                 // Each request is logged with the session user, the report's id (looked up by

@@ -29,9 +29,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 }
 
                 // The result is true when the model passes ReportValidator. On failure the form is
-                // shown again with the ModelState isValid.
-                var isValid = Validate(viewModel, new ReportValidator(), ModelState);
-                if (!isValid)
+                // shown again with the ModelState errors.
+                var errors = Validate(viewModel, new ReportValidator(), ModelState);
+                if (!errors)
                 {
                     return View(viewModel);
                 }
