@@ -76,34 +76,34 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     // The Count guard is needed because Min and Max throw on an empty sequence. A
                     // branch with no completed tickets shows 0:0:0 instead.
-                    var minWait =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks( waitTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0) );
-                    var maxWait =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks(waitTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
+                    var mW =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks( waitTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0) );
+                    var MW =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks(waitTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
                     // The average uses integer division of the summed ticks. Waits of 60 s, 120 s
                     // and 185 s average to 121.66… s, which shows as "0:2:1".
-                    var avgWait =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks(totalWaitTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
+                    var aW =  ( waitTimes.Count() > 0 ? TimeSpan.FromTicks(totalWaitTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
 
                     // Hours, Minutes and Seconds are printed unpadded, so 2 minutes 5 seconds
                     // reads "0:2:5".
-                    row[5] = minWait.Hours.ToString() + ":" + minWait.Minutes.ToString() + ":" + minWait.Seconds.ToString();
-                    row[6] = maxWait.Hours.ToString() + ":" + maxWait.Minutes.ToString() + ":" + maxWait.Seconds.ToString();
-                    row[7] = avgWait.Hours.ToString() + ":" + avgWait.Minutes.ToString() + ":" + avgWait.Seconds.ToString();
+                    row[5] = mW.Hours.ToString() + ":" + mW.Minutes.ToString() + ":" + mW.Seconds.ToString();
+                    row[6] = MW.Hours.ToString() + ":" + MW.Minutes.ToString() + ":" + MW.Seconds.ToString();
+                    row[7] = aW.Hours.ToString() + ":" + aW.Minutes.ToString() + ":" + aW.Seconds.ToString();
 
-                    var minProcess = (processTimes.Count() > 0 ? TimeSpan.FromTicks(processTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
-                    var maxProcess = (processTimes.Count() > 0 ? TimeSpan.FromTicks(processTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
-                    var avgProcess = (processTimes.Count() > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
+                    var mP = (processTimes.Count() > 0 ? TimeSpan.FromTicks(processTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
+                    var MP = (processTimes.Count() > 0 ? TimeSpan.FromTicks(processTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
+                    var aP = (processTimes.Count() > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
 
 
-                    row[8] = minProcess.Hours.ToString() + ":" + minProcess.Minutes.ToString() + ":" + minProcess.Seconds.ToString();
-                    row[9] = maxProcess.Hours.ToString() + ":" + maxProcess.Minutes.ToString() + ":" + maxProcess.Seconds.ToString();
-                    row[10] = avgProcess.Hours.ToString() + ":" + avgProcess.Minutes.ToString() + ":" + avgProcess.Seconds.ToString();
+                    row[8] = mP.Hours.ToString() + ":" + mP.Minutes.ToString() + ":" + mP.Seconds.ToString();
+                    row[9] = MP.Hours.ToString() + ":" + MP.Minutes.ToString() + ":" + MP.Seconds.ToString();
+                    row[10] = aP.Hours.ToString() + ":" + aP.Minutes.ToString() + ":" + aP.Seconds.ToString();
 
-                    var minOperation = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(operationTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
-                    var maxOperation = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(operationTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
-                    var avgOperation = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
+                    var mO = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(operationTimes.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
+                    var MO = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(operationTimes.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0));
+                    var aO = (operationTimes.Count() > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0));
 
-                    row[11] = minOperation.Hours.ToString() + ":" + minOperation.Minutes.ToString() + ":" + minOperation.Seconds.ToString();
-                    row[12] = maxOperation.Hours.ToString() + ":" + maxOperation.Minutes.ToString() + ":" + maxOperation.Seconds.ToString();
-                    row[13] = avgOperation.Hours.ToString() + ":" + avgOperation.Minutes.ToString() + ":" + avgOperation.Seconds.ToString();
+                    row[11] = mO.Hours.ToString() + ":" + mO.Minutes.ToString() + ":" + mO.Seconds.ToString();
+                    row[12] = MO.Hours.ToString() + ":" + MO.Minutes.ToString() + ":" + MO.Seconds.ToString();
+                    row[13] = aO.Hours.ToString() + ":" + aO.Minutes.ToString() + ":" + aO.Seconds.ToString();
                     // The first user whose BranchID matches supplies the name; a branch with none shows "n/a".
                     row[14] = users.Where(user => user.BranchID == branch.BranchID).FirstOrDefault()?.FullName ?? "n/a";
 

@@ -146,8 +146,8 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // Hours, Minutes and Seconds then give the time of day, and the date part
                         // is dropped. Values are not zero-padded, so 14:05:09 is written as
                         // "14:5:9".
-                        var stepTime = TimeSpan.FromTicks(j.StepTime);
-                        journeyText += "[" + j.StepName + " - " + stepTime.Hours + ":" + stepTime.Minutes + ":" + stepTime.Seconds + "]" + arrow;
+                        var dt = TimeSpan.FromTicks(j.StepTime);
+                        journeyText += "[" + j.StepName + " - " + dt.Hours + ":" + dt.Minutes + ":" + dt.Seconds + "]" + arrow;
                     }
 
                     row[0] = ticket.TicketPrefix + " " + ticket.TicketNumber;

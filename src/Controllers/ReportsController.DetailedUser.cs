@@ -79,10 +79,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // The share is taken against all gathered tickets from every selected
                         // branch, not just this user's branch.
                         decimal sum = Convert.ToDecimal(model.Tickets.Count);
-                        decimal percentage = 0;
+                        decimal per = 0;
                         if (totalTicket != 0 && sum != 0)
-                            percentage = (totalTicket / sum) * 100;
-                        reportProperty.PerformancePerc = String.Format("{0}", percentage);
+                            per = (totalTicket / sum) * 100;
+                        reportProperty.PerformancePerc = String.Format("{0}", per);
                         // The share is cut to two decimals by string length rather than rounded.
                         // For example, 1 of 7 tickets gives 14.2857… and becomes "14.28", while 1
                         // of 8 gives "12.5" and stays as it is. The index 1 check tells a
@@ -108,21 +108,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             // Each stamp keeps its date and whole seconds, so a span past
                             // midnight stays right.
-                            var printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
-                            var callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
-                            var endTime = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
+                            var p = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
+                            var c = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
+                            var e = new TimeSpan(ticket.EndTime.Value.Date.Ticks) + new TimeSpan(ticket.EndTime.Value.Hour, ticket.EndTime.Value.Minute, ticket.EndTime.Value.Second);
                             //seçilmiş tarih aralığındaki her bilette operasyon ve proses süreleri toplamları hesaplanıyor
-                            var opTime = new TimeSpan(endTime.Ticks - callingTime.Ticks);
+                            var opTime = new TimeSpan(e.Ticks - c.Ticks);
                             operationTime.Add(opTime);
                             toplamOperationTime += opTime;
-                            var prTime = new TimeSpan(endTime.Ticks - printTime.Ticks);
+                            var prTime = new TimeSpan(e.Ticks - p.Ticks);
                             processTime.Add(prTime);
                             toplamProcessTime += prTime;
                         }
                         //seçilmiş aralıktaki ortalama operasyon ve proses süreleri hesaplanıyor
                         toplamOperationTime = new TimeSpan(toplamOperationTime.Ticks / totalTicket);
                         toplamProcessTime = new TimeSpan(toplamProcessTime.Ticks / totalTicket);
-                        // The list holds one span percentage ticket of this user, so its count equals
+                        // The list holds one span per ticket of this user, so its count equals
                         // totalTicket and is always above zero here.
                         if (operationTime.Count > 0 )
                         {
