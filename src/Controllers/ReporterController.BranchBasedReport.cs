@@ -14,7 +14,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
     {
         private object BranchBasedReport(DateTime StartDate, DateTime EndDate, string SignUser, string SignDescription)
         {
-            ReportSet.BranchBasedReportDataTable table = new ReportSet.BranchBasedReportDataTable();
+            Models.ReportSet.BranchBasedReportDataTable table = new Models.ReportSet.BranchBasedReportDataTable();
 
             using (EvneNoEntities db = new EvneNoEntities())
             {
@@ -69,7 +69,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[0] = branch.BranchName;
                     row[1] = db.qmTicket.Where( x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.BranchID == branch.BranchID && x.CalledTerminalID != null &&  (x.NoShow == null || x.NoShow == false) ).Count();
 
-                    row[2] = notCalled;
+                    row[2] = Convert.ToInt32(notCalled);
                     row[3] = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.BranchID == branch.BranchID && x.CalledTerminalID != null && x.NoShow == true).Count();
 
                     row[4] = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.BranchID == branch.BranchID ).Count();

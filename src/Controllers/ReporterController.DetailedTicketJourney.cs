@@ -58,7 +58,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 {
                     // Branch IDs arrive as strings, and Convert.ToInt32 throws on non-numeric
                     // text. A repeated ID adds that branch's tickets twice.
-                    int branchId = Convert.ToInt32(b);
+                    int branchId = (Convert.ToInt32(b));
                     branches.Add(db.qmBranch.Where(x => x.BranchID == branchId).FirstOrDefault());
                     tickets.AddRange(ticketsInRange.Where(x => x.BranchID == branchId).ToList());
                 }

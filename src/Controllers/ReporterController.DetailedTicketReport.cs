@@ -20,7 +20,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         private DataTable DetailedTicketReport(DateTime StartDate, DateTime EndDate, String SignUser, String SignDescription, List<String> getBranch)
         {
-            ReportSet.DetailedTicketReportDataTable table = new ReportSet.DetailedTicketReportDataTable();
+            Models.ReportSet.DetailedTicketReportDataTable table = new Models.ReportSet.DetailedTicketReportDataTable();
             using (EvneNoEntities db = new EvneNoEntities())
             {
             

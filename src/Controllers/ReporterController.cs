@@ -50,7 +50,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         }
 
         [IsLogged]
-        [HttpPost]
+        [HttpPostAttribute]
         public ActionResult GenerateReport(FormCollection form)
         {
             // lstBranch is a comma-separated list. A missing field makes Get return null, and
@@ -88,27 +88,33 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     localReport.ReportPath = Server.MapPath("~/Report/DetailedTicketReport.rdlc");
                     // The ReportDataSource name must equal the dataset name defined in the .rdlc
                     // file, or the report has no data bound.
-                    localReport.DataSources.Add(new ReportDataSource("DetailedTicketReport", DetailedTicketReport(StartDate, EndDate, SignUser, SignDescription,branchIds)));
+                    var dataSource = new ReportDataSource("DetailedTicketReport", DetailedTicketReport(StartDate, EndDate, SignUser, SignDescription,branchIds));
+                    localReport.DataSources.Add(dataSource);
                     break;
                 case "ServiceBased":
                     localReport.ReportPath = Server.MapPath("~/Report/ServiceBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("ServiceBasedReport", ServiceBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds)));
+                    var dataSource2 = new ReportDataSource("ServiceBasedReport", ServiceBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    localReport.DataSources.Add(dataSource2);
                     break;
                 case "UserBased":
                     localReport.ReportPath = Server.MapPath("~/Report/UserBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("UserBasedReport", UserBasedReport(StartDate, EndDate, SignUser, SignDescription)));
+                    var dataSource3 = new ReportDataSource("UserBasedReport", UserBasedReport(StartDate, EndDate, SignUser, SignDescription));
+                    localReport.DataSources.Add(dataSource3);
                     break;
                 case "TerminalBased":
                     localReport.ReportPath = Server.MapPath("~/Report/TerminalBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("TerminalBasedReport", TerminalBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds)));
+                    var dataSource4 = new ReportDataSource("TerminalBasedReport", TerminalBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    localReport.DataSources.Add(dataSource4);
                     break;
                 case "BranchBased":
                     localReport.ReportPath = Server.MapPath("~/Report/BranchBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("BranchBasedReport", BranchBasedReport(StartDate, EndDate, SignUser, SignDescription)));
+                    var dataSource5 = new ReportDataSource("BranchBasedReport", BranchBasedReport(StartDate, EndDate, SignUser, SignDescription));
+                    localReport.DataSources.Add(dataSource5);
                     break;
                 case "SegmentBased":
                     localReport.ReportPath = Server.MapPath("~/Report/SegmentBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("SegmentBasedReport", SegmentBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds)));
+                    var dataSource6 = new ReportDataSource("SegmentBasedReport", SegmentBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    localReport.DataSources.Add(dataSource6);
                     break;
                 case "CustomerBased":
                     // The customer id is read only for this report, so other reports do not need
@@ -116,20 +122,24 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     int customerId = Convert.ToInt32(form.Get("lstCustomer").ToString());
 
                     localReport.ReportPath = Server.MapPath("~/Report/CustomerBasedReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("CustomerBasedReport", CustomerBasedReport(StartDate,EndDate,SignUser,SignDescription,customerId)));
+                    var dataSource7 = new ReportDataSource("CustomerBasedReport", CustomerBasedReport(StartDate,EndDate,SignUser,SignDescription,customerId));
+                    localReport.DataSources.Add(dataSource7);
 
                     break;
                 case "AppointmentReport":
                     localReport.ReportPath = Server.MapPath("~/Report/AppointmentReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("AppointmentReport", AppointmentReport(StartDate, EndDate, SignUser, SignDescription)));
+                    var dataSource8 = new ReportDataSource("AppointmentReport", AppointmentReport(StartDate, EndDate, SignUser, SignDescription));
+                    localReport.DataSources.Add(dataSource8);
                     break;
                 case "DetailedTicketJourney":
                     localReport.ReportPath = Server.MapPath("~/Report/DetailedTicketJourneyReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("DetailedTicketJourneyReport", DetailedTicketJourney(StartDate, EndDate, SignUser, SignDescription, branchIds)));
+                    var dataSource9 = new ReportDataSource("DetailedTicketJourneyReport", DetailedTicketJourney(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    localReport.DataSources.Add(dataSource9);
                     break;
                 case "VotebookReport":
                     localReport.ReportPath = Server.MapPath("~/Report/VotebookReport.rdlc");
-                    localReport.DataSources.Add(new ReportDataSource("VotebookReport", GeneralVotebook(StartDate, EndDate, SignUser, SignDescription, branchIds)));
+                    var dataSource10 = new ReportDataSource("VotebookReport", GeneralVotebook(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    localReport.DataSources.Add(dataSource10);
                     break;
                 case "Test":
                     localReport.ReportPath = Server.MapPath("~/Report/TestRpt.rdlc");
