@@ -82,7 +82,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
             AppointmentReportDataTable AppointmentReport = new AppointmentReportDataTable();
             using (var ctx = new EvneNoEntities())
             {
-                var Branches = ctx.qmBranch.ToList();
+                var Branchs = ctx.qmBranch.ToList();
                 var Users = ctx.qmUser.ToList();
                 var Terminals = ctx.qmTerminal.ToList();
                 // AppointmentID != null limits the report to appointment visits. CallingTime !=
@@ -99,7 +99,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     var Customer = Customers.Where(x => x.CustomerID == ticket.CustomerID).FirstOrDefault();
                     row[0] = Appointments.Where(x => x.AppointmentID == ticket.AppointmentID).FirstOrDefault().ApointmentName;
                     row[1] = ticket.TicketPrefix + " " + ticket.TicketNumber.ToString();
-                    row[2] = Branches.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault().BranchName;
+                    row[2] = Branchs.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault().BranchName;
                     row[3] = Customer.Name + " " + Customer.Surname;
                     row[4] = Terminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalName;
                     row[5] = Users.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName;

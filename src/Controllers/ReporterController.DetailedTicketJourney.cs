@@ -44,53 +44,53 @@ namespace Dorrabex.EvneNo.Web.Controllers
         private object DetailedTicketJourney(DateTime StartDate, DateTime EndDate, string SignUser, string SignDescription, List<string> getBranch)
         {
 
-            DetailedTicketJourneyReportDataTable table = new DetailedTicketJourneyReportDataTable();
+            DetailedTicketJourneyReportDataTable dt_detailedticketjourney = new DetailedTicketJourneyReportDataTable();
 
-            using (var db = new EvneNoEntities())
+            using (var magic = new EvneNoEntities())
             {
                 var tickets = new List<qmTicket>();
 
                 // The date filter runs once in the database. Tickets are then split per branch in
                 // memory.
-                var ticketsInRange = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate).ToList();
+                var daterangetickets = magic.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate).ToList();
                 var branches = new List<qmBranch>();
                 foreach (var b in getBranch)
                 {
                     // Branch IDs arrive as strings, and Convert.ToInt32 throws on non-numeric
                     // text. A repeated ID adds that branch's tickets twice.
-                    int branchId = (Convert.ToInt32(b));
-                    branches.Add(db.qmBranch.Where(x => x.BranchID == branchId).FirstOrDefault());
-                    tickets.AddRange(ticketsInRange.Where(x => x.BranchID == branchId).ToList());
+                    int bid = (Convert.ToInt32(b));
+                    branches.Add(magic.qmBranch.Where(x => x.BranchID == bid).FirstOrDefault());
+                    tickets.AddRange(daterangetickets.Where(x => x.BranchID == bid).ToList());
                 }
 
                 // These lookup tables are loaded once, so the name lookups for each ticket run in
                 // memory rather than as separate queries.
-                var allServices = db.qmService.ToList();
-                var allSegments = db.qmSegment.ToList();
-                var allTerminals = db.qmTerminal.ToList();
-                var allUsers = db.qmUser.ToList();
+                var allServices = magic.qmService.ToList();
+                var allSegments = magic.qmSegment.ToList();
+                var allTerminals = magic.qmTerminal.ToList();
+                var allUsers = magic.qmUser.ToList();
 
                 foreach (var ticket in tickets)
                 {
-                    DataRow row = table.NewRow();
-                    List<JourneyItem> journey = new List<JourneyItem>();
+                    DataRow row = dt_detailedticketjourney.NewRow();
+                    List<JourneyItem> lstJI = new List<JourneyItem>();
 
-                    var transfers = db.qmTransfer.Where(x => x.TicketID == ticket.TicketID).ToList();
+                    var transfers = magic.qmTransfer.Where(x => x.TicketID == ticket.TicketID).ToList();
 
-                    var transferservices = db.qmTransferService.Where(x => x.TicketID == ticket.TicketID).ToList();
-                    var history = db.qmTicketHistory.Where(x=>x.TicketID == ticket.TicketID).ToList();
-                    journey.Add(new JourneyItem { StepName = "Print", StepTime = ticket.PrintTime.Ticks });
+                    var transferservices = magic.qmTransferService.Where(x => x.TicketID == ticket.TicketID).ToList();
+                    var history = magic.qmTicketHistory.Where(x=>x.TicketID == ticket.TicketID).ToList();
+                    lstJI.Add(new JourneyItem { StepName = "Print", StepTime = ticket.PrintTime.Ticks });
                     if (ticket.CalledTerminalID.HasValue)
-                        journey.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.CallingTime.Value.Ticks });
+                        lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.CallingTime.Value.Ticks });
                     if (ticket.EndTime.HasValue)
-                        journey.Add(new JourneyItem { StepName = "End", StepTime = ticket.EndTime.Value.Ticks });
+                        lstJI.Add(new JourneyItem { StepName = "End", StepTime = ticket.EndTime.Value.Ticks });
 
                     foreach (var transfer in transfers)
                     {
-                        journey.Add(new JourneyItem { StepName = "TerminalTransfer(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks });
+                        lstJI.Add(new JourneyItem { StepName = "TerminalTransfer(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks });
                         if (transfer.TransferCalled == true)
                         {
-                            journey.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
+                            lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.TransferTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
                         }
                     }
                     if (transferservices.Count > 0)
@@ -100,54 +100,54 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         {
                             if (transfer != null)
                             {
-                                var step = new JourneyItem();
-                                var segment = db.qmSegment.Where(x => x.SegmentID == transfer.TransferSegmentID).FirstOrDefault();
-                                var service = db.qmService.Where(x => x.ServiceID == segment.ServiceID).FirstOrDefault();
-                                step.StepName = "ServiceTransfer(" + service.ServiceName + " / " + segment.SegmentName + ")";
-                                step.StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks;
-                                journey.Add(step);
+                                var ot = new JourneyItem();
+                                var segm = magic.qmSegment.Where(x => x.SegmentID == transfer.TransferSegmentID).FirstOrDefault();
+                                var service = magic.qmService.Where(x => x.ServiceID == segm.ServiceID).FirstOrDefault();
+                                ot.StepName = "ServiceTransfer(" + service.ServiceName + " / " + segm.SegmentName + ")";
+                                ot.StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferTime.Ticks;
+                                lstJI.Add(ot);
 
                                 if (transfer.TransferCalled == true)
                                 {
                                     if (allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault() != null)
-                                        journey.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
+                                        lstJI.Add(new JourneyItem { StepName = "Call(" + allTerminals.Where(x => x.TerminalID == transfer.CalledTerminalID).FirstOrDefault().TerminalName + ")", StepTime = ticket.PrintTime.Date.Ticks + transfer.TransferCallTime.Value.Ticks });
                                 }
                                 else
                                 {
                                     // A service transfer that was never called still gets a step,
                                     // timed by its TransferCallTime, or by its TransferTime when it has none.
-                                    journey.Add(new JourneyItem { StepName = "Not Called", StepTime = ticket.PrintTime.Date.Ticks + (transfer.TransferCallTime ?? transfer.TransferTime).Ticks });
+                                    lstJI.Add(new JourneyItem { StepName = "Not Called", StepTime = ticket.PrintTime.Date.Ticks + (transfer.TransferCallTime ?? transfer.TransferTime).Ticks });
                                 }
                             }
                         }
                     }
 
-                    foreach (var historyEntry in history)
+                    foreach (var his in history)
                     {
                         // Each history entry is treated as a park at its terminal. A CallFromPark
                         // step is added only if it was called and the terminal exists.
-                        journey.Add(new JourneyItem { StepName = "Parked(" + allTerminals.Where(x => x.TerminalID == historyEntry.TerminalID).FirstOrDefault().TerminalName + ")", StepTime = historyEntry.ActionTime.Ticks });
-                        if (historyEntry.IsCalled == true && allTerminals.Where(x=>x.TerminalID == historyEntry.TerminalID).FirstOrDefault()!= null)
+                        lstJI.Add(new JourneyItem { StepName = "Parked(" + allTerminals.Where(x => x.TerminalID == his.TerminalID).FirstOrDefault().TerminalName + ")", StepTime = his.ActionTime.Ticks });
+                        if (his.IsCalled == true && allTerminals.Where(x=>x.TerminalID == his.TerminalID).FirstOrDefault()!= null)
                         {
-                            journey.Add(new JourneyItem { StepName = "CallFromPark(" + allTerminals.Where(x => x.TerminalID == historyEntry.TerminalID).FirstOrDefault().TerminalName + ")", StepTime = historyEntry.ActionEndTime.Value.Ticks });
+                            lstJI.Add(new JourneyItem { StepName = "CallFromPark(" + allTerminals.Where(x => x.TerminalID == his.TerminalID).FirstOrDefault().TerminalName + ")", StepTime = his.ActionEndTime.Value.Ticks });
                         }
                     }
-                    string journeyText = "";
+                    string journeydetail = "";
                     // Steps are gathered by source (ticket, transfers, service transfers, parking)
                     // and only put in time order here. OrderBy is stable, so steps with equal
                     // ticks keep the order in which they were added.
-                    var orderedJourney = journey.OrderBy(x => x.StepTime).ToList();
-                    foreach (var j in orderedJourney)
+                    var orderedJI = lstJI.OrderBy(x => x.StepTime).ToList();
+                    foreach (var j in orderedJI)
                     {
                         // The arrow is left off only after the final step. The check compares
                         // references, and each JourneyItem is a separate object.
-                        string arrow = j != orderedJourney.Last() ? " --> " : "";
+                        string arrow = j != orderedJI.Last() ? " --> " : "";
                         // StepTime holds DateTime ticks, so this TimeSpan counts from year 1.
                         // Hours, Minutes and Seconds then give the time of day, and the date part
                         // is dropped. Values are not zero-padded, so 14:05:09 is written as
                         // "14:5:9".
                         var dt = TimeSpan.FromTicks(j.StepTime);
-                        journeyText += "[" + j.StepName + " - " + dt.Hours + ":" + dt.Minutes + ":" + dt.Seconds + "]" + arrow;
+                        journeydetail += "[" + j.StepName + " - " + dt.Hours + ":" + dt.Minutes + ":" + dt.Seconds + "]" + arrow;
                     }
 
                     row[0] = ticket.TicketPrefix + " " + ticket.TicketNumber;
@@ -175,19 +175,19 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Total time runs from print to end, whether or not the ticket was called.
                     var operationtime = ticket.EndTime.HasValue ? TimeSpan.FromTicks(ticket.EndTime.Value.Ticks - ticket.PrintTime.Ticks) : TimeSpan.FromTicks(0);
                     row[12] = operationtime.Hours + ":" + operationtime.Minutes + ":" + operationtime.Seconds;
-                    row[13] = journeyText;
+                    row[13] = journeydetail;
                     // The report's preparer is the user stored in the session, not the signer
                     // passed in.
                     row[14] = allUsers.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
                     row[15] = SignUser;
                     row[16] = SignDescription;
                     // The site name is read from the first config row.
-                    row[17] = db.qmConfig.FirstOrDefault().PlaceName.ToString();
+                    row[17] = magic.qmConfig.FirstOrDefault().PlaceName.ToString();
                     // The date range column repeats the requested range on every row.
                     row[18] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
-                    table.Rows.Add(row);
+                    dt_detailedticketjourney.Rows.Add(row);
                 }
-                return table;
+                return dt_detailedticketjourney;
             }
         }
     }

@@ -20,79 +20,79 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         private DataTable DetailedTicketReport(DateTime StartDate, DateTime EndDate, String SignUser, String SignDescription, List<String> getBranch)
         {
-            Models.ReportSet.DetailedTicketReportDataTable table = new Models.ReportSet.DetailedTicketReportDataTable();
-            using (EvneNoEntities db = new EvneNoEntities())
+            Models.ReportSet.DetailedTicketReportDataTable DTTicket = new Models.ReportSet.DetailedTicketReportDataTable();
+            using (EvneNoEntities DataModel = new EvneNoEntities())
             {
             
-                List<qmTicket> tickets = new List<qmTicket>();
+                List<qmTicket> Ticket = new List<qmTicket>();
                 // Both bounds are inclusive and compare full date-times, so an EndDate at midnight
                 // leaves out tickets printed later that day.
-                List<qmTicket> ticketsInRange = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate).ToList();
+                List<qmTicket> TicketDate = DataModel.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate).ToList();
 
-                List<qmBranch> branches = new List<qmBranch>();
+                List<qmBranch> Branch = new List<qmBranch>();
                 for (int i = 0; i < getBranch.Count; i++)
                 {
-                    int branchId = Convert.ToInt32(getBranch[i]);
-                    branches.Add(db.qmBranch.Where(x => x.BranchID == branchId).FirstOrDefault());
+                    int bid = Convert.ToInt32(getBranch[i]);
+                    Branch.Add(DataModel.qmBranch.Where(x => x.BranchID == bid).FirstOrDefault());
                     // Tickets are grouped by the order of getBranch, and a branch ID listed twice
                     // adds its tickets twice.
-                    tickets.AddRange(ticketsInRange.Where(x => x.BranchID == branchId).ToList());
+                    Ticket.AddRange(TicketDate.Where(x => x.BranchID == bid).ToList());
                 }
-                List<qmService> services = db.qmService.ToList();
-                List<qmSegment> segments = db.qmSegment.ToList();
-                List<qmTerminal> terminals = db.qmTerminal.ToList();
-                List<qmUser> users = db.qmUser.ToList();
+                List<qmService> Service = DataModel.qmService.ToList();
+                List<qmSegment> Segment = DataModel.qmSegment.ToList();
+                List<qmTerminal> Terminal = DataModel.qmTerminal.ToList();
+                List<qmUser> User = DataModel.qmUser.ToList();
 
-                foreach (var ticket in tickets)
+                foreach (var ticket in Ticket)
                 {
-                    var row = table.NewRow();
+                    var DTTicketRow = DTTicket.NewRow();
                     //Get Count of Service Transfer
-                    var countServiceTransfer = db.qmTransferService.Where(x => x.TicketID == ticket.TicketID).Count();
-                    var countTransfer = db.qmTransfer.Where(x => x.TicketID == ticket.TicketID).Count();
-                    row[0] = ticket.TicketPrefix + " " + ticket.TicketNumber.ToString();
-                    row[1] = branches.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault().BranchName;
-                    row[2] = services.Where(x => x.ServiceID == ticket.ServiceID).FirstOrDefault().ServiceName;
-                    row[3] = segments.Where(x => x.SegmentID == ticket.SegmentID).FirstOrDefault().SegmentName;
+                    var countServiceTransfer = DataModel.qmTransferService.Where(x => x.TicketID == ticket.TicketID).Count();
+                    var countTransfer = DataModel.qmTransfer.Where(x => x.TicketID == ticket.TicketID).Count();
+                    DTTicketRow[0] = ticket.TicketPrefix + " " + ticket.TicketNumber.ToString();
+                    DTTicketRow[1] = Branch.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault().BranchName;
+                    DTTicketRow[2] = Service.Where(x => x.ServiceID == ticket.ServiceID).FirstOrDefault().ServiceName;
+                    DTTicketRow[3] = Segment.Where(x => x.SegmentID == ticket.SegmentID).FirstOrDefault().SegmentName;
                     // A ticket that was never called shows terminal 0 and clerk "n/a".
-                    row[4] = ticket.CalledTerminalID == null ? 0 : (object)terminals.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalNumber ?? DBNull.Value;
-                    row[5] = ticket.CalledUserID == null ? "n/a" : users.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName;
-                    row[6] = ticket.PrintTime.ToShortDateString();
-                    row[7] = ticket.PrintTime.ToShortTimeString();
-                    row[8] = ticket.CallingTime == null ? "n/a" : ticket.CallingTime.Value.ToShortTimeString();
-                    row[9] = ticket.EndTime == null ? "n/a" : ticket.EndTime.Value.ToShortTimeString();
+                    DTTicketRow[4] = ticket.CalledTerminalID == null ? 0 : (object)Terminal.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault().TerminalNumber ?? DBNull.Value;
+                    DTTicketRow[5] = ticket.CalledUserID == null ? "n/a" : User.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault().FullName;
+                    DTTicketRow[6] = ticket.PrintTime.ToShortDateString();
+                    DTTicketRow[7] = ticket.PrintTime.ToShortTimeString();
+                    DTTicketRow[8] = ticket.CallingTime == null ? "n/a" : ticket.CallingTime.Value.ToShortTimeString();
+                    DTTicketRow[9] = ticket.EndTime == null ? "n/a" : ticket.EndTime.Value.ToShortTimeString();
 
                     // Waiting time runs from print to call and is 0 while the ticket is uncalled.
                     long wt = ticket.CallingTime != null ? ticket.CallingTime.Value.Ticks - ticket.PrintTime.Ticks : 0;
-                    TimeSpan waitingSpan = TimeSpan.FromTicks(wt);
+                    TimeSpan wtforamt = TimeSpan.FromTicks(wt);
                     // Only the Hours part is used, so days are dropped: a 26-hour wait prints as
                     // "2:0:0". Fields are not zero-padded, so 1 h 5 min 3 s prints as "1:5:3".
-                    row[10] = waitingSpan.Hours.ToString() + ":" + waitingSpan.Minutes.ToString() + ":" + waitingSpan.Seconds.ToString();
+                    DTTicketRow[10] = wtforamt.Hours.ToString() + ":" + wtforamt.Minutes.ToString() + ":" + wtforamt.Seconds.ToString();
 
                     // Processing time needs both the call and end times, otherwise it is 0.
                     long pt = ticket.EndTime == null || ticket.CallingTime == null ? 0 : ticket.EndTime.Value.Ticks - ticket.CallingTime.Value.Ticks;
-                    TimeSpan processSpan = TimeSpan.FromTicks(pt);
-                    row[11] = processSpan.Hours.ToString() + ":" + processSpan.Minutes.ToString() + ":" + processSpan.Seconds.ToString();
+                    TimeSpan ptforamt = TimeSpan.FromTicks(pt);
+                    DTTicketRow[11] = ptforamt.Hours.ToString() + ":" + ptforamt.Minutes.ToString() + ":" + ptforamt.Seconds.ToString();
 
                     long tt = ticket.EndTime != null ? ticket.EndTime.Value.Ticks - ticket.PrintTime.Ticks : 0;
-                    TimeSpan totalSpan = TimeSpan.FromTicks(tt);
-                    row[12] = totalSpan.Hours.ToString() + ":" + totalSpan.Minutes.ToString() + ":" + totalSpan.Seconds.ToString();
+                    TimeSpan ttforamt = TimeSpan.FromTicks(tt);
+                    DTTicketRow[12] = ttforamt.Hours.ToString() + ":" + ttforamt.Minutes.ToString() + ":" + ttforamt.Seconds.ToString();
 
                     // The transfer count adds both the service-transfer and the transfer records
                     // for the ticket.
-                    row[13] = (countServiceTransfer + countTransfer);
+                    DTTicketRow[13] = (countServiceTransfer + countTransfer);
                     // The report user comes from the "MagicUser" session value and is the same on
                     // every row.
-                    row[14] = users.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
+                    DTTicketRow[14] = User.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
 
-                    row[15] = SignUser;
-                    row[16] = SignDescription;
-                    row[17] = db.qmConfig.FirstOrDefault().PlaceName.ToString();
+                    DTTicketRow[15] = SignUser;
+                    DTTicketRow[16] = SignDescription;
+                    DTTicketRow[17] = DataModel.qmConfig.FirstOrDefault().PlaceName.ToString();
 
-                    row[18] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
-                    table.Rows.Add(row);
+                    DTTicketRow[18] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
+                    DTTicket.Rows.Add(DTTicketRow);
                 }
             }
-            return table;
+            return DTTicket;
         }
 
 

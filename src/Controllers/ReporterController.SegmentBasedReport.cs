@@ -23,7 +23,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         private object SegmentBasedReport(DateTime StartDate, DateTime EndDate, string SignUser, string SignDescription, List<string> getBranches)
         {
-            SegmentBasedReportDataTable table = new SegmentBasedReportDataTable();
+            SegmentBasedReportDataTable RSegmentReportDataTable = new SegmentBasedReportDataTable();
             using (EvneNoEntities EvneNoDB = new EvneNoEntities())
             {
                 // Users, services and segments are loaded whole once, so the lookups inside the
@@ -33,33 +33,33 @@ namespace Dorrabex.EvneNo.Web.Controllers
                 List<qmService> ListService = EvneNoDB.qmService.ToList();
                 foreach (qmSegment segment in ListSegment)
                 {
-                    DataRow NewRow = table.NewRow();
+                    DataRow NewRow = RSegmentReportDataTable.NewRow();
 
-                    int notCalled = 0;
+                    int TotalTicket = 0;
                     // The unserved count is built with one database count per branch. Each branch
                     // id must parse as an integer, or Convert.ToInt32 throws. A branch listed
                     // twice is counted twice.
-                    foreach (string getBranch in getBranches) { int branchid = Convert.ToInt32(getBranch); notCalled += EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CalledTerminalID == null && x.BranchID == branchid).Count(); }
+                    foreach (string getBranch in getBranches) { int branchid = Convert.ToInt32(getBranch); TotalTicket += EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CalledTerminalID == null && x.BranchID == branchid).Count(); }
 
                     List<WaitingTime> WaitingTimes = new List<WaitingTime>();
                     List<ProcessTime> ProcessTimes = new List<ProcessTime>();
                     List<OperationTime> OperationTimes = new List<OperationTime>();
-                    WaitingTime totalWaitingTime = new WaitingTime() { TimeTicks = 0 };
-                    ProcessTime totalProcessTime = new ProcessTime() { TimeTicks = 0 };
-                    OperationTime totalOperationTime = new OperationTime() { TimeTicks = 0 };
+                    WaitingTime tbTimeSpanWaiting = new WaitingTime() { TimeTicks = 0 };
+                    ProcessTime tbTimeSpanProcess = new ProcessTime() { TimeTicks = 0 };
+                    OperationTime tbTimeSpanOperation = new OperationTime() { TimeTicks = 0 };
                     // Only tickets with both a calling time and an end time are loaded, so the
                     // casts to DateTime below cannot fail. The branch filter then runs in memory
                     // on this list.
-                    List<qmTicket> ListTicket = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CallingTime != null && x.EndTime != null).ToList(), branchTickets = new List<qmTicket>();
+                    List<qmTicket> ListTicket = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && x.CallingTime != null && x.EndTime != null).ToList(), ListTicket_New = new List<qmTicket>();
                     foreach (string getBranch in getBranches)
                     {
                         int branchid = Convert.ToInt32(getBranch);
                         // Tickets are added once per listed branch, so a duplicate branch id
                         // doubles them in the min, max and average.
-                        branchTickets.AddRange(ListTicket.Where(x => x.BranchID == branchid).ToList());
+                        ListTicket_New.AddRange(ListTicket.Where(x => x.BranchID == branchid).ToList());
                     }
 
-                    foreach (qmTicket ticket in branchTickets)
+                    foreach (qmTicket ticket in ListTicket_New)
                     {
                         // Waiting runs from print to call, process from call to end, and total
                         // from print to end, so for each ticket total equals waiting plus process.
@@ -71,9 +71,9 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         ProcessTimes.Add(new ProcessTime() { TicketID = ticket.TicketID, TimeTicks = ProcessTimeTicks });
                         OperationTimes.Add(new OperationTime() { TicketID = ticket.TicketID, TimeTicks = OperationTimeTicks });
 
-                        totalWaitingTime.TimeTicks += WaitingTimeTicks;
-                        totalProcessTime.TimeTicks += ProcessTimeTicks;
-                        totalOperationTime.TimeTicks += OperationTimeTicks;
+                        tbTimeSpanWaiting.TimeTicks += WaitingTimeTicks;
+                        tbTimeSpanProcess.TimeTicks += ProcessTimeTicks;
+                        tbTimeSpanOperation.TimeTicks += OperationTimeTicks;
                     }
 
                     // Column positions must match the order of the columns in
@@ -82,7 +82,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // Served, no-show and total counts, like the unserved count and the times,
                     // use only the chosen branches.
                     NewRow[1] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString()) && x.CalledTerminalID != null && (x.NoShow == null || x.NoShow == false)).Count();
-                    NewRow[2] = notCalled;
+                    NewRow[2] = TotalTicket;
                     NewRow[3] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString()) && x.CalledTerminalID != null && x.NoShow == true).Count();
                     NewRow[4] = EvneNoDB.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.SegmentID == segment.SegmentID && getBranches.Contains(x.BranchID.ToString())).Count();
                     // The text is hours, minutes and seconds without padding or days, so a span of
@@ -94,13 +94,13 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // which equals the count of WaitingTimes, so it is never zero inside this
                     // branch. For example, waits of 60 s and 180 s give 240 s / 2 = 120 s, shown
                     // as 0:2:0.
-                    NewRow[7] = WaitingTimes.Count() > 0 ? TimeSpan.FromTicks(totalWaitingTime.TimeTicks / branchTickets.Count()).Hours + ":" + TimeSpan.FromTicks(totalWaitingTime.TimeTicks / branchTickets.Count()).Minutes + ":" + TimeSpan.FromTicks(totalWaitingTime.TimeTicks / branchTickets.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
+                    NewRow[7] = WaitingTimes.Count() > 0 ? TimeSpan.FromTicks(tbTimeSpanWaiting.TimeTicks / ListTicket_New.Count()).Hours + ":" + TimeSpan.FromTicks(tbTimeSpanWaiting.TimeTicks / ListTicket_New.Count()).Minutes + ":" + TimeSpan.FromTicks(tbTimeSpanWaiting.TimeTicks / ListTicket_New.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     NewRow[8] = ProcessTimes.Count() > 0 ? TimeSpan.FromTicks(ProcessTimes.Min(x => x.TimeTicks)).Hours + ":" + TimeSpan.FromTicks(ProcessTimes.Min(x => x.TimeTicks)).Minutes + ":" + TimeSpan.FromTicks(ProcessTimes.Min(x => x.TimeTicks)).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     NewRow[9] = ProcessTimes.Count() > 0 ? TimeSpan.FromTicks(ProcessTimes.Max(x => x.TimeTicks)).Hours + ":" + TimeSpan.FromTicks(ProcessTimes.Max(x => x.TimeTicks)).Minutes + ":" + TimeSpan.FromTicks(ProcessTimes.Max(x => x.TimeTicks)).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
-                    NewRow[10] = ProcessTimes.Count() > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / branchTickets.Count()).Hours + ":" + TimeSpan.FromTicks(totalProcessTime.TimeTicks / branchTickets.Count()).Minutes + ":" + TimeSpan.FromTicks(totalProcessTime.TimeTicks / branchTickets.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
+                    NewRow[10] = ProcessTimes.Count() > 0 ? TimeSpan.FromTicks(tbTimeSpanProcess.TimeTicks / ListTicket_New.Count()).Hours + ":" + TimeSpan.FromTicks(tbTimeSpanProcess.TimeTicks / ListTicket_New.Count()).Minutes + ":" + TimeSpan.FromTicks(tbTimeSpanProcess.TimeTicks / ListTicket_New.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     NewRow[11] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(OperationTimes.Min(x => x.TimeTicks)).Hours + ":" + TimeSpan.FromTicks(OperationTimes.Min(x => x.TimeTicks)).Minutes + ":" + TimeSpan.FromTicks(OperationTimes.Min(x => x.TimeTicks)).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     NewRow[12] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(OperationTimes.Max(x => x.TimeTicks)).Hours + ":" + TimeSpan.FromTicks(OperationTimes.Max(x => x.TimeTicks)).Minutes + ":" + TimeSpan.FromTicks(OperationTimes.Max(x => x.TimeTicks)).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
-                    NewRow[13] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / branchTickets.Count()).Hours + ":" + TimeSpan.FromTicks(totalOperationTime.TimeTicks / branchTickets.Count()).Minutes + ":" + TimeSpan.FromTicks(totalOperationTime.TimeTicks / branchTickets.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
+                    NewRow[13] = OperationTimes.Count() > 0 ? TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Hours + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Minutes + ":" + TimeSpan.FromTicks(tbTimeSpanOperation.TimeTicks / ListTicket_New.Count()).Seconds : TimeSpan.FromTicks(0).Hours + ":" + TimeSpan.FromTicks(0).Minutes + ":" + TimeSpan.FromTicks(0).Seconds;
                     // FirstOrDefault is followed straight by a member access, so a missing user,
                     // config row or service throws instead of leaving a blank cell.
                     NewRow[14] = ListUser.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
@@ -112,10 +112,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // branch. It is the same in every row and does not depend on the segment.
                     NewRow[19] = ListService.Where(x => getBranches.Contains(x.BranchID.ToString())).FirstOrDefault().ServiceName.ToString();
 
-                    table.Rows.Add(NewRow);
+                    RSegmentReportDataTable.Rows.Add(NewRow);
                 }
             }
-            return table;
+            return RSegmentReportDataTable;
         }
     }
 }

@@ -21,17 +21,17 @@ namespace Dorrabex.EvneNo.Web.Controllers
         /// </summary>
         private object ServiceBasedReport(DateTime StartDate, DateTime EndDate, string SignUser, string SignDescription, List<string> getBranches)
         {
-            var table = new ServiceBasedReportDataTable();
+            var DT = new ServiceBasedReportDataTable();
             using (var dbx = new EvneNoEntities())
             {
-                var services = dbx.qmService.ToList();
-                var users = dbx.qmUser.ToList();
-                foreach (var service in services)
+                var getServices = dbx.qmService.ToList();
+                var getUsers = dbx.qmUser.ToList();
+                foreach (var service in getServices)
                 {
                     //hizmetler donecek
-                    DataRow row = table.NewRow();
+                    DataRow row = DT.NewRow();
 
-                    int notCalled = 0;
+                    int totalip = 0;
 
                     foreach (var branch in getBranches)
                     {
@@ -40,7 +40,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         int branchid = Convert.ToInt32(branch);
                         // Unserved tickets are those with no CalledTerminalID. A branch listed
                         // twice in getBranches is counted twice.
-                        notCalled += dbx.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.ServiceID == service.ServiceID && x.CalledTerminalID == null && x.BranchID == branchid).Count();
+                        totalip += dbx.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.ServiceID == service.ServiceID && x.CalledTerminalID == null && x.BranchID == branchid).Count();
                     }
 
                     List<WaitingTime> waitingTime = new List<WaitingTime>();
@@ -55,40 +55,40 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // reads below cannot hit null. Branch filtering happens in memory afterwards.
                     var calledList = dbx.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.ServiceID == service.ServiceID && x.CallingTime != null && x.EndTime != null).ToList();
 
-                    List<qmTicket> branchTickets = new List<qmTicket>();
+                    List<qmTicket> getSpec = new List<qmTicket>();
 
                     foreach (var branch in getBranches)
                     {
                         int branchid = Convert.ToInt32(branch);
-                        // As with notCalled, duplicate branch ids add the same tickets to branchTickets
+                        // As with totalip, duplicate branch ids add the same tickets to getSpec
                         // more than once.
-                        branchTickets.AddRange(calledList.Where(x => x.BranchID == branchid).ToList());
+                        getSpec.AddRange(calledList.Where(x => x.BranchID == branchid).ToList());
                     }
 
-                    foreach (var called in branchTickets)
+                    foreach (var called in getSpec)
                     {
                         // For a ticket printed at 09:00:00, called at 09:05:30 and ended at
                         // 09:12:00, wait is 5:30, process is 6:30 and operation is 12:00.
                         // Operation always equals wait plus process.
                         long wait = called.CallingTime.Value.Ticks - called.PrintTime.Ticks;
                         long process = called.EndTime.Value.Ticks - called.CallingTime.Value.Ticks;
-                        long operation = called.EndTime.Value.Ticks - called.PrintTime.Ticks;
+                        long opeTime = called.EndTime.Value.Ticks - called.PrintTime.Ticks;
                         waitingTime.Add(new WaitingTime() { TicketID = called.TicketID, TimeTicks = wait });
                         processTime.Add(new ProcessTime() { TicketID = called.TicketID, TimeTicks = process });
-                        operationTime.Add(new OperationTime() { TicketID = called.TicketID, TimeTicks = operation });
+                        operationTime.Add(new OperationTime() { TicketID = called.TicketID, TimeTicks = opeTime });
 
                         totalWaitTime.TimeTicks += wait;
                         totalProcessTime.TimeTicks += process;
-                        totalOperationTime.TimeTicks += operation;
+                        totalOperationTime.TimeTicks += opeTime;
                     }
 
                     row[0] = service.ServiceName;
                     // These columns count tickets with at least one recall or transfer, not the
                     // total number of recalls or transfers.
-                    row[1] = branchTickets.Where(x => x.RecallCount > 0).Count();
-                    row[2] = notCalled;
-                    row[3] = branchTickets.Where(x => x.ReterminateCount > 0).Count();
-                    row[4] = branchTickets.Where(x => x.ReterminateToBranchCount > 0).Count();
+                    row[1] = getSpec.Where(x => x.RecallCount > 0).Count();
+                    row[2] = totalip;
+                    row[3] = getSpec.Where(x => x.ReterminateCount > 0).Count();
+                    row[4] = getSpec.Where(x => x.ReterminateToBranchCount > 0).Count();
 
                     // Min and Max throw on an empty sequence, so a service with no completed
                     // tickets in range reports zero instead.
@@ -96,7 +96,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     TimeSpan maxWait = waitingTime.Count > 0 ? TimeSpan.FromTicks(waitingTime.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     // Integer division of summed ticks truncates. For example, waits of 5:30 and
                     // 6:01 average to 5:45.5. The seconds field then shows 45.
-                    TimeSpan avgWait = waitingTime.Count > 0 ? TimeSpan.FromTicks(totalWaitTime.TimeTicks / branchTickets.Count) : TimeSpan.FromTicks(0);
+                    TimeSpan avgWait = waitingTime.Count > 0 ? TimeSpan.FromTicks(totalWaitTime.TimeTicks / getSpec.Count) : TimeSpan.FromTicks(0);
                     // Fields are not zero-padded, so 5 minutes 30 seconds appears as "0:5:30".
                     row[5] = minWait.Hours.ToString() + ":" + minWait.Minutes.ToString() + ":" + minWait.Seconds.ToString();
                     row[6] = maxWait.Hours.ToString() + ":" + maxWait.Minutes.ToString() + ":" + maxWait.Seconds.ToString();
@@ -104,30 +104,30 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
                     TimeSpan minProcess = processTime.Count > 0 ? TimeSpan.FromTicks(processTime.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     TimeSpan maxProcess = processTime.Count > 0 ? TimeSpan.FromTicks(processTime.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    TimeSpan avgProcess = processTime.Count > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / branchTickets.Count) : TimeSpan.FromTicks(0);
+                    TimeSpan avgProcess = processTime.Count > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / getSpec.Count) : TimeSpan.FromTicks(0);
                     row[8] = minProcess.Hours.ToString() + ":" + minProcess.Minutes.ToString() + ":" + minProcess.Seconds.ToString();
                     row[9] = maxProcess.Hours.ToString() + ":" + maxProcess.Minutes.ToString() + ":" + maxProcess.Seconds.ToString();
                     row[10] = avgProcess.Hours.ToString() + ":" + avgProcess.Minutes.ToString() + ":" + avgProcess.Seconds.ToString();
 
                     TimeSpan minOperation = operationTime.Count > 0 ? TimeSpan.FromTicks(operationTime.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     TimeSpan maxOperation = operationTime.Count > 0 ? TimeSpan.FromTicks(operationTime.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    TimeSpan avgOperation = operationTime.Count > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / branchTickets.Count) : TimeSpan.FromTicks(0);
+                    TimeSpan avgOperation = operationTime.Count > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / getSpec.Count) : TimeSpan.FromTicks(0);
                     row[11] = minOperation.Hours.ToString() + ":" + minOperation.Minutes.ToString() + ":" + minOperation.Seconds.ToString();
                     row[12] = maxOperation.Hours.ToString() + ":" + maxOperation.Minutes.ToString() + ":" + maxOperation.Seconds.ToString();
                     row[13] = avgOperation.Hours.ToString() + ":" + avgOperation.Minutes.ToString() + ":" + avgOperation.Seconds.ToString();
 
-                    row[14] = users.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
+                    row[14] = getUsers.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
                     row[15] = SignUser;
                     row[16] = SignDescription;
                     // Reads the first qmConfig row. The query is repeated for every service row.
                     row[17] = dbx.qmConfig.FirstOrDefault().PlaceName.ToString();
                     // The period text uses the server culture's short date format.
                     row[18] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
-                    table.Rows.Add(row);
+                    DT.Rows.Add(row);
                 }
             }
             // Returned as object so the caller can bind it as a report data source.
-            return table;
+            return DT;
         }
     }
 }

@@ -18,10 +18,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             // Cells are filled by column index, so the row[0] to row[17] order must match this
             // table's column order.
-            var table = new ReportSet.TerminalBasedReportDataTable();
+            var dataSet = new ReportSet.TerminalBasedReportDataTable();
             using (var db = new EvneNoEntities())
             {
-                var branchTerminals = new List<qmTerminal>();
+                var CalledTerminals = new List<qmTerminal>();
                 // All terminals are loaded once and then filtered in memory for each branch,
                 // rather than querying per branch.
                 var Terminals = db.qmTerminal.ToList();
@@ -35,48 +35,48 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     // duplicate rows.
                     var BranchID = Convert.ToInt32(ID);
                     Branches.Add(db.qmBranch.Where(x => x.BranchID == BranchID).FirstOrDefault());
-                    branchTerminals.AddRange(Terminals.Where(x => x.BranchID == BranchID).ToList());
+                    CalledTerminals.AddRange(Terminals.Where(x => x.BranchID == BranchID).ToList());
                 }
 
                 var Users = db.qmUser.ToList();
-                foreach (var terminal in branchTerminals)
+                foreach (var terminal in CalledTerminals)
                 {
-                    var row = table.NewRow();
+                    var row = dataSet.NewRow();
 
                     //Generic
                     var ticketCount = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.CalledTerminalID == terminal.TerminalID).Count();
                     // Tickets are matched by the terminal that called them, and both date bounds
                     // are inclusive. An EndDate at midnight leaves out tickets printed later that
                     // day.
-                    var waitingTimeList = new List<WaitingTime>();
-                    var processTimeList = new List<ProcessTime>();
+                    var waitingTimelist = new List<WaitingTime>();
+                    var prooccessTimeList = new List<ProcessTime>();
                     var operationTimeList = new List<OperationTime>();
-                    var totalWaitingTime = new WaitingTime() { TimeTicks = 0 };
-                    var totalProcessTime = new ProcessTime() { TimeTicks = 0 };
-                    var totalOperationTime = new OperationTime() { TimeTicks = 0 };
+                    var waitingTin = new WaitingTime() { TimeTicks = 0 };
+                    var proccessTimeIn = new ProcessTime() { TimeTicks = 0 };
+                    var operationTimeIn = new OperationTime() { TimeTicks = 0 };
 
                     // Data
-                    var tickets = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.CalledTerminalID == terminal.TerminalID).ToList();
+                    var ticketTable = db.qmTicket.Where(x => x.PrintTime >= StartDate && x.PrintTime <= EndDate && x.CalledTerminalID == terminal.TerminalID).ToList();
 
-                    foreach (var ticket in tickets)
+                    foreach (var ticket in ticketTable)
                     {
                         // Waiting time runs from print to call. A ticket with no EndTime adds zero
                         // to the service and total sums and is left out of their lists and averages.
                         var waitingTicks = ticket.CallingTime.Value.Ticks - ticket.PrintTime.Ticks;
-                        var processTicks = (ticket.EndTime.HasValue ? ticket.EndTime.Value.Ticks - ticket.CallingTime.Value.Ticks : 0);
+                        var proccessTicks = (ticket.EndTime.HasValue ? ticket.EndTime.Value.Ticks - ticket.CallingTime.Value.Ticks : 0);
                         var operationTicks = (ticket.EndTime.HasValue ? ticket.EndTime.Value.Ticks - ticket.PrintTime.Ticks : 0);
 
-                        waitingTimeList.Add(new WaitingTime() { TicketID = ticket.TicketID, TimeTicks = waitingTicks });
+                        waitingTimelist.Add(new WaitingTime() { TicketID = ticket.TicketID, TimeTicks = waitingTicks });
                         if (ticket.EndTime.HasValue)
                         {
-                            processTimeList.Add(new ProcessTime() { TicketID = ticket.TicketID, TimeTicks = processTicks });
+                            prooccessTimeList.Add(new ProcessTime() { TicketID = ticket.TicketID, TimeTicks = proccessTicks });
                             operationTimeList.Add(new OperationTime() { TicketID = ticket.TicketID, TimeTicks = operationTicks });
                         }
 
                         // These running sums feed the averages, and the lists feed min and max.
-                        totalWaitingTime.TimeTicks = totalWaitingTime.TimeTicks + waitingTicks;
-                        totalProcessTime.TimeTicks = totalProcessTime.TimeTicks + processTicks;
-                        totalOperationTime.TimeTicks = totalOperationTime.TimeTicks + operationTicks;
+                        waitingTin.TimeTicks = waitingTin.TimeTicks + waitingTicks;
+                        proccessTimeIn.TimeTicks = proccessTimeIn.TimeTicks + proccessTicks;
+                        operationTimeIn.TimeTicks = operationTimeIn.TimeTicks + operationTicks;
                     }
 
                     //Table
@@ -86,37 +86,37 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[3] = ticketCount;
 
                     //Waiting
-                    var minWaiting = waitingTimeList.Count() > 0 ? TimeSpan.FromTicks(waitingTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var maxWaiting = waitingTimeList.Count() > 0 ? TimeSpan.FromTicks(waitingTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var minWaitingList = waitingTimelist.Count() > 0 ? TimeSpan.FromTicks(waitingTimelist.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var maxWaitingList = waitingTimelist.Count() > 0 ? TimeSpan.FromTicks(waitingTimelist.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
                     // The average is the sum divided by the ticket count using integer tick
                     // division, so it truncates. For example, waits of 60 s and 121 s average to
                     // 90.5 s, which displays as 0:1:30. With no tickets, every statistic is zero.
-                    var avgWaiting = waitingTimeList.Count() > 0 ? TimeSpan.FromTicks(totalWaitingTime.TimeTicks / tickets.Count()) : TimeSpan.FromTicks(0);
+                    var avgWaitingList = waitingTimelist.Count() > 0 ? TimeSpan.FromTicks(waitingTin.TimeTicks / ticketTable.Count()) : TimeSpan.FromTicks(0);
 
                     // Only the Hours, Minutes and Seconds components are printed, without zero
                     // padding. For example, 65 s shows as 0:1:5, and any whole days in the span
                     // are not shown.
-                    row[4] = minWaiting.Hours.ToString() + ":" + minWaiting.Minutes.ToString() + ":" + minWaiting.Seconds.ToString();
-                    row[5] = maxWaiting.Hours.ToString() + ":" + maxWaiting.Minutes.ToString() + ":" + maxWaiting.Seconds.ToString();
-                    row[6] = avgWaiting.Hours.ToString() + ":" + avgWaiting.Minutes.ToString() + ":" + avgWaiting.Seconds.ToString();
+                    row[4] = minWaitingList.Hours.ToString() + ":" + minWaitingList.Minutes.ToString() + ":" + minWaitingList.Seconds.ToString();
+                    row[5] = maxWaitingList.Hours.ToString() + ":" + maxWaitingList.Minutes.ToString() + ":" + maxWaitingList.Seconds.ToString();
+                    row[6] = avgWaitingList.Hours.ToString() + ":" + avgWaitingList.Minutes.ToString() + ":" + avgWaitingList.Seconds.ToString();
 
                     //Process
-                    var minProcess = processTimeList.Count() > 0 ? TimeSpan.FromTicks(processTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var maxProcess = processTimeList.Count() > 0 ? TimeSpan.FromTicks(processTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var avgProcess = processTimeList.Count() > 0 ? TimeSpan.FromTicks(totalProcessTime.TimeTicks / processTimeList.Count()) : TimeSpan.FromTicks(0);
+                    var minProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(prooccessTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var maxProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(prooccessTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var avgProccessList = prooccessTimeList.Count() > 0 ? TimeSpan.FromTicks(proccessTimeIn.TimeTicks / prooccessTimeList.Count()) : TimeSpan.FromTicks(0);
 
-                    row[7] = minProcess.Hours.ToString() + ":" + minProcess.Minutes.ToString() + ":" + minProcess.Seconds.ToString();
-                    row[8] = maxProcess.Hours.ToString() + ":" + maxProcess.Minutes.ToString() + ":" + maxProcess.Seconds.ToString();
-                    row[9] = avgProcess.Hours.ToString() + ":" + avgProcess.Minutes.ToString() + ":" + avgProcess.Seconds.ToString();
+                    row[7] = minProccessList.Hours.ToString() + ":" + minProccessList.Minutes.ToString() + ":" + minProccessList.Seconds.ToString();
+                    row[8] = maxProccessList.Hours.ToString() + ":" + maxProccessList.Minutes.ToString() + ":" + maxProccessList.Seconds.ToString();
+                    row[9] = avgProccessList.Hours.ToString() + ":" + avgProccessList.Minutes.ToString() + ":" + avgProccessList.Seconds.ToString();
 
                     //Operation
-                    var minOperation = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var maxOperation = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
-                    var avgOperation = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(totalOperationTime.TimeTicks / operationTimeList.Count()) : TimeSpan.FromTicks(0);
+                    var minoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Min(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var maxoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeList.Max(x => x.TimeTicks)) : TimeSpan.FromTicks(0);
+                    var avgoperationList = operationTimeList.Count() > 0 ? TimeSpan.FromTicks(operationTimeIn.TimeTicks / operationTimeList.Count()) : TimeSpan.FromTicks(0);
 
-                    row[10] = minOperation.Hours.ToString() + ":" + minOperation.Minutes.ToString() + ":" + minOperation.Seconds.ToString();
-                    row[11] = maxOperation.Hours.ToString() + ":" + maxOperation.Minutes.ToString() + ":" + maxOperation.Seconds.ToString();
-                    row[12] = avgOperation.Hours.ToString() + ":" + avgOperation.Minutes.ToString() + ":" + avgOperation.Seconds.ToString();
+                    row[10] = minoperationList.Hours.ToString() + ":" + minoperationList.Minutes.ToString() + ":" + minoperationList.Seconds.ToString();
+                    row[11] = maxoperationList.Hours.ToString() + ":" + maxoperationList.Minutes.ToString() + ":" + maxoperationList.Seconds.ToString();
+                    row[12] = avgoperationList.Hours.ToString() + ":" + avgoperationList.Minutes.ToString() + ":" + avgoperationList.Seconds.ToString();
 
                     //Report Operator
                     row[13] = Users.Where(x => x.UserID == Convert.ToInt32(Session["MagicUser"])).FirstOrDefault().FullName;
@@ -129,12 +129,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     row[16] = db.qmConfig.FirstOrDefault().PlaceName.ToString();
                     // The period uses the server culture's short date format.
                     row[17] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
-                    table.Rows.Add(row);
+                    dataSet.Rows.Add(row);
                 }
 
             }
             // The data table is returned as object for the caller to bind to the report.
-            return table;
+            return dataSet;
         }
 
 

@@ -20,30 +20,30 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dbc = new EvneNoEntities())
             {
-                List<qmBranch> userBranches = new List<qmBranch>();
-                List<qmBranch> allBranches = dbc.qmBranch.ToList();
+                List<qmBranch> loc = new List<qmBranch>();
+                List<qmBranch> allLoc = dbc.qmBranch.ToList();
 
                 // Convert.ToInt32 on a missing session value gives 0. That matches no qmUserBranch
                 // rows, so the branch list comes out empty.
                 int userID = Convert.ToInt32(Session["MagicUser"]);
-                List<qmUserBranch> userBranchLinks = dbc.qmUserBranch.Where(x => x.UserID == userID).ToList();
+                List<qmUserBranch> ub = dbc.qmUserBranch.Where(x => x.UserID == userID).ToList();
 
 
-                foreach (var branch in allBranches)
+                foreach (var brch in allLoc)
                 {
                     // A branch is listed only when the user has a qmUserBranch row for it. The
-                    // loop runs over allBranches, so duplicate link rows still add each branch once.
-                    if (userBranchLinks.Where(x => x.BranchID == branch.BranchID).FirstOrDefault() != null)
+                    // loop runs over allLoc, so duplicate link rows still add each branch once.
+                    if (ub.Where(x => x.BranchID == brch.BranchID).FirstOrDefault() != null)
                     {
-                        userBranches.Add(branch);
+                        loc.Add(brch);
                     }
                 }
 
                 // Only the first 1000 customers are offered for selection.
-                List<qmCustomer> customers = dbc.qmCustomer.Take(1000).ToList();
+                List<qmCustomer> cst = dbc.qmCustomer.Take(1000).ToList();
 
-                ViewBag.Branches = userBranches;
-                ViewBag.Customers = customers;
+                ViewBag.Branches = loc;
+                ViewBag.Customers = cst;
             }
 
             return View();
@@ -55,7 +55,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             // lstBranch is a comma-separated list. A missing field makes Get return null, and
             // Split then throws.
-            List<string> branchIds = form.Get("lstBranch").Split(',').ToList();
+            List<string> injectionParameter = form.Get("lstBranch").Split(',').ToList();
             string title = form.Get("lstReport").ToString();
             string exportType = form.Get("lstFormat").ToString();
             // Both dates are parsed with the server's current culture.
@@ -88,12 +88,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     localReport.ReportPath = Server.MapPath("~/Report/DetailedTicketReport.rdlc");
                     // The ReportDataSource name must equal the dataset name defined in the .rdlc
                     // file, or the report has no data bound.
-                    var dataSource = new ReportDataSource("DetailedTicketReport", DetailedTicketReport(StartDate, EndDate, SignUser, SignDescription,branchIds));
+                    var dataSource = new ReportDataSource("DetailedTicketReport", DetailedTicketReport(StartDate, EndDate, SignUser, SignDescription,injectionParameter));
                     localReport.DataSources.Add(dataSource);
                     break;
                 case "ServiceBased":
                     localReport.ReportPath = Server.MapPath("~/Report/ServiceBasedReport.rdlc");
-                    var dataSource2 = new ReportDataSource("ServiceBasedReport", ServiceBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    var dataSource2 = new ReportDataSource("ServiceBasedReport", ServiceBasedReport(StartDate, EndDate, SignUser, SignDescription, injectionParameter));
                     localReport.DataSources.Add(dataSource2);
                     break;
                 case "UserBased":
@@ -103,7 +103,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     break;
                 case "TerminalBased":
                     localReport.ReportPath = Server.MapPath("~/Report/TerminalBasedReport.rdlc");
-                    var dataSource4 = new ReportDataSource("TerminalBasedReport", TerminalBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    var dataSource4 = new ReportDataSource("TerminalBasedReport", TerminalBasedReport(StartDate, EndDate, SignUser, SignDescription, injectionParameter));
                     localReport.DataSources.Add(dataSource4);
                     break;
                 case "BranchBased":
@@ -113,16 +113,16 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     break;
                 case "SegmentBased":
                     localReport.ReportPath = Server.MapPath("~/Report/SegmentBasedReport.rdlc");
-                    var dataSource6 = new ReportDataSource("SegmentBasedReport", SegmentBasedReport(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    var dataSource6 = new ReportDataSource("SegmentBasedReport", SegmentBasedReport(StartDate, EndDate, SignUser, SignDescription, injectionParameter));
                     localReport.DataSources.Add(dataSource6);
                     break;
                 case "CustomerBased":
                     // The customer id is read only for this report, so other reports do not need
                     // lstCustomer.
-                    int customerId = Convert.ToInt32(form.Get("lstCustomer").ToString());
+                    int getItem = Convert.ToInt32(form.Get("lstCustomer").ToString());
 
                     localReport.ReportPath = Server.MapPath("~/Report/CustomerBasedReport.rdlc");
-                    var dataSource7 = new ReportDataSource("CustomerBasedReport", CustomerBasedReport(StartDate,EndDate,SignUser,SignDescription,customerId));
+                    var dataSource7 = new ReportDataSource("CustomerBasedReport", CustomerBasedReport(StartDate,EndDate,SignUser,SignDescription,getItem));
                     localReport.DataSources.Add(dataSource7);
 
                     break;
@@ -133,12 +133,12 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     break;
                 case "DetailedTicketJourney":
                     localReport.ReportPath = Server.MapPath("~/Report/DetailedTicketJourneyReport.rdlc");
-                    var dataSource9 = new ReportDataSource("DetailedTicketJourneyReport", DetailedTicketJourney(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    var dataSource9 = new ReportDataSource("DetailedTicketJourneyReport", DetailedTicketJourney(StartDate, EndDate, SignUser, SignDescription, injectionParameter));
                     localReport.DataSources.Add(dataSource9);
                     break;
                 case "VotebookReport":
                     localReport.ReportPath = Server.MapPath("~/Report/VotebookReport.rdlc");
-                    var dataSource10 = new ReportDataSource("VotebookReport", GeneralVotebook(StartDate, EndDate, SignUser, SignDescription, branchIds));
+                    var dataSource10 = new ReportDataSource("VotebookReport", GeneralVotebook(StartDate, EndDate, SignUser, SignDescription, injectionParameter));
                     localReport.DataSources.Add(dataSource10);
                     break;
                 case "Test":
@@ -184,26 +184,26 @@ namespace Dorrabex.EvneNo.Web.Controllers
         {
             using (EvneNoEntities dbc = new EvneNoEntities())
             {
-                VotebookReportDataTable table = new VotebookReportDataTable();
+                VotebookReportDataTable impD = new VotebookReportDataTable();
 
                 // Both bounds are inclusive and are applied to StartTime, not SurveyDate.
-                List<qmSurveyFill> surveyFills = dbc.qmSurveyFill.Where(x => x.StartTime >= StartDate && x.StartTime <= EndDate).ToList();
+                List<qmSurveyFill> votebll = dbc.qmSurveyFill.Where(x => x.StartTime >= StartDate && x.StartTime <= EndDate).ToList();
 
 
-                foreach (var surveyFill in surveyFills)
+                foreach (var impDD in votebll)
                 {
 
-                    DataRow newRow = table.NewRow();
+                    DataRow newRow = impD.NewRow();
                     // Column 0 is always a constant placeholder.
                     newRow[0] = "n/a";
                     // A null SurveyDate falls back to a fixed date string, which
                     // Convert.ToDateTime parses with the current culture.
-                    newRow[1] = Convert.ToDateTime(surveyFill.SurveyDate != null ? surveyFill.SurveyDate.ToString() : "01-01-2000");
-                    newRow[2] = surveyFill.TotalPoint;
+                    newRow[1] = Convert.ToDateTime(impDD.SurveyDate != null ? impDD.SurveyDate.ToString() : "01-01-2000");
+                    newRow[2] = impDD.TotalPoint;
 
                     // Every lookup here is a separate query per survey fill, so the cost grows
                     // with the number of rows.
-                    var ticket = dbc.qmTicket.Where(x=>x.TicketID == surveyFill.TicketID).FirstOrDefault();
+                    var ticket = dbc.qmTicket.Where(x=>x.TicketID == impDD.TicketID).FirstOrDefault();
                     // A fill whose ticket belongs to a branch that was not chosen is left out.
                     if (ticket != null && !getBranch.Contains(ticket.BranchID.ToString()))
                         continue;
@@ -213,27 +213,27 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         // 12".
                         newRow[4] = ticket.TicketPrefix +" "+ ticket.TicketNumber.ToString();
 
-                        var branch = dbc.qmBranch.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault();
-                        if (branch != null)
-                            newRow[3] = branch.BranchName;
+                        var brch = dbc.qmBranch.Where(x => x.BranchID == ticket.BranchID).FirstOrDefault();
+                        if (brch != null)
+                            newRow[3] = brch.BranchName;
                         else
                             newRow[3] = "n/a";
 
-                        var customer = dbc.qmCustomer.Where(x=>x.CustomerID == ticket.CustomerID).FirstOrDefault();
-                        if (customer != null)
-                            newRow[5] = customer.Name + " " + customer.Surname;
+                        var cst = dbc.qmCustomer.Where(x=>x.CustomerID == ticket.CustomerID).FirstOrDefault();
+                        if (cst != null)
+                            newRow[5] = cst.Name + " " + cst.Surname;
                         else
                             newRow[5] = "n/a";
 
-                        var user = dbc.qmUser.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault();
-                        if (user != null)
-                            newRow[6] = user.FullName;
+                        var usr = dbc.qmUser.Where(x => x.UserID == ticket.CalledUserID).FirstOrDefault();
+                        if (usr != null)
+                            newRow[6] = usr.FullName;
                         else
                             newRow[6] = "n/a";
 
-                        var terminal = dbc.qmTerminal.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault();
-                        if (terminal != null)
-                            newRow[7] = terminal.TerminalName;
+                        var trms = dbc.qmTerminal.Where(x => x.TerminalID == ticket.CalledTerminalID).FirstOrDefault();
+                        if (trms != null)
+                            newRow[7] = trms.TerminalName;
                         else
                             newRow[7] = "n/a";
 
@@ -248,28 +248,28 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     }
 
 
-                    string comments = "";
+                    string getResp = "";
 
-                    var answers = dbc.qmSurveyFillAnswer.Where(x => x.SurveyFillID == surveyFill.SurveyFillID).ToList();
+                    var getAnswers = dbc.qmSurveyFillAnswer.Where(x => x.SurveyFillID == impDD.SurveyFillID).ToList();
 
-                    foreach (var answer in answers)
+                    foreach (var itemAns in getAnswers)
                     {
                         // Each answer comment is followed by a newline, including the last one. A
                         // null CommentText adds only the newline.
-                        comments = comments + answer.CommentText + "\n";
+                        getResp = getResp + itemAns.CommentText + "\n";
                     }
 
-                    newRow[8] = comments;
+                    newRow[8] = getResp;
                     // The requested period is repeated on every row so the report can show it.
                     newRow[9] = StartDate.ToShortDateString() + " - " + EndDate.ToShortDateString();
 
                     TimeSpan ts;
-                    if (surveyFill.FinishTime != null)
+                    if (impDD.FinishTime != null)
                     {
                         // The duration is FinishTime minus StartTime. For example, 10:00:00 to
                         // 10:02:30 gives 00:02:30, and a finish before the start gives a negative
                         // span.
-                        long elapsedTicks =  surveyFill.FinishTime.Value.Ticks - surveyFill.StartTime.Ticks;
+                        long elapsedTicks =  impDD.FinishTime.Value.Ticks - impDD.StartTime.Ticks;
                         ts = new TimeSpan(elapsedTicks);
                         newRow[14] = ts;
                     }
@@ -297,10 +297,10 @@ namespace Dorrabex.EvneNo.Web.Controllers
 
 
 
-                    table.Rows.Add(newRow);
+                    impD.Rows.Add(newRow);
                 }
 
-                return table;
+                return impD;
             }
         }
     }
