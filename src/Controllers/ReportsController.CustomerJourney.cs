@@ -54,53 +54,53 @@ namespace Dorrabex.EvneNo.Web.Controllers
                         var ticketId = viewModel.Tickets[i].TicketID;
                         // One view model is built per matching ticket and holds that visit's
                         // labels and journey entries.
-                        var ReportViewModel = new ReportViewModel();
+                        var visit = new ReportViewModel();
 
-                        ReportViewModel.Name = customerQuery.Name;
-                        ReportViewModel.Surname = customerQuery.Surname;
-                        ReportViewModel.VisitDate = viewModel.Tickets[i].PrintTime.ToShortDateString();
-                        ReportViewModel.TerminalName = viewModel.Tickets[i].CalledTerminalID.ToString();
-                        ReportViewModel.TerminalNumber = viewModel.Tickets[i].CalledTerminalID.ToString();
-                        ReportViewModel.Start = viewModel.Tickets[i].PrintTime.ToString("HH:mm");
+                        visit.Name = customerQuery.Name;
+                        visit.Surname = customerQuery.Surname;
+                        visit.VisitDate = viewModel.Tickets[i].PrintTime.ToShortDateString();
+                        visit.TerminalName = viewModel.Tickets[i].CalledTerminalID.ToString();
+                        visit.TerminalNumber = viewModel.Tickets[i].CalledTerminalID.ToString();
+                        visit.Start = viewModel.Tickets[i].PrintTime.ToString("HH:mm");
 
                         // A ticket that was not printed shows its note in place of each time, so
                         // the note explains the gap.
                         if (!ticket.IsPrinted)
-                            ReportViewModel.PrintTime = "Not Printed - " + ticket.TicketNote;
+                            visit.PrintTime = "Not Printed - " + ticket.TicketNote;
                         else
-                            ReportViewModel.PrintTime = ticket.PrintTime.ToLongTimeString();
+                            visit.PrintTime = ticket.PrintTime.ToLongTimeString();
 
                         if (viewModel.Tickets[i].EndTime != null)
-                            ReportViewModel.End = viewModel.Tickets[i].EndTime.Value.ToString("HH:mm");
+                            visit.End = viewModel.Tickets[i].EndTime.Value.ToString("HH:mm");
 
-                        ReportViewModel.BranchName = viewModel.Tickets[i].qmBranch.BranchName;
-                        ReportViewModel.ServiceName = viewModel.Tickets[i].qmService.ServiceName;
-                        ReportViewModel.SegmentName = viewModel.Tickets[i].qmSegment.SegmentName;
-                        ReportViewModel.TicketNumber = viewModel.Tickets[i].TicketPrefix + " " + viewModel.Tickets[i].TicketNumber.ToString();
+                        visit.BranchName = viewModel.Tickets[i].qmBranch.BranchName;
+                        visit.ServiceName = viewModel.Tickets[i].qmService.ServiceName;
+                        visit.SegmentName = viewModel.Tickets[i].qmSegment.SegmentName;
+                        visit.TicketNumber = viewModel.Tickets[i].TicketPrefix + " " + viewModel.Tickets[i].TicketNumber.ToString();
 
                         if (!ticket.IsPrinted)
-                            ReportViewModel.CallTime = "Not Printed - " + ticket.TicketNote;
+                            visit.CallTime = "Not Printed - " + ticket.TicketNote;
                         else
                         {
                             // Missing times get a status label plus the note, in place of a
                             // formatted time.
                             if (ticket.CallingTime == null && ticket.IsPrinted)
-                                ReportViewModel.CallTime = "Not Called - " + ticket.TicketNote;
+                                visit.CallTime = "Not Called - " + ticket.TicketNote;
                             else
-                                ReportViewModel.CallTime = ticket.CallingTime.Value.ToLongTimeString();
+                                visit.CallTime = ticket.CallingTime.Value.ToLongTimeString();
                         }                           
 
                         if (!ticket.IsPrinted)
-                            ReportViewModel.EndTime = "Not Printed - " + ticket.TicketNote;
+                            visit.EndTime = "Not Printed - " + ticket.TicketNote;
                         else
                         {
                             if (ticket.CallingTime == null && ticket.IsPrinted)
-                                ReportViewModel.EndTime = "Not Called - " + ticket.TicketNote;
+                                visit.EndTime = "Not Called - " + ticket.TicketNote;
                             else
                                 if (ticket.CallingTime != null && ticket.EndTime == null && ticket.IsPrinted)
-                                    ReportViewModel.EndTime = "Not Ended - " + ticket.TicketNote;
+                                    visit.EndTime = "Not Ended - " + ticket.TicketNote;
                                 else
-                                    ReportViewModel.EndTime = ticket.EndTime.Value.ToLongTimeString();
+                                    visit.EndTime = ticket.EndTime.Value.ToLongTimeString();
                         }                            
 
                         // The count query runs before the loop, and enumerating runs the query
@@ -123,7 +123,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 // The label reads "number / name" from the transfer's own
                                 // terminal, for example "12 / Desk A".
                                 selectedTransfer.Name = string.Format("{0} / {1}", transfer.qmTerminal.TerminalNumber, transfer.qmTerminal.TerminalName);
-                                ReportViewModel.JourneyDTO.Add(selectedTransfer);
+                                visit.JourneyDTO.Add(selectedTransfer);
                             }
                         }
 
@@ -149,7 +149,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 transfer.JourneyType = JourneyType.ServiceTransfer;
                                 transfer.Name = segment.qmService.ServiceName ?? "";
 
-                                ReportViewModel.JourneyDTO.Add(transfer);
+                                visit.JourneyDTO.Add(transfer);
                             }
                         }
 
@@ -171,21 +171,21 @@ namespace Dorrabex.EvneNo.Web.Controllers
                                 parkDTO.TransferTime = TimeSpan.Parse(string.Format("{0}:{1}:{2}", park.ActionTime.Hour, park.ActionTime.Minute, park.ActionTime.Second));
                                 parkDTO.TransferCallTime = TimeSpan.Parse(string.Format("{0}:{1}:{2}", park.ActionEndTime.Value.Hour, park.ActionEndTime.Value.Minute, park.ActionEndTime.Value.Second));
                                 parkDTO.JourneyType = JourneyType.Park;
-                                ReportViewModel.JourneyDTO.Add(parkDTO);
+                                visit.JourneyDTO.Add(parkDTO);
                             }
                         }
 
                         if (viewModel.Tickets[i].NoShow)
-                            ReportViewModel.NoShowTicket = "End (No Show)";
+                            visit.NoShowTicket = "End (No Show)";
                         else
-                            ReportViewModel.NoShowTicket = "End";
+                            visit.NoShowTicket = "End";
 
                         // Journey entries are shown in order of time of day. Because dates are
                         // dropped, entries from visits that cross midnight sort by clock time
                         // alone.
-                        ReportViewModel.JourneyDTO = ReportViewModel.JourneyDTO.OrderBy(journey => journey.TransferTime).ToList();
+                        visit.JourneyDTO = visit.JourneyDTO.OrderBy(journey => journey.TransferTime).ToList();
 
-                        viewModel.ReportProperties.Add(ReportViewModel);
+                        viewModel.ReportProperties.Add(visit);
                     }
                 }
 
