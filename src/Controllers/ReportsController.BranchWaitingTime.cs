@@ -58,7 +58,7 @@ namespace Dorrabex.EvneNo.Web.Controllers
                     TimeSpan waitingTimeAverage = new TimeSpan();
                     foreach (var ticket in viewModel.Tickets.Where(ticket => ticket.BranchID == branch.Id))
                     {
-                        // Each stamp is used with its date, to the whole callingTime. For
+                        // Each stamp is used with its date, to the whole second. For
                         // example, printed 09:00:10 and called 09:12:40 gives a wait of 00:12:30.
                         TimeSpan printTime = new TimeSpan(ticket.PrintTime.Date.Ticks) + new TimeSpan(ticket.PrintTime.Hour, ticket.PrintTime.Minute, ticket.PrintTime.Second);
                         TimeSpan callingTime = new TimeSpan(ticket.CallingTime.Value.Date.Ticks) + new TimeSpan(ticket.CallingTime.Value.Hour, ticket.CallingTime.Value.Minute, ticket.CallingTime.Value.Second);
