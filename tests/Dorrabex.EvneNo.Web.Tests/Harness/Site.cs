@@ -72,10 +72,10 @@ namespace Dorrabex.EvneNo.Web.Tests.Harness
             return Call(action, path, query, null, cookie);
         }
 
-        public static Page Post<TController>(Func<TController, ActionResult> action, string path, NameValueCollection form, string query = "")
+        public static Page Post<TController>(Func<TController, ActionResult> action, string path, NameValueCollection form, string query = "", string cookie = null)
             where TController : Controller, new()
         {
-            return Call(action, path, query, form ?? new NameValueCollection());
+            return Call(action, path, query, form ?? new NameValueCollection(), cookie);
         }
 
         public static NameValueCollection Form(params string[] pairs)
