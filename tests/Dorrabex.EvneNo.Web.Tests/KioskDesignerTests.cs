@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Dorrabex.EvneNo.Web.Tests
 {
-    /// <summary>An uploaded file as MVC hands it to an action.</summary>
     public class KioskDesignerTests : WebTest
     {
         private static Page Post(params string[] pairs)
